@@ -1,0 +1,8 @@
+public enum ObjectToHighlight
+{
+    Cards,
+    Badges,
+    Pips,
+    Trait,
+    PopulationGem
+};

@@ -1,0 +1,15 @@
+using Core;
+using Core.API;
+using UnityEngine;
+
+namespace AI
+{
+    public enum ExcessFoodScenario
+    {
+        VeryHigh,
+        High,
+        Mid,
+        Low,
+        Invalid
+    }
+}

@@ -1,0 +1,7 @@
+namespace Core.API
+{
+    public interface IFeedable : IFoodContainer
+    {
+        bool IsMandatoryToFeed();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Animations
+{
+    public delegate void BeforeAnimationInitialization(AnimationInstance instance);
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Zalrevia.FieldGuide {
+public class FieldGuideAudio : MonoBehaviour {
+    public FieldGuideManager Manager;
+
+    public void PlayBookDrop() {
+        Manager.OnBookDrop();
+    }
+}
+}

@@ -1,0 +1,5 @@
+namespace Zalrevia.FieldGuide {
+public sealed class FieldGuideTitlePage : FieldGuidePages {
+
+}
+}

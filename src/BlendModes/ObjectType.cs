@@ -1,0 +1,12 @@
+namespace BlendModes
+{
+    public enum ObjectType
+    {
+        Unknown,
+        UIDefault,
+        UIDefaultFont,
+        SpriteDefault,
+        MeshDefault,
+        ParticleDefault
+    }
+}

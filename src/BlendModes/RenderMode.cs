@@ -1,0 +1,9 @@
+namespace BlendModes
+{
+    public enum RenderMode
+    {
+        Grab,
+        UnifiedGrab,
+        Framebuffer
+    }
+}

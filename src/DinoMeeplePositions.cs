@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DinoMeeplePositions : ScriptableObject
+{
+    [SerializeField]
+    public Vector3[] Positions;
+}

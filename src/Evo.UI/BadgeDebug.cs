@@ -1,0 +1,7 @@
+using UnityEngine;
+using Evo.PlaySpace;
+
+public class BadgeDebug : MonoBehaviour
+{
+    public PSSpecies badgeUI;
+}

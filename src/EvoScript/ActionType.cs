@@ -1,0 +1,15 @@
+namespace Core.EvoScript
+{
+    public enum ActionType
+    {
+        ADD,
+        REMOVE,
+        INCREASE,
+        DECREASE,
+        BUFF,
+        DEBUFF,
+        NEGATE,
+        FEED,
+        NONE
+    }
+}

@@ -1,0 +1,5 @@
+public enum MovementAxis
+{
+    X,
+    Y
+}

@@ -1,0 +1,6 @@
+public enum OSNotificationPermission
+{
+    NotDetermined,
+    Denied,
+    Authorized
+}

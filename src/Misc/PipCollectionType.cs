@@ -1,0 +1,7 @@
+public enum PipCollectionType
+{
+    Individual,
+    RoundEndFood,
+    GameEndPopulation,
+    GameEndTraits
+}

@@ -1,0 +1,7 @@
+public enum PointType
+{
+    Trait,
+    Population,
+    Plant,
+    Meat
+}

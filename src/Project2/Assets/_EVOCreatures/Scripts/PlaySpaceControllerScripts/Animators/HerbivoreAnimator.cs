@@ -1,0 +1,10 @@
+using UnityEngine;
+using DarkTonic.MasterAudio;
+using Core.API;
+
+namespace Evo.PlaySpace
+{
+    public class HerbivoreAnimator : SpeciesFeedingBaseAnimator
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.API
+{
+    public class CardDealingInfo
+    {
+        public IPlayer Player;
+        public Card Card;
+    }
+}

@@ -1,0 +1,26 @@
+using Evo.PlaySpace;
+using UnityEngine;
+
+public class TraitLocationDebugger : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if(Input.GetKeyDown(KeyCode.M)) MakeItSo();
+	}
+
+	public void MakeItSo()
+	{
+		PSSpecies PSSpecies = this.GetComponent<PSSpecies>();
+		if(transform.parent.name == "BadgeContainer_Bottom" || transform.parent.name == "BadgeContainer_Top")
+		{
+			for (int i = 0; i < PSSpecies.Traits.Length; i++)
+			{
+				Debug.Log(name + " Badge Trait #" + i + ": " + PSSpecies.Traits[i].transform.position.ToString("F2"));
+			}
+		}
+	}
+}
