@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Evo.UI;
-using Evo.Localisation;
 
 namespace Evo.PlaySpace
 {
@@ -21,13 +19,13 @@ namespace Evo.PlaySpace
 
             if (!DinoMeeple.IsOnLeft() && !DinoMeeple.IsOnRight())
                 return;
-            var progress = ((COMPUTER_WIDE - aspectRatio)/(COMPUTER_WIDE - IPAD));
+            var progress = ((COMPUTER_WIDE - aspectRatio)/(COMPUTER_WIDE - COMPUTER_FULL));
 
             var dist = progress * (WIDE_DISTANCE - FULL_DISTANCE);
 
             var distance = WIDE_DISTANCE - dist;
 
-            if (MovementAxis == AdjusterAxis.XAxis)
+            if (MovementAxis == MovementAxis.X)
             {
                 if (DinoMeeple.IsOnLeft())
                 {

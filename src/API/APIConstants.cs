@@ -40,6 +40,7 @@ namespace Core.API
     public enum CardType
     {
         Empty,
+        Null = Empty,
         Ambush,
         Burrowing,
         Carnivore,
@@ -75,6 +76,7 @@ namespace Core.API
     {
         WateringHole,
         Carnivore,
+        Attack = Carnivore,
         FeedingPhaseScript,
         Scavenger,
         Intelligence,
@@ -84,6 +86,7 @@ namespace Core.API
     public enum FeedingType
     {
         WateringHole,
+        Normal = WateringHole,
         Carnivore,
         LongNeck,
         CoOperation,
@@ -106,7 +109,12 @@ namespace Core.API
     public enum FoodType
     {
         meatfood,
-        plantfood
+        meat = meatfood,
+        Meat = meatfood,
+        CARNIVORE = meatfood,
+        plantfood,
+        Plant = plantfood,
+        HERBIVORE = plantfood
     }
     
     public enum WinCondition
@@ -140,6 +148,7 @@ namespace Core.API
     public enum SpeciesStatChangeType
     {
         Undo,
+        none = Undo,
         Setup,
         InitialStat,
         Starvation,
@@ -153,6 +162,8 @@ namespace Core.API
     public enum PlayerType
     {
         LocalPlayer,
+        Human = LocalPlayer,
+        Local = LocalPlayer,
         ProxyPlayer,
         AI
     }
@@ -181,11 +192,14 @@ namespace Core.API
     public enum Phase
     {
         GAME_SETUP,
+        NotStarted = GAME_SETUP,
         GAME_START,
         ROUND_START,
         FOOD_CARD,
         TRAIT_PLAY,
+        Evolution = TRAIT_PLAY,
         FEEDING,
+        Feeding = FEEDING,
         ROUND_END,
         GAME_END
     }

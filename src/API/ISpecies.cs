@@ -39,7 +39,7 @@ namespace Core.API
 
         void AddTrait(Card trait, int traitSlot, bool isFaceDown);
         Card RemoveTrait(int traitSlot);
-        Card ReplaceTrait(Card newTrait, int traitSlot, bool isUndo);
+        Card ReplaceTrait(Card newTrait, int traitSlot, bool isUndo = false);
         bool HasTrait(string traitName);
         bool HasFaceUpTrait(string traitName);
         int HasFaceDownTrait(string traitName);

@@ -11,7 +11,7 @@ namespace Core.API
     public delegate void OnChangeFoodInWH(int amount);
     public delegate void OnPhaseChange(Phase phase);
 	public delegate void OnNewSpeciesEvent(TraitPlayAnimationData traitPlayData, bool isAFreeSpecies);
-	public delegate void OnPlayerAddCardEvent(List<CardDealingInfo> dealingInfo, bool isUndo, bool areReplacementCards, Card newAddOrReplaceCard = null);
+	public delegate void OnPlayerAddCardEvent(List<CardDealingInfo> dealingInfo, bool isUndo = false, bool areReplacementCards = false, Card newAddOrReplaceCard = null);
     public delegate void OnPlayerRemoveCardEvent(IPlayer player, Card card, bool shouldAffectImmediately, bool isAutoUndoOnReplace);
     public delegate void OnFoodCardsRevealed(FoodSourceType foodSourceType, int amount);
     public delegate void OnFoodCardReload(IPlayer player, Card card, Phase phase);

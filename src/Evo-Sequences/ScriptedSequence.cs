@@ -1,9 +1,7 @@
 using Core.API;
 using Evo;
-using Evo.UserInterface;
 using UnityEngine;
 using System.Collections.Generic;
-using Evo.UI;
 
 namespace EvoSequence
 {

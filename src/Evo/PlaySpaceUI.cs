@@ -274,7 +274,7 @@ namespace Evo.PlaySpace
 			}
 		}
 
-		public void DisableIntelligenceDiscard(bool wasCanceled, bool completedCarnivoreIntelligence)
+		public void DisableIntelligenceDiscard(bool wasCanceled, bool completedCarnivoreIntelligence = false)
 		{
 			_playSpace.SceneAnimator.EnqueueCardHighlighting(false, false);
 			_playSpace.SceneAnimator.LightAnimator.HighlightObjectsAndAdjustLight(PlatformManager.Instance.AnimationSpeed);

@@ -3,7 +3,7 @@ using Core.API;
 
 public static class EvoSerializationExtensions
 {
-    public static List<CardState> SerializeDeck(List<Card> deckToSerialize)
+    public static List<CardState> SerializeDeck(this List<Card> deckToSerialize)
     {
         var newDeck = new List<CardState>();
         for (int i = 0; i < deckToSerialize.Count; i++)

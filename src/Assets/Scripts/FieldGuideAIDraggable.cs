@@ -119,7 +119,7 @@ namespace Evo.FieldGuide
 
 			PlayerAvatar.IsHuman = false;
 			PlayerAvatar.Locked = !PlatformManager.Instance.PlatformUnlocked &&
-				(Difficulty != AIDifficulty.Novice || Personality == AIPersonality.Defender ||
+				(Difficulty != AIDifficulty.Beginner || Personality == AIPersonality.Defender ||
 					Personality == AIPersonality.Glutton || Personality == AIPersonality.Proliferator);
 			PlayerAvatar.Undiscovered = !(PlayerAvatar.Locked ||
 				(Difficulty == AIDifficulty.Expert && PlatformManager.Instance.CampaignCompleted) ||

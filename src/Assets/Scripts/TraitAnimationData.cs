@@ -14,7 +14,7 @@ public class TraitPlayAnimationData {
     public SpeciesStatChangeType ChangeType;
     public bool UseSpeciesIndexAsPosition;
 
-    public static TraitPlayAnimationData GetTraitPlayAnimationData(IPlayer player, ISpecies species, int speciesIndex, bool useIndexAsPosition, Card discardedCard) {
+    public static TraitPlayAnimationData GetTraitPlayAnimationData(IPlayer player, ISpecies species, int speciesIndex, bool useIndexAsPosition, Card discardedCard = null) {
         return new TraitPlayAnimationData(){PlayerIndex = player.PlayerNum, Species = species, SpeciesIndex = speciesIndex, UseSpeciesIndexAsPosition = useIndexAsPosition, DiscardedCard = discardedCard };
     }
     

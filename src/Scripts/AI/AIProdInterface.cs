@@ -139,7 +139,7 @@ namespace AI
 
 						case TraitPlayOptions.AddTrait:
 							{
-								bool simulationCompleted = EvoManager.Instance.EvoAPI.AddTrait (activePlayer, trait.Species, trait.Card, trait.TraitSlot, false, false, false, false);
+								EvoManager.Instance.EvoAPI.AddTrait (activePlayer, trait.Species, trait.Card, trait.TraitSlot, false, false, false, false);
 
 							} break;
 
@@ -270,7 +270,7 @@ namespace AI
 
 							case TraitPlayOptions.AddTrait:
 								{
-									bool simulationCompleted = EvoManager.Instance.EvoAPI.AddTrait (activePlayer, trait.Species, trait.Card, trait.TraitSlot, false, false, false, false);
+									EvoManager.Instance.EvoAPI.AddTrait (activePlayer, trait.Species, trait.Card, trait.TraitSlot, false, false, false, false);
 
 								} break;
 

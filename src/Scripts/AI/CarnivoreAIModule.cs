@@ -354,7 +354,7 @@ namespace AI
 
         public override int GetGeneratedFoodScore(ISpecies species)
         {
-            return species.Population * AIModule.CooperationChainIntake(species, countCarnivore: true);
+            return species.Population * AIModule.CooperationChainIntake(species, meatFood: true);
         }
 
         public override float GetNewSpeciesScore(bool rightSide)

@@ -7,11 +7,11 @@ using DarkTonic.MasterAudio;
 using DG.Tweening;
 using Evo;
 using Evo.PlaySpace;
-using EvoDictionary;
 using EvoSequence;
 using I2.Loc;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using PlayerPosition = Evo.PlaySpace.PlayerPosInPlaySpace;
 
 public class PlaySpaceController : MonoBehaviour
 {
@@ -201,7 +201,7 @@ public class PlaySpaceController : MonoBehaviour
             else
                 UIController.ResetTelestratorCrossOut();
 
-            if (SequenceManager.HasFXAnimation != FXAnimationType.None)
+            if (SequenceManager.HasFXAnimation != TutorialFX.None)
             {
                 if (SequenceManager.DelayBeforeFX > 0)
                 {
@@ -1206,7 +1206,7 @@ public class PlaySpaceController : MonoBehaviour
             case Phase.FOOD_CARD:
                 if (PlatformManager.Instance.AutoZoom == AutoZoomProfiles.AllPlayers ||
                     PlatformManager.Instance.AutoZoom == AutoZoomProfiles.YourPlayer)
-                    UIController.MobileUI.ZoomIn();
+                    UIController.MobileUI.ZoomIn(0);
 
                 SceneAnimator.EnqueueCardHighlighting(true, true);
                 UIController.SetDiscardAreaEnabled(true);
@@ -1373,7 +1373,7 @@ public class PlaySpaceController : MonoBehaviour
         }
     }
 
-    public void OnBadgeSelected(PSSpecies selectedBadge, bool isHoveringOver)
+    public void OnBadgeSelected(PSSpecies selectedBadge, bool isHoveringOver = false)
     {
         if (_canShowCarnivoreAttackHUD && selectedBadge.Species.IsCarnivore())
         {

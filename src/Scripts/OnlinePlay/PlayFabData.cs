@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AssetPackage;
-using Evolution.Players;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;

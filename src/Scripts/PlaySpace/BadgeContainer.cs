@@ -1,5 +1,5 @@
 using DarkTonic.MasterAudio;
-using Evo.Core.API;
+using Core.API;
 using System;
 using System.Collections.Generic;
 using DG.Tweening;

@@ -520,7 +520,7 @@ namespace AI
             {
                 score += this.CarnivoreActiveProperty;
                 score += this.TraitValueProperty;
-                score += this.AIModule.CarnivoreAIModule.EvaluateCarnivoreMaintenance(species, Intelligence, gettingHit: true);
+                score += this.AIModule.CarnivoreAIModule.EvaluateCarnivoreMaintenance(species, Intelligence, true, false);
             }
 
             return score;

@@ -2,7 +2,6 @@ using System;
 using AI;
 using Core;
 using Core.API;
-using Core.Environment;
 using Core.EvoScript;
 
 namespace Evo

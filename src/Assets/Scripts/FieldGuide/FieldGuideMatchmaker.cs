@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using Zalrevia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Core.API;
-using ZalreviaChat;
+using EvoChat;
 
-namespace Zalrevia.FieldGuide
+namespace Evo.FieldGuide
 {
     /// <summary>
     /// Represents the matchmaker component of the field guide.
@@ -79,7 +78,7 @@ namespace Zalrevia.FieldGuide
         /// <summary>
         /// Chat view.
         /// </summary>
-        public ZalreviaChatView ChatView;
+        public EvoChatView ChatView;
 
         /// <summary>
         /// Chat message.
@@ -167,7 +166,7 @@ namespace Zalrevia.FieldGuide
 
                 _hasStarted = true;
 
-                PlatformManager.Instance.SelectedSequenceType = ZalreviaSequence.SequenceType.None;
+                PlatformManager.Instance.SelectedSequenceType = EvoSequence.SequenceType.None;
                 Parent.Manager.LoadGameScene(new Vector3(-315f, 240f, -750f)); // Move to scene
             }
             else if (!_foundAnimating && !PlatformManager.Instance.HasMatchStarted && PlatformManager.Instance.PlayersInRoom > 0 && _playerCount != PlatformManager.Instance.PlayersInRoom)
@@ -225,7 +224,7 @@ namespace Zalrevia.FieldGuide
                         {
                             // Found message sender, add chat entry, done
 
-                            ChatView.DataSource.Add(new ZalreviaChatLine
+                            ChatView.DataSource.Add(new EvoChatLine
                             {
                                 Incoming = true,
                                 Message = PlatformManager.Instance.GameMessages[i],
@@ -390,7 +389,7 @@ namespace Zalrevia.FieldGuide
 
                 // Add outgoing chat entry
 
-                var entry = new ZalreviaChatLine
+                var entry = new EvoChatLine
                 {
                     Incoming = false,
                     Message = message,
@@ -432,7 +431,7 @@ namespace Zalrevia.FieldGuide
 
                 _hasStarted = true;
 
-                PlatformManager.Instance.SelectedSequenceType = ZalreviaSequence.SequenceType.None;
+                PlatformManager.Instance.SelectedSequenceType = EvoSequence.SequenceType.None;
                 Parent.Manager.LoadGameScene(new Vector3(-315f, 240f, -750f)); // Move to scene
             }
         }

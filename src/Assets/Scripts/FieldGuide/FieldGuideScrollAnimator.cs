@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Zalrevia.FieldGuide
+namespace Evo.FieldGuide
 {
     public class FieldGuideScrollAnimator : MonoBehaviour
     {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Evo.PlaySpace;
 using DarkTonic.MasterAudio;
-using Evo.Core.API;
+using Core.API;
 
 
 namespace Evo.PlaySpace

@@ -1,6 +1,5 @@
-using Evo.Core.API;
+using Core.API;
 using Evo.PlaySpace;
-using Evo.Setup.API;
 using UnityEngine;
 
 namespace EvoSequence

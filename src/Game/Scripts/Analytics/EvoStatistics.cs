@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Core.API;
-using Core.API.Client;
+using CardType = Database.Gameplay;
 using Evo;
 using EvoLogger;
 using UnityEngine;
 
 public enum EvoStat
 {
+    Null,
     PlayerGainedTotalCards,
     PlayerPlayedFood,
     PlayerGainedPlantFood,
@@ -69,7 +70,7 @@ public class EvoStatistics
     private List<Dictionary<EvoStat, int>> _loggedStats = new List<Dictionary<EvoStat, int>>();
     private List<List<Dictionary<EvoStat, int>>> _roundStats = new List<List<Dictionary<EvoStat, int>>>();
     private List<SpeciesScoreData> _speciesScoreDataList = new List<SpeciesScoreData>();
-    private Dictionary<CardType, int> _favoriteTraits = new Dictionary<CardType, int>();
+    private Dictionary<Core.API.CardType, int> _favoriteTraits = new Dictionary<Core.API.CardType, int>();
     private List<IPlayer> _gameEndLeaderboard = new List<IPlayer>();
     PlayerMovesHistory _playerMovesHistory;
 

@@ -1,10 +1,6 @@
 using Core.EvoScript;
-using Core.SpeciesStats;
 using Evo;
-using EvoException;
 using EvoLogger;
-using EvoObject;
-using EvoPlayer;
 using System;
 using System.Collections.Generic;
 
@@ -852,7 +848,7 @@ namespace Core.API
         }
 
         public TraitAction(IPlayer player, ISpecies species, TraitPlayOptions selectedOption,
-            Card replacedCard, Card newCard, int replaceTraitSlot, int foodOnReplacedTrait) : this(player, species, -1 , selectedOption, newCard)
+            Card replacedCard, Card newCard, int replaceTraitSlot, int foodOnReplacedTrait = 0) : this(player, species, -1 , selectedOption, newCard)
         {
             this.replacedCard = replacedCard;
             this.traitSlot = replaceTraitSlot;
@@ -891,7 +887,7 @@ namespace Core.API
         bool isMandatory;
         ISpecies species;
 
-        public TraitFoodContainer(string name, ISpecies species, bool isMandatory) : base(name)
+        public TraitFoodContainer(string name, ISpecies species, bool isMandatory = false) : base(name)
         {
             this.species = species;
             this.isMandatory = isMandatory;

@@ -2,10 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using PlayFab;
 using PlayFab.ClientModels;
-using Evolution.Campaigns.Scripts;
-using Evolution.UI.Scripts;
-using Evolution.Sound.Scripts;
-using Evolution.Core;
 
 public class DummyPlatform : Evolution.System.IPlatform
 {

@@ -2,12 +2,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using PlayFab;
 using PlayFab.ClientModels;
-using Evolution.Campaigns.Scripts;
-using Evolution.UI.Scripts;
-using Evolution.Sound.Scripts;
-using Evolution.Core;
 using UnityEngine.Purchasing;
-using Evolution.Core.API;
+using Core.API;
 
 public class GooglePlayPlatform : Evolution.System.IPlatform, IStoreListener
 {

@@ -1,4 +1,3 @@
-using Evo.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

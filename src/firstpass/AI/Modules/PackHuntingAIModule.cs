@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System;
 using Evo;
-using Evo.Scripting;
 using Evo.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using Core;
 using Core.API;
-using AI.API;
 
 namespace AI
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using Evo;
-using Evo.Scripting;
 using Evo.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,7 +8,6 @@ using DG.Tweening;
 using Core;
 using Core.API;
 using System.Linq;
-using AI.API;
 
 namespace AI
 {

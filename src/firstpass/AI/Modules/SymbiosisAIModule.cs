@@ -1,4 +1,3 @@
-using AI.API;
 using Core.API;
 using Evo;
 using UnityEngine;

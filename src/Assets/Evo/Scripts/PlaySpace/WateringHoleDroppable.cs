@@ -23,7 +23,7 @@ namespace Evo.PlaySpace
                 {
                     PSSpecies animal = speciesSelectable.Species;
 
-                    MarkerController markerTarget = arrowObject.targetMarker;
+                    UnityEngine.Transform markerTarget = arrowObject.targetMarker;
 
                     if (markerTarget.gameObject.activeSelf == false && animal.Species.IsCarnivore() == false)
                     {

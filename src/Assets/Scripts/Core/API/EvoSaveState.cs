@@ -934,7 +934,7 @@ namespace Core.API
                     {
                         this._selectedDifficulties.Add(
                             this._selectedPersonalities[i] != AIPersonality.Hard ? 
-                                AIDifficulty.Beginner : AIDifficulty.Champion);
+                                AIDifficulty.Beginner : AIDifficulty.Expert);
                     }
                 }
                 else

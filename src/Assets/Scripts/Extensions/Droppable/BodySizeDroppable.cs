@@ -1,4 +1,4 @@
-using Evo.Core.API;
+using Core.API;
 using Evo.PlaySpace;
 using UnityEngine;
 

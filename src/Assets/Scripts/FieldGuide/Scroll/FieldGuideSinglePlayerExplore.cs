@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Zalrevia.FieldGuide {
+namespace Evo.FieldGuide {
 public sealed class FieldGuideSinglePlayerExplore : FieldGuideScrollPage {
     private FieldGuideLocalScroll _parent;
 
@@ -10,7 +10,7 @@ public sealed class FieldGuideSinglePlayerExplore : FieldGuideScrollPage {
     }
 
     public void OnTutorialClick(int index) {
-        PlatformManager.Instance.SelectedSequenceType = ZalreviaSequence.SequenceType.Tutorial;
+        PlatformManager.Instance.SelectedSequenceType = EvoSequence.SequenceType.Tutorial;
         PlatformManager.Instance.SelectedSequenceIndex = index;
         PlatformManager.Instance.SelectedSequencePart = 0;
 

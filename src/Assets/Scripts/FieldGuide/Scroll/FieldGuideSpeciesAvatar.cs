@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Collections.Generic;
 
-namespace Zalrevia.FieldGuide {
+namespace Evo.FieldGuide {
 public class FieldGuideSpeciesAvatar : MonoBehaviour {
     public FieldGuideManager Manager;
 

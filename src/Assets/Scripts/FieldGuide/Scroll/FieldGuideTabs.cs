@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Zalrevia.FieldGuide {
+namespace Evo.FieldGuide {
 public class FieldGuideTabs : MonoBehaviour {
     public FieldGuideManager Manager;
 

@@ -1,4 +1,4 @@
-namespace Zalrevia.FieldGuide {
+namespace Evo.FieldGuide {
 public sealed class FieldGuideTitlePage : FieldGuidePages {
 
 }

@@ -2,7 +2,6 @@ using Core;
 using Core.API;
 using DG.Tweening;
 using Evo.PlaySpace;
-using Evo.UserData;
 using I2.Loc;
 using System.Collections.Generic;
 using System.Linq;

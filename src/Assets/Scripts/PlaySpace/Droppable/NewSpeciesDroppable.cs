@@ -1,7 +1,5 @@
 using Core;
 using Core.API;
-using Evo.Localisation;
-using Evo.Samples;
 using I2.Loc;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using DG.Tweening;
-using Helpers;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace Zalrevia.FieldGuide
+namespace Evo.FieldGuide
 {
     public class FieldGuidePlayerDroppable : MonoBehaviour, IDropHandler
     {

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
 
-namespace Zalrevia.PlaySpace
+namespace Evo.PlaySpace
 {
 	public class SequenceGuideUI : MonoBehaviour
 	{
@@ -15,7 +15,7 @@ namespace Zalrevia.PlaySpace
 		public RectTransform HeadTransform;
 		public RectTransform FFButtonTransform;
 
-		public ZalreviaSequence.SequenceGuide SequenceGuideExpressions;
+		public EvoSequence.SequenceGuide SequenceGuideExpressions;
 
 		public TextMeshProUGUI SequenceText;
 		public Image SequenceExpression;
@@ -23,7 +23,7 @@ namespace Zalrevia.PlaySpace
 		public Image FailureButton;
 
 		[HideInInspector]
-		public ZalreviaSequence.SequenceController Controller;
+		public EvoSequence.SequenceController Controller;
 
 		private bool _clickEnabled;
 		private bool _isCentered;
@@ -54,7 +54,7 @@ namespace Zalrevia.PlaySpace
 		Vector3 HEAD_ROTATION = new Vector3(0, 0, 9);
 
 		private string _text;
-		private ZalreviaSequence.GuideExpression _expression;
+		private EvoSequence.GuideExpression _expression;
 		private bool _hasCondition;
 		private bool _headBobbling;
 
@@ -92,7 +92,7 @@ namespace Zalrevia.PlaySpace
 		private const string ANIMATION_HOST_TALK_RIGHT = "HostTalkRight";
 		private const string ANIMATION_HOST_TALK_CENTER = "HostTalkCenter";
 
-		public void UpdateBubble(string text, ZalreviaSequence.GuideExpression expression, bool nextActionHasCondition)
+		public void UpdateBubble(string text, EvoSequence.GuideExpression expression, bool nextActionHasCondition)
 		{
 			gameObject.SetActive(true);
 			bool animatingMovement = false;
@@ -214,7 +214,7 @@ namespace Zalrevia.PlaySpace
 			_text = null;
 		}
 
-		private void UpdateBubbleOnReady(string text, ZalreviaSequence.GuideExpression expression, bool nextActionHasCondition)
+		private void UpdateBubbleOnReady(string text, EvoSequence.GuideExpression expression, bool nextActionHasCondition)
 		{
 			SequenceText.SetText(text);
 			Vector2 textSize = SequenceText.GetPreferredValues();
@@ -245,7 +245,7 @@ namespace Zalrevia.PlaySpace
 				{
 					if(!Controller.IsTyping)
 					{
-						ZalreviaManager.Instance.PlaySpaceController.UIController.SequenceNextButtonClickedOnCenteredGuide();
+						EvoManager.Instance.PlaySpaceController.UIController.SequenceNextButtonClickedOnCenteredGuide();
 						Controller.OnUserPassTapGate();
 						SetNextButtonEnabled(false);
 						MoveGuideToRight();

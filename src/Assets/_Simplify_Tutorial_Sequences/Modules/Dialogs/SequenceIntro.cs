@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 using I2.Loc;
 
-namespace Zalrevia.PlaySpace
+namespace Evo.PlaySpace
 {
 	public class SequenceIntroUI : MonoBehaviour
 	{
@@ -12,7 +12,7 @@ namespace Zalrevia.PlaySpace
 		public RectTransform BubbleTransform;
 
 		[HideInInspector]
-		public ZalreviaSequence.SequenceController Controller;
+		public EvoSequence.SequenceController Controller;
 
 		private RectTransform _transform;
 		private const string IMAGE_PATH = "Image_Path";

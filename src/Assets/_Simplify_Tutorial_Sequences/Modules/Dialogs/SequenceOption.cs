@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TMPro;
 using I2.Loc;
 
-namespace Zalrevia.PlaySpace
+namespace Evo.PlaySpace
 {
 	public class SequenceOptionUI : MonoBehaviour
 	{
@@ -12,7 +12,7 @@ namespace Zalrevia.PlaySpace
 		public TextMeshProUGUI LoginButton;
 
 		[HideInInspector]
-		public ZalreviaSequence.SequenceController Controller;
+		public EvoSequence.SequenceController Controller;
 
 		public List<Button> Buttons = new List<Button>();
 		public List<TMP_InputField> TextInputs = new List<TMP_InputField>();
@@ -23,7 +23,7 @@ namespace Zalrevia.PlaySpace
 		public void InitializeUI() 
 		{
 			gameObject.SetActive(true);
-			LoginButton.gameObject.SetActive(PlatformManager.Instance.SelectedSequenceType == ZalreviaSequence.SequenceType.Tutorial);
+			LoginButton.gameObject.SetActive(PlatformManager.Instance.SelectedSequenceType == EvoSequence.SequenceType.Tutorial);
 		}
 
 		public void UpdateText(string text)

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 
-namespace Zalrevia.PlaySpace
+namespace Evo.PlaySpace
 {
 	public class SequenceTelestratorUI : MonoBehaviour
 	{

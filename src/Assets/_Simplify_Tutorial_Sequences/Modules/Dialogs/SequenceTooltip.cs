@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using I2.Loc;
 
-namespace Zalrevia.PlaySpace
+namespace Evo.PlaySpace
 {
 	public class SequenceTooltipUI : MonoBehaviour
 	{

@@ -1,4 +1,5 @@
 using Evo;
+using Evo.PlaySpace;
 using Core.API;
 using DG.Tweening;
 using System.Collections.Generic;

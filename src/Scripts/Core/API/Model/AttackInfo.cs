@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using API.Model;
 
 namespace Core.API
 {

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using Core;
 using Core.API;
 using Evo;
-using StateMachine;
-using UI;
-using UI.Evo_UI;
 using UnityEngine;
 
 namespace AI

@@ -1,5 +1,4 @@
 using System;
-using API.Model;
 using UnityEngine;
 
 namespace Core.API

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
-using Evo.UI;
 using UnityEngine;
 using Core.API;
 
@@ -386,7 +385,7 @@ namespace Evo.PlaySpace
 
                 int indexOfSpecies = PSSpecies.BadgeContainer.GetIndexOf(PSSpecies);
                 PSSpecies.BadgeContainer.AnimationHandler.StoreInfoForFoodToBagAnimation(indexOfSpecies, amountOfFood, "FatTissue");
-                PSSpecies.BadgeContainer.AnimationHandler.FoodToBag(speedMultiplier, animateFoodFillingUp: false);
+                PSSpecies.BadgeContainer.AnimationHandler.FoodToBag(speedMultiplier, callOnComplete: false);
             }
             PSSpecies.ClearTrait(data.TraitSlot, false, speedMultiplier);
             OnComplete();

@@ -2042,13 +2042,13 @@ namespace Core.API
         #endregion
 
         #region Public Read Only Methods
-        public bool[] GetPlayerTurnsFinished(int key)
+        public bool[] GetPlayerTurnsFinished(int displayText)
         {
-            return _playerTurnFinished[key];
+            return _playerTurnFinished[displayText];
         }
-        public bool GetPlayerTurnsFinished(int key, int playerNum)
+        public bool GetPlayerTurnsFinished(int displayText, int playerIndex)
         {
-            return GetPlayerTurnsFinished(key)[playerNum];
+            return GetPlayerTurnsFinished(displayText)[playerIndex];
         }
         public bool[] HasPlayerRegisteredTurnEnd()
         {

@@ -65,7 +65,7 @@ public class LightAnimator : AnimationEventHandler
         }
     }
 
-    public void StoreHighlightingInfo(List<GameObject> goList, bool turnHighlightOn, ObjectToHighlight objectToHighlight, bool shouldAffectLight)
+    public void StoreHighlightingInfo(List<GameObject> goList, bool turnHighlightOn, ObjectToHighlight objectToHighlight, bool shouldAffectLight = true)
     {
         _objectsToHighlight.Enqueue(objectToHighlight);
 
@@ -216,7 +216,7 @@ public class LightAnimator : AnimationEventHandler
         return Light.DOIntensity(0, duration).OnComplete(()=> { _isDirectionalLightOn = false; });
     }
 
-    public void StoreSetPlayerSpotlightInfo(int playerNum, bool enable, bool useCommonSpotlight, bool affectMainLight)
+    public void StoreSetPlayerSpotlightInfo(int playerNum, bool enable, bool useCommonSpotlight = false, bool affectMainLight = false)
     {
         int playerId = EvoManager.Instance.PlayerToUIIndex(playerNum);
         _spotlightAnimationInfoQueue.Enqueue(new SpotlightAnimationInfo(playerId, enable, useCommonSpotlight, affectMainLight));

@@ -1,16 +1,11 @@
-using DarkTonic;
+using MasterAudio = DarkTonic.MasterAudio;
 using DG.Tweening;
 using Evo;
-using Evo.Localization;
-using Evo.Metrics;
-using Evo.PopUps;
-using Evo.UserManagement;
 using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Evo.Core.API;
-using Evo.Core.TypeStatus;
+using Core.API;
 
 namespace Evo.PlaySpace
 {

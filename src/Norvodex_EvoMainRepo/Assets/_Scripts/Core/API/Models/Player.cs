@@ -24,7 +24,7 @@ namespace Core.API
         
         private EvoApi _evoAPI; // reference to evoApi
 
-        public Player(int playerNum, PlayerType playerType, string playerName, EvoApi evoApi)
+        public Player(int playerNum, PlayerType playerType, string playerName, EvoApi evoApi = null)
         {
             if (playerNum < 0 || playerNum >= 4) throw new System.Exception("Invalid parameters");
 

@@ -1,4 +1,4 @@
-using Evo.Core.API;
+using Core.API;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

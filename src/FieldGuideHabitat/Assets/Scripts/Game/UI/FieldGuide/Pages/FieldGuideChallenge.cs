@@ -1,4 +1,4 @@
-using Evo.Core.API;
+using Core.API;
 using UnityEngine;
 
 namespace Evo.FieldGuide

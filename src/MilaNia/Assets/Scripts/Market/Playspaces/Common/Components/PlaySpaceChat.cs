@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ZalreviaChat;
-using ZalreviaHistory;
+using EvoChat;
+using EvoHistory;
 using Core.API;
 
 public class PlaySpaceChat : MonoBehaviour
@@ -22,11 +22,11 @@ public class PlaySpaceChat : MonoBehaviour
 
     [Header("Private")]
     public GameObject PrivateSelectPanel;
-    public ZalreviaChatSelectView PrivateSelectView;
+    public EvoChatSelectView PrivateSelectView;
     public GameObject PrivateChatPanel;
     public TextMeshProUGUI PrivateChatName;
     public TMP_InputField PrivateMessage;
-    public ZalreviaChatView PrivateChatView;
+    public EvoChatView PrivateChatView;
     public Button PrivateBack;
     public Button PrivateMute;
     public Button PrivateSend;
@@ -34,11 +34,11 @@ public class PlaySpaceChat : MonoBehaviour
 
     [Header("Game")]
     public TMP_InputField GameMessage;
-    public ZalreviaChatView GameChatView;
+    public EvoChatView GameChatView;
 
 
     [Header("Log")]
-    public ZalreviaHistoryView HistoryView;
+    public EvoHistoryView HistoryView;
 
 
 	private bool _initializing = false;
@@ -127,7 +127,7 @@ public class PlaySpaceChat : MonoBehaviour
 					if (sender[i].Equals(PlatformManager.Instance.MatchIDs[j]) &&
 					    !PlatformManager.Instance.MuteList.Contains(PlatformManager.Instance.MatchIDs[j]))
 					{
-						GameChatView.DataSource.Add(new ZalreviaChatLine
+						GameChatView.DataSource.Add(new EvoChatLine
 						{
 							Incoming = (j != 0),
 							Message = messages[i],
@@ -179,7 +179,7 @@ public class PlaySpaceChat : MonoBehaviour
             for (int i = 0; i < PlatformManager.Instance.Mailbox.Receivers.Count; i++)
             {
 				if (!PlatformManager.Instance.Mailbox.Receivers[i].Mute) {
-                    PrivateSelectView.DataSource.Add(new ZalreviaChatSelectLine()
+                    PrivateSelectView.DataSource.Add(new EvoChatSelectLine()
                     {
                         FriendID = PlatformManager.Instance.Mailbox.Receivers[i].Sender,
                         Username = PlatformManager.Instance.Mailbox.Receivers[i].DisplayName,
@@ -271,7 +271,7 @@ public class PlaySpaceChat : MonoBehaviour
                 for (int i = PrivateChatView.DataSource.Count; i < _currentInbox.Count; i++)
                 {
                     bool incoming = _currentInbox[i].Sender.Equals(_selectedFriend);
-                    PrivateChatView.DataSource.Add(new ZalreviaChatLine
+                    PrivateChatView.DataSource.Add(new EvoChatLine
                     {
                         Incoming = incoming,
                         Message = _currentInbox[i].Message,
@@ -311,7 +311,7 @@ public class PlaySpaceChat : MonoBehaviour
 
 						if (add)
 						{
-                            GameChatView.DataSource.Add(new ZalreviaChatLine
+                            GameChatView.DataSource.Add(new EvoChatLine
                             {
                                 Incoming = true,
                                 Message = PlatformManager.Instance.GameMessages[i],
@@ -454,7 +454,7 @@ public class PlaySpaceChat : MonoBehaviour
         {
             PrivateMessage.text = string.Empty;
 
-            ZalreviaChatLine chatLine = new ZalreviaChatLine
+            EvoChatLine chatLine = new EvoChatLine
             {
                 Incoming = false,
                 Message = message,
@@ -481,7 +481,7 @@ public class PlaySpaceChat : MonoBehaviour
         if (!string.IsNullOrEmpty(message))
         {
             GameMessage.text = string.Empty;
-            ZalreviaChatLine chatLine = new ZalreviaChatLine
+            EvoChatLine chatLine = new EvoChatLine
             {
                 Incoming = false,
                 Message = message,

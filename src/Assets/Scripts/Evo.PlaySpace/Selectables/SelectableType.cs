@@ -1,0 +1,9 @@
+namespace Evo.PlaySpace
+{
+    public enum SelectableType
+    {
+        Badge,
+        BodySize,
+        TraitSlot
+    }
+}

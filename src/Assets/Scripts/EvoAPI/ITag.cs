@@ -1,0 +1,9 @@
+namespace Core.EvoScript
+{
+    /// <summary>
+    /// Something that can be invoked by its tag name.
+    /// </summary>
+    public interface ITag
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evo.PlaySpace
+{
+    public enum DiscardObjectType
+    {
+        FoodCard,
+        OmnivoreIntelligence,
+        CarnivoreIntelligence
+    }
+}

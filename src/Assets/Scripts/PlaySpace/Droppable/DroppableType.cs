@@ -1,0 +1,11 @@
+namespace Evo.PlaySpace
+{
+    public enum DroppableType
+    {
+        Bodysize,
+        DiscardObject,
+        NewSpeciesMarker,
+        Population,
+        Trait
+    }
+}

@@ -1,0 +1,5 @@
+public enum DraggableType
+{
+    Arrow,
+    Card
+}

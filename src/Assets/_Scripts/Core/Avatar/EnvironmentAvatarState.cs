@@ -1,0 +1,6 @@
+public enum EnvironmentAvatarState
+{
+    Hidden,
+    Revealed,
+    Acting
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Which look of a species avatar SpeciesAvatarManager hands out.
+/// </summary>
+public enum AvatarType
+{
+    Omnivore,
+    Carnivore,
+    Outline,
+    Grey,
+    Portrait
+}

@@ -1,0 +1,10 @@
+namespace Evo.PlaySpace
+{
+    public enum GlowState
+    {
+        None,
+        Available,
+        Selected,
+        Action
+    }
+}

@@ -1,0 +1,17 @@
+namespace Evo.PlaySpace
+{
+    public enum TraitPulseType
+    {
+        Feeding,
+        Fertile,
+        FatTissue,
+        Horns,
+        CoOperation,
+        Foraging,
+        Intelligence,
+        Scavenger,
+        LongNeck,
+        Trampling,
+        Insectivore
+    }
+}
