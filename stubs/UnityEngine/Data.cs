@@ -50,7 +50,11 @@ namespace UnityEngine
                 if (!File.Exists(basePath + ".json")) return null;
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 so.name = Path.GetFileName(path);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(basePath + ".json"), so);
+                string json = File.ReadAllText(basePath + ".json");
+                JsonUtility.FromJsonOverwrite(json, so);
+                // A field referring to another asset is written as that asset's Resources path.
+                foreach (JProperty p in JObject.Parse(json).Properties().Where(p => p.Value.Type == JTokenType.String))
+                    if (type.GetField(p.Name) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(so, Load((string)p.Value, f.FieldType));
                 return ScriptableObject.Register(so);
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))

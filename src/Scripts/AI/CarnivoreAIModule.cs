@@ -219,7 +219,7 @@ namespace AI
             {
                 //Dodge highest BS Carnivore(if it's not too far off from the species we're differing, at most 2 bodysize difference)
                 ISpecies carnivore = aiModule.GetHighestBodySizeOnOtherCarnivores(_speciesList);
-                bool shouldAdd = (carnivore.BodySize - species.BodySize) <= 2;
+                bool shouldAdd = carnivore == null || (carnivore.BodySize - species.BodySize) <= 2;
                 return shouldAdd;
             }
             return false;

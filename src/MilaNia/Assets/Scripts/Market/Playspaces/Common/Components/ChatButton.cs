@@ -18,7 +18,7 @@ public class ChatButton : MonoBehaviour
 
 	public void InitializeButton()
 	{
-		_enabled = !Zalrevia.ZalreviaManager.Instance.PlaySpaceController.IsSequenceMode;
+		_enabled = !Evo.EvoManager.Instance.PlaySpaceController.IsSequenceMode;
 		gameObject.SetActive(_enabled);
 	}
 

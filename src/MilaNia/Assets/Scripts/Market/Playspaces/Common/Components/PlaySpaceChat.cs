@@ -83,7 +83,7 @@ public class PlaySpaceChat : MonoBehaviour
 
 	public void InitialzeWindow(List<PlayerState> players)
 	{
-        if (Zalrevia.ZalreviaManager.Instance.PlaySpaceController.IsSequenceMode)
+        if (Evo.EvoManager.Instance.PlaySpaceController.IsSequenceMode)
         {
             gameObject.SetActive(false);
             _initializing = false;
@@ -105,10 +105,10 @@ public class PlaySpaceChat : MonoBehaviour
 
 			for (int i = 0; i < players.Count; i++)
 			{
-				if (i != Zalrevia.ZalreviaManager.Instance.LocalPlayerIndex && !players[i].Type.Equals("AI"))
+				if (i != Evo.EvoManager.Instance.LocalPlayerIndex && !players[i].Type.Equals("AI"))
 				{
-					ChatBubbles[Zalrevia.ZalreviaManager.Instance.PlayerToUIIndex(i) - 1].InitializeBubble(players[i].PlayerAvatar, players[i].PlayerColor);
-					_activeBubbles.Add(ChatBubbles[Zalrevia.ZalreviaManager.Instance.PlayerToUIIndex(i) - 1]);
+					ChatBubbles[Evo.EvoManager.Instance.PlayerToUIIndex(i) - 1].InitializeBubble(players[i].PlayerAvatar, players[i].PlayerColor);
+					_activeBubbles.Add(ChatBubbles[Evo.EvoManager.Instance.PlayerToUIIndex(i) - 1]);
 					_chatIDs.Add(players[i].PID);
 					_messagesToAppear.Add(new Queue<string>());
 					_lastTimeShown.Add(-1);

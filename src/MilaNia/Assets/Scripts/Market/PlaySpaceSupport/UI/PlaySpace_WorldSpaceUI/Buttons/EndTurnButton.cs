@@ -3,11 +3,11 @@ public class EndTurnButton : Zalrevia.PlaySpace.HUDButton
 {
 	public override void OnButtonClicked()
 	{
-		ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.OnConfirmClicked();
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.OnConfirmClicked();
 	}
 
 	public override void MouseUpHUDButton()
 	{
-		ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.SetUndoButtonEnabled(false);
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.SetUndoButtonEnabled(false);
 	}
 }

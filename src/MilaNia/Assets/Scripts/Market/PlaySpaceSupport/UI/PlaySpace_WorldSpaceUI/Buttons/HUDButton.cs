@@ -42,7 +42,7 @@ namespace Zalrevia.PlaySpace
 
 		private void OnMouseDown()
 		{
-			if (ZalreviaManager.Instance.PlaySpaceController.SequenceManager != null &&!ZalreviaManager.Instance.PlaySpaceController.SequenceManager.DoesUserHaveControl)
+			if (Evo.EvoManager.Instance.PlaySpaceController.SequenceManager != null &&!Evo.EvoManager.Instance.PlaySpaceController.SequenceManager.DoesUserHaveControl)
 				return;
 
 			_isMouseDown = true;
@@ -91,7 +91,7 @@ namespace Zalrevia.PlaySpace
 
 		private void OnMouseEnter()
 		{
-			if (ZalreviaManager.Instance.PlaySpaceController.DragController.IsDragging())
+			if (Evo.EvoManager.Instance.PlaySpaceController.DragController.IsDragging())
 				return;
 
 			if (!Animator.isActiveAndEnabled)

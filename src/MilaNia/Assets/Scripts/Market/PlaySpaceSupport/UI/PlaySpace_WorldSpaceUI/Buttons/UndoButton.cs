@@ -13,20 +13,20 @@ public class UndoButton : MonoBehaviour
 
 	private void OnMouseUpAsButton()
 	{
-		Zalrevia.ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseExitUndo();
-		Zalrevia.ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.OnUndoButtonClick();
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseExitUndo();
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.OnUndoButtonClick();
 	}
 
 	private void OnMouseEnter()
 	{
-		if (Zalrevia.ZalreviaManager.Instance.PlaySpaceController.DragController.IsDragging())
+		if (Evo.EvoManager.Instance.PlaySpaceController.DragController.IsDragging())
 			return;
-		Zalrevia.ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseOverUndo();
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseOverUndo();
 	}
 
 	private void OnMouseExit()
 	{
-		Zalrevia.ZalreviaManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseExitUndo();
+		Evo.EvoManager.Instance.PlaySpaceController.WorldSpaceUI.OnMouseExitUndo();
 	}
 
 	public void ToggleActive(bool isActive)
