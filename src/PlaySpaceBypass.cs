@@ -9,6 +9,13 @@ using System.Linq;
 
 public class PlaySpaceBypass: MonoBehaviour
 {
+    // Stands in for the play space: phase changes go on as soon as they are available
+    private void Update()
+    {
+        if (EvoManager.Instance.EvoAPI != null && EvoManager.Instance.EvoAPI.IsWaitingForPhaseChangeTrigger())
+            EvoManager.Instance.EvoAPI.TriggerNewPhaseChangeFromUI();
+    }
+
     public void RestartSimulation()
     {
         SaveGameEndAIData();

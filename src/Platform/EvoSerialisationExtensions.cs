@@ -13,6 +13,7 @@ public static class EvoSerializationExtensions
 
             state.Name = card.CardType;
             state.FoodValue = card.FoodValue;
+            state.Index = card.Index;
             state.FoodOnCard = 0;
 
             newDeck.Add(state);

@@ -251,6 +251,7 @@ namespace UnityEngine
                 if (b.gameObject == null || !b.isActiveAndEnabled) continue;
                 if (b is Animator a) a.Tick(dt);
                 else if (b is Animation an) an.Tick(dt);
+                else if (b is Video.VideoPlayer v) v.Tick(dt);
             }
         }
     }
@@ -391,6 +392,7 @@ namespace UnityEngine
         public bool isPlaying => _playing && !_paused && (_loop || Elapsed < _duration + _startLifetime.constantMax);
         public bool isPaused => _paused;
         public bool isStopped => !isPlaying && !_paused;
+        public bool IsAlive(bool withChildren = true) => Systems(withChildren).Any(ps => ps.isPlaying || ps._paused);
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren) =>
             withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -433,5 +435,14 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; set; }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        [NonSerialized] private float _startTime = float.NegativeInfinity;
+        public bool isPlaying => clip != null && Time.time - _startTime < clip.length;
+        public void Play() => _startTime = Time.time;
+        public void Stop() => _startTime = float.NegativeInfinity;
     }
 }

@@ -78,6 +78,9 @@ namespace UnityEngine
         public static event Action quitting;
 
         public static string version { get; set; } = "1.0";
+        public static string identifier { get; set; } = "com.dalteza.evolutiongame";
+        public static readonly List<string> OpenedURLs = new List<string>();
+        public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("OpenURL " + url); }
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
@@ -154,7 +157,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None = 0, KeypadMinus = 269, KeypadPlus = 270, LeftShift = 304 }
+    public enum KeyCode { None = 0, Tab = 9, Alpha1 = 49, M = 109, W = 119, KeypadMinus = 269, KeypadPlus = 270, RightShift = 303, LeftShift = 304 }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -176,8 +179,10 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static bool GetKey(KeyCode key) => KeysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => KeysDown.Contains(key);
+        public static readonly HashSet<int> MouseButtonsDown = new HashSet<int>();
         public static float GetAxis(string axisName) => Axes.TryGetValue(axisName, out float v) ? v : 0f;
-        internal static void EndFrame() => KeysDown.Clear();
+        public static bool GetMouseButtonDown(int button) => MouseButtonsDown.Contains(button);
+        internal static void EndFrame() { KeysDown.Clear(); MouseButtonsDown.Clear(); }
     }
 
     public static class Cursor

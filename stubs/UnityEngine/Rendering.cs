@@ -18,6 +18,7 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<string, object> _values = new Dictionary<string, object>();
+        private HashSet<string> _keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
@@ -25,6 +26,7 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             _values = new Dictionary<string, object>(source._values);
+            _keywords = new HashSet<string>(source._keywords);
         }
         internal Material() { }
 
@@ -38,6 +40,8 @@ namespace UnityEngine
         public void SetInt(string name, int value) => _values[name] = (float)value;
         public void SetColor(string name, Color value) => _values[name] = value;
         public Color GetColor(string name) => Get(name, Color.white);
+        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public void SetTexture(string name, Texture value) => _values[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
     }
@@ -163,6 +167,7 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public Material material { get => _materials.Length > 0 ? _materials[0] : null; set => _materials = new[] { value }; }
         public Material[] materials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
+        public Material sharedMaterial { get => material; set => material = value; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
@@ -190,6 +195,9 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
+    [Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+
     // Perspective (or orthographic) projection over the plain Screen size.
     public class Camera : Behaviour
     {
@@ -198,6 +206,7 @@ namespace UnityEngine
                 .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
 
         public float fieldOfView { get; set; } = 60f;
+        public DepthTextureMode depthTextureMode { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;

@@ -122,6 +122,8 @@ namespace UnityEngine
             _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void Translate(float x, float y, float z) => position += TransformDirection(new Vector3(x, y, z));
 
         internal virtual void CopyLocal(Transform src)
         {
@@ -153,6 +155,16 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
         public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                Vector2 d = value - offsetMax;
+                sizeDelta += d;
+                anchoredPosition += Vector2.Scale(d, pivot);
+            }
+        }
 
         public Rect rect
         {
@@ -174,5 +186,19 @@ namespace UnityEngine
             if (src is RectTransform r) { anchorMin = r.anchorMin; anchorMax = r.anchorMax; pivot = r.pivot; sizeDelta = r.sizeDelta; }
         }
         public enum Axis { Horizontal, Vertical }
+    }
+
+    public static class RectTransformUtility
+    {
+        // Where the ray through the screen point meets the rectangle's plane (a screen-space canvas when no camera is given).
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            Ray ray = cam == null ? new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward) : cam.ScreenPointToRay(screenPoint);
+            Vector3 normal = rect.rotation * Vector3.back;
+            float denom = Vector3.Dot(ray.direction, normal);
+            float t = denom == 0 ? -1 : Vector3.Dot(rect.position - ray.origin, normal) / denom;
+            worldPoint = t < 0 ? Vector3.zero : ray.origin + ray.direction * t;
+            return t >= 0;
+        }
     }
 }

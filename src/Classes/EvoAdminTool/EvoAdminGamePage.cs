@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UIWidgets;
 using PlayFab;
 using PlayFab.ClientModels;
-using PlayFab.ServerModels;
 using Newtonsoft.Json;
 
 public class EvoAdminGamePage : MonoBehaviour 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using PlayFab;
 using PlayFab.ClientModels;
-using PlayFab.ServerModels;
 using Newtonsoft.Json;
 
 public class EvoAdminPlayerPage : MonoBehaviour 

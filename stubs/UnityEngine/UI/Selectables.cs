@@ -9,6 +9,7 @@ namespace UnityEngine.UI
     public struct SpriteState
     {
         public Sprite highlightedSprite;
+        public Sprite disabledSprite;
     }
 
     public struct Navigation

@@ -36,8 +36,8 @@ public class WateringHoleCardTest : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		foreach(Transform pip in WHPips) {
-            PipBehavior pipBehav = pip.GetComponent<PipBehavior>();
-            pipBehav.speed = TiltSpeed;
+            FloatingPip pipBehav = pip.GetComponent<FloatingPip>();
+            pipBehav.TiltSpeed = TiltSpeed;
             pipBehav.BobSpeed = BobSpeed;
             pipBehav.MinBobHeight = MinBobY;
             pipBehav.MaxBobHeight = MaxBobY;

@@ -50,12 +50,28 @@ public class PlatformManager : MonoBehaviour
         RegisterBackendEvents();
 
         _platform = new GooglePlayPlatform(this, _backend, _saveState);
+        SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
     private void Start()
     {
         _platform.InitializePlatform();
         _platform.LoginToBackendWithPlatform();
+
+        // Started from the first scene of the build: go on to the main menu
+        if (SceneManager.GetActiveScene().buildIndex == 0)
+        {
+            LoadMainMenu();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+        }
     }
 
     private void Update()
@@ -487,7 +503,6 @@ public class PlatformManager : MonoBehaviour
 
     public void LoadPlaySpace()
     {
-        Evo.EvoManager.Instance.IsGameInitialized = false;
         LoadThroughLoadingScene(PLAY_SPACE_SCENE);
     }
 
@@ -517,6 +532,15 @@ public class PlatformManager : MonoBehaviour
         LoadProgress = 0f;
         SceneManager.LoadScene(LOADING_SCENE);
         StartCoroutine(LoadSceneAsync(sceneName));
+    }
+
+    // A new play scene starts a new game: the previous game's state is cleared
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == PLAY_SPACE_SCENE)
+        {
+            Evo.EvoManager.Instance.IsGameInitialized = false;
+        }
     }
 
     private IEnumerator LoadSceneAsync(string sceneName)

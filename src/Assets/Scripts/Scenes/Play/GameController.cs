@@ -130,7 +130,13 @@ namespace Evo
 
         public void SetupSPGameFromScene()
         {
-            if (PlatformManager.Instance.SelectedSequenceType == EvoSequence.SequenceType.Tutorial)
+            // An AI simulation batch is set up by its settings file; its games end through the PlaySpaceBypass
+            if (System.IO.File.Exists(Application.temporaryCachePath + "/Game Scenarios/AITypesForSimulation.json"))
+            {
+                EvoManager.Instance.PlaySpaceBypass = GetComponent<PlaySpaceBypass>() ? GetComponent<PlaySpaceBypass>() : gameObject.AddComponent<PlaySpaceBypass>();
+                SetupHardAISimulation((int)GameFormat.Simulation_No_PlaySpace);
+            }
+            else if (PlatformManager.Instance.SelectedSequenceType == EvoSequence.SequenceType.Tutorial)
             {
                 if (!string.IsNullOrEmpty(PlatformManager.Instance.SavedSequence) && PlatformManager.Instance.ReloadSavedSequence)
                 {
@@ -730,6 +736,8 @@ namespace Evo
             startState.Deck = shuffledDeck;
             startState.Discard = new List<CardState>();
             startState.Phase = 1; // always start at cards phase.
+            startState.WinCondition = challengeState.WinState;
+            startState.WinFactor = challengeState.WinFactor;
 
             startState.TotalPlayers = PlatformManager.Instance.AICount + 1;
             startState.Players = new List<PlayerState>();

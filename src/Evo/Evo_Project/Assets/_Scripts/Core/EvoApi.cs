@@ -632,6 +632,7 @@ namespace Core.API
                 {
                     var wateringHoleCard = new CardState();
                     wateringHoleCard.FoodValue = _foodCardDiscards[i].FoodValue;
+                    wateringHoleCard.Index = _foodCardDiscards[i].Index;
                     wateringHoleCard.Name = _foodCardDiscards[i].CardType;
                     wateringHoleCard.FoodOnCard = 0;
                     _saveState.WateringHole.Cards.Add(wateringHoleCard);
@@ -695,6 +696,7 @@ namespace Core.API
                             var newCard = new CardState();
                             newCard.Name = card.CardType;
                             newCard.FoodValue = card.FoodValue;
+                            newCard.Index = card.Index;
                             newCard.FoodOnCard = 0;
 
                             if (ActivePhase == Phase.TRAIT_PLAY)
@@ -1263,7 +1265,7 @@ namespace Core.API
         }
         public void AddPopulation(IPlayer player, ISpecies species, Card discardedCard)
         {
-            if (discardedCard != null && CanTakeTurn(player) == false && player.HasCard(discardedCard) == false && species != null)
+            if (discardedCard == null || CanTakeTurn(player) == false || player.HasCard(discardedCard) == false || species == null)
                 throw new Exception("Invalid arguments");
 
             TraitAction action = new TraitAction(player, species, -1, TraitPlayOptions.AddPopulation, discardedCard);
@@ -1288,7 +1290,7 @@ namespace Core.API
         }
         public void AddBodySize(IPlayer player, ISpecies species, Card discardedCard)
         {
-            if (discardedCard != null && CanTakeTurn(player) == false && player.HasCard(discardedCard) == false && species != null)
+            if (discardedCard == null || CanTakeTurn(player) == false || player.HasCard(discardedCard) == false || species == null)
                 throw new Exception("Invalid arguments");
 
             TraitAction action = new TraitAction(player, species, -1, TraitPlayOptions.AddBodysize, discardedCard);
@@ -1313,7 +1315,7 @@ namespace Core.API
         }
         public void AddSpecies(IPlayer player, SpeciesPosition position, Card discardedCard)
         {
-            if (discardedCard != null && CanTakeTurn(player) == false && player.HasCard(discardedCard) == false)
+            if (discardedCard == null || CanTakeTurn(player) == false || player.HasCard(discardedCard) == false)
                 throw new Exception("Invalid arguments");
 
             if (player.AllSpecies.Count >= MaxSpeciesPerPlayer)
@@ -2166,7 +2168,7 @@ namespace Core.API
                         ListExtensions.RandomSeed = _saveState.ShuffleSeed;
                         _discardPile.Shuffle();
                     }
-                    _deck = _discardPile;
+                    (_deck, _discardPile) = (_discardPile, _deck);
                     cardsToDraw.AddRange(DrawCardsFromDeck(player, remainingCards, isExtinction));
                     if (MaximumRounds <= 0)
                     {
@@ -2200,7 +2202,7 @@ namespace Core.API
                             ListExtensions.RandomSeed = _saveState.ShuffleSeed;
                             _discardPile.Shuffle();
                         }
-                        _deck = _discardPile;
+                        (_deck, _discardPile) = (_discardPile, _deck);
                         cardsToDraw.AddRange(DrawCardsFromDeck(player, remainingCards, isExtinction));
                         if (MaximumRounds <= 0)
                         {
