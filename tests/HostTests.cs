@@ -120,13 +120,15 @@ namespace Evolution.Tests
             Start(data, "--scene", "PlaySpace");
             Step(3.2f);
             string[] players = EvoManager.Instance.EvoAPI.Players.Select(p => p.PlayerName).ToArray();
+            int deckSize = EvoManager.Instance.EvoAPI.DeckSize;
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
             Continue();
             Assert.Equal("PlaySpace", Scene);
             Step(3.2f);
             EvoApi api = EvoManager.Instance.EvoAPI;
-            Assert.Equal(GameFormat.SP_Reload, api.GetCurrentGameFormat());
+            // SP_Reload: once the reloaded phase is under way the game goes on as SP_New (EvoApi)
+            Assert.Equal(deckSize, api.DeckSize);
             Assert.Equal(Phase.FOOD_CARD, api.ActivePhase);
             Assert.Equal(1, api.CurrentRound);
             Assert.Equal(players, api.Players.Select(p => p.PlayerName).ToArray());

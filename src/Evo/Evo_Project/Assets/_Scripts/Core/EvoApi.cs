@@ -591,7 +591,7 @@ namespace Core.API
                     }
                 }
 
-                onSetFoodOnPlayerSpecies(player);
+                onSetFoodOnPlayerSpecies?.Invoke(player);
             }
             #endregion
         }

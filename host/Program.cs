@@ -1,0 +1,154 @@
+// The program's start: options, the frame loop and the input commands; prints what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Evolution.Host
+{
+    public static class Host
+    {
+        public const float FrameTime = 1f / 30f;
+
+        public static int Main(string[] args)
+        {
+            string input = Option(args, "--input");
+            Start(args, Console.Out);
+            using (TextReader reader = input != null ? new StreamReader(input) : Console.In)
+                return Run(reader, Console.Out);
+        }
+
+        // Options: --data DIR, --seed N, --scene NAME (started after Boot, as a scene opened in the editor).
+        public static void Start(string[] args, TextWriter output = null)
+        {
+            string data = Option(args, "--data");
+            if (data != null) Environment.SetEnvironmentVariable("EVOLUTION_DATA_DIR", Path.GetFullPath(data));
+            string seed = Option(args, "--seed");
+            if (seed != null) UnityEngine.Random.InitState(int.Parse(seed, CultureInfo.InvariantCulture));
+            if (output != null) SceneManager.sceneLoaded += (scene, mode) => output.WriteLine("[scene " + scene.name + "]");
+            Scenes.Register();
+            SceneManager.LoadScene(Scenes.Boot);
+            string scene = Option(args, "--scene");
+            if (scene != null && scene != Scenes.Boot) SceneManager.LoadScene(scene);
+            Frames(1);
+        }
+
+        // Reads one command a line until the input ends or the game quits; returns the exit code.
+        public static int Run(TextReader input, TextWriter output)
+        {
+            string line;
+            while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+            {
+                if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
+                output.WriteLine("> " + line.Trim());
+                try { Execute(line.Trim(), output); }
+                catch (Exception e) { output.WriteLine("error: " + e.Message); }
+            }
+            EngineLoop.Shutdown();
+            return Application.ExitCode;
+        }
+
+        public static void Execute(string line, TextWriter output)
+        {
+            string[] words = line.Split(new[] { ' ' }, 2);
+            string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+            switch (words[0])
+            {
+                case "click": Click(Find(rest)); break;
+                case "drag": Drag(Find(rest.Split(' ')[0]), Find(rest.Split(' ')[1])); break;
+                case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
+                case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
+                case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "screen": output.Write(Screen()); return;
+                case "quit": Application.Quit(); return;
+                default: output.WriteLine("unknown command: " + words[0]); return;
+            }
+            Frames(1);
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !Application.QuitRequested; i++) EngineLoop.Step(FrameTime);
+        }
+
+        // The active objects' texts, terms, buttons and sliders, in hierarchy order.
+        public static string Screen()
+        {
+            var text = new StringBuilder("scene: " + SceneManager.GetActiveScene().name + "\n");
+            Core.API.EvoApi api = Evo.EvoManager.Instance.EvoAPI;
+            if (api != null && Evo.EvoManager.Instance.IsGameInitialized)
+                text.Append("game: round " + api.CurrentRound + ", phase " + api.ActivePhase + ", players "
+                    + string.Join(", ", api.Players.Select(p => p.PlayerName)) + "\n");
+            foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+                Print(root, root.name, text);
+            return text.ToString();
+        }
+
+        private static void Print(Transform t, string path, StringBuilder text)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            var shown = new List<string>();
+            foreach (Component c in t.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case Text label: shown.Add("\"" + label.text + "\""); break;
+                    case TMP_Text label: shown.Add("\"" + label.text + "\""); break;
+                    case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
+                    case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
+                    case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                }
+            }
+            if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
+            for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+        }
+
+        private static GameObject Find(string path)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null) throw new ArgumentException("no active object " + path);
+            return go;
+        }
+
+        private static PointerEventData Pointer(GameObject target) =>
+            new PointerEventData(EventSystem.current) { pointerPress = target, pointerEnter = target, pointerDrag = target };
+
+        private static void Click(GameObject go)
+        {
+            PointerEventData data = Pointer(go);
+            foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
+                handler.OnPointerClick(data);
+            go.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+        }
+
+        private static void Drag(GameObject from, GameObject to)
+        {
+            PointerEventData data = Pointer(from);
+            foreach (IBeginDragHandler h in from.GetComponents<Component>().OfType<IBeginDragHandler>().ToArray()) h.OnBeginDrag(data);
+            foreach (IDragHandler h in from.GetComponents<Component>().OfType<IDragHandler>().ToArray()) h.OnDrag(data);
+            data.pointerEnter = to;
+            foreach (IDropHandler h in to.GetComponents<Component>().OfType<IDropHandler>().ToArray()) h.OnDrop(data);
+            foreach (IEndDragHandler h in from.GetComponents<Component>().OfType<IEndDragHandler>().ToArray()) h.OnEndDrag(data);
+        }
+
+        private static void Type(GameObject go, string value)
+        {
+            if (go.GetComponent<InputField>() is InputField field) { field.text = value; field.onEndEdit.Invoke(value); }
+            else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.text = value; tmp.onEndEdit.Invoke(value); }
+            else throw new ArgumentException("no input field on " + go.name);
+        }
+
+        private static string Option(string[] args, string name)
+        {
+            int i = Array.IndexOf(args, name);
+            return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+        }
+    }
+}
