@@ -66,6 +66,7 @@ namespace Evolution.Host
                 case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
                 case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "key": Key(rest); return;
                 case "screen": output.Write(Screen()); return;
                 case "quit": Application.Quit(); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
@@ -106,8 +107,34 @@ namespace Evolution.Host
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                 }
             }
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+        }
+
+        // A world object's place: position, and rotation and scale where they differ from none.
+        private static string Place(Transform t)
+        {
+            string place = "at " + Vec(t.position);
+            if (t.rotation != Quaternion.identity) place += " rot " + Vec(t.eulerAngles, true);
+            if (t.lossyScale != Vector3.one) place += " scale " + Vec(t.lossyScale);
+            return place;
+        }
+
+        private static string Vec(Vector3 v, bool angles = false) => "(" + string.Join(", ", new[] { v.x, v.y, v.z }
+            .Select(f => angles ? Mathf.DeltaAngle(0f, f) : f)
+            .Select(f => (Mathf.Abs(f) < 0.005f ? 0f : f).ToString("0.##", CultureInfo.InvariantCulture))) + ")";
+
+        // Presses a key for one frame, holding Shift (or another key) where the name says so: "w", "alpha1", "shift+tab".
+        private static void Key(string name)
+        {
+            KeyCode[] keys = name.Split('+').Select(k => k.Trim().ToLowerInvariant() == "shift" ? KeyCode.LeftShift
+                : Enum.TryParse(k.Trim(), true, out KeyCode code) && Enum.IsDefined(typeof(KeyCode), code) ? code
+                : throw new ArgumentException("unknown key " + k)).ToArray();
+            foreach (KeyCode key in keys) Input.KeysHeld.Add(key);
+            Input.KeysDown.Add(keys[keys.Length - 1]);
+            Frames(1);
+            foreach (KeyCode key in keys) Input.KeysHeld.Remove(key);
         }
 
         private static GameObject Find(string path)

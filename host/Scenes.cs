@@ -20,6 +20,10 @@ namespace Evolution.Host
             SceneManager.RegisterScene(Loading, BuildLoading);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
             SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
+            SceneManager.RegisterScene(ToolScenes.CardDealing, ToolScenes.BuildCardDealing);
+            SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
+            SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
+            SceneManager.RegisterScene(ToolScenes.BadgePreviewer, ToolScenes.BuildBadgePreviewer);
         }
 
         private static void BuildBoot()

@@ -17,7 +17,6 @@ public class BLT_BadgePreviewer : MonoBehaviour {
 	// Removes every previewed badge from a container
 	public void ClearContainer (int containerIndex) {
 		foreach (BadgePreview badge in BadgeGroups [containerIndex].GetComponentsInChildren<BadgePreview> ()) {
-			badge.transform.SetParent (null);
 			Destroy (badge.gameObject);
 		}
 	}
