@@ -24,6 +24,11 @@ namespace Evolution.Host
             SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
             SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
             SceneManager.RegisterScene(ToolScenes.BadgePreviewer, ToolScenes.BuildBadgePreviewer);
+            SceneManager.RegisterScene(ToolScenes.Plants, ToolScenes.BuildPlants);
+            SceneManager.RegisterScene(ToolScenes.WateringHoleCards, ToolScenes.BuildWateringHoleCards);
+            SceneManager.RegisterScene(ToolScenes.CardTester, ToolScenes.BuildCardTester);
+            SceneManager.RegisterScene(ToolScenes.Trailer, ToolScenes.BuildTrailer);
+            SceneManager.RegisterScene(ToolScenes.Admin, ToolScenes.BuildAdmin);
         }
 
         private static void BuildBoot()

@@ -59,9 +59,9 @@ public class TrailerData : MonoBehaviour {
 
         for (int i = 0; i < 3; i++) {
 			
-			P1Species.Add(new Species(null));
+			P1Species.Add(new Species(Evo.EvoManager.Instance.EvoAPI));
 			P1Species[i].ResetSpecies(BottomPlayer);
-			P2Species.Add(new Species(null));
+			P2Species.Add(new Species(Evo.EvoManager.Instance.EvoAPI));
 			P2Species[i].ResetSpecies(BottomPlayer);
 		}
 
