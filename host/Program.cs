@@ -122,7 +122,7 @@ namespace Evolution.Host
         }
 
         private static string Vec(Vector3 v, bool angles = false) => "(" + string.Join(", ", new[] { v.x, v.y, v.z }
-            .Select(f => angles ? Mathf.DeltaAngle(0f, f) : f)
+            .Select(f => !angles ? f : Mathf.Repeat(f, 360f) > 180.005f ? Mathf.Repeat(f, 360f) - 360f : Mathf.Repeat(f, 360f))
             .Select(f => (Mathf.Abs(f) < 0.005f ? 0f : f).ToString("0.##", CultureInfo.InvariantCulture))) + ")";
 
         // Presses a key for one frame, holding Shift (or another key) where the name says so: "w", "alpha1", "shift+tab".
