@@ -23,6 +23,7 @@ namespace Evolution.Host
             SceneManager.RegisterScene(ToolScenes.CardDealing, ToolScenes.BuildCardDealing);
             SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
             SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
+            SceneManager.RegisterScene(ToolScenes.BadgeMovement, ToolScenes.BuildBadgeMovement);
             SceneManager.RegisterScene(ToolScenes.BadgePreviewer, ToolScenes.BuildBadgePreviewer);
             SceneManager.RegisterScene(ToolScenes.Plants, ToolScenes.BuildPlants);
             SceneManager.RegisterScene(ToolScenes.WateringHoleCards, ToolScenes.BuildWateringHoleCards);

@@ -74,6 +74,22 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void BadgesTakeTurnsFeedingFromTheWateringHole()
+        {
+            Start("BadgeMovement");
+            Assert.Equal(new[] { "WateringHole/FoodText: \"25\"" }, Lines("WateringHole/FoodText"));
+            Run("wait 1.1");
+            Assert.DoesNotContain("-6)", Lines("BadgeContainer_Bottom/Badge1")[0]);
+            Run("wait 1.6");
+            Assert.Equal("BadgeContainer_Bottom/Badge1: at (1.25, 0, -6)", Lines("BadgeContainer_Bottom/Badge1")[0]);
+            Assert.Equal(new[] { "WateringHole/FoodText: \"24\"" }, Lines("WateringHole/FoodText"));
+            Run("wait 2.7");
+            Assert.Equal(new[] { "WateringHole/FoodText: \"23\"" }, Lines("WateringHole/FoodText"));
+            Run("key alpha1");
+            Assert.True(UnityEngine.Object.FindObjectOfType<Evo.PlaySpace.NewBadgeMovementTest>().ActiveFeeding);
+        }
+
+        [Fact]
         public void BadgePreviewerButtonsKeepEachContainerBetweenNoneAndFiveBadges()
         {
             Start("BadgePreviewer");
