@@ -68,6 +68,7 @@ namespace Evolution.Host
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
                 case "screen": output.Write(Screen()); return;
                 case "quit": Application.Quit(); return;
+                case "backend": PlayFab.PlayFabStandIn.Offline = rest == "offline"; output.WriteLine("backend " + (PlayFab.PlayFabStandIn.Offline ? "offline" : "online")); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
             }
             Frames(1);

@@ -91,6 +91,7 @@ namespace PlayFab
             TResult result;
             try
             {
+                if (PlayFabStandIn.Offline) throw new PlayFabFault(PlayFabErrorCode.ConnectionError, "Failed to connect to the server");
                 if (needsLogin && PlayFabServer.Player == null) throw new PlayFabFault(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
                 result = answer();
             }

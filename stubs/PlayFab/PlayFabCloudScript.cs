@@ -33,9 +33,9 @@ namespace PlayFab
         private static readonly Dictionary<string, Func<PlayFabAccount, JObject, object>> s_functions = new Dictionary<string, Func<PlayFabAccount, JObject, object>>
         {
             ["heartbeat"] = Heartbeat,
-            ["registerSPGame"] = (me, p) => { me.Statistics["gamesTotal"] = Stat(me, "gamesTotal") + 1; return new { }; },
+            ["registerSPGame"] = RegisterSPGame,
             ["updateCreatureUnlockData"] = (me, p) => { me.ReadOnlyData["creatureData"] = (string)p["json"]; me.ReadOnlyDataVersion++; return new { }; },
-            ["updateAvatar"] = (me, p) => { me.Statistics["playerAvatar"] = (int?)p["player"] ?? 0; me.Statistics["playerColor"] = (int?)p["playerColor"] ?? 0; return new { }; },
+            ["updateAvatar"] = UpdateAvatar,
             ["getPlayerData"] = (me, p) => new { player = Friend(Account((string)p["id"])) },
             ["mutePlayer"] = MutePlayer,
             ["getInbox"] = GetInbox,
@@ -113,6 +113,44 @@ namespace PlayFab
                 inbox = other == null ? new object[0] : Inbox(me.Id, other),
                 mute = me.Mute
             };
+        }
+
+        // The profile picture and colour are statistics (friends' lists read them); both avatars are also the player's data.
+        private static object UpdateAvatar(PlayFabAccount me, JObject p)
+        {
+            me.Statistics["playerAvatar"] = (int?)p["player"] ?? 0;
+            me.Statistics["playerColor"] = (int?)p["playerColor"] ?? 0;
+            me.Data["profile_picture"] = me.Statistics["playerAvatar"].ToString(CultureInfo.InvariantCulture);
+            me.Data["profile_color"] = me.Statistics["playerColor"].ToString(CultureInfo.InvariantCulture);
+            me.Data["badge_avatar"] = ((int?)p["selected"] ?? 0).ToString(CultureInfo.InvariantCulture);
+            me.Data["badge_avatar_color"] = ((int?)p["color"] ?? 0).ToString(CultureInfo.InvariantCulture);
+            me.DataVersion++;
+            return new { };
+        }
+
+        // A single-player game the client found worth ranking (a win over AIs of the player's level): a point, and a rank up
+        // (a lower number) for every PointsToRanking points, down to MaxRankingSingle; from the first rank two points do.
+        private static object RegisterSPGame(PlayFabAccount me, JObject p)
+        {
+            int total = int.Parse(TitleValue("MaxRankingTotal") ?? "24", CultureInfo.InvariantCulture);
+            int single = int.Parse(TitleValue("MaxRankingSingle") ?? "13", CultureInfo.InvariantCulture);
+            int perRank = int.Parse(TitleValue("PointsToRanking") ?? "4", CultureInfo.InvariantCulture);
+            int ranking = me.Statistics.ContainsKey("ranking") ? Stat(me, "ranking") : total;
+            int points = Stat(me, "points") + 1;
+            if (ranking == total && points >= 2)
+            {
+                ranking--;
+                points = 0;
+            }
+            while (points >= perRank)
+            {
+                points = ranking > single ? points - perRank : 0;
+                ranking = Math.Max(single, ranking - 1);
+            }
+            me.Statistics["ranking"] = ranking;
+            me.Statistics["points"] = points;
+            me.Statistics["gamesTotal"] = Stat(me, "gamesTotal") + 1;
+            return new { };
         }
 
         // Messages

@@ -23,7 +23,6 @@ namespace PlayFab
     internal class PlayFabAccount
     {
         public string Id, Email, Username, Password, DisplayName, ContactEmail, PhotonToken, PushToken;
-        public int RecoveryEmailsSent;
         public DateTime LastSeen;
         public uint DataVersion, ReadOnlyDataVersion;
         public readonly Dictionary<LoginIdentityProvider, string> Links = new Dictionary<LoginIdentityProvider, string>();
@@ -42,6 +41,9 @@ namespace PlayFab
         private static readonly List<PlayFabAccount> s_accounts = new List<PlayFabAccount>();
         private static readonly Regex s_email = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
         private static Dictionary<string, string> s_titleData;
+        private static readonly string[] s_profanity = { "fuck", "shit", "cunt", "bitch", "asshole", "bastard" };
+
+        public static readonly List<string> RecoveryMails = new List<string>();
 
         public static PlayFabAccount Player { get; private set; }
 
@@ -89,6 +91,7 @@ namespace PlayFab
         private static void CheckDisplayName(string name, PlayFabAccount self)
         {
             if (string.IsNullOrEmpty(name) || name.Length < 3 || name.Length > 25) throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "DisplayName must be between 3 and 25 characters.");
+            if (s_profanity.Any(w => name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0)) throw new PlayFabFault(PlayFabErrorCode.ProfaneDisplayName, "Profane display name");
             if (s_accounts.Any(a => a != self && Same(a.DisplayName, name))) throw new PlayFabFault(PlayFabErrorCode.NameNotAvailable, "Name not available");
         }
 
@@ -189,7 +192,7 @@ namespace PlayFab
         public static SendAccountRecoveryEmailResult SendRecoveryEmail(string email)
         {
             PlayFabAccount account = ByEmail(email) ?? throw new PlayFabFault(PlayFabErrorCode.AccountNotFound, "User not found");
-            account.RecoveryEmailsSent++;
+            RecoveryMails.Add(account.Email);
             return new SendAccountRecoveryEmailResult();
         }
 
