@@ -49,6 +49,7 @@ namespace Evolution.Tests
         private static PlatformManager Register(string data, string name, string email, string password = "secret1")
         {
             PlatformManager pm = Start(data);
+            pm.Logout();
             pm.RegisterUser(name, email, password);
             Step(0.2f);
             return pm;
@@ -61,10 +62,13 @@ namespace Evolution.Tests
             PlatformManager pm = Register(NewDataDirectory(), name, email);
             Assert.True(pm.IsLoggedIn, pm.ErrorMessage);
             Assert.Equal(name, pm.PlayerAlias);
+            Assert.Equal(email, pm.Email);
+            Assert.True(pm.CanLogout);
             string id = pm.MyPlayFabID;
             pm.Logout();
             Assert.False(pm.IsLoggedIn);
             pm = Start(NewDataDirectory());
+            pm.Logout();
             pm.Login(email, "secret1");
             Step(0.2f);
             Assert.True(pm.IsLoggedIn);
@@ -86,12 +90,137 @@ namespace Evolution.Tests
             Assert.True(pm.UserInformationComplete);
             pm.Logout();
             pm = Start(NewDataDirectory());
+            pm.Logout();
             pm.Login(email, "secret1");
             Step(0.2f);
             Assert.Equal(name + "x", pm.PlayerAlias);
             Assert.Equal("contact" + email, pm.Email);
             Assert.Equal(3, pm.ProfilePicture);
             Assert.Equal(2, pm.ProfileColor);
+        }
+
+        [Fact]
+        public void CompletingTheDeviceAccountLetsItLogInByEmail()
+        {
+            string email = Unique("dev") + "@example.com";
+            PlatformManager pm = Start(NewDataDirectory());
+            string id = pm.MyPlayFabID;
+            Assert.False(pm.CanLogout);
+            pm.AddCredentials(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.Equal(email, pm.Email);
+            Assert.True(pm.CanLogout);
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.Equal(id, pm.MyPlayFabID);
+        }
+
+        [Fact]
+        public void PasswordResetMailsTheAccountsAddress()
+        {
+            string name = Unique("Rst"), email = name + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            pm.SendAccountRecoveryEmail(email);
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.False(pm.HasError);
+            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
+        }
+
+        [Fact]
+        public void LinkingAndUnlinkingThisDeviceAnotherDevicesLinkAndFacebookCancelled()
+        {
+            string email = Unique("lnk") + "@example.com";
+            PlatformManager pm = Start(NewDataDirectory());
+            pm.AddCredentials(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.IsLinked);
+            pm.UnlinkToPlatform();
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.False(pm.IsLinked);
+            pm.LinkToPlatform();
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.True(pm.IsLinked);
+
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.IsLinked);
+            pm.UnlinkAndroid();
+            Step(0.2f);
+            Assert.False(pm.IsLinked);
+            pm.LinkToPlatform();
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.LinkedAccountAlreadyClaimed, pm.ErrorCode);
+            pm.LinkFacebook();
+            Step(0.2f);
+            Assert.True(pm.HasError);
+            Assert.False(pm.HasLinkToFacebook);
+        }
+
+        [Fact]
+        public void FriendsAreFoundByEmailOrNameAddedListedAndRemoved()
+        {
+            string friendName = Unique("Fr"), friendEmail = friendName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), friendName, friendEmail);
+            string friendId = pm.MyPlayFabID;
+            pm = Register(NewDataDirectory(), Unique("Me"), Unique("me") + "@example.com");
+            pm.FindFriend(friendEmail);
+            Step(0.2f);
+            Assert.Equal(friendName, pm.FoundPlayer.DisplayName);
+            pm.FindFriend(friendName);
+            Step(0.2f);
+            Assert.Equal(friendId, pm.FoundPlayer.PlayFabID);
+            pm.AddFriend(friendId);
+            Step(0.2f);
+            Assert.Equal(friendName, Assert.Single(pm.Friends).DisplayName);
+            pm.RemoveFriend(friendId);
+            Step(0.2f);
+            Assert.Empty(pm.Friends);
+            pm.FindFriend(Unique("nobody"));
+            Step(0.2f);
+            Assert.Null(pm.FoundPlayer);
+            Assert.True(pm.HasError);
+        }
+
+        [Fact]
+        public void PrivateMessagesReachTheOtherAccountAtItsHeartbeatAndCanBeMuted()
+        {
+            string otherName = Unique("Oth"), otherEmail = otherName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), otherName, otherEmail);
+            string otherId = pm.MyPlayFabID;
+            pm.Logout();
+            string myName = Unique("Me"), myEmail = myName + "@example.com";
+            pm = Register(NewDataDirectory(), myName, myEmail);
+            string myId = pm.MyPlayFabID;
+            pm.SendPrivateMessage(otherId, "hello there");
+            pm.GetMessages(otherId);
+            Step(0.2f);
+            Assert.Equal("hello there", Assert.Single(pm.GetInbox(otherId)).Message);
+            pm.Logout();
+
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(otherEmail, "secret1");
+            Step(0.2f);
+            PlayFabMailbox mail = Assert.Single(pm.Mailbox.Receivers);
+            Assert.Equal(myId, mail.Sender);
+            Assert.Equal(myName, mail.DisplayName);
+            Assert.Equal("hello there", mail.Message);
+            Assert.Equal(1, pm.Mailbox.Unread);
+            pm.MutePlayer(myId, true);
+            Step(0.2f);
+            Assert.True(mail.Mute);
+            Assert.Contains(myId, pm.MuteList);
+            pm.MutePlayer(myId, false);
+            Step(0.2f);
+            Assert.False(mail.Mute);
         }
     }
 }

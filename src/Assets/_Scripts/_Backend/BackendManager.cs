@@ -616,11 +616,13 @@ public class BackendManager : PunBehaviour, IChatClientListener {
             DisplayName = name != null ? name.Trim() : string.Empty,
         };
         PhotonNetwork.playerName = name != null ? name.Trim() : string.Empty;
+        _emailUpdating = request.Email;
         PlayFabClientAPI.RegisterPlayFabUser(request, RegisterUserResponse, OnPlayFabError);
     }
 
     private void RegisterUserResponse(RegisterPlayFabUserResult result) {
         _playFabID = result.PlayFabId;
+        _email = _emailUpdating;
         if (OnRegistered != null) {
             OnRegistered();
         }
@@ -1002,6 +1004,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     public void Logout() {
         IsLoggedIn = false;
+        _linkToSteam = _linkToIOS = _linkToAndroid = _linkToFacebook = false;
         DisconnectBackend();
     }
 
