@@ -222,5 +222,132 @@ namespace Evolution.Tests
             Step(0.2f);
             Assert.False(mail.Mute);
         }
+
+        [Fact]
+        public void HeartbeatEveryHeartbeatTimeBringsNewMail()
+        {
+            string otherName = Unique("Hb"), otherEmail = otherName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), otherName, otherEmail);
+            string otherId = pm.MyPlayFabID;
+            pm.Logout();
+            string myEmail = Unique("me") + "@example.com";
+            PlatformManager me = Register(NewDataDirectory(), Unique("Me"), myEmail);
+            string myId = me.MyPlayFabID;
+            me.FindFriend(otherEmail);
+            Step(0.2f);
+            me.AddFriend(otherId);
+            Step(0.2f);
+            Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
+
+            // The other account writes (its client in another process); this one sees it at its next heartbeat.
+            PlayFabClientAPI.LoginWithEmailAddress(new PlayFab.ClientModels.LoginWithEmailAddressRequest { Email = otherEmail, Password = "secret1" }, r => { }, e => { });
+            PlayFabClientAPI.ExecuteCloudScript(new PlayFab.ClientModels.ExecuteCloudScriptRequest { FunctionName = "sendPrivateMessage", FunctionParameter = new { target = myId, text = "hi" } }, r => { }, e => { });
+            PlayFabClientAPI.LoginWithEmailAddress(new PlayFab.ClientModels.LoginWithEmailAddressRequest { Email = myEmail, Password = "secret1" }, r => { }, e => { });
+            Step(299f);
+            Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
+            Step(2f);
+            Assert.Equal("hi", me.Mailbox.Receivers.Single(r => r.Sender == otherId).Message);
+        }
+
+        private static GameResultState Win(string difficulty) => new GameResultState
+        {
+            PlayerCount = 2, PlayerScore = 40, PlayerTrait = 6, PlayerPop = 5, AIOneDifficulty = difficulty, AIOneScore = 30, AIOneTrait = 5, AIOnePop = 4
+        };
+
+        [Fact]
+        public void WonSinglePlayerGamesAreRankedAndTheStatisticsUpdated()
+        {
+            PlatformManager pm = Register(NewDataDirectory(), Unique("Sp"), Unique("sp") + "@example.com");
+            Assert.Equal(24, pm.StatRanking);
+            pm.OnRegisterSPGame(Win("Beginner"));
+            Step(0.2f);
+            Assert.Equal(1, pm.StatGamesTotal);
+            Assert.Equal(1, pm.StatPoints);
+            pm.OnRegisterSPGame(new GameResultState { PlayerCount = 2, PlayerScore = 20, AIOneDifficulty = "Beginner", AIOneScore = 30 });
+            Step(0.2f);
+            Assert.Equal(1, pm.StatGamesTotal);
+            pm.OnRegisterSPGame(Win("Expert"));
+            Step(0.2f);
+            Assert.Equal(2, pm.StatGamesTotal);
+            Assert.Equal(23, pm.StatRanking);
+            Assert.Equal(0, pm.StatPoints);
+        }
+
+        [Fact]
+        public void DiscoveriesAreStoredOnTheServer()
+        {
+            string email = Unique("cc") + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), Unique("Cc"), email);
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            Step(0.2f);
+            pm.Logout();
+            pm = Start(NewDataDirectory());
+            Step(16f);
+            Assert.False(pm.OfflineCreature);
+            Assert.False(pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked);
+            Assert.False(pm.GetCreatureCreatorDatabase().CreatureCreatorData[5].IsUnlocked);
+        }
+
+        [Fact]
+        public void APushTokenReachesTheBackendsPushRegistration()
+        {
+            PlatformManager pm = Start(NewDataDirectory());
+            string token = Unique("token");
+            Firebase.Messaging.FirebaseMessaging.RaiseTokenReceived(token);
+            Step(0.1f);
+            Assert.Equal(token, PlayFabStandIn.PushToken(pm.MyPlayFabID));
+        }
+
+        // Error paths
+
+        [Fact]
+        public void WhatChangesWhileTheBackendIsOfflineIsReplayedOneItemAtATimeOnceBack()
+        {
+            string friendName = Unique("Fo"), friendEmail = friendName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), friendName, friendEmail);
+            string friendId = pm.MyPlayFabID;
+            pm.Logout();
+            string name = Unique("Off"), email = name + "@example.com";
+            pm = Register(NewDataDirectory(), name, email);
+            pm.FindFriend(friendName);
+            Step(0.2f);
+
+            PlayFabStandIn.Offline = true;
+            pm.PlayerAlias = name + "2";
+            Step(0.2f);
+            Assert.False(pm.Online);
+            Assert.Equal(name + "2", pm.PlayerAlias);
+            pm.AddFriend(friendId);
+            pm.OnRegisterSPGame(Win("Advanced"));
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            Step(0.2f);
+            Assert.True(pm.OfflineDisplayName && pm.OfflineAddFriend && pm.OfflineRanking && pm.OfflineCreature);
+
+            PlayFabStandIn.Offline = false;
+            Step(300f);
+            Assert.True(pm.Online);
+            Step(5.5f);
+            Assert.False(pm.OfflineDisplayName);
+            Assert.True(pm.OfflineAddFriend);
+            Step(60f);
+            Assert.False(pm.OfflineAddFriend || pm.OfflineRanking || pm.OfflineCreature);
+
+            pm.Logout();
+            pm = Start(NewDataDirectory());
+            Step(16f);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.5f);
+            Assert.Equal(name + "2", pm.PlayerAlias);
+            Assert.Equal(friendName, Assert.Single(pm.Friends).DisplayName);
+            Assert.Equal(1, pm.StatGamesTotal);
+            Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked);
+        }
     }
 }

@@ -1587,6 +1587,11 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     public void OnUpdateCreatureCreatorUnlockDataResponse(ExecuteCloudScriptResult result) {
         OnSuccessfulRequest();
+        if (PlatformManager.Instance.OfflineCreature) {
+            PlatformManager.Instance.OfflineCreature = false;
+            _offlineUpdating = false;
+            _offlineUpdateTime = Time.time;
+        }
     }
 
     public void UpdateCreatureError(PlayFabError error) {
@@ -2047,6 +2052,16 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     private void AddFriendResponse(AddFriendResult result) {
         OnSuccessfulRequest();
+        if (PlatformManager.Instance.OfflineAddFriend) {
+            _offlineUpdating = false;
+            _offlineUpdateTime = Time.time;
+
+            int index = PlatformManager.Instance.OfflineAddFriendCache.IndexOf(_pendingPlayFabID);
+            if (index >= 0) {
+                PlatformManager.Instance.OfflineAddFriendCache.RemoveAt(index);
+            }
+            PlatformManager.Instance.OfflineAddFriend = PlatformManager.Instance.OfflineAddFriendCache.Count > 0;
+        }
         if (_foundPlayer == null) {
             return;
         }
@@ -2074,17 +2089,6 @@ public class BackendManager : PunBehaviour, IChatClientListener {
                 friendAdded = true;
                 break;
             }
-        }
-
-        if (PlatformManager.Instance.OfflineAddFriend) {
-            _offlineUpdating = false;
-            _offlineUpdateTime = Time.time;
-
-            int index = PlatformManager.Instance.OfflineAddFriendCache.IndexOf(_pendingPlayFabID);
-            if (index >= 0) {
-                PlatformManager.Instance.OfflineAddFriendCache.RemoveAt(index);
-            }
-            PlatformManager.Instance.OfflineAddFriend = PlatformManager.Instance.OfflineAddFriendCache.Count > 0;
         }
     }
 
