@@ -349,5 +349,40 @@ namespace Evolution.Tests
             Assert.Equal(1, pm.StatGamesTotal);
             Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked);
         }
+
+        [Fact]
+        public void WrongPasswordUnknownEmailAndTakenOrProfaneNamesAreRefused()
+        {
+            string name = Unique("Err"), email = name + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            pm.Logout();
+            pm.Login(email, "wrong12");
+            Step(0.2f);
+            Assert.False(pm.IsLoggedIn);
+            Assert.Equal(PlayFabErrorCode.InvalidEmailOrPassword, pm.ErrorCode);
+
+            int mails = PlayFabStandIn.RecoveryMails.Count;
+            pm.SendAccountRecoveryEmail(Unique("nobody") + "@example.com");
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.AccountNotFound, pm.ErrorCode);
+            Assert.False(pm.LinkedActionComplete);
+            Assert.Equal(mails, PlayFabStandIn.RecoveryMails.Count);
+
+            pm.RegisterUser(name, Unique("other") + "@example.com", "secret1");
+            Step(0.2f);
+            Assert.False(pm.IsLoggedIn);
+            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
+
+            pm = Register(NewDataDirectory(), Unique("Ok"), Unique("ok") + "@example.com");
+            string alias = pm.PlayerAlias;
+            pm.PlayerAlias = name;
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
+            Assert.Equal(alias, pm.PlayerAlias);
+            pm.PlayerAlias = "Shithead";
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.ProfaneDisplayName, pm.ErrorCode);
+            Assert.Equal(alias, pm.PlayerAlias);
+        }
     }
 }

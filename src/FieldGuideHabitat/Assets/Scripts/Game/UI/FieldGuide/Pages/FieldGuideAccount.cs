@@ -266,6 +266,7 @@ namespace Evo.FieldGuide
             if (FieldGuideManager.UpdatingPlayerValues)
                 return;
 
+            _displayNameToPlayFab = true;
             PlatformManager.Instance.PlayerAlias = newName;
             FieldGuideManager.SetName(newName);
         }
@@ -275,6 +276,7 @@ namespace Evo.FieldGuide
             if (FieldGuideManager.UpdatingPlayerValues)
                 return;
 
+            _emailToPlayFab = true;
             PlatformManager.Instance.Email = email;
             FieldGuideManager.SetEmail(email);
         }
