@@ -224,7 +224,7 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void HeartbeatEveryHeartbeatTimeBringsNewMail()
+        public void HeartbeatEveryHeartbeatTimeBringsNewMailAndFriends()
         {
             string otherName = Unique("Hb"), otherEmail = otherName + "@example.com";
             PlatformManager pm = Register(NewDataDirectory(), otherName, otherEmail);
@@ -233,10 +233,9 @@ namespace Evolution.Tests
             string myEmail = Unique("me") + "@example.com";
             PlatformManager me = Register(NewDataDirectory(), Unique("Me"), myEmail);
             string myId = me.MyPlayFabID;
-            me.FindFriend(otherEmail);
-            Step(0.2f);
             me.AddFriend(otherId);
             Step(0.2f);
+            Assert.Empty(me.Friends);
             Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
 
             // The other account writes (its client in another process); this one sees it at its next heartbeat.
@@ -247,6 +246,7 @@ namespace Evolution.Tests
             Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
             Step(2f);
             Assert.Equal("hi", me.Mailbox.Receivers.Single(r => r.Sender == otherId).Message);
+            Assert.Equal(otherName, Assert.Single(me.Friends).DisplayName);
         }
 
         private static GameResultState Win(string difficulty) => new GameResultState
