@@ -80,14 +80,21 @@ namespace Evolution.Tests
         [Fact]
         public void ProfileIsKeptInTheSaveAndOnTheServer()
         {
-            string name = Unique("Pro"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            string name = Unique("Pro"), email = name + "@example.com", data = NewDataDirectory();
+            PlatformManager pm = Register(data, name, email);
             pm.ProfilePicture = 3;
             pm.ProfileColor = 2;
+            pm.UpdateSpeciesAvatar(0, 4);
+            pm.GoldenSpeciesSkin = false;
+            pm.AutoUpdateAvatar = false;
             pm.PlayerAlias = name + "x";
             pm.Email = "contact" + email;
             Step(0.2f);
             Assert.True(pm.UserInformationComplete);
+            pm = Start(data);
+            Assert.Equal(3, pm.ProfilePicture);
+            Assert.False(pm.GoldenSpeciesSkin);
+            Assert.False(pm.AutoUpdateAvatar);
             pm.Logout();
             pm = Start(NewDataDirectory());
             pm.Logout();
@@ -97,6 +104,7 @@ namespace Evolution.Tests
             Assert.Equal("contact" + email, pm.Email);
             Assert.Equal(3, pm.ProfilePicture);
             Assert.Equal(2, pm.ProfileColor);
+            Assert.Equal(4, pm.SelectedAvatarColor);
         }
 
         [Fact]
