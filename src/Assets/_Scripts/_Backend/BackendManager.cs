@@ -616,11 +616,13 @@ public class BackendManager : PunBehaviour, IChatClientListener {
             DisplayName = name != null ? name.Trim() : string.Empty,
         };
         PhotonNetwork.playerName = name != null ? name.Trim() : string.Empty;
+        _emailUpdating = request.Email;
         PlayFabClientAPI.RegisterPlayFabUser(request, RegisterUserResponse, OnPlayFabError);
     }
 
     private void RegisterUserResponse(RegisterPlayFabUserResult result) {
         _playFabID = result.PlayFabId;
+        _email = _emailUpdating;
         if (OnRegistered != null) {
             OnRegistered();
         }
@@ -1002,6 +1004,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     public void Logout() {
         IsLoggedIn = false;
+        _linkToSteam = _linkToIOS = _linkToAndroid = _linkToFacebook = false;
         DisconnectBackend();
     }
 
@@ -1584,6 +1587,11 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     public void OnUpdateCreatureCreatorUnlockDataResponse(ExecuteCloudScriptResult result) {
         OnSuccessfulRequest();
+        if (PlatformManager.Instance.OfflineCreature) {
+            PlatformManager.Instance.OfflineCreature = false;
+            _offlineUpdating = false;
+            _offlineUpdateTime = Time.time;
+        }
     }
 
     public void UpdateCreatureError(PlayFabError error) {
@@ -2044,6 +2052,16 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
     private void AddFriendResponse(AddFriendResult result) {
         OnSuccessfulRequest();
+        if (PlatformManager.Instance.OfflineAddFriend) {
+            _offlineUpdating = false;
+            _offlineUpdateTime = Time.time;
+
+            int index = PlatformManager.Instance.OfflineAddFriendCache.IndexOf(_pendingPlayFabID);
+            if (index >= 0) {
+                PlatformManager.Instance.OfflineAddFriendCache.RemoveAt(index);
+            }
+            PlatformManager.Instance.OfflineAddFriend = PlatformManager.Instance.OfflineAddFriendCache.Count > 0;
+        }
         if (_foundPlayer == null) {
             return;
         }
@@ -2071,17 +2089,6 @@ public class BackendManager : PunBehaviour, IChatClientListener {
                 friendAdded = true;
                 break;
             }
-        }
-
-        if (PlatformManager.Instance.OfflineAddFriend) {
-            _offlineUpdating = false;
-            _offlineUpdateTime = Time.time;
-
-            int index = PlatformManager.Instance.OfflineAddFriendCache.IndexOf(_pendingPlayFabID);
-            if (index >= 0) {
-                PlatformManager.Instance.OfflineAddFriendCache.RemoveAt(index);
-            }
-            PlatformManager.Instance.OfflineAddFriend = PlatformManager.Instance.OfflineAddFriendCache.Count > 0;
         }
     }
 

@@ -1,0 +1,396 @@
+using System;
+using System.IO;
+using System.Linq;
+using Core.API;
+using HostProgram = Evolution.Host.Host;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Evolution.Tests
+{
+    // Accounts and friends: the jobs through PlatformManager and BackendManager over the PlayFab stand-in, from the host's start.
+    public class AccountTests
+    {
+        private static string NewDataDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "evo-account-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static PlatformManager Start(string data)
+        {
+            EngineLoop.Shutdown();
+            PlayFabStandIn.Offline = false;
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            Step(0.5f);
+            return PlatformManager.Instance;
+        }
+
+        private static void Step(float seconds)
+        {
+            for (float t = 0; t < seconds; t += HostProgram.FrameTime) EngineLoop.Step(HostProgram.FrameTime);
+        }
+
+        [Fact]
+        public void StartLogsInSilentlyWithTheDeviceAccount()
+        {
+            PlatformManager pm = Start(NewDataDirectory());
+            Assert.True(pm.IsLoggedIn);
+            Assert.True(pm.Online);
+            Assert.False(string.IsNullOrEmpty(pm.MyPlayFabID));
+            Assert.True(pm.IsLinked);
+        }
+
+        private static PlatformManager Register(string data, string name, string email, string password = "secret1")
+        {
+            PlatformManager pm = Start(data);
+            pm.Logout();
+            pm.RegisterUser(name, email, password);
+            Step(0.2f);
+            return pm;
+        }
+
+        [Fact]
+        public void RegisterLogsInWithTheNewNameAndLogInAgainAfterLogout()
+        {
+            string name = Unique("Reg"), email = name + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            Assert.True(pm.IsLoggedIn, pm.ErrorMessage);
+            Assert.Equal(name, pm.PlayerAlias);
+            Assert.Equal(email, pm.Email);
+            Assert.True(pm.CanLogout);
+            string id = pm.MyPlayFabID;
+            pm.Logout();
+            Assert.False(pm.IsLoggedIn);
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.IsLoggedIn);
+            Assert.Equal(id, pm.MyPlayFabID);
+            Assert.Equal(name, pm.PlayerAlias);
+            Assert.Equal(email, pm.Email);
+        }
+
+        [Fact]
+        public void ProfileIsKeptInTheSaveAndOnTheServer()
+        {
+            string name = Unique("Pro"), email = name + "@example.com", data = NewDataDirectory();
+            PlatformManager pm = Register(data, name, email);
+            pm.ProfilePicture = 3;
+            pm.ProfileColor = 2;
+            pm.UpdateSpeciesAvatar(0, 4);
+            pm.GoldenSpeciesSkin = false;
+            pm.AutoUpdateAvatar = false;
+            pm.PlayerAlias = name + "x";
+            pm.Email = "contact" + email;
+            Step(0.2f);
+            Assert.True(pm.UserInformationComplete);
+            pm = Start(data);
+            Assert.Equal(3, pm.ProfilePicture);
+            Assert.False(pm.GoldenSpeciesSkin);
+            Assert.False(pm.AutoUpdateAvatar);
+            pm.Logout();
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.Equal(name + "x", pm.PlayerAlias);
+            Assert.Equal("contact" + email, pm.Email);
+            Assert.Equal(3, pm.ProfilePicture);
+            Assert.Equal(2, pm.ProfileColor);
+            Assert.Equal(4, pm.SelectedAvatarColor);
+        }
+
+        [Fact]
+        public void CompletingTheDeviceAccountLetsItLogInByEmail()
+        {
+            string email = Unique("dev") + "@example.com";
+            PlatformManager pm = Start(NewDataDirectory());
+            string id = pm.MyPlayFabID;
+            Assert.False(pm.CanLogout);
+            pm.AddCredentials(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.Equal(email, pm.Email);
+            Assert.True(pm.CanLogout);
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.Equal(id, pm.MyPlayFabID);
+        }
+
+        [Fact]
+        public void PasswordResetMailsTheAccountsAddress()
+        {
+            string name = Unique("Rst"), email = name + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            pm.SendAccountRecoveryEmail(email);
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.False(pm.HasError);
+            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
+        }
+
+        [Fact]
+        public void LinkingAndUnlinkingThisDeviceAnotherDevicesLinkAndFacebookCancelled()
+        {
+            string email = Unique("lnk") + "@example.com";
+            PlatformManager pm = Start(NewDataDirectory());
+            pm.AddCredentials(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.IsLinked);
+            pm.UnlinkToPlatform();
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.False(pm.IsLinked);
+            pm.LinkToPlatform();
+            Step(0.2f);
+            Assert.True(pm.LinkedActionComplete);
+            Assert.True(pm.IsLinked);
+
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.IsLinked);
+            pm.UnlinkAndroid();
+            Step(0.2f);
+            Assert.False(pm.IsLinked);
+            pm.LinkToPlatform();
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.LinkedAccountAlreadyClaimed, pm.ErrorCode);
+            pm.LinkFacebook();
+            Step(0.2f);
+            Assert.True(pm.HasError);
+            Assert.False(pm.HasLinkToFacebook);
+        }
+
+        [Fact]
+        public void FriendsAreFoundByEmailOrNameAddedListedAndRemoved()
+        {
+            string friendName = Unique("Fr"), friendEmail = friendName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), friendName, friendEmail);
+            string friendId = pm.MyPlayFabID;
+            pm = Register(NewDataDirectory(), Unique("Me"), Unique("me") + "@example.com");
+            pm.FindFriend(friendEmail);
+            Step(0.2f);
+            Assert.Equal(friendName, pm.FoundPlayer.DisplayName);
+            pm.FindFriend(friendName);
+            Step(0.2f);
+            Assert.Equal(friendId, pm.FoundPlayer.PlayFabID);
+            pm.AddFriend(friendId);
+            Step(0.2f);
+            Assert.Equal(friendName, Assert.Single(pm.Friends).DisplayName);
+            pm.RemoveFriend(friendId);
+            Step(0.2f);
+            Assert.Empty(pm.Friends);
+            pm.FindFriend(Unique("nobody"));
+            Step(0.2f);
+            Assert.Null(pm.FoundPlayer);
+            Assert.True(pm.HasError);
+        }
+
+        [Fact]
+        public void PrivateMessagesReachTheOtherAccountAtItsHeartbeatAndCanBeMuted()
+        {
+            string otherName = Unique("Oth"), otherEmail = otherName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), otherName, otherEmail);
+            string otherId = pm.MyPlayFabID;
+            pm.Logout();
+            string myName = Unique("Me"), myEmail = myName + "@example.com";
+            pm = Register(NewDataDirectory(), myName, myEmail);
+            string myId = pm.MyPlayFabID;
+            pm.SendPrivateMessage(otherId, "hello there");
+            pm.GetMessages(otherId);
+            Step(0.2f);
+            Assert.Equal("hello there", Assert.Single(pm.GetInbox(otherId)).Message);
+            pm.Logout();
+
+            pm = Start(NewDataDirectory());
+            pm.Logout();
+            pm.Login(otherEmail, "secret1");
+            Step(0.2f);
+            PlayFabMailbox mail = Assert.Single(pm.Mailbox.Receivers);
+            Assert.Equal(myId, mail.Sender);
+            Assert.Equal(myName, mail.DisplayName);
+            Assert.Equal("hello there", mail.Message);
+            Assert.Equal(1, pm.Mailbox.Unread);
+            pm.MutePlayer(myId, true);
+            Step(0.2f);
+            Assert.True(mail.Mute);
+            Assert.Contains(myId, pm.MuteList);
+            pm.MutePlayer(myId, false);
+            Step(0.2f);
+            Assert.False(mail.Mute);
+        }
+
+        [Fact]
+        public void HeartbeatEveryHeartbeatTimeBringsNewMailAndFriends()
+        {
+            string otherName = Unique("Hb"), otherEmail = otherName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), otherName, otherEmail);
+            string otherId = pm.MyPlayFabID;
+            pm.Logout();
+            string myEmail = Unique("me") + "@example.com";
+            PlatformManager me = Register(NewDataDirectory(), Unique("Me"), myEmail);
+            string myId = me.MyPlayFabID;
+            me.AddFriend(otherId);
+            Step(0.2f);
+            Assert.Empty(me.Friends);
+            Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
+
+            // The other account writes (its client in another process); this one sees it at its next heartbeat.
+            PlayFabClientAPI.LoginWithEmailAddress(new PlayFab.ClientModels.LoginWithEmailAddressRequest { Email = otherEmail, Password = "secret1" }, r => { }, e => { });
+            PlayFabClientAPI.ExecuteCloudScript(new PlayFab.ClientModels.ExecuteCloudScriptRequest { FunctionName = "sendPrivateMessage", FunctionParameter = new { target = myId, text = "hi" } }, r => { }, e => { });
+            PlayFabClientAPI.LoginWithEmailAddress(new PlayFab.ClientModels.LoginWithEmailAddressRequest { Email = myEmail, Password = "secret1" }, r => { }, e => { });
+            Step(299f);
+            Assert.DoesNotContain(me.Mailbox.Receivers, r => r.Message != null);
+            Step(2f);
+            Assert.Equal("hi", me.Mailbox.Receivers.Single(r => r.Sender == otherId).Message);
+            Assert.Equal(otherName, Assert.Single(me.Friends).DisplayName);
+        }
+
+        private static GameResultState Win(string difficulty) => new GameResultState
+        {
+            PlayerCount = 2, PlayerScore = 40, PlayerTrait = 6, PlayerPop = 5, AIOneDifficulty = difficulty, AIOneScore = 30, AIOneTrait = 5, AIOnePop = 4
+        };
+
+        [Fact]
+        public void WonSinglePlayerGamesAreRankedAndTheStatisticsUpdated()
+        {
+            PlatformManager pm = Register(NewDataDirectory(), Unique("Sp"), Unique("sp") + "@example.com");
+            Assert.Equal(24, pm.StatRanking);
+            pm.OnRegisterSPGame(Win("Beginner"));
+            Step(0.2f);
+            Assert.Equal(1, pm.StatGamesTotal);
+            Assert.Equal(1, pm.StatPoints);
+            pm.OnRegisterSPGame(new GameResultState { PlayerCount = 2, PlayerScore = 20, AIOneDifficulty = "Beginner", AIOneScore = 30 });
+            Step(0.2f);
+            Assert.Equal(1, pm.StatGamesTotal);
+            pm.OnRegisterSPGame(Win("Expert"));
+            Step(0.2f);
+            Assert.Equal(2, pm.StatGamesTotal);
+            Assert.Equal(23, pm.StatRanking);
+            Assert.Equal(0, pm.StatPoints);
+        }
+
+        [Fact]
+        public void DiscoveriesAreStoredOnTheServer()
+        {
+            string email = Unique("cc") + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), Unique("Cc"), email);
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            Step(0.2f);
+            pm.Logout();
+            pm = Start(NewDataDirectory());
+            Step(16f);
+            Assert.False(pm.OfflineCreature);
+            Assert.False(pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
+            Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[4].IsUnlocked);
+            Assert.False(pm.GetCreatureCreatorDatabase().CreatureCreatorData[5].IsUnlocked);
+        }
+
+        [Fact]
+        public void APushTokenReachesTheBackendsPushRegistration()
+        {
+            PlatformManager pm = Start(NewDataDirectory());
+            string token = Unique("token");
+            Firebase.Messaging.FirebaseMessaging.RaiseTokenReceived(token);
+            Step(0.1f);
+            Assert.Equal(token, PlayFabStandIn.PushToken(pm.MyPlayFabID));
+        }
+
+        // Error paths
+
+        [Fact]
+        public void WhatChangesWhileTheBackendIsOfflineIsReplayedOneItemAtATimeOnceBack()
+        {
+            string friendName = Unique("Fo"), friendEmail = friendName + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), friendName, friendEmail);
+            string friendId = pm.MyPlayFabID;
+            pm.Logout();
+            string name = Unique("Off"), email = name + "@example.com";
+            pm = Register(NewDataDirectory(), name, email);
+            pm.FindFriend(friendName);
+            Step(0.2f);
+
+            PlayFabStandIn.Offline = true;
+            pm.PlayerAlias = name + "2";
+            Step(0.2f);
+            Assert.False(pm.Online);
+            Assert.Equal(name + "2", pm.PlayerAlias);
+            pm.AddFriend(friendId);
+            pm.OnRegisterSPGame(Win("Advanced"));
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            Step(0.2f);
+            Assert.True(pm.OfflineDisplayName && pm.OfflineAddFriend && pm.OfflineRanking && pm.OfflineCreature);
+
+            PlayFabStandIn.Offline = false;
+            Step(300f);
+            Assert.True(pm.Online);
+            Step(5.5f);
+            Assert.False(pm.OfflineDisplayName);
+            Assert.True(pm.OfflineAddFriend);
+            Step(60f);
+            Assert.False(pm.OfflineAddFriend || pm.OfflineRanking || pm.OfflineCreature);
+
+            pm.Logout();
+            pm = Start(NewDataDirectory());
+            Step(16f);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.5f);
+            Assert.Equal(name + "2", pm.PlayerAlias);
+            Assert.Equal(friendName, Assert.Single(pm.Friends).DisplayName);
+            Assert.Equal(1, pm.StatGamesTotal);
+            Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked);
+        }
+
+        [Fact]
+        public void WrongPasswordUnknownEmailAndTakenOrProfaneNamesAreRefused()
+        {
+            string name = Unique("Err"), email = name + "@example.com";
+            PlatformManager pm = Register(NewDataDirectory(), name, email);
+            pm.Logout();
+            pm.Login(email, "wrong12");
+            Step(0.2f);
+            Assert.False(pm.IsLoggedIn);
+            Assert.Equal(PlayFabErrorCode.InvalidEmailOrPassword, pm.ErrorCode);
+
+            int mails = PlayFabStandIn.RecoveryMails.Count;
+            pm.SendAccountRecoveryEmail(Unique("nobody") + "@example.com");
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.AccountNotFound, pm.ErrorCode);
+            Assert.False(pm.LinkedActionComplete);
+            Assert.Equal(mails, PlayFabStandIn.RecoveryMails.Count);
+
+            pm.RegisterUser(name, Unique("other") + "@example.com", "secret1");
+            Step(0.2f);
+            Assert.False(pm.IsLoggedIn);
+            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
+
+            pm = Register(NewDataDirectory(), Unique("Ok"), Unique("ok") + "@example.com");
+            string alias = pm.PlayerAlias;
+            pm.PlayerAlias = name;
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
+            Assert.Equal(alias, pm.PlayerAlias);
+            pm.PlayerAlias = "Shithead";
+            Step(0.2f);
+            Assert.Equal(PlayFabErrorCode.ProfaneDisplayName, pm.ErrorCode);
+            Assert.Equal(alias, pm.PlayerAlias);
+        }
+    }
+}
