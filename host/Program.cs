@@ -94,6 +94,7 @@ namespace Evolution.Host
         private static void Print(Transform t, string path, StringBuilder text)
         {
             if (!t.gameObject.activeInHierarchy) return;
+            if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0f) return;
             var shown = new List<string>();
             foreach (Component c in t.GetComponents<Component>())
             {
@@ -131,6 +132,7 @@ namespace Evolution.Host
         private static void Drag(GameObject from, GameObject to)
         {
             PointerEventData data = Pointer(from);
+            foreach (IPointerEnterHandler h in from.GetComponents<Component>().OfType<IPointerEnterHandler>().ToArray()) h.OnPointerEnter(data);
             foreach (IBeginDragHandler h in from.GetComponents<Component>().OfType<IBeginDragHandler>().ToArray()) h.OnBeginDrag(data);
             foreach (IDragHandler h in from.GetComponents<Component>().OfType<IDragHandler>().ToArray()) h.OnDrag(data);
             data.pointerEnter = to;
@@ -142,6 +144,8 @@ namespace Evolution.Host
         {
             if (go.GetComponent<InputField>() is InputField field) { field.text = value; field.onEndEdit.Invoke(value); }
             else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.text = value; tmp.onEndEdit.Invoke(value); }
+            else if (go.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+            else if (go.GetComponent<Dropdown>() is Dropdown dropdown) dropdown.value = int.Parse(value, CultureInfo.InvariantCulture);
             else throw new ArgumentException("no input field on " + go.name);
         }
 

@@ -18,7 +18,8 @@ namespace Evolution.Host
         {
             SceneManager.RegisterScene(Boot, BuildBoot);
             SceneManager.RegisterScene(Loading, BuildLoading);
-            SceneManager.RegisterScene(MainMenu, BuildMainMenu);
+            SceneManager.RegisterScene(MainMenu, MainMenuScene.Build);
+            Resources.RegisterPrefab(MainMenuScene.PaywallPath, MainMenuScene.BuildPaywall);
             SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
         }
 
@@ -65,12 +66,6 @@ namespace Evolution.Host
             screen.TraitTabletObservationSlider = Child<Slider>(observation, "Slider");
             screen.TraitTabletObservationButton = ContinueButton(observation, screen);
             root.SetActive(true);
-        }
-
-        private static void BuildMainMenu()
-        {
-            Camera();
-            new GameObject("MainMenu", typeof(RectTransform)).AddComponent<Canvas>();
         }
 
         // PlaySpaceController stays unassigned: the game runs headless, EvoApi advancing its phases itself.

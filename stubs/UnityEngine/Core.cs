@@ -193,9 +193,10 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static string[] names { get; set; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        private static int s_level = 3;
-        public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index) => s_level = Mathf.Clamp(index, 0, names.Length - 1);
+        // As in a built player, the level picked is kept in the player preferences and used again at the next start.
+        private const string QualityKey = "UnityGraphicsQuality";
+        public static int GetQualityLevel() => Mathf.Clamp(PlayerPrefs.GetInt(QualityKey, 3), 0, names.Length - 1);
+        public static void SetQualityLevel(int index) => PlayerPrefs.SetInt(QualityKey, Mathf.Clamp(index, 0, names.Length - 1));
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
     }
 

@@ -42,8 +42,24 @@ namespace UnityEngine
             return loaded;
         }
 
+        private static readonly Dictionary<string, Func<GameObject>> s_prefabs = new Dictionary<string, Func<GameObject>>();
+
+        // Prefabs are built by the host: a builder registered under the prefab's path. The prefab is built once and kept
+        // out of the scenes (under an inactive holder that survives scene loads); Instantiate copies it.
+        public static void RegisterPrefab(string path, Func<GameObject> builder) => s_prefabs[path] = builder;
+
         private static Object LoadUncached(string path, Type type)
         {
+            if ((type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && s_prefabs.TryGetValue(path, out Func<GameObject> build))
+            {
+                var holder = new GameObject("Prefab " + path);
+                holder.SetActive(false);
+                Object.DontDestroyOnLoad(holder);
+                GameObject prefab = build();
+                prefab.transform.SetParent(holder.transform, false);
+                prefab.SetActive(true);
+                return typeof(Component).IsAssignableFrom(type) ? (Object)prefab.GetComponent(type) : prefab;
+            }
             string basePath = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
