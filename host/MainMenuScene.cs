@@ -103,6 +103,9 @@ namespace Evolution.Host
             Fill(manager.AccountManagement, manager.AccountManagement.PageData.RightPage);
             manager.PlayerNamesFields.Add(manager.AccountManagement.DisplayNameField);
             manager.PlayerEmailFields.Add(manager.AccountManagement.EmailField);
+            ToolScenes.TabBetween(manager.AccountManagement, manager.AccountManagement.DisplayNameField, manager.AccountManagement.EmailField);
+            ToolScenes.TabBetween(manager.AccountManagement, manager.AccountManagement.CompletePasswordField,
+                manager.AccountManagement.CompleteConfirmButton, manager.AccountManagement.CompleteCancelButton);
             manager.LinkedAccounts = Page<FieldGuideLinkedAccount>(manager, book, "LinkedAccountPage", "Linked Accounts");
             Fill(manager.LinkedAccounts, manager.LinkedAccounts.PageData.RightPage);
             manager.AccountRegistration = Page<FieldGuideRegistration>(manager, book, "RegistrationPage", "Account Registration");

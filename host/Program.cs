@@ -110,6 +110,7 @@ namespace Evolution.Host
                 }
             }
             if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == t.gameObject) shown.Add("[selected]");
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
         }
@@ -152,6 +153,7 @@ namespace Evolution.Host
         private static void Click(GameObject go)
         {
             PointerEventData data = Pointer(go);
+            if (EventSystem.current != null && go.GetComponent<Selectable>() != null) EventSystem.current.SetSelectedGameObject(go);
             foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
                 handler.OnPointerClick(data);
             go.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);

@@ -67,6 +67,20 @@ namespace Evolution.Host
             return button;
         }
 
+        // A form's fields in tab order (their navigation down and up), and UITabBehavior on the form to follow it.
+        internal static void TabBetween(Component form, params Selectable[] fields)
+        {
+            for (int i = 0; i < fields.Length; i++)
+            {
+                fields[i].navigation = new Navigation
+                {
+                    selectOnUp = i > 0 ? fields[i - 1] : null,
+                    selectOnDown = i + 1 < fields.Length ? fields[i + 1] : null
+                };
+            }
+            if (form.GetComponent<UITabBehavior>() == null) form.gameObject.AddComponent<UITabBehavior>();
+        }
+
         private static Vector3[] Row(int count, float spacing, float z = 0f)
         {
             var positions = new Vector3[count];

@@ -149,6 +149,22 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void TabAndShiftTabMoveBetweenTheFieldGuideFormsFields()
+        {
+            Start("Boot");
+            Run("frames 5", "click ContinueButton", "wait 3", "click Paywall(Clone)/CloseButton", "wait 6", "click AccountTab", "wait 6",
+                "click CompleteButton", "wait 1", "click CompletePasswordField");
+            const string form = "Canvas/MenuScene/FieldGuide/AccountPage/RightPage/";
+            Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key tab", "key tab");
+            Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key tab");
+            Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key shift+tab");
+            Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+        }
+
+        [Fact]
         public void AdminButtonsSwitchPages()
         {
             Start("Admin");
