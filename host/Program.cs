@@ -104,6 +104,7 @@ namespace Evolution.Host
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
                     case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                    case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
@@ -126,6 +127,14 @@ namespace Evolution.Host
             foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
                 handler.OnPointerClick(data);
             go.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+            // A world object takes the click as the mouse gives it, at the camera's projection of the object
+            if (go.GetComponent<Collider>() != null && Camera.main != null)
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = screen;
+                IT_Gesture.Mouse1Down(screen);
+                IT_Gesture.Mouse1Up(screen);
+            }
         }
 
         private static void Drag(GameObject from, GameObject to)

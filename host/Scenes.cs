@@ -20,6 +20,7 @@ namespace Evolution.Host
             SceneManager.RegisterScene(Loading, BuildLoading);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
             SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
+            CampaignMapScene.Register();
         }
 
         private static void BuildBoot()

@@ -22,10 +22,16 @@ namespace DarkTonic.MasterAudio
         public static bool IsSoundGroupPlaying(string sType) => sType != null && s_playingGroups.Contains(sType);
         public static void StopAllOfSound(string sType) => s_playingGroups.Remove(sType ?? string.Empty);
 
+        private static readonly Dictionary<string, string> s_songStartedEvents = new Dictionary<string, string>();
+
+        // A playlist set up (in its scene) to raise a custom event when its song starts.
+        public static void SetSongStartedCustomEvent(string playlistName, string customEventName) => s_songStartedEvents[playlistName] = customEventName;
+
         public static void ChangePlaylistByName(string playlistControllerName, string playlistName, bool start = true)
         {
             if (start) s_playlists[playlistControllerName] = playlistName;
             else s_playlists.Remove(playlistControllerName);
+            if (start && s_songStartedEvents.TryGetValue(playlistName, out string customEvent)) FireCustomEvent(customEvent, null);
         }
 
         public static void StopPlaylist(string playlistControllerName) => s_playlists.Remove(playlistControllerName);

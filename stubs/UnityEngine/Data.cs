@@ -50,12 +50,16 @@ namespace UnityEngine
                 if (!File.Exists(basePath + ".json")) return null;
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 so.name = Path.GetFileName(path);
-                string json = File.ReadAllText(basePath + ".json");
-                JsonUtility.FromJsonOverwrite(json, so);
-                // A field referring to another asset is written as that asset's Resources path.
-                foreach (JProperty p in JObject.Parse(json).Properties().Where(p => p.Value.Type == JTokenType.String))
-                    if (type.GetField(p.Name) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(so, Load((string)p.Value, f.FieldType));
+                Populate(so, JObject.Parse(File.ReadAllText(basePath + ".json")));
                 return ScriptableObject.Register(so);
+            }
+            if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && s_prefabs.TryGetValue(path, out (Func<GameObject> build, bool active) prefabBuilder))
+            {
+                if (!s_prefabRoot) { s_prefabRoot = new GameObject("Prefabs"); s_prefabRoot.SetActive(false); Object.DontDestroyOnLoad(s_prefabRoot); }
+                GameObject prefab = prefabBuilder.build();
+                prefab.transform.SetParent(s_prefabRoot.transform, false);
+                prefab.SetActive(prefabBuilder.active);
+                return type == typeof(GameObject) ? prefab : prefab.GetComponent(type) as Object;
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
@@ -67,6 +71,43 @@ namespace UnityEngine
                 return (Object)Activator.CreateInstance(type, true);
             return null;
         }
+
+        // A field referring to another asset holds that asset's Resources path, or the sub-asset itself written in place
+        // (with its class in "m_Script" where the field's type is a base class); lists of those alike.
+        private static void Populate(ScriptableObject so, JObject json)
+        {
+            JsonUtility.FromJsonOverwrite(json.ToString(), so);
+            foreach (JProperty p in json.Properties())
+            {
+                if (!(so.GetType().GetField(p.Name) is FieldInfo f)) continue;
+                if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(so, Asset(p.Value, f.FieldType));
+                else if (UnitySerialization.ElementType(f.FieldType) is Type e && typeof(Object).IsAssignableFrom(e) && p.Value is JArray items)
+                {
+                    IList list = f.FieldType.IsArray ? Array.CreateInstance(e, items.Count) : (IList)Activator.CreateInstance(f.FieldType);
+                    for (int i = 0; i < items.Count; i++)
+                        if (list is Array) list[i] = Asset(items[i], e); else list.Add(Asset(items[i], e));
+                    f.SetValue(so, list);
+                }
+            }
+        }
+
+        private static Object Asset(JToken value, Type type)
+        {
+            if (value.Type == JTokenType.String) return Load((string)value, type);
+            if (!(value is JObject json) || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+            Type t = json["m_Script"] is JToken script ? type.Assembly.GetTypes().First(c => c.Name == (string)script && type.IsAssignableFrom(c)) : type;
+            var sub = (ScriptableObject)Activator.CreateInstance(t, true);
+            sub.name = t.Name;
+            Populate(sub, json);
+            return ScriptableObject.Register(sub);
+        }
+
+        // Prefabs: the host registers a builder under the prefab's Resources path (it builds the prefab inactive); the
+        // prefab sits under an inactive root (no life cycle, as an asset) until the game instantiates it.
+        private static readonly Dictionary<string, (Func<GameObject>, bool)> s_prefabs = new Dictionary<string, (Func<GameObject>, bool)>();
+        private static GameObject s_prefabRoot;
+
+        public static void RegisterPrefab(string path, Func<GameObject> build, bool active = true) => s_prefabs[path] = (build, active);
 
         public static T[] LoadAll<T>(string path) where T : Object
         {
