@@ -504,7 +504,7 @@ namespace Evolution.Host
             PaywallScreen paywall = root.AddComponent<PaywallScreen>();
             paywall.PaywallCloseButton = Button(root.transform, "CloseButton");
             paywall.PaywallCloseButton.onClick.AddPersistentListener(paywall, nameof(PaywallScreen.OnClose));
-            paywall.PaywallBuyButton = Button(root.transform, "PayNowButton");
+            paywall.PaywallBuyButton = Button(root.transform, "BuyButton");
             paywall.PaywallBuyButton.onClick.AddPersistentListener(paywall, nameof(PaywallScreen.OnPayNow));
             paywall.PaywallRestoreButton = Button(root.transform, "RestoreButton");
             paywall.PaywallRestoreButton.onClick.AddPersistentListener(paywall, nameof(PaywallScreen.OnRestorePurchases));
