@@ -152,7 +152,7 @@ namespace Evolution.Tests
         public void TabAndShiftTabMoveBetweenTheFieldGuideFormsFields()
         {
             Start("Boot");
-            Run("frames 5", "click ContinueButton", "wait 3", "click Paywall(Clone)/CloseButton", "wait 6", "click AccountTab", "wait 6",
+            Run("frames 5", "click ContinueButton", "wait 8", "click AccountTab", "wait 6",
                 "click CompleteButton", "wait 1", "click CompletePasswordField");
             const string form = "Canvas/MenuScene/FieldGuide/AccountPage/RightPage/";
             Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
