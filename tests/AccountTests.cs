@@ -154,18 +154,18 @@ namespace Evolution.Tests
             Step(0.2f);
             Assert.True(pm.LinkedActionComplete);
             Assert.True(pm.IsLinked);
+            // The same account's client on an iPhone links that device.
+            PlayFabClientAPI.LinkIOSDeviceID(new PlayFab.ClientModels.LinkIOSDeviceIDRequest { DeviceId = Unique("ios") }, r => { }, e => { });
 
             pm = Start(NewDataDirectory());
             pm.Logout();
             pm.Login(email, "secret1");
             Step(0.2f);
             Assert.True(pm.IsLinked);
-            pm.UnlinkAndroid();
+            Assert.True(pm.HasLinkToIOS);
+            pm.UnlinkiOS();
             Step(0.2f);
-            Assert.False(pm.IsLinked);
-            pm.LinkToPlatform();
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.LinkedAccountAlreadyClaimed, pm.ErrorCode);
+            Assert.False(pm.HasLinkToIOS);
             pm.LinkFacebook();
             Step(0.2f);
             Assert.True(pm.HasError);
