@@ -316,6 +316,11 @@ namespace Evolution.Host
             slot.PlayerAvatar = Avatar(slot.transform, "PlayerAvatar");
             slot.RemoveButton = Button(slot.transform, "RemoveButton", slot.OnRemovePlayer);
             Fill(slot, slot.transform);
+            // An empty slot until the roster fills it
+            foreach (Component part in new Component[] { slot.PlayerName, slot.PlayerAvatar, slot.PlayerPaintMask, slot.PlayerBox, slot.RemoveButton, slot.Glow })
+            {
+                part.gameObject.SetActive(false);
+            }
             return slot;
         }
 
