@@ -63,6 +63,9 @@ namespace Evolution.Host
             BuildAlerts(manager, root.transform);
 
             Fill(manager, root.transform);
+            WireAccountPages(manager);
+            WireSocialPages(manager);
+            WireOnlineScroll(manager.OnlineScroll);
             root.SetActive(true);
         }
 
@@ -99,18 +102,50 @@ namespace Evolution.Host
             main.NewsView = NewsView(right);
             Fill(main, right);
 
-            manager.AccountManagement = Page<FieldGuideAccount>(manager, book, "AccountPage", "Account Management");
-            Fill(manager.AccountManagement, manager.AccountManagement.PageData.RightPage);
+            FieldGuideAccount account = Page<FieldGuideAccount>(manager, book, "AccountPage", "Account Management");
+            manager.AccountManagement = account;
+            account.CompleteDialog = Node(account.PageData.RightPage, "CompleteDialog", false);
+            Fill(account, account.CompleteDialog.transform, nameof(account.CompletePasswordField), nameof(account.CompleteErrorText),
+                nameof(account.CompletePasswordButton), nameof(account.CompleteConfirmButton), nameof(account.CompleteCancelButton));
+            Fill(account, account.PageData.RightPage);
             manager.PlayerNamesFields.Add(manager.AccountManagement.DisplayNameField);
             manager.PlayerEmailFields.Add(manager.AccountManagement.EmailField);
             manager.LinkedAccounts = Page<FieldGuideLinkedAccount>(manager, book, "LinkedAccountPage", "Linked Accounts");
             Fill(manager.LinkedAccounts, manager.LinkedAccounts.PageData.RightPage);
-            manager.AccountRegistration = Page<FieldGuideRegistration>(manager, book, "RegistrationPage", "Account Registration");
-            Fill(manager.AccountRegistration, manager.AccountRegistration.PageData.RightPage);
+            FieldGuideRegistration registration = Page<FieldGuideRegistration>(manager, book, "RegistrationPage", "Account Registration");
+            manager.AccountRegistration = registration;
+            registration.RegisterLeftTab = (RectTransform)Node(registration.PageData.LeftPage, "RegisterLeftTab").transform;
+            registration.RegisterRightTab = (RectTransform)Node(registration.PageData.RightPage, "RegisterRightTab").transform;
+            registration.LoginTab = (RectTransform)Node(registration.PageData.RightPage, "LoginTab", false).transform;
+            Edit(registration.RegisterLeftTab, "RegisterName", registration, "set_" + nameof(FieldGuideRegistration.NameRegister));
+            Edit(registration.RegisterLeftTab, "RegisterEmail", registration, "set_" + nameof(FieldGuideRegistration.EmailRegister));
+            registration.RegisterPasswordField = Edit(registration.RegisterRightTab, "RegisterPassword", registration, "set_" + nameof(FieldGuideRegistration.PasswordRegister));
+            registration.RegisterPasswordButton = Click(registration.RegisterRightTab, "RegisterPasswordVisible", registration, nameof(FieldGuideRegistration.OnRegisterPasswordVisible)).image;
+            registration.RegisterButton = Click(registration.RegisterRightTab, "RegisterButton", registration, nameof(FieldGuideRegistration.OnAccountRegistration)).gameObject;
+            registration.OpenLoginButton = Click(registration.RegisterRightTab, "OpenLoginButton", registration, nameof(FieldGuideRegistration.OnSelectLogin)).gameObject;
+            Edit(registration.LoginTab, "LoginEmail", registration, "set_" + nameof(FieldGuideRegistration.EmailLogin));
+            registration.LoginPasswordField = Edit(registration.LoginTab, "LoginPassword", registration, "set_" + nameof(FieldGuideRegistration.PasswordLogin));
+            registration.LoginPasswordButton = Click(registration.LoginTab, "LoginPasswordVisible", registration, nameof(FieldGuideRegistration.OnLoginPasswordVisible)).image;
+            registration.LoginButton = Click(registration.LoginTab, "LoginButton", registration, nameof(FieldGuideRegistration.OnAccountLogin)).gameObject;
+            registration.OpenRegisterButton = Click(registration.LoginTab, "OpenRegisterButton", registration, nameof(FieldGuideRegistration.OnSelectRegistration)).gameObject;
+            Click(registration.LoginTab, "ForgotPasswordButton", registration, nameof(FieldGuideRegistration.OnForgotPassword));
+            registration.LoginErrorText = Child<TextMeshProUGUI>(registration.LoginTab, "LoginError");
+            registration.RegisterErrorText = Child<TextMeshProUGUI>(registration.RegisterRightTab, "RegisterError");
+            Fill(registration, registration.PageData.RightPage);
 
             manager.FriendsManagement = Page<FieldGuideFriends>(manager, book, "FriendsPage", "Friends Management");
-            manager.FriendsManagement.FriendButtons = FriendButtons(manager.FriendsManagement.PageData.LeftPage, 4);
-            Fill(manager.FriendsManagement, manager.FriendsManagement.PageData.RightPage);
+            FieldGuideFriends friends = manager.FriendsManagement;
+            friends.FriendButtons = FriendButtons(friends.PageData.LeftPage, 4);
+            friends.SearchPanel = Node(friends.PageData.RightPage, "SearchPanel");
+            Fill(friends, friends.SearchPanel.transform, nameof(friends.SearchInstructions), nameof(friends.Searchbox), nameof(friends.SearchButton));
+            friends.ResultPanel = Node(friends.PageData.RightPage, "ResultPanel", false);
+            Fill(friends, friends.ResultPanel.transform, nameof(friends.ResultAvatar), nameof(friends.ResultName), nameof(friends.ResultAddFriend));
+            friends.NoResultPanel = Node(friends.PageData.RightPage, "NoResultPanel", false);
+            Fill(friends, friends.NoResultPanel.transform, nameof(friends.NoResultText), nameof(friends.NoResultButton));
+            friends.InfoDialog = Node(friends.PageData.RightPage, "InfoDialog", false);
+            Fill(friends, friends.InfoDialog.transform, nameof(friends.InfoAvatar), nameof(friends.InfoName), nameof(friends.InfoStatusPaint),
+                nameof(friends.InfoStatus), nameof(friends.InfoRank), nameof(friends.InfoWins), nameof(friends.InfoChat));
+            Fill(friends, friends.PageData.RightPage);
             manager.FriendListOne = Page<FieldGuideFriendList>(manager, book, "FriendListOne", "Friend List One");
             manager.FriendListOne.Buttons = FriendButtons(manager.FriendListOne.PageData.LeftPage, 8);
             Fill(manager.FriendListOne, manager.FriendListOne.PageData.RightPage);
@@ -121,7 +156,11 @@ namespace Evolution.Host
             manager.DiscoveryManagerment = Page<FieldGuideDiscoveries>(manager, book, "DiscoveriesPage", "Discoveries");
             Discoveries(manager.DiscoveryManagerment.PageData.LeftPage, manager.DiscoveryManagerment.DiscoveriesFrames,
                 manager.DiscoveryManagerment.DiscoveryTitles, manager.DiscoveryManagerment.DiscoverySketches);
-            Fill(manager.DiscoveryManagerment, manager.DiscoveryManagerment.PageData.RightPage);
+            FieldGuideDiscoveries discoveries = manager.DiscoveryManagerment;
+            discoveries.DialogContainer = Node(discoveries.PageData.RightPage, "DialogContainer", false);
+            Fill(discoveries, discoveries.DialogContainer.transform, nameof(discoveries.DialogTitle), nameof(discoveries.DialogSketch),
+                nameof(discoveries.DialogCommission), nameof(discoveries.DialogShare));
+            Fill(discoveries, discoveries.PageData.RightPage);
             manager.DiscoveryListOne = Page<FieldGuideDiscoveryList>(manager, book, "DiscoveryListOne", "Discovery List One");
             Discoveries(manager.DiscoveryListOne.PageData.LeftPage, manager.DiscoveryListOne.DiscoveriesFrames,
                 manager.DiscoveryListOne.DiscoveryTitles, manager.DiscoveryListOne.DiscoverySketches);
@@ -206,11 +245,6 @@ namespace Evolution.Host
             manager.UnreadBadge = Node(chat.transform, "UnreadBadge");
             manager.UnreadCount = Child<TextMeshProUGUI>(manager.UnreadBadge.transform, "UnreadCount");
 
-            // Page buttons: account -> linked accounts, friends -> friend lists, discoveries -> discovery lists
-            Button(manager.AccountManagement.PageData.LeftPage, "LinkedAccountsButton",
-                () => manager.ChangeMenu(manager.CurrentFieldGuidePage, manager.LinkedAccounts.PageData, true));
-            Button(manager.LinkedAccounts.PageData.LeftPage, "AccountButton",
-                () => manager.ChangeMenu(manager.CurrentFieldGuidePage, manager.AccountManagement.PageData, false));
         }
 
         #endregion
@@ -498,6 +532,168 @@ namespace Evolution.Host
 
         #endregion
 
+        #region Wiring of the pages whose jobs are the accounts' and online play's (the scene's listeners)
+
+        // A button under the parent whose click calls the target's method (a listener kept in the scene file)
+        private static Button Click(Transform parent, string name, UnityEngine.Object target, string method)
+        {
+            Button button = Button(parent, name);
+            button.onClick.AddPersistentListener(target, method);
+            return button;
+        }
+
+        // The same listener on an object the scene already holds (a button, or an image made clickable)
+        private static void Click(Component on, UnityEngine.Object target, string method)
+        {
+            Button button = on.GetComponent<Button>() ?? on.gameObject.AddComponent<Button>();
+            button.onClick.AddPersistentListener(target, method);
+        }
+
+        // An input field whose end of editing hands its text to the target's method
+        private static TMP_InputField Edit(Transform parent, string name, UnityEngine.Object target, string method)
+        {
+            TMP_InputField field = Child<TMP_InputField>(parent, name);
+            field.onEndEdit.AddPersistentListener(target, method);
+            return field;
+        }
+
+        private static void WireAccountPages(FieldGuideManager manager)
+        {
+            FieldGuideAccount account = manager.AccountManagement;
+            account.DisplayNameField.onValueChanged.AddPersistentListener(account, nameof(FieldGuideAccount.OnUpdatingDisplayName));
+            account.DisplayNameField.onEndEdit.AddPersistentListener(account, nameof(FieldGuideAccount.OnUpdateDisplayName));
+            account.EmailField.onValueChanged.AddPersistentListener(account, nameof(FieldGuideAccount.OnUpdatingEmail));
+            account.EmailField.onEndEdit.AddPersistentListener(account, nameof(FieldGuideAccount.OnUpdateEmail));
+            Click(account.SaveButton, account, nameof(FieldGuideAccount.OnUpdateComplete));
+            Click(account.CompleteButton, account, nameof(FieldGuideAccount.OnCompleteAccount));
+            Click(account.CompletePasswordButton, account, nameof(FieldGuideAccount.OnCompletePasswordVisible));
+            Click(account.CompleteConfirmButton, account, nameof(FieldGuideAccount.OnCompleteConfirm));
+            Click(account.CompleteCancelButton, account, nameof(FieldGuideAccount.OnCompleteCancel));
+            Click(account.LinkAccountButton, account, nameof(FieldGuideAccount.OnLinkAccountClick));
+            Click(account.ResetPasswordButton, account, nameof(FieldGuideAccount.OnResetPasswordClick));
+            Click(account.LogoutButton, account, nameof(FieldGuideAccount.OnLogoutClick));
+            Click(account.AutoUpdateAvatarCheckmark, account, nameof(FieldGuideAccount.OnAutoUpdateAvatarClick));
+            Click(account.GoldenSpeciesCheckmark, account, nameof(FieldGuideAccount.OnGoldenSpeciesClick));
+            Transform left = account.PageData.LeftPage;
+            manager.PlayerAvatarImages.Add(Avatar(left, "PlayerAvatar"));
+            Click(manager.PlayerAvatarImages[manager.PlayerAvatarImages.Count - 1], account, nameof(FieldGuideAccount.OnPlayerAvatarClick));
+            Click(left, "PlayerColorButton", account, nameof(FieldGuideAccount.OnPlayerColorClick));
+            manager.SpeciesAvatarImages.Add(Child<Image>(left, "SpeciesAvatar"));
+            Click(manager.SpeciesAvatarImages[manager.SpeciesAvatarImages.Count - 1], account, nameof(FieldGuideAccount.OnSpeciesAvatarClick));
+            manager.RankingLabels.Add(Child<TextMeshProUGUI>(left, "Rank"));
+            manager.GamesLabels.Add(Child<TextMeshProUGUI>(left, "Games"));
+
+            FieldGuideLinkedAccount linked = manager.LinkedAccounts;
+            Click(linked.LinkThis, linked, nameof(FieldGuideLinkedAccount.OnLinkThis));
+            Click(linked.LinkFacebook, linked, nameof(FieldGuideLinkedAccount.OnLinkFacebook));
+            Click(linked.BackButton, linked, nameof(FieldGuideLinkedAccount.OnBack));
+            foreach (string method in new[] { nameof(FieldGuideLinkedAccount.OnUnlinkThis), nameof(FieldGuideLinkedAccount.OnUnlinkFacebook),
+                nameof(FieldGuideLinkedAccount.OnUnlinkOtherOne), nameof(FieldGuideLinkedAccount.OnUnlinkOtherTwo) })
+            {
+                Click(linked.PageData.LeftPage, method.Substring(2) + "Button", linked, method);
+            }
+
+            foreach (MonoBehaviour panel in new MonoBehaviour[] { manager.PlayerAvatar, manager.PlayerColor, manager.SpeciesAvatar })
+            {
+                Type type = panel.GetType();
+                Click((Button)type.GetField("LeftButton").GetValue(panel), panel, "OnLeftClick");
+                Click((Button)type.GetField("RightButton").GetValue(panel), panel, "OnRightClick");
+                Click(panel.transform, "CancelButton", panel, "OnCancel");
+                var template = (Component)type.GetField("TemplateButton").GetValue(panel);
+                Click(template, template, "OnClick");
+            }
+        }
+
+        private static void WireSocialPages(FieldGuideManager manager)
+        {
+            FieldGuideFriends friends = manager.FriendsManagement;
+            friends.Searchbox.onEndEdit.AddPersistentListener(friends, nameof(FieldGuideFriends.OnSearchFriendEndEdit));
+            Click(friends.SearchButton, friends, nameof(FieldGuideFriends.OnFriendSearch));
+            Click(friends.ResultAddFriend, friends, nameof(FieldGuideFriends.OnAddFriend));
+            Click(friends.NoResultButton, friends, nameof(FieldGuideFriends.OnSearchAgainClick));
+            Click(friends.ReferButton, friends, nameof(FieldGuideFriends.OnReferFriend));
+            Click(friends.RightButton, friends, nameof(FieldGuideFriends.OnFrontPageForward));
+            Click(friends.InfoChat, friends, nameof(FieldGuideFriends.OnFriendChat));
+            Click(friends.InfoDialog.transform, "CloseButton", friends, nameof(FieldGuideFriends.OnFriendClose));
+            Click(friends.InfoDialog.transform, "RemoveButton", friends, nameof(FieldGuideFriends.OnRemoveFriend));
+            foreach (FieldGuideFriendList list in new[] { manager.FriendListOne, manager.FriendListTwo })
+            {
+                Click(list.RightButton, list, nameof(FieldGuideFriendList.OnPageForward));
+                Click(list.PageData.RightPage, "BackButton", list, nameof(FieldGuideFriendList.OnPageBack));
+            }
+            foreach (FieldGuideFriendSelectButton button in friends.FriendButtons.Concat(manager.FriendListOne.Buttons).Concat(manager.FriendListTwo.Buttons))
+            {
+                Click(button, button, nameof(FieldGuideFriendSelectButton.OnClick));
+            }
+
+            FieldGuideChat chat = manager.ChatPage;
+            chat.ChatMessage.onEndEdit.AddPersistentListener(chat, nameof(FieldGuideChat.OnEndEdit));
+            Click(chat.ChatSend, chat, nameof(FieldGuideChat.OnSendGameMessage));
+            Click(chat.ChatMute, chat, nameof(FieldGuideChat.OnFriendMute));
+            var conversation = (Component)typeof(EvoChat.EvoChatSelectLineView).GetField("Template", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(chat.SelectView.DefaultItem);
+            Click(conversation, conversation, "OnClick");
+
+            FieldGuideDiscoveries discoveries = manager.DiscoveryManagerment;
+            Click(discoveries.NextButton, discoveries, nameof(FieldGuideDiscoveries.OnFrontPageForward));
+            Click(discoveries.DialogShare, discoveries, nameof(FieldGuideDiscoveries.OnShareClick));
+            Click(discoveries.DialogContainer.transform, "CloseButton", discoveries, nameof(FieldGuideDiscoveries.SketchClose));
+            for (int i = 0; i < discoveries.DiscoveriesFrames.Count; i++)
+            {
+                (discoveries.DiscoveriesFrames[i].GetComponent<Button>() ?? discoveries.DiscoveriesFrames[i].AddComponent<Button>())
+                    .onClick.AddPersistentListener(discoveries, nameof(FieldGuideDiscoveries.ShowSketch), i);
+            }
+            foreach (FieldGuideDiscoveryList list in new[] { manager.DiscoveryListOne, manager.DiscoveryListTwo })
+            {
+                Click(list.BackButton, list, nameof(FieldGuideDiscoveryList.OnPageBack));
+                Click(list.NextButton, list, nameof(FieldGuideDiscoveryList.OnPageForward));
+                for (int i = 0; i < list.DiscoveriesFrames.Count; i++)
+                {
+                    list.DiscoveriesFrames[i].AddComponent<Button>().onClick.AddPersistentListener(list, nameof(FieldGuideDiscoveryList.ShowSketch), i);
+                }
+            }
+        }
+
+        private static void WireOnlineScroll(FieldGuideOnlineScroll scroll)
+        {
+            Click(scroll.transform, "BackButton", scroll, nameof(FieldGuideOnlineScroll.BackClick));
+
+            FieldGuideMatchmaker matchmaker = scroll.Matchmaker;
+            Click(matchmaker.LeaveButton, matchmaker, nameof(FieldGuideMatchmaker.OnLeave));
+            Click(matchmaker.AIGameButton, matchmaker, nameof(FieldGuideMatchmaker.OnAIGame));
+            matchmaker.ChatMessage.onEndEdit.AddPersistentListener(matchmaker, nameof(FieldGuideMatchmaker.OnEndEdit));
+            Click(matchmaker.transform, "ChatSend", matchmaker, nameof(FieldGuideMatchmaker.OnSendGameMessage));
+
+            FieldGuideMultiplayer multiplayer = scroll.Multiplayer;
+            multiplayer.FriendsButton.onClick.AddListener(() => multiplayer.OnTabClick(false));
+            multiplayer.AIButton.onClick.AddListener(() => multiplayer.OnTabClick(true));
+            Click(multiplayer.AILeftButton, multiplayer, nameof(FieldGuideMultiplayer.OnAILeftClick));
+            Click(multiplayer.AIRightButton, multiplayer, nameof(FieldGuideMultiplayer.OnAIRightClick));
+            Click(multiplayer.FriendLeftButton, multiplayer, nameof(FieldGuideMultiplayer.OnFriendLeftClick));
+            Click(multiplayer.FriendRightButton, multiplayer, nameof(FieldGuideMultiplayer.OnFriendRightClick));
+            Click(multiplayer.PlayNowButton, multiplayer, nameof(FieldGuideMultiplayer.PlayNowClick));
+            Click(multiplayer.transform, "OptionsButton", multiplayer, nameof(FieldGuideMultiplayer.OpenOptions));
+            Click(multiplayer.transform, "BackButton", multiplayer, nameof(FieldGuideMultiplayer.BackClick));
+            Click(multiplayer.OptionsDialog, "CloseButton", multiplayer, nameof(FieldGuideMultiplayer.CloseOptions));
+            Click(multiplayer.OptionsDialog, "BiomeLeftButton", multiplayer, nameof(FieldGuideMultiplayer.OnOptionBiomeLeftClick));
+            Click(multiplayer.OptionsDialog, "BiomeRightButton", multiplayer, nameof(FieldGuideMultiplayer.OnOptionBiomeRightClick));
+            Click(multiplayer.OptionsSimulPlayToggle, multiplayer, nameof(FieldGuideMultiplayer.OnOptionsSimulPlayClick));
+            multiplayer.OptionsTime.onValueChanged.AddPersistentListener(multiplayer, nameof(FieldGuideMultiplayer.OnOptionsTurnTimeChanged));
+            FieldGuideFriendDraggable friend = multiplayer.FriendTemplate.GetComponent<FieldGuideFriendDraggable>();
+            Click(friend, friend, nameof(FieldGuideFriendDraggable.OnClick));
+            EventTrigger trigger = friend.gameObject.AddComponent<EventTrigger>();
+            trigger.triggers.Add(Trigger(EventTriggerType.PointerEnter, friend, nameof(FieldGuideFriendDraggable.OnHoverOver)));
+            trigger.triggers.Add(Trigger(EventTriggerType.PointerExit, friend, nameof(FieldGuideFriendDraggable.OnHoverOut)));
+
+            FieldGuidePrivateLobby lobby = scroll.PrivateLobby;
+            lobby.ChatMessage.onEndEdit.AddPersistentListener(lobby, nameof(FieldGuidePrivateLobby.OnEndEdit));
+            Click(lobby.ChatSend, lobby, nameof(FieldGuidePrivateLobby.OnSendGameMessage));
+            Click(lobby.PlayNowButton, lobby, nameof(FieldGuidePrivateLobby.OnPlayNowClick));
+            Click(lobby.transform, "CloseButton", lobby, nameof(FieldGuidePrivateLobby.OnCloseClick));
+        }
+
+        #endregion
+
         #region Paywall prefab
 
         public static GameObject BuildPaywall()
@@ -569,12 +765,18 @@ namespace Evolution.Host
         // Gives each field that the scene file sets and that is still empty its object: a blank engine object (a child named
         // after the field), the book's shared asset, the object of that type above it (its manager or parent), or else a
         // child holding that component, filled in turn. Lists keep what the builder put in them.
-        private static void Fill(Component component, Transform under)
+        private static void Fill(Component component, Transform under) => Fill(component, under, null);
+
+        // The named fields only, with their objects under a panel of the page (a dialog's own parts)
+        private static void Fill(Component component, Transform under, params string[] only)
         {
-            for (Type type = component.GetType(); type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
+            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    // Of the stand-ins' own components, only a list view's item template is set in the scene
+                    if (IsStandIn(type) && field.Name != "DefaultItem") continue;
+                    if (only != null && !only.Contains(field.Name)) continue;
                     if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || field.IsDefined(typeof(HideInInspector), false)
                         || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly) continue;
                     if (!typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || (UnityEngine.Object)field.GetValue(component) != null) continue;
