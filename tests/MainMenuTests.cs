@@ -95,7 +95,7 @@ namespace Evolution.Tests
             Assert.False(Shown("MainMenuPage/RightPage"));
             Run("click AccountTab", "wait 0.5");
             Assert.True(Shown("AccountPage/RightPage"));
-            Run("click LinkedAccountsButton", "wait 0.5");
+            Run("click LinkAccountButton", "wait 0.5");
             Assert.True(Shown("LinkedAccountPage/RightPage"));
             Run("click MainMenuTab", "wait 0.5", "click LocalButton", "click QuickplayButton", "wait 1");
             Assert.True(FieldGuide().LocalScroll.QuickplayScreen.Visible);

@@ -107,7 +107,7 @@ namespace UnityEngine
             return path.Replace('\\', '/');
         }
 
-        public static bool QuitRequested { get; private set; }
+        public static bool QuitRequested { get; internal set; }
         public static int ExitCode { get; private set; }
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)

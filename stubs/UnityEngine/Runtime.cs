@@ -167,6 +167,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
                 if (mb._live) Lifecycle.Send(mb, "OnApplicationQuit");
             foreach (GameObject go in GameObject.s_all.Where(g => g.transform.parent == null).ToArray()) Object.DestroyImmediate(go);
+            // The run is over: a program started again in this process has not been asked to quit
+            Application.QuitRequested = false;
         }
 
         private static void RunStarts()
