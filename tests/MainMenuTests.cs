@@ -85,11 +85,12 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void TabsFlipPagesAndScrollsOpenAndCloseAndLoggedOutAccountGoesToRegistration()
+        public void TabsFlipPagesAndScrollsOpenAndClose()
         {
             Start(NewDataDirectory());
             Continue();
             Assert.True(PM.IsLoggedIn);
+            Assert.True(Shown("Tabs/DiscoveryTab"));
             Run("click HelpTab", "wait 0.5");
             Assert.True(Shown("HelpPage/RightPage/Tutorial0"));
             Assert.False(Shown("MainMenuPage/RightPage"));
@@ -104,7 +105,13 @@ namespace Evolution.Tests
             Assert.True(FieldGuide().LocalScroll.MainPage.Visible);
             Run("click LocalScroll/BackButton");
             Assert.True(FieldGuide().LocalScroll.ScrollAnimator.GetBool("ScrollIn"));
+        }
 
+        [Fact]
+        public void LoggedOutTheFriendsTabOpensTheRegistrationPage()
+        {
+            Start(NewDataDirectory());
+            Continue();
             PM.Logout();
             Run("click FriendsTab", "wait 0.5");
             Assert.True(Shown("RegistrationPage/RightPage"));
@@ -153,7 +160,7 @@ namespace Evolution.Tests
         public void PlayStartsAQuickGameWithTheRostersAIsAndTheAlias()
         {
             Start(NewDataDirectory());
-            PM.PlayerAlias = "Ada";
+            PM.PlayerAlias = "Bea";
             Continue();
             OpenQuickplay();
             Run("click Beginner_Balanced", "click Beginner_Balanced", "click PlayNowButton");
@@ -161,7 +168,7 @@ namespace Evolution.Tests
             Assert.Equal("PlaySpace", Scene);
             EvoApi api = EvoManager.Instance.EvoAPI;
             Assert.Equal(GameFormat.SP_New, api.GetCurrentGameFormat());
-            Assert.Equal(new[] { "Ada", "AI_Beginner_Balanced_Name", "AI_Beginner_Balanced_Name" }, api.Players.Select(p => p.PlayerName));
+            Assert.Equal(new[] { "Bea", "AI_Beginner_Balanced_Name", "AI_Beginner_Balanced_Name" }, api.Players.Select(p => p.PlayerName));
             Assert.Equal(EvoSequence.SequenceType.None, PM.SelectedSequenceType);
         }
 
@@ -180,7 +187,7 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void ASavedGameIsResumedOrDiscardedFromTheAlert()
+        public void ASavedGameIsResumedFromTheAlert()
         {
             string data = DataWithASavedGame();
             Start(data);
@@ -192,8 +199,12 @@ namespace Evolution.Tests
             Continue(3.5f);
             Assert.Equal("PlaySpace", Scene);
             Assert.Equal(Phase.FOOD_CARD, EvoManager.Instance.EvoAPI.ActivePhase);
+        }
 
-            Start(data);
+        [Fact]
+        public void DiscardingTheSavedGameClearsItAndOpensQuickPlay()
+        {
+            Start(DataWithASavedGame());
             Continue();
             Run("click LocalButton", "click QuickplayButton", "click YesNoAlert/NoButton", "wait 1");
             Assert.False(PM.HasSavedGame);
