@@ -66,8 +66,10 @@ namespace Evolution.Host
                 case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
                 case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "key": Key(rest); return;
                 case "screen": output.Write(Screen()); return;
                 case "quit": Application.Quit(); return;
+                case "backend": PlayFab.PlayFabStandIn.Offline = rest == "offline"; output.WriteLine("backend " + (PlayFab.PlayFabStandIn.Offline ? "offline" : "online")); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
             }
             Frames(1);
@@ -105,10 +107,37 @@ namespace Evolution.Host
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
                     case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                    case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+        }
+
+        // A world object's place: position, and rotation and scale where they differ from none.
+        private static string Place(Transform t)
+        {
+            string place = "at " + Vec(t.position);
+            if (t.rotation != Quaternion.identity) place += " rot " + Vec(t.eulerAngles, true);
+            if (t.lossyScale != Vector3.one) place += " scale " + Vec(t.lossyScale);
+            return place;
+        }
+
+        private static string Vec(Vector3 v, bool angles = false) => "(" + string.Join(", ", new[] { v.x, v.y, v.z }
+            .Select(f => !angles ? f : Mathf.Repeat(f, 360f) > 180.005f ? Mathf.Repeat(f, 360f) - 360f : Mathf.Repeat(f, 360f))
+            .Select(f => (Mathf.Abs(f) < 0.005f ? 0f : f).ToString("0.##", CultureInfo.InvariantCulture))) + ")";
+
+        // Presses a key for one frame, holding Shift (or another key) where the name says so: "w", "alpha1", "shift+tab".
+        private static void Key(string name)
+        {
+            KeyCode[] keys = name.Split('+').Select(k => k.Trim().ToLowerInvariant() == "shift" ? KeyCode.LeftShift
+                : Enum.TryParse(k.Trim(), true, out KeyCode code) && Enum.IsDefined(typeof(KeyCode), code) ? code
+                : throw new ArgumentException("unknown key " + k)).ToArray();
+            foreach (KeyCode key in keys) Input.KeysHeld.Add(key);
+            Input.KeysDown.Add(keys[keys.Length - 1]);
+            Frames(1);
+            foreach (KeyCode key in keys) Input.KeysHeld.Remove(key);
         }
 
         private static GameObject Find(string path)
@@ -127,6 +156,14 @@ namespace Evolution.Host
             foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
                 handler.OnPointerClick(data);
             go.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+            // A world object takes the click as the mouse gives it, at the camera's projection of the object
+            if (go.GetComponent<Collider>() != null && Camera.main != null)
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = screen;
+                IT_Gesture.Mouse1Down(screen);
+                IT_Gesture.Mouse1Up(screen);
+            }
         }
 
         private static void Drag(GameObject from, GameObject to)

@@ -19,8 +19,18 @@ namespace Evolution.Host
             SceneManager.RegisterScene(Boot, BuildBoot);
             SceneManager.RegisterScene(Loading, BuildLoading);
             SceneManager.RegisterScene(MainMenu, MainMenuScene.Build);
-            Resources.RegisterPrefab(MainMenuScene.PaywallPath, MainMenuScene.BuildPaywall);
+            Resources.RegisterPrefab(MainMenuScene.PaywallPath, MainMenuScene.BuildPaywall, false);
             SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
+            SceneManager.RegisterScene(ToolScenes.CardDealing, ToolScenes.BuildCardDealing);
+            SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
+            SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
+            SceneManager.RegisterScene(ToolScenes.BadgePreviewer, ToolScenes.BuildBadgePreviewer);
+            SceneManager.RegisterScene(ToolScenes.Plants, ToolScenes.BuildPlants);
+            SceneManager.RegisterScene(ToolScenes.WateringHoleCards, ToolScenes.BuildWateringHoleCards);
+            SceneManager.RegisterScene(ToolScenes.CardTester, ToolScenes.BuildCardTester);
+            SceneManager.RegisterScene(ToolScenes.Trailer, ToolScenes.BuildTrailer);
+            SceneManager.RegisterScene(ToolScenes.Admin, ToolScenes.BuildAdmin);
+            CampaignMapScene.Register();
         }
 
         private static void BuildBoot()

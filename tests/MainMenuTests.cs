@@ -68,20 +68,24 @@ namespace Evolution.Tests
             Assert.Equal("MainMenu", Scene);
             Assert.Equal("Ada", Text("MainMenuPage/LeftPage/PlayerName"));
             Assert.Equal("Rank_" + PM.StatRanking, Text("MainMenuPage/LeftPage/Rank"));
+            Assert.False(Shown("Paywall(Clone)"));
+            Run("click OnlineButton", "click MultiplayerButton");
             Assert.True(Shown("Paywall(Clone)"));
 
-            Run("click PayNowButton", "frames 2");
+            Run("click Paywall(Clone)/BuyButton", "frames 2");
             Assert.False(PM.PlatformUnlocked);
-            Assert.True(Shown("Paywall(Clone)/PayNowButton"));
-            Run("click RestoreButton", "frames 2");
+            Assert.True(Shown("Paywall(Clone)/BuyButton"));
+            Run("click Paywall(Clone)/RestoreButton", "frames 2");
             Assert.False(PM.PlatformUnlocked);
 
             TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
-            Run("click PayNowButton", "frames 2");
+            Run("click Paywall(Clone)/BuyButton", "frames 2");
             Assert.True(PM.PlatformUnlocked);
             Continue();
             Assert.Equal("MainMenu", Scene);
+            Run("click OnlineButton", "click MultiplayerButton", "wait 1");
             Assert.False(Shown("Paywall(Clone)"));
+            Assert.True(FieldGuide().OnlineScroll.Multiplayer.Visible);
         }
 
         [Fact]
