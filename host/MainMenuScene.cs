@@ -45,7 +45,12 @@ namespace Evolution.Host
 
             GameObject scene = Node(root.transform, "MenuScene");
             manager.MenuSceneTransform = (RectTransform)scene.transform;
-            scene.AddComponent<Animator>().enabled = false;
+            Animator intro = scene.AddComponent<Animator>();
+            intro.enabled = false;
+            intro.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                animationClips = new[] { Clip("Intro", 1.25f, (0.5f, nameof(FieldGuideAudio.PlayBookDrop))) },
+            };
             scene.AddComponent<FieldGuideAudio>().Manager = manager;
 
             GameObject book = Node(scene.transform, "FieldGuide");
@@ -262,7 +267,7 @@ namespace Evolution.Host
             GameObject go = Node(scene, "LocalScroll");
             FieldGuideLocalScroll scroll = go.AddComponent<FieldGuideLocalScroll>();
             scroll.Manager = manager;
-            scroll.ScrollAnimator = go.AddComponent<Animator>();
+            scroll.ScrollAnimator = ScrollAnimator(go);
             manager.LocalScroll = scroll;
             go.AddComponent<FieldGuideScrollAnimator>().ScrollParent = scroll;
             Button(go.transform, "BackButton", scroll.BackClick);
@@ -363,7 +368,7 @@ namespace Evolution.Host
             GameObject go = Node(scene, "OnlineScroll");
             FieldGuideOnlineScroll scroll = go.AddComponent<FieldGuideOnlineScroll>();
             scroll.Manager = manager;
-            scroll.ScrollAnimator = go.AddComponent<Animator>();
+            scroll.ScrollAnimator = ScrollAnimator(go);
             manager.OnlineScroll = scroll;
             go.AddComponent<FieldGuideScrollAnimator>().ScrollParent = scroll;
 
@@ -439,12 +444,25 @@ namespace Evolution.Host
         private static void BuildSettings(Transform root)
         {
             GameObject go = Node(root, "Settings");
-            go.AddComponent<Animator>();
+            Animator animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                animationClips = new[]
+                {
+                    Clip("SettingsMenuUp", 0.5f, (0f, nameof(CommonSettings.OnMenuOpenStarted)), (0f, nameof(OnScreen.Show)), (0.5f, nameof(CommonSettings.OnMenuOpenFinished))),
+                    Clip("SettingsMenuDown", 0.5f, (0f, nameof(CommonSettings.OnMenuCloseStarted)), (0.5f, nameof(OnScreen.Hide)), (0.5f, nameof(CommonSettings.OnMenuCloseFinished))),
+                },
+            };
             FieldGuideSettings settings = go.AddComponent<FieldGuideSettings>();
             settings.MasterMixer = new AudioMixer();
             settings.Feedback = Child<FeedbackForm>(go.transform, "Feedback");
-            settings.MainTransform = (RectTransform)Node(go.transform, "Main").transform;
-            settings.AdvancedTransform = (RectTransform)Node(go.transform, "Advanced", false).transform;
+            // The panel slides up on screen with SettingsMenuUp and down off it with SettingsMenuDown
+            go.AddComponent<OnScreen>().Group = Node(go.transform, "Panel").AddComponent<CanvasGroup>();
+            go.GetComponent<OnScreen>().Group.alpha = 0f;
+            Transform panel = go.GetComponent<OnScreen>().Group.transform;
+            settings.MainTransform = (RectTransform)Node(panel, "Main").transform;
+            settings.AdvancedTransform = (RectTransform)Node(panel, "Advanced", false).transform;
+            settings.Version = Child<TextMeshProUGUI>(panel, "Version");
             Transform main = settings.MainTransform, advanced = settings.AdvancedTransform;
 
             settings.MusicSlider = Child<Slider>(main, "MusicSlider");
@@ -475,6 +493,40 @@ namespace Evolution.Host
             SettingsButton button = Child<SettingsButton>(root, "SettingsButton");
             button.SettingsMenu = settings;
             button.gameObject.AddComponent<Button>().onClick.AddListener(button.OnSettingsClick);
+        }
+
+        // A scroll rolls out with ScrollOut and back in with ScrollIn; it is seen while out
+        private static Animator ScrollAnimator(GameObject scroll)
+        {
+            Animator animator = scroll.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                animationClips = new[]
+                {
+                    Clip("ScrollOut", 0.5f, (0f, nameof(OnScreen.Show)), (0f, nameof(FieldGuideScrollAnimator.OnScrollOpenSFX))),
+                    Clip("ScrollIn", 0.25f, (0f, nameof(FieldGuideScrollAnimator.OnScrollCloseSFX)), (0.25f, nameof(OnScreen.Hide))),
+                },
+            };
+            scroll.AddComponent<OnScreen>().Group = scroll.AddComponent<CanvasGroup>();
+            scroll.GetComponent<CanvasGroup>().alpha = 0f;
+            return animator;
+        }
+
+        // An animation clip of the scene: its length and the events it sends, as (time, method) pairs
+        private static AnimationClip Clip(string name, float length, params (float time, string method)[] events)
+        {
+            var clip = new AnimationClip { name = name, length = length };
+            foreach ((float time, string method) in events) clip.AddEvent(new AnimationEvent { time = time, functionName = method });
+            return clip;
+        }
+
+        // What a clip's position curve does to a panel: on screen (seen) or off it
+        private class OnScreen : MonoBehaviour
+        {
+            public CanvasGroup Group;
+
+            public void Show() => Group.alpha = 1f;
+            public void Hide() => Group.alpha = 0f;
         }
 
         private static Dropdown Dropdown(Transform parent, string name, string[] options, UnityEngine.Events.UnityAction<int> listener)

@@ -107,8 +107,9 @@ namespace Evolution.Tests
             Run("click Quickplay/BackButton", "wait 1");
             Assert.False(FieldGuide().LocalScroll.QuickplayScreen.Visible);
             Assert.True(FieldGuide().LocalScroll.MainPage.Visible);
-            Run("click LocalScroll/BackButton");
-            Assert.True(FieldGuide().LocalScroll.ScrollAnimator.GetBool("ScrollIn"));
+            Assert.Contains("LocalScroll/MainPage/QuickplayButton", HostProgram.Screen());
+            Run("click LocalScroll/BackButton", "wait 0.5");
+            Assert.DoesNotContain("LocalScroll", HostProgram.Screen());
         }
 
         [Fact]
