@@ -17,13 +17,14 @@ namespace Evolution.Host
 {
     public static class CampaignMapScene
     {
-        public const string CampaignMap = "CampaignMap", ChoiceSequence = "ChoiceSequence";
+        public const string CampaignMap = "CampaignMap", ChoiceSequence = "ChoiceSequence", DemoEnding = "DemoEnding";
         public const float TrailerLength = 60f;
 
         public static void Register()
         {
             SceneManager.RegisterScene(CampaignMap, BuildCampaignMap);
             SceneManager.RegisterScene(ChoiceSequence, BuildChoiceSequence);
+            SceneManager.RegisterScene(DemoEnding, BuildDemoEnding);
             Resources.RegisterPrefab("ScriptedSequence/UI/TrailerViewer", BuildTrailerViewer);
             Resources.RegisterPrefab("ScriptedSequence/UI/CampaignInitial", BuildCampaignInitial);
             Resources.RegisterPrefab("ScriptedSequence/UI/CampaignEnding", BuildCampaignEnding);
@@ -150,6 +151,7 @@ namespace Evolution.Host
             GameObject go = Inactive("Panel", root, true);
             root.AddComponent<Shown>().Target = go;
             settings.MasterMixer = new AudioMixer();
+            settings.Shadow = Node(root, "Shadow").AddComponent<Image>();
             settings.Version = Text(go, "Version", "");
             settings.MainTransform = (RectTransform)go.transform;
             settings.MusicSlider = Node(go, "MusicSlider").AddComponent<Slider>();
@@ -210,6 +212,21 @@ namespace Evolution.Host
             GameObject root = Inactive("ChoiceSequence", null, true);
             root.AddComponent<Canvas>();
             root.AddComponent<ChoiceSequenceController>();
+            root.SetActive(true);
+        }
+
+        // The demo's last screen: the player may leave a name and email, then starts the campaign over.
+        private static void BuildDemoEnding()
+        {
+            var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
+            cameraObject.AddComponent<Camera>();
+            GameObject root = Inactive("DemoEnding", null, true);
+            root.AddComponent<Canvas>();
+            var screen = root.AddComponent<DemoEndingScreen>();
+            Text(root, "Text", "Thanks for playing the demo!");
+            screen.NameField = Node(root, "Name").AddComponent<TMP_InputField>();
+            screen.EmailField = Node(root, "Email").AddComponent<TMP_InputField>();
+            Button(root, "ContinueButton", screen, nameof(DemoEndingScreen.OnContinueClick));
             root.SetActive(true);
         }
 

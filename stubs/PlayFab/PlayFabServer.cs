@@ -41,6 +41,8 @@ namespace PlayFab
     {
         private static readonly List<PlayFabAccount> s_accounts = new List<PlayFabAccount>();
         private static readonly Regex s_email = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        // The title's profanity filter for display names (a short word list)
+        private static readonly Regex s_profane = new Regex(@"fuck|shit|cunt|bitch|asshole|bastard", RegexOptions.IgnoreCase);
         private static Dictionary<string, string> s_titleData;
 
         public static PlayFabAccount Player { get; private set; }
@@ -90,6 +92,7 @@ namespace PlayFab
         {
             if (string.IsNullOrEmpty(name) || name.Length < 3 || name.Length > 25) throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "DisplayName must be between 3 and 25 characters.");
             if (s_accounts.Any(a => a != self && Same(a.DisplayName, name))) throw new PlayFabFault(PlayFabErrorCode.NameNotAvailable, "Name not available");
+            if (s_profane.IsMatch(name)) throw new PlayFabFault(PlayFabErrorCode.ProfaneDisplayName, "Display name is profane");
         }
 
         public static RegisterPlayFabUserResult Register(RegisterPlayFabUserRequest request)
