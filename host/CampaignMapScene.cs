@@ -29,7 +29,6 @@ namespace Evolution.Host
             Resources.RegisterPrefab("ScriptedSequence/UI/CampaignInitial", BuildCampaignInitial);
             Resources.RegisterPrefab("ScriptedSequence/UI/CampaignEnding", BuildCampaignEnding);
             Resources.RegisterPrefab("ScriptedSequence/UI/Onboarding", BuildOnboarding);
-            Resources.RegisterPrefab("ScriptedSequence/UI/Paywall", BuildPaywall, false);
             Resources.RegisterPrefab("ScriptedSequence/UI/SequenceOption", BuildSequenceOption);
             // The trailer's song raises the custom event that its viewer waits for
             MasterAudio.SetSongStartedCustomEvent("Trailer", "OnSongStarted");
@@ -320,24 +319,6 @@ namespace Evolution.Host
             screen.ConfirmText = Text(confirm, "Text", "");
             screen.ConfirmContinue = Button(confirm, "ContinueButton", screen, nameof(OnboardingScreen.OnConfirmContinue));
             screen.ConfirmMainMenu = Button(confirm, "MainMenuButton", screen, nameof(OnboardingScreen.OnConfirmMainMenu));
-            return root;
-        }
-
-        // The paywall dialog: hidden until opened.
-        private static GameObject BuildPaywall()
-        {
-            GameObject root = Inactive("Paywall", null, true);
-            var paywall = root.AddComponent<PaywallScreen>();
-            paywall.PaywallTitle = Node(root, "Title").AddComponent<Image>();
-            Text(root, "Text", "Unlock the full game to go on.");
-            paywall.PriceText = Text(root, "Price", "");
-            paywall.RegularText = Text(root, "Regular", "");
-            paywall.RegularText.gameObject.SetActive(false);
-            paywall.SaleText = Text(root, "Sale", "");
-            paywall.SaleText.gameObject.SetActive(false);
-            paywall.PaywallBuyButton = Button(root, "BuyButton", paywall, nameof(PaywallScreen.OnPayNow));
-            paywall.PaywallRestoreButton = Button(root, "RestoreButton", paywall, nameof(PaywallScreen.OnRestorePurchases));
-            paywall.PaywallCloseButton = Button(root, "CloseButton", paywall, nameof(PaywallScreen.OnClose));
             return root;
         }
 

@@ -66,8 +66,10 @@ namespace Evolution.Host
                 case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
                 case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "key": Key(rest); return;
                 case "screen": output.Write(Screen()); return;
                 case "quit": Application.Quit(); return;
+                case "backend": PlayFab.PlayFabStandIn.Offline = rest == "offline"; output.WriteLine("backend " + (PlayFab.PlayFabStandIn.Offline ? "offline" : "online")); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
             }
             Frames(1);
@@ -94,6 +96,7 @@ namespace Evolution.Host
         private static void Print(Transform t, string path, StringBuilder text)
         {
             if (!t.gameObject.activeInHierarchy) return;
+            if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0f) return;
             var shown = new List<string>();
             foreach (Component c in t.GetComponents<Component>())
             {
@@ -107,8 +110,34 @@ namespace Evolution.Host
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+        }
+
+        // A world object's place: position, and rotation and scale where they differ from none.
+        private static string Place(Transform t)
+        {
+            string place = "at " + Vec(t.position);
+            if (t.rotation != Quaternion.identity) place += " rot " + Vec(t.eulerAngles, true);
+            if (t.lossyScale != Vector3.one) place += " scale " + Vec(t.lossyScale);
+            return place;
+        }
+
+        private static string Vec(Vector3 v, bool angles = false) => "(" + string.Join(", ", new[] { v.x, v.y, v.z }
+            .Select(f => !angles ? f : Mathf.Repeat(f, 360f) > 180.005f ? Mathf.Repeat(f, 360f) - 360f : Mathf.Repeat(f, 360f))
+            .Select(f => (Mathf.Abs(f) < 0.005f ? 0f : f).ToString("0.##", CultureInfo.InvariantCulture))) + ")";
+
+        // Presses a key for one frame, holding Shift (or another key) where the name says so: "w", "alpha1", "shift+tab".
+        private static void Key(string name)
+        {
+            KeyCode[] keys = name.Split('+').Select(k => k.Trim().ToLowerInvariant() == "shift" ? KeyCode.LeftShift
+                : Enum.TryParse(k.Trim(), true, out KeyCode code) && Enum.IsDefined(typeof(KeyCode), code) ? code
+                : throw new ArgumentException("unknown key " + k)).ToArray();
+            foreach (KeyCode key in keys) Input.KeysHeld.Add(key);
+            Input.KeysDown.Add(keys[keys.Length - 1]);
+            Frames(1);
+            foreach (KeyCode key in keys) Input.KeysHeld.Remove(key);
         }
 
         private static GameObject Find(string path)
@@ -140,6 +169,7 @@ namespace Evolution.Host
         private static void Drag(GameObject from, GameObject to)
         {
             PointerEventData data = Pointer(from);
+            foreach (IPointerEnterHandler h in from.GetComponents<Component>().OfType<IPointerEnterHandler>().ToArray()) h.OnPointerEnter(data);
             foreach (IBeginDragHandler h in from.GetComponents<Component>().OfType<IBeginDragHandler>().ToArray()) h.OnBeginDrag(data);
             foreach (IDragHandler h in from.GetComponents<Component>().OfType<IDragHandler>().ToArray()) h.OnDrag(data);
             data.pointerEnter = to;
@@ -151,6 +181,8 @@ namespace Evolution.Host
         {
             if (go.GetComponent<InputField>() is InputField field) { field.text = value; field.onEndEdit.Invoke(value); }
             else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.text = value; tmp.onEndEdit.Invoke(value); }
+            else if (go.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+            else if (go.GetComponent<Dropdown>() is Dropdown dropdown) dropdown.value = int.Parse(value, CultureInfo.InvariantCulture);
             else throw new ArgumentException("no input field on " + go.name);
         }
 

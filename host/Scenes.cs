@@ -18,8 +18,18 @@ namespace Evolution.Host
         {
             SceneManager.RegisterScene(Boot, BuildBoot);
             SceneManager.RegisterScene(Loading, BuildLoading);
-            SceneManager.RegisterScene(MainMenu, BuildMainMenu);
+            SceneManager.RegisterScene(MainMenu, MainMenuScene.Build);
+            Resources.RegisterPrefab(MainMenuScene.PaywallPath, MainMenuScene.BuildPaywall, false);
             SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
+            SceneManager.RegisterScene(ToolScenes.CardDealing, ToolScenes.BuildCardDealing);
+            SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
+            SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
+            SceneManager.RegisterScene(ToolScenes.BadgePreviewer, ToolScenes.BuildBadgePreviewer);
+            SceneManager.RegisterScene(ToolScenes.Plants, ToolScenes.BuildPlants);
+            SceneManager.RegisterScene(ToolScenes.WateringHoleCards, ToolScenes.BuildWateringHoleCards);
+            SceneManager.RegisterScene(ToolScenes.CardTester, ToolScenes.BuildCardTester);
+            SceneManager.RegisterScene(ToolScenes.Trailer, ToolScenes.BuildTrailer);
+            SceneManager.RegisterScene(ToolScenes.Admin, ToolScenes.BuildAdmin);
             CampaignMapScene.Register();
         }
 
@@ -66,12 +76,6 @@ namespace Evolution.Host
             screen.TraitTabletObservationSlider = Child<Slider>(observation, "Slider");
             screen.TraitTabletObservationButton = ContinueButton(observation, screen);
             root.SetActive(true);
-        }
-
-        private static void BuildMainMenu()
-        {
-            Camera();
-            new GameObject("MainMenu", typeof(RectTransform)).AddComponent<Canvas>();
         }
 
         // PlaySpaceController stays unassigned: the game runs headless, EvoApi advancing its phases itself.

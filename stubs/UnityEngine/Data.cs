@@ -53,13 +53,13 @@ namespace UnityEngine
                 Populate(so, JObject.Parse(File.ReadAllText(basePath + ".json")));
                 return ScriptableObject.Register(so);
             }
-            if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && s_prefabs.TryGetValue(path, out (Func<GameObject> build, bool active) prefabBuilder))
+            if ((type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && s_prefabs.TryGetValue(path, out (Func<GameObject> build, bool active) prefabBuilder))
             {
                 if (!s_prefabRoot) { s_prefabRoot = new GameObject("Prefabs"); s_prefabRoot.SetActive(false); Object.DontDestroyOnLoad(s_prefabRoot); }
                 GameObject prefab = prefabBuilder.build();
                 prefab.transform.SetParent(s_prefabRoot.transform, false);
                 prefab.SetActive(prefabBuilder.active);
-                return type == typeof(GameObject) ? prefab : prefab.GetComponent(type) as Object;
+                return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) as Object : prefab;
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
