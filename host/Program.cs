@@ -110,7 +110,7 @@ namespace Evolution.Host
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
-            if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
         }

@@ -38,7 +38,7 @@ namespace Evolution.Tests
 
         private static string Screen => HostProgram.Screen();
 
-        // The map opened from saved progress, through the loading screen, with its path drawn.
+        // The map opened with the menu's Campaign button from saved progress, through the loading screen, its path drawn.
         private static void OpenMap(int progress, bool onboarded = true, int cached = -1)
         {
             Start();
@@ -46,7 +46,9 @@ namespace Evolution.Tests
             Platform.TutorialProgress = progress;
             Platform.TutorialProgressCached = cached >= 0 ? cached : Math.Max(0, progress - 1);
             Platform.Onboarded = onboarded;
-            Platform.LoadCampaignMap();
+            Run("click ContinueButton");
+            Step(0.5f);
+            Run("click LocalScroll/MainPage/CampaignButton");
             Step(0.5f);
             Run("click ContinueButton");
             Step(3f);
@@ -149,6 +151,25 @@ namespace Evolution.Tests
             Assert.False(Platform.HasSavedSequence);
             Assert.False(Platform.ReloadSavedSequence);
             Assert.Equal(6, Platform.SelectedSequenceIndex);
+        }
+
+        [Fact]
+        public void TheMenusCampaignButtonAsksToResumeAHalfPlayedLevelAndDiscardingOpensTheMap()
+        {
+            Start();
+            Step(0.2f);
+            Platform.SavedSequence = "{}";
+            Platform.SavedSequenceIndex = 2;
+            Run("click ContinueButton");
+            Step(0.5f);
+            Run("click LocalScroll/MainPage/CampaignButton");
+            Assert.Contains("Alerts/YesNoAlert/Text: term Restart_Sequence", Screen);
+            Run("click YesNoAlert/NoButton");
+            Step(0.5f);
+            Assert.False(Platform.HasSavedSequence);
+            Run("click ContinueButton");
+            Step(0.5f);
+            Assert.Equal("CampaignMap", Scene);
         }
 
         [Fact]
