@@ -30,6 +30,7 @@ namespace Evolution.Host
             Resources.RegisterPrefab("ScriptedSequence/UI/CampaignEnding", BuildCampaignEnding);
             Resources.RegisterPrefab("ScriptedSequence/UI/Onboarding", BuildOnboarding);
             Resources.RegisterPrefab("ScriptedSequence/UI/SequenceOption", BuildSequenceOption);
+            SequenceUI.Register();
             // The trailer's song raises the custom event that its viewer waits for
             MasterAudio.SetSongStartedCustomEvent("Trailer", "OnSongStarted");
         }

@@ -105,7 +105,7 @@ namespace Evolution.Host
                     case Text label: shown.Add("\"" + label.text + "\""); break;
                     case TMP_Text label: shown.Add("\"" + label.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
-                    case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
+                    case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
