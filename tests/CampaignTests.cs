@@ -138,6 +138,25 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void TheDifficultySwitchOpensThePaywallUntilBoughtThenAsksForAWinFirst()
+        {
+            OpenMap(6);
+            Run("click CampaignHUD/DifficultyButton");
+            Assert.Contains("Paywall(Clone)/BuyButton", Screen);
+            Assert.DoesNotContain("DifficultyUnlockDialog", Screen);
+            Run("click Paywall(Clone)/CloseButton");
+            UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
+            Step(0.5f);
+            Assert.True(Platform.PlatformUnlocked);
+            Run("click CampaignHUD/DifficultyButton");
+            Assert.Contains("DifficultyUnlockDialog/PlayNowButton", Screen);
+            Assert.DoesNotContain("DifficultyDialog/SaveButton", Screen);
+            Run("click DifficultyUnlockDialog/PlayNowButton");
+            Step(0.5f);
+            Assert.Equal("Loading", Scene);
+        }
+
+        [Fact]
         public void AHalfPlayedLevelIsResumedOrDiscardedFromTheMap()
         {
             OpenMap(6);
