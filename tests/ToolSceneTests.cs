@@ -154,7 +154,7 @@ namespace Evolution.Tests
             Start("Boot");
             Run("frames 5", "click ContinueButton", "wait 8", "click AccountTab", "wait 6",
                 "click CompleteButton", "wait 1", "click CompletePasswordField");
-            const string form = "Canvas/MenuScene/FieldGuide/AccountPage/RightPage/";
+            const string form = "Canvas/MenuScene/FieldGuide/AccountPage/RightPage/CompleteDialog/";
             Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
             Run("key tab", "key tab");
             Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
