@@ -73,11 +73,9 @@ namespace Evolution.Host
             new GameObject("MainMenu", typeof(RectTransform)).AddComponent<Canvas>();
         }
 
-        // PlaySpaceController stays unassigned: the game runs headless, EvoApi advancing its phases itself.
         private static void BuildPlaySpace()
         {
-            Camera();
-            new GameObject("GameController").AddComponent<GameController>();
+            PlaySpaceScene.Build();
         }
 
         private static void Camera()

@@ -83,7 +83,7 @@ namespace Evolution.Tests
             string data = NewDataDirectory();
             SaveTwoAIs(data);
             Start(data, "--scene", "PlaySpace");
-            Step(3.2f);
+            Step(12f); // the nameplates and phase banners play before the food-card phase
             EvoApi api = EvoManager.Instance.EvoAPI;
             Assert.Equal("PlaySpace", Scene);
             Assert.Equal(Phase.FOOD_CARD, api.ActivePhase);
@@ -108,7 +108,7 @@ namespace Evolution.Tests
             Assert.False(PlatformManager.Instance.LoadAllowSceneActivation);
             Continue();
             Assert.Equal("PlaySpace", Scene);
-            Step(3.2f);
+            Step(12f);
             Assert.Equal(Phase.FOOD_CARD, EvoManager.Instance.EvoAPI.ActivePhase);
         }
 
@@ -118,14 +118,14 @@ namespace Evolution.Tests
             string data = NewDataDirectory();
             SaveTwoAIs(data);
             Start(data, "--scene", "PlaySpace");
-            Step(3.2f);
+            Step(12f);
             string[] players = EvoManager.Instance.EvoAPI.Players.Select(p => p.PlayerName).ToArray();
             int deckSize = EvoManager.Instance.EvoAPI.DeckSize;
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
             Continue();
             Assert.Equal("PlaySpace", Scene);
-            Step(3.2f);
+            Step(12f);
             EvoApi api = EvoManager.Instance.EvoAPI;
             // SP_Reload: once the reloaded phase is under way the game goes on as SP_New (EvoApi)
             Assert.Equal(deckSize, api.DeckSize);

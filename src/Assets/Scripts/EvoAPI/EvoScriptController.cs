@@ -83,7 +83,8 @@ namespace Core.EvoScript
 
         public void DisableEvents()
         {
-            EvoManager.Instance.EvoAPI.onNewPhaseAvailable -= OnNewPhaseAvailable;
+            if (EvoManager.Instance.EvoAPI != null)
+                EvoManager.Instance.EvoAPI.onNewPhaseAvailable -= OnNewPhaseAvailable;
         }
 
         public void OnNewPhaseAvailable(Phase newPhase)
