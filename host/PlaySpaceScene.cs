@@ -181,6 +181,7 @@ namespace Evolution.Host
             badge.AddComponent<CarnivoreAnimator>();
             badge.AddComponent<TraitAnimator>();
             badge.AddComponent<SpeciesView>();
+            badge.AddComponent<Animator>();
             badge.AddComponent<SpeciesSelectable>();
             badge.AddComponent<SpeciesDroppable>();
             speciesAnimator.PSSpecies = species;
@@ -199,7 +200,11 @@ namespace Evolution.Host
             species.PopulationPips = Enumerable.Range(0, 7).Select(i => Child<Transform>(badge, "PopulationPip" + i)).ToList();
             species.GemNumbers = Enumerable.Range(0, 11).Select(i => Placeholders.Asset<Sprite>("Gem" + i)).ToList();
 
+            // One mesh per trait in CardType order, the Fat Tissue meshes by food held, and the empty slot
             var traitMeshes = ScriptableObject.CreateInstance<BadgeTraitMeshes>();
+            traitMeshes.TraitMeshes = Enum.GetNames(typeof(Core.API.CardType)).Skip(1).Select(Placeholders.Asset<Mesh>).ToArray();
+            traitMeshes.FatTissueTraitMeshes = Enumerable.Range(0, 8).Select(i => Placeholders.Asset<Mesh>("FatTissue" + i)).ToArray();
+            traitMeshes.EmptyTraitMesh = Placeholders.Asset<Mesh>("Empty");
             species.Traits = new PSTrait[3];
             species.TraitGlows = new List<HotSpotGlow>();
             for (int i = 0; i < 3; i++)
@@ -545,6 +550,15 @@ namespace Evolution.Host
         private static void BuildEffects(GameObject root, PlaySpaceController playSpace)
         {
             playSpace.FXPool = Child<FXPool>(root, "FXPool");
+            playSpace.FXPool.GemNumberFX = Effect<GemNumberFX>("GemNumberFX");
+            playSpace.FXPool.GemNumberFX.AddComponent<ParticleSystemRenderer>();
+            playSpace.FXPool.StarvationFX = Effect<StarvationFX>("StarvationFX");
+            playSpace.FXPool.NewPopFX = Effect<NewPopFX>("NewPopFX");
+            playSpace.FXPool.HornsSmashFX = Effect<HornsSmashFX>("HornsSmashFX");
+            playSpace.FXPool.TraitPipFX = Effect<TraitPipFX>("TraitPipFX");
+            playSpace.FXPool.FoodBagScoreFX = Effect<FoodBagScoreFX>("FoodBagScoreFX");
+            playSpace.FXPool.BodySizeModifierFX = Effect<BodySizeModifierFX>("BodySizeModifierFX");
+            playSpace.FXPool.BodySizeModifiedTellFX = Effect<BodySizeModifiedTellFX>("BodySizeModifiedTellFX");
             playSpace.TurnTimer = Child<TurnTimer>(root, "TurnTimer");
             playSpace.MusicSync = Child<PlaySpaceMusicSync>(root, "MusicSync");
             playSpace.SpeciesAvatars = SpeciesAvatars();
@@ -558,6 +572,16 @@ namespace Evolution.Host
             playSpace.ArrowFoodCardFX = Child<ParticleSystem>(root, "ArrowFoodCardFX");
             playSpace.ArrowFoodCardFX.gameObject.AddComponent<Animator>();
             playSpace.MidpointDealTransform = Child<Transform>(root, "MidpointDeal");
+        }
+
+        // A particle effect prefab that the FX pool copies: its script and the particle system it plays.
+        private static GameObject Effect<T>(string name) where T : SpeciesFXBase
+        {
+            GameObject effect = Template<T>(name);
+            T fx = effect.GetComponent<T>();
+            fx.ParticleSystems = new List<ParticleSystem> { effect.AddComponent<ParticleSystem>() };
+            fx.SelfDestructTime = 1f;
+            return effect;
         }
 
         private static void BuildInput(GameObject root, PlaySpaceController playSpace, Camera camera)

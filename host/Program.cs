@@ -63,6 +63,7 @@ namespace Evolution.Host
             {
                 case "click": Click(Find(rest)); break;
                 case "drag": Drag(Find(rest.Split(' ')[0]), Find(rest.Split(' ')[1])); break;
+                case "hover": PlaySpaceTable.Hover(Find(rest), Frames); break;
                 case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
                 case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
@@ -88,6 +89,7 @@ namespace Evolution.Host
                     + string.Join(", ", api.Players.Select(p => p.PlayerName)) + "\n");
             foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
                 Print(root, root.name, text);
+            PlaySpaceTable.Describe(text);
             return text.ToString();
         }
 
@@ -112,7 +114,7 @@ namespace Evolution.Host
 
         private static GameObject Find(string path)
         {
-            GameObject go = GameObject.Find(path);
+            GameObject go = PlaySpaceTable.Resolve(path) ?? GameObject.Find(path);
             if (go == null) throw new ArgumentException("no active object " + path);
             return go;
         }
@@ -122,6 +124,11 @@ namespace Evolution.Host
 
         private static void Click(GameObject go)
         {
+            if (PlaySpaceTable.IsWorldObject(go))
+            {
+                PlaySpaceTable.Click(go, Frames);
+                return;
+            }
             PointerEventData data = Pointer(go);
             foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
                 handler.OnPointerClick(data);
@@ -130,6 +137,11 @@ namespace Evolution.Host
 
         private static void Drag(GameObject from, GameObject to)
         {
+            if (PlaySpaceTable.IsWorldObject(from))
+            {
+                PlaySpaceTable.Drag(from, to, Frames);
+                return;
+            }
             PointerEventData data = Pointer(from);
             foreach (IBeginDragHandler h in from.GetComponents<Component>().OfType<IBeginDragHandler>().ToArray()) h.OnBeginDrag(data);
             foreach (IDragHandler h in from.GetComponents<Component>().OfType<IDragHandler>().ToArray()) h.OnDrag(data);

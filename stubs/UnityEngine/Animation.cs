@@ -186,6 +186,7 @@ namespace UnityEngine
         public Animator() { s_playing.Add(this); }
 
         public float speed { get; set; } = 1f;
+        public bool keepAnimatorStateOnDisable { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public static int StringToHash(string name)
@@ -248,7 +249,12 @@ namespace UnityEngine
             s_playing.RemoveAll(b => b._destroyed);
             foreach (Behaviour b in s_playing.ToArray())
             {
-                if (b.gameObject == null || !b.isActiveAndEnabled) continue;
+                if (b.gameObject == null || !b.isActiveAndEnabled)
+                {
+                    // A disabled Animator goes back to its default state (keepAnimatorStateOnDisable is off by default)
+                    if (b is Animator disabled && !disabled.keepAnimatorStateOnDisable) disabled._state = null;
+                    continue;
+                }
                 if (b is Animator a) a.Tick(dt);
                 else if (b is Animation an) an.Tick(dt);
                 else if (b is Video.VideoPlayer v) v.Tick(dt);

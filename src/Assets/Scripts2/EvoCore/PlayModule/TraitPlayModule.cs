@@ -32,7 +32,7 @@ public class TraitPlayModule
             traitAction.UpdateTraitActionOnReplaceTraitFromThisRound(traitToAdd);
         }
         traitAction.species.AddTrait(traitAction.traitCard, traitAction.traitSlot, true);
-        traitAction.player.RemoveCardFromHand(traitAction.traitCard);
+        traitAction.player.RemoveCardFromHand(traitAction.traitCard, false);
         OnTraitPlayMPEvent(traitAction);
         return oldTrait;
     }
@@ -91,7 +91,7 @@ public class TraitPlayModule
             }
             traitAction.foodOnReplacedTrait = foodCount;
             traitAction.species.ReplaceTrait(newTrait, traitAction.traitSlot);
-            traitAction.player.RemoveCardFromHand(newTrait);
+            traitAction.player.RemoveCardFromHand(newTrait, false);
             traitAction.traitCard           = newTrait;
             traitAction.replacedCard        = oldTrait;
             _evoAPI.DiscardCard(traitAction.player, oldTrait);
@@ -100,7 +100,7 @@ public class TraitPlayModule
         {
             //undo replace if already added trait
             _evoAPI.RemoveFromDiscardPile(traitAction.player, traitAction.replacedCard);
-            traitAction.player.RemoveCardFromHand(newTrait);
+            traitAction.player.RemoveCardFromHand(newTrait, false);
             oldTraitOfSelectedPlayer = traitAction.traitCard;
             traitAction.species.ReplaceTrait(newTrait, traitAction.traitSlot);
             traitAction.player.AddCardToHand(traitAction.traitCard, false);
@@ -191,7 +191,7 @@ public class TraitPlayModule
     {
         if (traitAction.species.Population < _evoAPI.MaximumPopulation)
         {
-            traitAction.player.RemoveCardFromHand(traitAction.traitCard);
+            traitAction.player.RemoveCardFromHand(traitAction.traitCard, false);
             traitAction.species.UpdatePopulation(traitAction.species.Population + 1, SpeciesStatChangeType.DiscardCard, false, traitAction.traitCard);
             _evoAPI.DiscardCard(traitAction.player, traitAction.traitCard);
             OnTraitPlayMPEvent(traitAction);
@@ -216,7 +216,7 @@ public class TraitPlayModule
     {
         if (traitAction.species.BodySize < _evoAPI.MaximumBodySize)
         {
-            traitAction.player.RemoveCardFromHand(traitAction.traitCard);
+            traitAction.player.RemoveCardFromHand(traitAction.traitCard, false);
             traitAction.species.UpdateBodySize(traitAction.species.BodySize + 1, SpeciesStatChangeType.DiscardCard, false, traitAction.traitCard);
             _evoAPI.DiscardCard(traitAction.player, traitAction.traitCard);
             OnTraitPlayMPEvent(traitAction);
@@ -247,7 +247,7 @@ public class TraitPlayModule
         {
             traitAction.player.AllSpecies.Add(newSpecies);
         }
-        traitAction.player.RemoveCardFromHand(traitAction.traitCard);
+        traitAction.player.RemoveCardFromHand(traitAction.traitCard, false);
         _evoAPI.DiscardCard(traitAction.player, traitAction.traitCard);
         OnTraitPlayMPEvent(traitAction);
     }

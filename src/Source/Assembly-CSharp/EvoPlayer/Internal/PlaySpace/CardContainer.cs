@@ -25,6 +25,24 @@ namespace Evo.PlaySpace
         private const float CARD_REARRANGE_DURATION = 0.25f;
         private const int MAX_CARDS_IN_FIXED_LOCATIONS = 4;
         private const float CARDS_FOR_FULL_FAN_DEPTH = 9f;
+        private const string CARD_COLORS = "DeckData/CardColors";
+
+        // The card colours come with the deck data: one line per card type (name, left, right colour, border)
+        private void Awake()
+        {
+            string[] lines = Resources.Load<TextAsset>(CARD_COLORS).text.Split('\n');
+            for (int i = 1; i < lines.Length; i++)
+            {
+                string[] fields = lines[i].Trim().Split(',');
+                if (fields.Length < 4)
+                    continue;
+
+                CardTypeToAtlas[fields[0]] = new NewCardDBEntry(fields[0], string.Empty, i - 1,
+                    (BackgroundColors)System.Enum.Parse(typeof(BackgroundColors), fields[1]),
+                    (BackgroundColors)System.Enum.Parse(typeof(BackgroundColors), fields[2]),
+                    (BorderType)System.Enum.Parse(typeof(BorderType), fields[3]));
+            }
+        }
 
         public int Count
         {

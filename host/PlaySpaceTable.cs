@@ -1,0 +1,225 @@
+// The play space as a player sees and touches it: what `screen` shows of the table (read from the game's own view
+// objects), short names for the table's objects, and the mouse over the table (the stand-in's mouse position and
+// button, Input.Touches' gesture events, OnMouse* messages to the collider under the pointer), so that the game's
+// own input code (EvoInputController, DragController) does the selecting and dropping.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Core.API;
+using Evo;
+using Evo.PlaySpace;
+using UnityEngine;
+
+namespace Evolution.Host
+{
+    public static class PlaySpaceTable
+    {
+        private static GameObject s_mouseOver;
+        private static GameObject s_mouseDown;
+
+        private static PlaySpaceController PlaySpace =>
+            EvoManager.Instance.PlaySpaceController != null && EvoManager.Instance.PlaySpaceController ? EvoManager.Instance.PlaySpaceController : null;
+
+        public static bool IsShown => PlaySpace != null && PlaySpace.CardContainers != null && EvoManager.Instance.IsGameInitialized;
+
+        #region Screen
+
+        // Players are p1, p2 ... in the game's order; p1's hand is the local player's. Species count from the left.
+        public static void Describe(StringBuilder text)
+        {
+            if (!IsShown) return;
+            PlaySpaceController playSpace = PlaySpace;
+            EvoApi api = EvoManager.Instance.EvoAPI;
+            text.Append("table:\n");
+            if (playSpace.UIController.StatusBarText.gameObject.activeInHierarchy)
+                text.Append("  status: ").Append(playSpace.UIController.StatusBarText.text).Append('\n');
+            IPlayer current = api.Players.FirstOrDefault(p => p.PlayerNum == api.ActivePlayer);
+            if (current != null) text.Append("  turn: p").Append(current.PlayerNum + 1).Append(' ').Append(current.PlayerName).Append('\n');
+            text.Append("  watering hole: food ").Append(playSpace.WateringHole.FoodText.text);
+            if (playSpace.WateringHole.FoodThisRound.gameObject.activeInHierarchy && playSpace.WateringHole.FoodThisRound.text.Length > 0)
+                text.Append(", this round ").Append(playSpace.WateringHole.FoodThisRound.text);
+            text.Append('\n');
+
+            CardContainer hand = playSpace.GetLocalPlayerCardContainer();
+            var inHand = new List<string>();
+            var onSpot = new List<string>();
+            for (int i = 0; i < hand.Count; i++)
+            {
+                CardUI card = hand.GetItem(i);
+                string face = "card" + (i + 1) + " " + Face(card);
+                (card.isSelectedForDiscard ? onSpot : inHand).Add(face);
+            }
+            text.Append("  hand: ").Append(inHand.Count > 0 ? string.Join(", ", inHand) : "-").Append('\n');
+            if (onSpot.Count > 0) text.Append("  food-card spot: ").Append(string.Join(", ", onSpot)).Append('\n');
+            foreach (KeyValuePair<int, CardUI> food in playSpace.FoodCards.Where(f => f.Value != null && f.Value.gameObject.activeInHierarchy))
+                text.Append("  food card of p").Append(food.Key + 1).Append(": ").Append(Face(food.Value)).Append('\n');
+
+            for (int p = 0; p < playSpace.BadgeContainers.Length; p++)
+            {
+                IPlayer player = api.Players[p];
+                PlaySpaceNameplate nameplate = playSpace.WorldSpaceUI.PlayerNameplates[EvoManager.Instance.PlayerToUIIndex(p)];
+                text.Append("  p").Append(p + 1).Append(' ').Append(player.PlayerName)
+                    .Append(p == EvoManager.Instance.LocalPlayerIndex ? " (you)" : string.Empty)
+                    .Append(": score ").Append(nameplate.ScoreValue.text)
+                    .Append(", cards ").Append(playSpace.CardContainers[p].Count).Append('\n');
+                BadgeContainer badges = playSpace.BadgeContainers[p];
+                for (int s = 0; s < badges.Count; s++)
+                {
+                    PSSpecies species = badges.GetItem(s);
+                    var traits = species.Traits.Select((t, slot) => species.IsTraitHidden(slot) ? "(hidden)" : t.TraitType)
+                        .Where(t => t.Length > 0).ToList();
+                    text.Append("    p").Append(p + 1).Append(".s").Append(s + 1)
+                        .Append(": population ").Append(species.GetTotalPopulation())
+                        .Append(", body size ").Append(species.GetTotalBodySize())
+                        .Append(", food ").Append(species.GetTotalFoodOnPopulation())
+                        .Append(", traits ").Append(traits.Count > 0 ? string.Join(" ", traits) : "-").Append('\n');
+                }
+            }
+
+            var buttons = new List<string>();
+            if (playSpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) buttons.Add("endturn");
+            if (playSpace.WorldSpaceUI.UndoButton.gameObject.activeInHierarchy) buttons.Add("undo");
+            if (playSpace.WorldSpaceUI.CancelButton.gameObject.activeInHierarchy) buttons.Add("cancel");
+            text.Append("  buttons: ").Append(buttons.Count > 0 ? string.Join(", ", buttons) : "-").Append('\n');
+        }
+
+        // A card as its view shows it: the face's trait and the food value.
+        private static string Face(CardUI card)
+        {
+            string trait = card.CardView.cardMesh.materials.Length > 1 ? card.CardView.cardMesh.materials[1].name : "?";
+            return "[" + trait + " " + (card.CardView.FoodValue.gameObject.activeSelf ? card.CardView.FoodValue.text : "?") + "]";
+        }
+
+        #endregion
+
+        #region Names
+
+        // card<N>, foodspot, wateringhole, deck, endturn, undo, cancel, p<P>.left / p<P>.right (new species),
+        // p<P>.s<S> (a species), p<P>.s<S>.trait<T> / .pop / .size.
+        public static GameObject Resolve(string name)
+        {
+            if (!IsShown) return null;
+            PlaySpaceController playSpace = PlaySpace;
+            string n = name.ToLowerInvariant();
+            switch (n)
+            {
+                case "foodspot": return playSpace.UIController.DiscardDroppable.gameObject;
+                case "wateringhole": return playSpace.WateringHole.gameObject;
+                case "deck": return playSpace.CardDeck.gameObject;
+                case "endturn": return playSpace.WorldSpaceUI.EndTurnButton.gameObject;
+                case "undo": return playSpace.WorldSpaceUI.UndoButton.gameObject;
+                case "cancel": return playSpace.WorldSpaceUI.CancelButton.gameObject;
+            }
+            if (n.StartsWith("card") && int.TryParse(n.Substring(4), out int c))
+            {
+                CardContainer hand = playSpace.GetLocalPlayerCardContainer();
+                return c >= 1 && c <= hand.Count ? hand.GetItem(c - 1).gameObject : null;
+            }
+            string[] parts = n.Split('.');
+            if (!parts[0].StartsWith("p") || !int.TryParse(parts[0].Substring(1), out int p) || p < 1 || p > playSpace.BadgeContainers.Length || parts.Length < 2)
+                return null;
+            BadgeContainer badges = playSpace.BadgeContainers[p - 1];
+            if (parts[1] == "left" || parts[1] == "right") return badges.NewSpeciesButtons[parts[1] == "left" ? 0 : 1].gameObject;
+            if (!parts[1].StartsWith("s") || !int.TryParse(parts[1].Substring(1), out int s) || s < 1 || s > badges.Count) return null;
+            PSSpecies species = badges.GetItem(s - 1);
+            if (parts.Length == 2) return species.gameObject;
+            if (parts[2] == "pop") return species.PopulationChild.gameObject;
+            if (parts[2] == "size") return species.BodySizeChild.gameObject;
+            if (parts[2].StartsWith("trait") && int.TryParse(parts[2].Substring(5), out int t) && t >= 1 && t <= 3)
+                return species.Traits[t - 1].gameObject;
+            return null;
+        }
+
+        public static bool IsWorldObject(GameObject go) =>
+            PlaySpace != null && !(go.transform is RectTransform) && go.GetComponent<Collider>() != null;
+
+        #endregion
+
+        #region Mouse
+
+        // A click: the button goes down and up over the object.
+        public static void Click(GameObject target, Action<int> frames)
+        {
+            Vector2 at = ScreenPoint(target);
+            MoveTo(at, frames);
+            Down(at, frames);
+            Up(at, frames);
+        }
+
+        // A drag: down over one object, moved in steps to the other, up over it.
+        public static void Drag(GameObject from, GameObject to, Action<int> frames)
+        {
+            Vector2 start = ScreenPoint(from), end = ScreenPoint(to);
+            MoveTo(start, frames);
+            Down(start, frames);
+            IT_Gesture.DraggingStart(new DragInfo(start));
+            frames(1);
+            for (int i = 1; i <= 5; i++)
+            {
+                Vector2 at = Vector2.Lerp(start, end, i / 5f);
+                Input.mousePosition = at;
+                IT_Gesture.Dragging(new DragInfo(at));
+                PointerOver(at);
+                frames(1);
+            }
+            Up(end, frames);
+        }
+
+        // The pointer rests over the object (hover: highlights and tool tips).
+        public static void Hover(GameObject target, Action<int> frames)
+        {
+            MoveTo(ScreenPoint(target), frames);
+        }
+
+        private static void MoveTo(Vector2 at, Action<int> frames)
+        {
+            Input.mousePosition = at;
+            PointerOver(at);
+            frames(1);
+        }
+
+        private static void Down(Vector2 at, Action<int> frames)
+        {
+            Input.MouseButtonsDown.Add(0);
+            IT_Gesture.Mouse1Down(at);
+            s_mouseDown = s_mouseOver;
+            if (s_mouseDown != null) s_mouseDown.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
+            frames(1);
+        }
+
+        private static void Up(Vector2 at, Action<int> frames)
+        {
+            IT_Gesture.Mouse1Up(at);
+            if (s_mouseDown != null)
+            {
+                s_mouseDown.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+                if (s_mouseDown == s_mouseOver) s_mouseDown.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+            }
+            s_mouseDown = null;
+            frames(1);
+        }
+
+        // OnMouseEnter/OnMouseExit follow the collider that a ray from the camera through the pointer hits first.
+        private static void PointerOver(Vector2 at)
+        {
+            GameObject over = Physics.Raycast(Camera.main.ScreenPointToRay(at), out RaycastHit hit) ? hit.collider.gameObject : null;
+            if (over == s_mouseOver) return;
+            if (s_mouseOver != null) s_mouseOver.SendMessage("OnMouseExit", null, SendMessageOptions.DontRequireReceiver);
+            s_mouseOver = over;
+            if (over != null) over.SendMessage("OnMouseEnter", null, SendMessageOptions.DontRequireReceiver);
+        }
+
+        // Where the object appears on the screen: the top of its collider as the camera projects it.
+        private static Vector2 ScreenPoint(GameObject target)
+        {
+            Collider collider = target.GetComponent<Collider>();
+            Vector3 point = collider != null ? collider.bounds.center + Vector3.up * collider.bounds.extents.y : target.transform.position;
+            Vector3 screen = Camera.main.WorldToScreenPoint(point);
+            return new Vector2(screen.x, screen.y);
+        }
+
+        #endregion
+    }
+}
