@@ -273,9 +273,9 @@ namespace Evolution.Host
             foreach (string seat in Seats)
             {
                 clips.Add(Clip("Card_WH_Tuck_" + seat, 1f, (0.4f, "OnCardTuckInBreach"), (0.6f, "OnPlayWaterBubblesFX"), (1f, "CardTuckInCompleted")));
-                // The Left card shows the round's total, which completes the reveal of every card
-                clips.Add(seat == "Left"
-                    ? Clip("Card_WH_RevealAndHide_Left", 1.5f, (0.1f, "OnFoodCardRevealUntuck"), (0.5f, "OnFoodCardRevealFlip"),
+                // The local player's (Bottom) card shows the round's total, which completes its reveal
+                clips.Add(seat == "Bottom"
+                    ? Clip("Card_WH_RevealAndHide_Bottom", 1.5f, (0.1f, "OnFoodCardRevealUntuck"), (0.5f, "OnFoodCardRevealFlip"),
                         (0.8f, "OnFoodCardRevealShowTotal"), (1.2f, "OnFoodCardRevealTuck"), (1.5f, "OnFoodCardRevealComplete"))
                     : Clip("Card_WH_RevealAndHide_" + seat, 1.5f, (0.1f, "OnFoodCardRevealUntuck"), (0.5f, "OnFoodCardRevealFlip"),
                         (1.2f, "OnFoodCardRevealTuck"), (1.5f, "OnFoodCardRevealComplete"), (1.5f, "OnComplete")));

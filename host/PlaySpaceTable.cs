@@ -53,8 +53,11 @@ namespace Evolution.Host
             }
             text.Append("  hand: ").Append(inHand.Count > 0 ? string.Join(", ", inHand) : "-").Append('\n');
             if (onSpot.Count > 0) text.Append("  food-card spot: ").Append(string.Join(", ", onSpot)).Append('\n');
+            // The others' food cards lie face down on the watering hole until they are revealed at the feeding
+            bool revealed = api.ActivePhase != Phase.FOOD_CARD && api.ActivePhase != Phase.TRAIT_PLAY;
             foreach (KeyValuePair<int, CardUI> food in playSpace.FoodCards.Where(f => f.Value != null && f.Value.gameObject.activeInHierarchy))
-                text.Append("  food card of p").Append(food.Key + 1).Append(": ").Append(Face(food.Value)).Append('\n');
+                text.Append("  food card of p").Append(food.Key + 1).Append(": ")
+                    .Append(revealed || food.Key == EvoManager.Instance.LocalPlayerIndex ? Face(food.Value) : "[face down]").Append('\n');
 
             for (int p = 0; p < playSpace.BadgeContainers.Length; p++)
             {
@@ -62,7 +65,7 @@ namespace Evolution.Host
                 PlaySpaceNameplate nameplate = playSpace.WorldSpaceUI.PlayerNameplates[EvoManager.Instance.PlayerToUIIndex(p)];
                 text.Append("  p").Append(p + 1).Append(' ').Append(player.PlayerName)
                     .Append(p == EvoManager.Instance.LocalPlayerIndex ? " (you)" : string.Empty)
-                    .Append(": score ").Append(nameplate.ScoreValue.text)
+                    .Append(": score ").Append(nameplate.ScoreValue.text.Length > 0 ? nameplate.ScoreValue.text : "(hidden)")
                     .Append(", cards ").Append(playSpace.CardContainers[p].Count).Append('\n');
                 BadgeContainer badges = playSpace.BadgeContainers[p];
                 for (int s = 0; s < badges.Count; s++)

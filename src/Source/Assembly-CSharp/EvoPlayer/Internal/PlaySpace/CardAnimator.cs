@@ -126,7 +126,7 @@ namespace Evo.PlaySpace
         //IMPORTANT: Called by animator event
         public void OnFoodCardRevealShowTotal()
         {
-            if (FoodCardDiscardPosition == PlayerPosInPlaySpace.Left)
+            if (FoodCardDiscardPosition == PlayerPosInPlaySpace.Bottom)
             {
                 EvoManager.Instance.PlaySpaceController.WateringHole.AnimateTotalAddedThisRound(_speedMultiplier.Dequeue(), this);
             }
