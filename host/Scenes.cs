@@ -79,11 +79,9 @@ namespace Evolution.Host
             root.SetActive(true);
         }
 
-        // PlaySpaceController stays unassigned: the game runs headless, EvoApi advancing its phases itself.
         private static void BuildPlaySpace()
         {
-            Camera();
-            new GameObject("GameController").AddComponent<GameController>();
+            PlaySpaceScene.Build();
         }
 
         private static void Camera()

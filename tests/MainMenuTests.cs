@@ -186,7 +186,7 @@ namespace Evolution.Tests
             Continue();
             OpenQuickplay();
             Run("click PlayNowButton");
-            Continue(3.5f);
+            Continue(10f);
             Assert.True(PM.HasSavedGame);
             return data;
         }
