@@ -568,6 +568,7 @@ namespace Evolution.Host
 
             manager.InviteDialog = Node(alerts, "InviteDialog", false).AddComponent<GameInvitationDialog>();
             manager.InviteDialog.HostNameText = Child<TextMeshProUGUI>(manager.InviteDialog.transform, "HostName");
+            Fill(manager.InviteDialog, manager.InviteDialog.transform);
 
             manager.AnnouncementAlert = Node(alerts, "AnnouncementAlert", false);
             manager.AnnouncementTitle = Child<TextMeshProUGUI>(manager.AnnouncementAlert.transform, "Title");
