@@ -74,6 +74,22 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void BadgesTakeTurnsFeedingFromTheWateringHole()
+        {
+            Start("BadgeMovement");
+            Assert.Equal(new[] { "WateringHole/FoodText: \"25\"" }, Lines("WateringHole/FoodText"));
+            Run("wait 1.1");
+            Assert.DoesNotContain("-6)", Lines("BadgeContainer_Bottom/Badge1")[0]);
+            Run("wait 1.6");
+            Assert.Equal("BadgeContainer_Bottom/Badge1: at (1.25, 0, -6)", Lines("BadgeContainer_Bottom/Badge1")[0]);
+            Assert.Equal(new[] { "WateringHole/FoodText: \"24\"" }, Lines("WateringHole/FoodText"));
+            Run("wait 2.7");
+            Assert.Equal(new[] { "WateringHole/FoodText: \"23\"" }, Lines("WateringHole/FoodText"));
+            Run("key alpha1");
+            Assert.True(UnityEngine.Object.FindObjectOfType<Evo.PlaySpace.NewBadgeMovementTest>().ActiveFeeding);
+        }
+
+        [Fact]
         public void BadgePreviewerButtonsKeepEachContainerBetweenNoneAndFiveBadges()
         {
             Start("BadgePreviewer");
@@ -130,6 +146,22 @@ namespace Evolution.Tests
             Assert.Equal(5, trailer.P2Cards.Count);
             Assert.All(trailer.P1Species.Concat(trailer.P2Species), s => Assert.Equal(1, s.Population));
             Assert.Equal("Opponent", trailer.TopPlayer.PlayerName);
+        }
+
+        [Fact]
+        public void TabAndShiftTabMoveBetweenTheFieldGuideFormsFields()
+        {
+            Start("Boot");
+            Run("frames 5", "click ContinueButton", "wait 8", "click AccountTab", "wait 6",
+                "click CompleteButton", "wait 1", "click CompletePasswordField");
+            const string form = "Canvas/MenuScene/FieldGuide/AccountPage/RightPage/";
+            Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key tab", "key tab");
+            Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key tab");
+            Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+            Run("key shift+tab");
+            Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
         }
 
         [Fact]
