@@ -105,13 +105,13 @@ namespace Evolution.Host
                     case Text label: shown.Add("\"" + label.text + "\""); break;
                     case TMP_Text label: shown.Add("\"" + label.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
-                    case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
+                    case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
-            if (!(t is RectTransform) && t.GetComponent<Renderer>() != null) shown.Add(Place(t));
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == t.gameObject) shown.Add("[selected]");
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
         }
