@@ -232,6 +232,20 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void DiscardingTheSavedCampaignLevelClearsItAndOpensTheMap()
+        {
+            Start(NewDataDirectory());
+            PM.SavedSequence = "{}";
+            PM.SavedSequenceIndex = 2;
+            Continue();
+            Run("click LocalButton", "click CampaignButton", "click YesNoAlert/NoButton");
+            Assert.False(PM.HasSavedSequence);
+            Assert.Equal(-1, PM.SavedSequenceIndex);
+            Continue(0.5f);
+            Assert.Equal("CampaignMap", Scene);
+        }
+
+        [Fact]
         public void AChallengeButtonStartsAGameWithThatWinCondition()
         {
             Start(NewDataDirectory());
