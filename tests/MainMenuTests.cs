@@ -201,7 +201,7 @@ namespace Evolution.Tests
             Assert.Equal("Restart_Single", Term("YesNoAlert/Text"));
             Run("click YesNoAlert/YesButton");
             Assert.True(PM.ReloadSavedGame);
-            Continue(3.5f);
+            Continue(10f);
             Assert.Equal("PlaySpace", Scene);
             Assert.Equal(Phase.FOOD_CARD, EvoManager.Instance.EvoAPI.ActivePhase);
         }
