@@ -30,6 +30,8 @@ namespace Evolution.Host
         {
             string data = Option(args, "--data");
             if (data != null) Environment.SetEnvironmentVariable("EVOLUTION_DATA_DIR", Path.GetFullPath(data));
+            string server = Option(args, "--server");
+            if (server != null) Environment.SetEnvironmentVariable("EVOLUTION_SERVER_DIR", Path.GetFullPath(server));
             string seed = Option(args, "--seed");
             if (seed != null) UnityEngine.Random.InitState(int.Parse(seed, CultureInfo.InvariantCulture));
             if (output != null) SceneManager.sceneLoaded += (scene, mode) => output.WriteLine("[scene " + scene.name + "]");
@@ -44,7 +46,7 @@ namespace Evolution.Host
         public static int Run(TextReader input, TextWriter output)
         {
             string line;
-            while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+            while (!Application.QuitRequested && (line = NextLine(input)) != null)
             {
                 if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
                 output.WriteLine("> " + line.Trim());
@@ -78,7 +80,37 @@ namespace Evolution.Host
 
         public static void Frames(int count)
         {
-            for (int i = 0; i < count && !Application.QuitRequested; i++) EngineLoop.Step(FrameTime);
+            for (int i = 0; i < count && !Application.QuitRequested; i++)
+            {
+                EngineLoop.Step(FrameTime);
+                Pace();
+            }
+        }
+
+        // With a shared server (--server, EVOLUTION_SERVER_DIR) the program is one of the server's live clients: frames
+        // keep to the clock (a wait of 5 s takes 5 s) and go on while the next command is awaited.
+        private static readonly global::System.Diagnostics.Stopwatch s_clock = global::System.Diagnostics.Stopwatch.StartNew();
+        private static double s_gameTime;
+        private static global::System.Threading.Tasks.Task<string> s_pending;
+
+        private static bool Live => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("EVOLUTION_SERVER_DIR"));
+
+        private static void Pace()
+        {
+            if (!Live) return;
+            s_gameTime = Math.Max(s_gameTime + FrameTime, s_clock.Elapsed.TotalSeconds - 1);
+            double ahead = s_gameTime - s_clock.Elapsed.TotalSeconds;
+            if (ahead > 0) global::System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+        }
+
+        private static string NextLine(TextReader input)
+        {
+            if (!Live) return input.ReadLine();
+            s_pending = s_pending ?? global::System.Threading.Tasks.Task.Run(() => input.ReadLine());
+            while (!s_pending.IsCompleted && !Application.QuitRequested) Frames(1);
+            string line = s_pending.IsCompleted ? s_pending.Result : null;
+            s_pending = null;
+            return line;
         }
 
         // The active objects' texts, terms, buttons and sliders, in hierarchy order.

@@ -1,7 +1,9 @@
-// Stand-in for Photon Chat (ExitGames.Client.Photon.Chat): clients in this process share in-memory public channels;
-// a published message reaches every client subscribed to its channel (the sender too) on that client's next Service().
+// Stand-in for Photon Chat (ExitGames.Client.Photon.Chat): a chat server of public channels kept in memory, or with the
+// server setting in the shared server folder (ServerFolder); a published message reaches every client subscribed to its
+// channel (the sender too) on that client's next Service(); a new subscriber gets the channel's earlier messages.
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace ExitGames.Client.Photon.Chat
 {
@@ -52,9 +54,11 @@ namespace ExitGames.Client.Photon.Chat
 
     public class ChatClient
     {
-        private static readonly List<ChatClient> s_connected = new List<ChatClient>();
+        private const string STORE = "chat";
+        // The chat server's public channels: each channel's messages, oldest first, as (sender, message)
+        private static readonly Dictionary<string, List<string[]>> s_channels = new Dictionary<string, List<string[]>>();
         private readonly IChatClientListener _listener;
-        private readonly List<KeyValuePair<string, KeyValuePair<string, object>>> _incoming = new List<KeyValuePair<string, KeyValuePair<string, object>>>();
+        private readonly Dictionary<string, int> _read = new Dictionary<string, int>();
 
         public string ChatRegion = "EU";
         public AuthenticationValues AuthValues;
@@ -70,24 +74,28 @@ namespace ExitGames.Client.Photon.Chat
             if (CanChat) return false;
             AuthValues = authValues;
             SetState(ChatState.ConnectedToFrontEnd);
-            s_connected.Add(this);
             _listener.OnConnected();
             return true;
         }
 
         public void Disconnect()
         {
-            if (!s_connected.Remove(this)) return;
+            if (!CanChat) return;
             PublicChannels.Clear();
-            _incoming.Clear();
+            _read.Clear();
             SetState(ChatState.Disconnected);
             _listener.OnDisconnected();
         }
 
+        // A new subscriber gets the channel's history on its next Service(), as the chat server sends it.
         public bool Subscribe(string[] channels)
         {
             if (!CanChat || channels == null) return false;
-            foreach (string name in channels.Where(c => !PublicChannels.ContainsKey(c))) PublicChannels[name] = new ChatChannel(name);
+            foreach (string name in channels.Where(c => !PublicChannels.ContainsKey(c)))
+            {
+                PublicChannels[name] = new ChatChannel(name);
+                _read[name] = 0;
+            }
             _listener.OnSubscribed(channels, channels.Select(c => true).ToArray());
             return true;
         }
@@ -95,26 +103,44 @@ namespace ExitGames.Client.Photon.Chat
         public bool PublishMessage(string channelName, object message)
         {
             if (!CanChat || !PublicChannels.ContainsKey(channelName)) return false;
-            foreach (ChatClient client in s_connected.Where(c => c.PublicChannels.ContainsKey(channelName)))
+            ServerFolder.Use(STORE, Load, Save, () =>
             {
-                client._incoming.Add(new KeyValuePair<string, KeyValuePair<string, object>>(channelName, new KeyValuePair<string, object>(UserId, message)));
-            }
+                if (!s_channels.TryGetValue(channelName, out List<string[]> log)) s_channels[channelName] = log = new List<string[]>();
+                log.Add(new[] { UserId, message?.ToString() });
+                return true;
+            });
             return true;
         }
 
         public void Service()
         {
-            var batch = _incoming.ToList();
-            _incoming.Clear();
-            foreach (var channel in batch.GroupBy(m => m.Key))
+            var batch = new List<KeyValuePair<string, List<string[]>>>();
+            ServerFolder.Use(STORE, Load, Save, () =>
             {
-                if (!PublicChannels.TryGetValue(channel.Key, out ChatChannel target)) continue;
-                string[] senders = channel.Select(m => m.Value.Key).ToArray();
-                object[] messages = channel.Select(m => m.Value.Value).ToArray();
-                target.Add(senders, messages);
+                foreach (string name in PublicChannels.Keys)
+                {
+                    List<string[]> log = s_channels.TryGetValue(name, out List<string[]> l) ? l : new List<string[]>();
+                    if (log.Count > _read[name]) batch.Add(new KeyValuePair<string, List<string[]>>(name, log.Skip(_read[name]).ToList()));
+                    _read[name] = log.Count;
+                }
+                return false;
+            });
+            foreach (var channel in batch)
+            {
+                string[] senders = channel.Value.Select(m => m[0]).ToArray();
+                object[] messages = channel.Value.Select(m => (object)m[1]).ToArray();
+                PublicChannels[channel.Key].Add(senders, messages);
                 _listener.OnGetMessages(channel.Key, senders, messages);
             }
         }
+
+        private static void Load(string json)
+        {
+            s_channels.Clear();
+            foreach (var c in JsonConvert.DeserializeObject<Dictionary<string, List<string[]>>>(json)) s_channels[c.Key] = c.Value;
+        }
+
+        private static string Save() => JsonConvert.SerializeObject(s_channels);
 
         private void SetState(ChatState state)
         {

@@ -93,7 +93,7 @@ namespace PlayFab
             {
                 if (PlayFabStandIn.Offline) throw new PlayFabFault(PlayFabErrorCode.ConnectionError, "Failed to connect to the server");
                 if (needsLogin && PlayFabServer.Player == null) throw new PlayFabFault(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
-                result = answer();
+                result = PlayFabServer.Shared(answer);
             }
             catch (PlayFabFault fault)
             {

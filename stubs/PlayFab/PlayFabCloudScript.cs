@@ -255,6 +255,7 @@ namespace PlayFab
             if (!s_startStates.TryGetValue(roomName ?? "", out object state))
             {
                 state = s_startStates[roomName] = NewStartState(PhotonNetwork.FindRoom(roomName) ?? throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "No room " + roomName));
+                UseFreeGames(roomName);
                 foreach (PlayFabAccount a in s_accounts) a.Invitations.RemoveAll(i => Equals(i["GameID"], roomName));
             }
             return new { updating = false, startState = state };

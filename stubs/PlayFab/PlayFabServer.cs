@@ -76,6 +76,7 @@ namespace PlayFab
             var account = new PlayFabAccount { Id = (0x10000000L + s_accounts.Count + 1).ToString("X16"), LastSeen = DateTime.UtcNow };
             account.Statistics["elo"] = 1500;
             if (int.TryParse(TitleData.TryGetValue("MaxRankingTotal", out string rank) ? rank : null, out int ranking)) account.Statistics["ranking"] = ranking;
+            account.VirtualCurrency[FREE_GAMES] = FREE_GAMES_DEPOSIT;
             s_accounts.Add(account);
             return account;
         }
@@ -153,7 +154,7 @@ namespace PlayFab
             if (p.GetUserVirtualCurrency)
             {
                 payload.UserVirtualCurrency = new Dictionary<string, int>(a.VirtualCurrency);
-                payload.UserVirtualCurrencyRechargeTimes = new Dictionary<string, VirtualCurrencyRechargeTime>();
+                payload.UserVirtualCurrencyRechargeTimes = RechargeTimes(a);
             }
             return payload;
         }
