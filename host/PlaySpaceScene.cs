@@ -473,6 +473,18 @@ namespace Evolution.Host
             chat.GameChatView = Child<EvoChatView>(chat.ChatWindows[1].Content.gameObject, "GameChatView", true);
             chat.HistoryView = Child<EvoHistoryView>(chat.ChatWindows[2].Content.gameObject, "HistoryView", true);
             chat.HistoryView.ScrollRect = Child<ScrollRect>(chat.HistoryView.gameObject, "ScrollRect", true);
+            // The other players' chat bubbles (Left, Top, Right), shown by an online game
+            foreach (string place in new[] { "Left", "Top", "Right" })
+            {
+                PlaySpaceChatBubble bubble = Child<PlaySpaceChatBubble>(chat.gameObject, "ChatBubble" + place, true);
+                bubble.gameObject.SetActive(false);
+                bubble.gameObject.AddComponent<Animator>();
+                bubble.AvatarManager = chat.AvatarManager;
+                bubble.Avatar = Child<ColorAvatar>(bubble.gameObject, "Avatar", true);
+                bubble.Background = Child<RectTransform>(bubble.gameObject, "Background", true);
+                bubble.Message = Child<TextMeshProUGUI>(bubble.Background.gameObject, "Message", true);
+                chat.ChatBubbles.Add(bubble);
+            }
             return chat;
         }
 
