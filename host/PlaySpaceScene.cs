@@ -358,6 +358,10 @@ namespace Evolution.Host
                 nameplate.ObjectAnimator = plate.AddComponent<Animator>();
                 nameplate.NameplateSlider = Collider(plate, "NameplateSlider", "Default", new Vector3(3f, 0.3f, 1f)).AddComponent<NameplateSlider>();
                 nameplate.NameplateSlider.PlayerPosition = nameplate.Position;
+                // The slider's clips (an online player's introduction slides it in and out) send their end events
+                nameplate.NameplateSlider.NameplateSliderAnimator = nameplate.NameplateSlider.gameObject.AddComponent<Animator>();
+                nameplate.NameplateSlider.NameplateSliderAnimator.runtimeAnimatorController = Controller(new[] { "Left", "Top", "Right" }
+                    .SelectMany(side => new[] { Clip("NP_" + side + "Slide_In", 0.5f, (0.5f, "OnCompleteSlideIn")), Clip("NP_" + side + "Slide_Out", 0.5f, (0.5f, "OnCompleteSlideOut")) }).ToArray());
                 nameplate.AddFriendButton = Child<AddFriendButton>(plate, "AddFriendButton", true);
                 nameplate.PlayerAvatar = Child<ColorAvatar>(plate, "PlayerAvatar", true);
                 ui.PlayerNameplates.Add(nameplate);

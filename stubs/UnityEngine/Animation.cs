@@ -220,11 +220,14 @@ namespace UnityEngine
         public void ResetTrigger(string name) => _parameters.Remove(StringToHash(name));
         public void ResetTrigger(int id) => _parameters.Remove(id);
 
+        private int _plays;
+
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             AnimationClip clip = runtimeAnimatorController?.Clip(stateName);
             if (_state != stateName || normalizedTime >= 0) _stateTime = Mathf.Max(0, normalizedTime) * (clip?.length ?? 1f);
             _state = stateName;
+            _plays++;
         }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             Play(s_names.TryGetValue(stateNameHash, out string n) ? n : stateNameHash.ToString(), layer, normalizedTime);
@@ -240,8 +243,10 @@ namespace UnityEngine
         internal void Tick(float dt)
         {
             AnimationClip clip = _state == null ? null : runtimeAnimatorController?.Clip(_state);
-            if (clip != null) _stateTime = clip.Advance(gameObject, _stateTime, dt * speed);
-            else _stateTime += dt * speed;
+            int plays = _plays;
+            float time = clip != null ? clip.Advance(gameObject, _stateTime, dt * speed) : _stateTime + dt * speed;
+            // A state played by one of the clip's own events starts from its own time
+            if (plays == _plays) _stateTime = time;
         }
 
         internal static void TickAll(float dt)
