@@ -109,6 +109,8 @@ namespace Evolution.Host
             GameObject invite = Inactive("InviteDialog", hud, true);
             map.InviteDialog = invite.AddComponent<GameInvitationDialog>();
             map.InviteDialog.HostNameText = Text(invite, "HostName", "");
+            map.InviteDialog.AcceptButton = Button(invite, "AcceptButton", map.InviteDialog, nameof(GameInvitationDialog.OnAcceptClick));
+            map.InviteDialog.DeclineButton = Button(invite, "DeclineButton", map.InviteDialog, nameof(GameInvitationDialog.OnDeclineClick));
 
             CampaignSettings settings = BuildSettings(hud);
             map.SettingsButton = Button(hud, "SettingsButton", settings, nameof(CommonSettings.OpenSettings));

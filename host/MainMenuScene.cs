@@ -571,6 +571,8 @@ namespace Evolution.Host
 
             manager.InviteDialog = Node(alerts, "InviteDialog", false).AddComponent<GameInvitationDialog>();
             manager.InviteDialog.HostNameText = Child<TextMeshProUGUI>(manager.InviteDialog.transform, "HostName");
+            manager.InviteDialog.AcceptButton = Button(manager.InviteDialog.transform, "AcceptButton", manager.InviteDialog.OnAcceptClick);
+            manager.InviteDialog.DeclineButton = Button(manager.InviteDialog.transform, "DeclineButton", manager.InviteDialog.OnDeclineClick);
             Fill(manager.InviteDialog, manager.InviteDialog.transform);
 
             manager.AnnouncementAlert = Node(alerts, "AnnouncementAlert", false);

@@ -432,6 +432,12 @@ namespace Evolution.Host
             ui.PlaySpaceSettingsButton.SettingsMenu = Child<PlaySpaceSettings>(canvas, "PlaySpaceSettings", true);
             ui.BackgroundMatchmaker = Child<BackgroundMatchmaker>(canvas, "BackgroundMatchmaker", true);
             ui.InviteDialog = Child<GameInvitationDialog>(canvas, "InviteDialog", true);
+            ui.InviteDialog.HostNameText = Child<TextMeshProUGUI>(ui.InviteDialog.gameObject, "HostNameText", true);
+            ui.InviteDialog.AcceptButton = Child<Button>(ui.InviteDialog.gameObject, "AcceptButton", true);
+            ui.InviteDialog.AcceptButton.onClick.AddListener(ui.InviteDialog.OnAcceptClick);
+            ui.InviteDialog.DeclineButton = Child<Button>(ui.InviteDialog.gameObject, "DeclineButton", true);
+            ui.InviteDialog.DeclineButton.onClick.AddListener(ui.InviteDialog.OnDeclineClick);
+            ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
         }

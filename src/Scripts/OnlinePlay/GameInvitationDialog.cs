@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Dialog that shows the game invitation currently waiting (PlatformManager.CurrentInvitation).
@@ -7,6 +8,8 @@ using UnityEngine;
 public class GameInvitationDialog : MonoBehaviour
 {
     public TextMeshProUGUI HostNameText;
+    public Button AcceptButton;
+    public Button DeclineButton;
 
     public void InitializeDialog()
     {
@@ -18,5 +21,19 @@ public class GameInvitationDialog : MonoBehaviour
 
         HostNameText.text = invitation.HostName;
         gameObject.SetActive(true);
+    }
+
+    /// <summary>Joins the inviting host's private lobby.</summary>
+    public void OnAcceptClick()
+    {
+        gameObject.SetActive(false);
+        PlatformManager.Instance.AcceptInvitation();
+    }
+
+    /// <summary>Tells the host the invitation was declined.</summary>
+    public void OnDeclineClick()
+    {
+        gameObject.SetActive(false);
+        PlatformManager.Instance.DeclineInvitation();
     }
 }

@@ -449,6 +449,8 @@ public class PlatformManager : MonoBehaviour
     public void RejoinGame() => _backend.RejoinGame();
     public void RejectRejoinRequest() => _backend.RejectRejoinRequest();
     public void SendPrivateGameInvite(List<string> friends) => _backend.SendPrivateGameInvite(friends);
+    public void AcceptInvitation() => _backend.AcceptInvitation();
+    public void DeclineInvitation() => _backend.DeclineInvitation();
     public void SendGameMessage(string message) => _backend.SendGameMessage(message);
     public void GetPreviousGameMessages(out List<string> senders, out List<string> messages) => _backend.GetPreviousGameMessages(out senders, out messages);
     public void EnableBackendGameEvents() => _backend.EnableLocalEvents();
