@@ -184,6 +184,7 @@ namespace Evolution.Host
             badge.AddComponent<Animator>();
             badge.AddComponent<SpeciesSelectable>();
             badge.AddComponent<SpeciesDroppable>();
+            badge.AddComponent<TraitLocationDebugger>();
             speciesAnimator.PSSpecies = species;
             speciesAnimator.TraitAnimators = new Animator[3];
             speciesAnimator.ExtinctionParticles = new ParticleSystem[1];

@@ -15,7 +15,7 @@ public class TraitLocationDebugger : MonoBehaviour {
 	public void MakeItSo()
 	{
 		PSSpecies PSSpecies = this.GetComponent<PSSpecies>();
-		if(transform.parent.name == "BadgeContainer_Bottom" || transform.parent.name == "BadgeContainer_Top")
+		if(transform.parent.name == "BadgeContainer" && (transform.parent.parent.name == "PlayerBottom" || transform.parent.parent.name == "PlayerTop"))
 		{
 			for (int i = 0; i < PSSpecies.Traits.Length; i++)
 			{

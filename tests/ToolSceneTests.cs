@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HostProgram = Evolution.Host.Host;
@@ -162,6 +163,24 @@ namespace Evolution.Tests
             Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
             Run("key shift+tab");
             Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+        }
+
+        [Fact]
+        public void MLogsTheTraitLocationsOfTheBottomPlayersBadge()
+        {
+            Start("PlaySpace");
+            Run("wait 8");
+            var logged = new List<string>();
+            Application.LogCallback log = (text, stack, type) => logged.Add(text);
+            Application.logMessageReceived += log;
+            try { Run("key m"); }
+            finally { Application.logMessageReceived -= log; }
+            Assert.Equal(new[]
+            {
+                "Badge(Clone) Badge Trait #0: (-1.05, 0.30, -3.95)",
+                "Badge(Clone) Badge Trait #1: (0.00, 0.30, -3.95)",
+                "Badge(Clone) Badge Trait #2: (1.05, 0.30, -3.95)"
+            }, logged.Where(l => l.Contains("Badge Trait")));
         }
 
         [Fact]
