@@ -624,6 +624,9 @@ namespace Evolution.Host
             Click(account.CompletePasswordButton, account, nameof(FieldGuideAccount.OnCompletePasswordVisible));
             Click(account.CompleteConfirmButton, account, nameof(FieldGuideAccount.OnCompleteConfirm));
             Click(account.CompleteCancelButton, account, nameof(FieldGuideAccount.OnCompleteCancel));
+            Edit(account.CompleteDialog.transform, "CompleteEmail", account, "set_" + nameof(FieldGuideAccount.EmailComplete));
+            account.CompleteButton.transform.SetParent(account.CompleteFrame.transform, false);
+            account.CompletePasswordField.onEndEdit.AddPersistentListener(account, "set_" + nameof(FieldGuideAccount.PasswordComplete));
             Click(account.LinkAccountButton, account, nameof(FieldGuideAccount.OnLinkAccountClick));
             Click(account.ResetPasswordButton, account, nameof(FieldGuideAccount.OnResetPasswordClick));
             Click(account.LogoutButton, account, nameof(FieldGuideAccount.OnLogoutClick));
