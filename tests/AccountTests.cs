@@ -116,7 +116,6 @@ namespace Evolution.Tests
             Assert.False(pm.CanLogout);
             pm.AddCredentials(email, "secret1");
             Step(0.2f);
-            Assert.True(pm.LinkedActionComplete);
             Assert.Equal(email, pm.Email);
             Assert.True(pm.CanLogout);
             pm = Start(NewDataDirectory());
@@ -133,7 +132,6 @@ namespace Evolution.Tests
             PlatformManager pm = Register(NewDataDirectory(), name, email);
             pm.SendAccountRecoveryEmail(email);
             Step(0.2f);
-            Assert.True(pm.LinkedActionComplete);
             Assert.False(pm.HasError);
             Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
         }
@@ -148,11 +146,9 @@ namespace Evolution.Tests
             Assert.True(pm.IsLinked);
             pm.UnlinkToPlatform();
             Step(0.2f);
-            Assert.True(pm.LinkedActionComplete);
             Assert.False(pm.IsLinked);
             pm.LinkToPlatform();
             Step(0.2f);
-            Assert.True(pm.LinkedActionComplete);
             Assert.True(pm.IsLinked);
             // The same account's client on an iPhone links that device.
             PlayFabClientAPI.LinkIOSDeviceID(new PlayFab.ClientModels.LinkIOSDeviceIDRequest { DeviceId = Unique("ios") }, r => { }, e => { });

@@ -314,7 +314,14 @@ public class PlatformManager : MonoBehaviour
 
     #region Backend - Account
 
-    public bool LinkedActionComplete { get; private set; }
+    /// <summary>Whether an account action (logout, credentials, recovery mail, link, unlink) has just ended: the pages
+    /// polling it see it in the frame it ends and the next one, so that a later dialog does not take it for its own.</summary>
+    public bool LinkedActionComplete
+    {
+        get => Time.frameCount - _linkedActionFrame <= 1;
+        private set => _linkedActionFrame = value ? Time.frameCount : int.MinValue / 2;
+    }
+    private int _linkedActionFrame = int.MinValue / 2;
     public bool UserInformationComplete { get; private set; }
     public bool CanLogout => IsLoggedIn && !string.IsNullOrEmpty(Email);
     public bool CanLinkToFacebook => FB.IsInitialized;
