@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using Core.API;
+using Evo;
+using Evo.PlaySpace;
+using HostProgram = Evolution.Host.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Evolution.Tests
+{
+    // A person's game against an AI in the play space, played through the host's table commands.
+    public class PlaySpaceTests
+    {
+        private static PlaySpaceController PlaySpace => EvoManager.Instance.PlaySpaceController;
+        private static EvoApi Api => EvoManager.Instance.EvoAPI;
+        private static IPlayer Me => Api.GetLocalPlayer();
+        private static CardContainer Hand => PlaySpace.GetLocalPlayerCardContainer();
+
+        private static void StartGame()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "evo-ps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            PlatformManager.Instance.AddAI(AIDifficulty.Beginner, AIPersonality.Glutton);
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", data, "--seed", "5", "--scene", "PlaySpace" });
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+        }
+
+        // Runs frames until the table waits for the local player in that phase (its hand or its species are live).
+        private static bool WaitForMyTurn(Phase phase, float seconds = 60f)
+        {
+            for (float t = 0; t < seconds; t += HostProgram.FrameTime)
+            {
+                if (EvoManager.Instance.IsGameInitialized && PlaySpace && Api.ActivePhase == phase && PlaySpace.AnimationQueue.IsEmpty()
+                    && (phase == Phase.FEEDING ? Api.ActivePlayer == Me.PlayerNum : !Hand.IsDisabled))
+                    return true;
+                EngineLoop.Step(HostProgram.FrameTime);
+            }
+            return false;
+        }
+
+        // Resumes the saved game (saved at the food-card phase) with a hand and species of the test's own, taken from the deck.
+        private static void ResumeWith(string[] hand, params string[][] speciesTraits)
+        {
+            GameState state = JsonUtility.FromJson<GameState>(PlatformManager.Instance.SavedGame);
+            PlayerState me = state.Players[0];
+            state.Deck.AddRange(me.Hand);
+            me.Hand = hand.Select(name => Take(state, name)).ToList();
+            for (int i = 0; i < speciesTraits.Length; i++)
+            {
+                if (me.Species.Count <= i) me.Species.Add(new SpeciesState { Population = 1, BodySize = 1, Traits = new global::System.Collections.Generic.List<CardState>() });
+                me.Species[i].Traits = speciesTraits[i].Select(name => Take(state, name)).ToList();
+            }
+            PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
+            PlatformManager.Instance.ReloadSavedGame = true;
+            PlatformManager.Instance.ReloadPlaySpace();
+            Run("wait 1", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+        }
+
+        private static CardState Take(GameState state, string name)
+        {
+            CardState card = state.Deck.First(c => c.Name == name);
+            state.Deck.Remove(card);
+            return card;
+        }
+
+        private static string CardName(string type)
+        {
+            int i = Enumerable.Range(0, Hand.Count).FirstOrDefault(c => Hand.GetItem(c).card.CardType == type, -1);
+            Assert.True(i >= 0, type + " not in " + Run("screen"));
+            return "card" + (i + 1);
+        }
+
+        // Drags the first hand card of that trait onto the target and lets its animation play.
+        private static void Play(string trait, string target)
+        {
+            Run("drag " + CardName(trait) + " " + target, "wait 3");
+        }
+
+        private static bool WaitUntil(Func<bool> condition, float seconds = 60f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += HostProgram.FrameTime) EngineLoop.Step(HostProgram.FrameTime);
+            return condition();
+        }
+
+        private static string Run(params string[] commands)
+        {
+            var output = new StringWriter();
+            foreach (string command in commands) HostProgram.Execute(command, output);
+            return output.ToString();
+        }
+
+        private static void Wait(float seconds) => Run("wait " + seconds.ToString(global::System.Globalization.CultureInfo.InvariantCulture));
+
+        [Fact]
+        public void AFoodCardDraggedToTheSpotGoesFaceDownToTheWateringHoleAndIsRevealedAtFeeding()
+        {
+            StartGame();
+            Card card = Hand.GetItem(0).card;
+            Assert.Contains("food card of p2: [face down]", Run("screen"));
+
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Assert.DoesNotContain(card, Me.CardsInHand);
+            Assert.Contains("food card of p1: [" + card.CardType + " " + card.FoodValue + "]", Run("screen"));
+
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.ActivePhase == Phase.FEEDING && PlaySpace.WateringHole.FoodText.text.Length > 0));
+            string screen = Run("screen");
+            Assert.DoesNotContain("food card of p", screen);
+            Assert.Contains("watering hole: food " + PlaySpace.WateringHole.FoodValue, screen);
+        }
+    
+        [Fact]
+        public void TraitCardsGoOntoSlotsPopulationBodySizeAndNewSpeciesAndTheSameTraitTwiceIsRefused()
+        {
+            StartGame();
+            ResumeWith(new[] { "LongNeck", "LongNeck", "Foraging", "Horns", "Symbiosis", "HardShell", "Burrowing", "FatTissue", "Climbing" });
+            Run("drag " + CardName("Climbing") + " foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+
+            Play("LongNeck", "p1.s1.trait1");
+            Play("LongNeck", "p1.s1.trait2");
+            Assert.Contains("traits LongNeck\n", Run("screen"));
+            Assert.Contains("[LongNeck", Run("screen").Split('\n').Single(l => l.StartsWith("  hand:")));
+
+            Play("Foraging", "p1.s1.trait2");
+            Play("Horns", "p1.s1.trait3");
+            Play("Symbiosis", "p1.s1.trait1");
+            Play("HardShell", "p1.s1.pop");
+            Play("Burrowing", "p1.s1.size");
+            Play("FatTissue", "p1.right");
+            string screen = Run("screen");
+            Assert.Contains("p1.s1: population 2, body size 2, food 0, traits Symbiosis Foraging Horns", screen);
+            Assert.Contains("p1.s2: population 1, body size 1", screen);
+
+            Run("click undo", "wait 3");
+            screen = Run("screen");
+            Assert.DoesNotContain("p1.s2", screen);
+            Assert.Contains("[FatTissue", screen);
+
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.ActivePhase != Phase.TRAIT_PLAY));
+            ISpecies species = Me.AllSpecies.Single();
+            Assert.Equal(new[] { "Symbiosis", "Foraging", "Horns" }, species.Traits.Select(t => t.CardType));
+            Assert.Equal(2, species.BodySize);
+        }
+    }
+}
