@@ -195,7 +195,7 @@ namespace Evolution.Host
             species.SpeciesGlow.GemFXTextures = new Texture[10];
             species.SpeciesClaws = Child<SpeciesClaws>(badge, "SpeciesClaws");
             species.SpeciesClaws.PSSpecies = species;
-            species.SpeciesClaws.ClawTransforms = Enumerable.Range(0, 3).Select(i => Child<Transform>(species.SpeciesClaws.gameObject, "Claw" + i)).ToList();
+            species.SpeciesClaws.ClawTransforms = Enumerable.Range(0, 5).Select(i => Child<Transform>(species.SpeciesClaws.gameObject, "Claw" + i)).ToList();
             species.RingMeshes = Enumerable.Range(0, 7).Select(i => new Mesh { name = "Ring" + i }).ToArray();
             species.PopulationPips = Enumerable.Range(0, 7).Select(i => Child<Transform>(badge, "PopulationPip" + i)).ToList();
             species.GemNumbers = Enumerable.Range(0, 11).Select(i => Placeholders.Asset<Sprite>("Gem" + i)).ToList();

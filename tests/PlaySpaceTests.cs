@@ -43,18 +43,17 @@ namespace Evolution.Tests
             return false;
         }
 
-        // Resumes the saved game (saved at the food-card phase) with a hand and species of the test's own, taken from the deck.
-        private static void ResumeWith(string[] hand, params string[][] speciesTraits)
+        // Resumes the saved game (saved at the food-card phase) after the test has changed it: hands and species
+        // of the test's own, their cards taken from the deck.
+        private static void ResumeWith(Action<GameState> change)
         {
             GameState state = JsonUtility.FromJson<GameState>(PlatformManager.Instance.SavedGame);
-            PlayerState me = state.Players[0];
-            state.Deck.AddRange(me.Hand);
-            me.Hand = hand.Select(name => Take(state, name)).ToList();
-            for (int i = 0; i < speciesTraits.Length; i++)
+            foreach (PlayerState player in state.Players)
             {
-                if (me.Species.Count <= i) me.Species.Add(new SpeciesState { Population = 1, BodySize = 1, Traits = new global::System.Collections.Generic.List<CardState>() });
-                me.Species[i].Traits = speciesTraits[i].Select(name => Take(state, name)).ToList();
+                state.Deck.AddRange(player.Hand);
+                player.Hand.Clear();
             }
+            change(state);
             PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
@@ -62,10 +61,21 @@ namespace Evolution.Tests
             Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
         }
 
-        private static CardState Take(GameState state, string name)
+        private static void ResumeWith(string[] hand) => ResumeWith(state =>
         {
-            CardState card = state.Deck.First(c => c.Name == name);
+            state.Players[0].Hand = hand.Select(name => Take(state, name)).ToList();
+            state.Players[1].Hand = new[] { "WarningCall", "WarningCall", "WarningCall" }.Select(name => Take(state, name)).ToList();
+        });
+
+        private static SpeciesState Species(GameState state, int population, int bodySize, params string[] traits) =>
+            new SpeciesState { Population = population, BodySize = bodySize, Traits = traits.Select(name => Take(state, name)).ToList() };
+
+        private static CardState Take(GameState state, string name, int foodValue = int.MinValue)
+        {
+            // From the deck, or from the cards a two-player game puts aside
+            CardState card = state.Deck.Concat(state.Discard).First(c => c.Name == name && (foodValue == int.MinValue || c.FoodValue == foodValue));
             state.Deck.Remove(card);
+            state.Discard.Remove(card);
             return card;
         }
 
@@ -149,6 +159,60 @@ namespace Evolution.Tests
             ISpecies species = Me.AllSpecies.Single();
             Assert.Equal(new[] { "Symbiosis", "Foraging", "Horns" }, species.Traits.Select(t => t.CardType));
             Assert.Equal(2, species.BodySize);
+        }
+    
+        // My carnivore (body size 2) and herbivore against an AI's plain species (body size 1) and a Hard Shell one; the AI
+        // holds only its food card, so its species stay as they are.
+        private static void StartFeeding(params string[] carnivoreTraits)
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 2, carnivoreTraits), Species(state, 2, 1) }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Players[1].Species = new[] { Species(state, 3, 1), Species(state, 2, 1, "HardShell") }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+        }
+
+        [Fact]
+        public void AHerbivoreFeedsByClickAndACarnivoreAttacksThePreyItCanTakeButNotTheOneItCannot()
+        {
+            StartFeeding("Carnivore");
+            Run("click p1.s2");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.Contains("p1.s2: population 2, body size 1, food 1", Run("screen"));
+
+            Run("drag p1.s1 p2.s2", "wait 2");
+            Assert.Equal(Me.PlayerNum, Api.ActivePlayer);
+            Assert.Contains("p2.s2: population 2", Run("screen"));
+            Run("drag p1.s1 p2.s1", "wait 5");
+            string screen = Run("screen");
+            Assert.Contains("p1.s1: population 2, body size 2, food 1", screen);
+            Assert.Contains("p2.s1: population 2, body size 1", screen);
+        }
+
+        [Fact]
+        public void IntelligenceDiscardsACardToTakeAHardShellPreyAndItsCancelLeavesTheAttack()
+        {
+            StartFeeding("Carnivore", "Intelligence");
+            Run("drag p1.s1 p2.s2", "wait 2");
+            Assert.Contains("buttons: cancel", Run("screen"));
+            Run("click cancel", "wait 2");
+            string screen = Run("screen");
+            Assert.Contains("buttons: -", screen);
+            Assert.Contains("p2.s2: population 2", screen);
+            Assert.Equal(2, Hand.Count);
+
+            Run("drag p1.s1 p2.s2", "wait 2", "drag card1 foodspot", "wait 5");
+            screen = Run("screen");
+            Assert.Contains("p2.s2: population 1", screen);
+            Assert.Equal(1, Hand.Count);
         }
     }
 }

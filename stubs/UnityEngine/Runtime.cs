@@ -177,7 +177,7 @@ namespace UnityEngine
                 if (due.Length == 0) break;
                 foreach (MonoBehaviour mb in due)
                 {
-                    s_toStart.Remove(mb);
+                    s_toStart.RemoveAll(x => ReferenceEquals(x, mb));
                     if (!mb._live || mb._started) continue;
                     mb._started = true;
                     Lifecycle.Send(mb, "Start");
@@ -198,14 +198,15 @@ namespace UnityEngine
 
         internal static void Enable(MonoBehaviour mb)
         {
-            if (!s_behaviours.Contains(mb)) s_behaviours.Add(mb);
-            if (!mb._started && !s_toStart.Contains(mb)) s_toStart.Add(mb);
+            // The engine keeps its objects by identity: a script may override Equals
+            if (!s_behaviours.Any(x => ReferenceEquals(x, mb))) s_behaviours.Add(mb);
+            if (!mb._started && !s_toStart.Any(x => ReferenceEquals(x, mb))) s_toStart.Add(mb);
         }
 
         internal static void Forget(MonoBehaviour mb)
         {
-            s_behaviours.Remove(mb);
-            s_toStart.Remove(mb);
+            s_behaviours.RemoveAll(x => ReferenceEquals(x, mb));
+            s_toStart.RemoveAll(x => ReferenceEquals(x, mb));
             s_invokes.RemoveAll(i => i.Target == (object)mb);
             StopCoroutines(mb, null);
         }
