@@ -14,8 +14,6 @@ namespace Evolution.Tests
         private static void Start(string scene)
         {
             EngineLoop.Shutdown();
-            // A new run of the program: a quit requested by an earlier test's run is over.
-            typeof(Application).GetProperty(nameof(Application.QuitRequested)).GetSetMethod(true).Invoke(null, new object[] { false });
             string data = Path.Combine(Path.GetTempPath(), "evo-tools-" + Guid.NewGuid().ToString("N"));
             HostProgram.Start(new[] { "--data", data, "--seed", "5", "--scene", scene });
         }
