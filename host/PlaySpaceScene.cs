@@ -64,6 +64,7 @@ namespace Evolution.Host
             BuildPlayersMat(root, playSpace);
             BuildTable(root, playSpace);
             BuildWorldSpaceUI(root, playSpace);
+            SequenceUI.BuildWorldSpaceParts(playSpace.WorldSpaceUI);
             BuildCanvas(root, playSpace);
             BuildEffects(root, playSpace);
             BuildInput(root, playSpace, camera);
@@ -239,6 +240,8 @@ namespace Evolution.Host
             species.BodySizeGlow = Child<HotSpotGlow>(bodySize, "Glow");
 
             Placeholders.FillTree(badge);
+            // The end of the game lights up the traits on their slots' meshes
+            badge.GetComponent<SpeciesView>().TraitMeshRenderers = species.Traits.Select(t => t.GetComponentInChildren<MeshRenderer>(true)).ToArray();
             return badge;
         }
 
@@ -528,18 +531,16 @@ namespace Evolution.Host
         private static GameObject NameTemplatePrefab(GameObject parent)
         {
             GameObject row = Child(s_prefabs, "EndGameNameTemplate", true);
-            Child<Image>(Child(row, "Pipstack", true), "Image", true);
+            Child<Image>(row, "Shadow", true);
             Child<Image>(row, "Background", true);
-            Child<TextMeshProUGUI>(row, "PlayerName", true);
-            Child<ColorAvatar>(row, "Avatar", true);
+            Child<Text>(row, "PlayerName", true);
+            Child<ColorAvatar>(Child(row, "Avatar", true), "ColorAvatar", true);
             Child<Image>(row, "Rank", true);
-            Child<RectTransform>(row, "TransferPip", true).gameObject.AddComponent<Image>();
-            Child<TextMeshProUGUI>(row, "Traits", true);
-            Child<TextMeshProUGUI>(row, "Population", true);
-            Child<TextMeshProUGUI>(row, "MeatFood", true);
-            Child<TextMeshProUGUI>(row, "PlantFood", true);
-            Child<TextMeshProUGUI>(row, "EqualsSign", true);
-            Child<TextMeshProUGUI>(row, "Total", true);
+            Child<RectTransform>(Child<Image>(row, "Pipstack", true).gameObject, "TransferPip", true).gameObject.AddComponent<Image>();
+            foreach (string total in new[] { "Traits", "Population", "MeatFood", "PlantFood" })
+                Child<Text>(Child(row, total, true), "Text", true);
+            Child<RectTransform>(row, "EqualsSign", true);
+            Child<Text>(Child(row, "Total", true), "Text", true);
             Child<RectTransform>(row, "FoodBagSpawnPoint", true);
             return row;
         }
