@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HostProgram = Evolution.Host.Host;
@@ -13,8 +14,6 @@ namespace Evolution.Tests
         private static void Start(string scene)
         {
             EngineLoop.Shutdown();
-            // A new run of the program: a quit requested by an earlier test's run is over.
-            typeof(Application).GetProperty(nameof(Application.QuitRequested)).GetSetMethod(true).Invoke(null, new object[] { false });
             string data = Path.Combine(Path.GetTempPath(), "evo-tools-" + Guid.NewGuid().ToString("N"));
             HostProgram.Start(new[] { "--data", data, "--seed", "5", "--scene", scene });
         }
@@ -162,6 +161,24 @@ namespace Evolution.Tests
             Assert.Equal(new[] { form + "CompletePasswordField: [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
             Run("key shift+tab");
             Assert.Equal(new[] { form + "CompleteCancelButton: [button] [selected]" }, Lines(form).Where(l => l.Contains("[selected]")));
+        }
+
+        [Fact]
+        public void MLogsTheTraitLocationsOfTheBottomPlayersBadge()
+        {
+            Start("PlaySpace");
+            Run("wait 8");
+            var logged = new List<string>();
+            Application.LogCallback log = (text, stack, type) => logged.Add(text);
+            Application.logMessageReceived += log;
+            try { Run("key m"); }
+            finally { Application.logMessageReceived -= log; }
+            Assert.Equal(new[]
+            {
+                "Badge(Clone) Badge Trait #0: (-1.05, 0.30, -3.95)",
+                "Badge(Clone) Badge Trait #1: (0.00, 0.30, -3.95)",
+                "Badge(Clone) Badge Trait #2: (1.05, 0.30, -3.95)"
+            }, logged.Where(l => l.Contains("Badge Trait")));
         }
 
         [Fact]
