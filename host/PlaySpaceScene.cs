@@ -485,6 +485,8 @@ namespace Evolution.Host
             chat.PrivateSelectView = Child<EvoChatSelectView>(chat.ChatWindows[0].Content.gameObject, "PrivateSelectView", true);
             chat.PrivateChatView = Child<EvoChatView>(chat.ChatWindows[0].Content.gameObject, "PrivateChatView", true);
             chat.GameChatView = Child<EvoChatView>(chat.ChatWindows[1].Content.gameObject, "GameChatView", true);
+            chat.GameMessage = Child<TMP_InputField>(chat.ChatWindows[1].ParentTransform.gameObject, "GameMessage", true);
+            chat.GameMessage.onEndEdit.AddListener(chat.OnEndGameEdit);
             chat.HistoryView = Child<EvoHistoryView>(chat.ChatWindows[2].Content.gameObject, "HistoryView", true);
             chat.HistoryView.ScrollRect = Child<ScrollRect>(chat.HistoryView.gameObject, "ScrollRect", true);
             // The other players' chat bubbles (Left, Top, Right), shown by an online game
