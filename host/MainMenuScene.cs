@@ -835,8 +835,8 @@ namespace Evolution.Host
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    // Of the stand-ins' own components, only a list view's item template is set in the scene
-                    if (IsStandIn(type) && field.Name != "DefaultItem") continue;
+                    // Of the stand-ins' own components, only a list view's item template and scroll rect are set in the scene
+                    if (IsStandIn(type) && field.Name != "DefaultItem" && field.Name != "ScrollRect") continue;
                     if (only != null && !only.Contains(field.Name)) continue;
                     if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || field.IsDefined(typeof(HideInInspector), false)
                         || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly) continue;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Evo;
+using Evo.FieldGuide;
 using HostProgram = Evolution.Host.Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -43,22 +44,49 @@ namespace Evolution.Tests
             foreach (string line in commands.Split('\n').Where(l => l.Length > 0)) HostProgram.Execute(line, TextWriter.Null);
         }
 
+        // Runs on (in steps of half a second, at most the seconds given) until the condition holds
+        private static void Until(Func<bool> condition, float seconds)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.5f) Run("wait 0.5");
+        }
+
+        private static GameObject Find(string path) => GameObject.Find(path);
+
+        // Both players start the program on one server and open the matchmaker; the other one's commands run on after it.
+        private static Process Match(string server, string otherCommands)
+        {
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+            Process other = OtherPlayer(server, ToMatchmaker + otherCommands);
+            Run(ToMatchmaker);
+            return other;
+        }
+
+        private static void Finish(Process other)
+        {
+            Environment.SetEnvironmentVariable("EVOLUTION_SERVER_DIR", null);
+            if (other != null && !other.HasExited) other.Kill();
+            EngineLoop.Shutdown();
+        }
+
         [Fact]
         public void QuickMatchPutsBothPlayersInOneRoomAndStartsOneGameInBoth()
         {
             string server = NewDirectory("server");
+            Process other = null;
             try
             {
-                EngineLoop.Shutdown();
-                HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
-                Process other = OtherPlayer(server, ToMatchmaker + "wait 26\nscreen\n");
-                Run(ToMatchmaker + "wait 8");
+                other = Match(server, "wait 9\ntype Matchmaker/ChatMessage hello-lobby\nwait 17\nscreen\n");
+                Run("wait 9");
 
-                // The lobby shows both and counts down
+                // The lobby shows both, counts down, and has the other's chat message
                 Assert.True(PlatformManager.Instance.InMatchmaker);
                 Assert.Equal(2, PlatformManager.Instance.PlayersInRoom);
                 Assert.True(PlatformManager.Instance.TimeToStart > Time.time);
-                Run("wait 18");
+                FieldGuideMatchmaker lobby = UnityEngine.Object.FindObjectOfType<FieldGuideMatchmaker>();
+                Until(() => lobby.ChatView.DataSource.Any(line => line.Incoming), 6);
+                Assert.Contains(lobby.ChatView.DataSource, line => line.Incoming && line.Message == "hello-lobby");
+                Run("wait 16");
 
                 Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
                 Assert.Equal(2, EvoManager.Instance.EvoAPI.Players.Count);
@@ -74,9 +102,52 @@ namespace Evolution.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("EVOLUTION_SERVER_DIR", null);
-                EngineLoop.Shutdown();
+                Finish(other);
             }
+        }
+
+        [Fact]
+        public void RelayedGameShowsTheOthersFoodCardAndChatAndGivesTheSeatOfAPlayerWhoQuitsToAnAI()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                other = Match(server, "wait 48\ndrag card1 foodspot\ntype GameMessage hello-game\nwait 6\nscreen\n");
+                Until(() => EvoManager.Instance.IsGameInitialized && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD
+                    && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 50);
+                Run("wait 2\ndrag card1 foodspot");
+
+                // Both food cards played: the trait play has begun in this process too
+                Core.API.EvoApi api = EvoManager.Instance.EvoAPI;
+                Until(() => api.ActivePhase == Core.API.Phase.TRAIT_PLAY, 25);
+                Run("wait 1");
+                Assert.Equal(Core.API.Phase.TRAIT_PLAY, api.ActivePhase);
+                Assert.Contains("hello-game", Find("ChatBubbleTop/Background/Message").GetComponent<TMPro.TextMeshProUGUI>().text);
+                string screen = other.StandardOutput.ReadToEnd();
+                other.WaitForExit();
+                Assert.Contains("phase TRAIT_PLAY", screen);
+
+                // The other process has quit: its player left the room, and an AI plays its seat
+                Run("wait 2");
+                Assert.EndsWith(" AI", Find("PlaySpace/WorldSpaceUI/NameplateTop/PlayerName").GetComponent<TMPro.TMP_Text>().text);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void PlayVsAIFromTheMatchmakerStartsAGameAgainstThreeAIs()
+        {
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1" });
+            Run(ToMatchmaker + "wait 1\nclick AIGameButton\nwait 1\nclick ContinueButton\nwait 5");
+
+            Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
+            Assert.Equal(4, EvoManager.Instance.EvoAPI.Players.Count);
+            Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count(p => p.PlayerType == Core.API.PlayerType.AI));
         }
     }
 }

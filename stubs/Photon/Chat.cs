@@ -137,7 +137,7 @@ namespace ExitGames.Client.Photon.Chat
         private static void Load(string json)
         {
             s_channels.Clear();
-            foreach (var c in JsonConvert.DeserializeObject<Dictionary<string, List<string[]>>>(json)) s_channels[c.Key] = c.Value;
+            foreach (var c in JsonConvert.DeserializeObject<Dictionary<string, List<string[]>>>(json ?? "{}")) s_channels[c.Key] = c.Value;
         }
 
         private static string Save() => JsonConvert.SerializeObject(s_channels);

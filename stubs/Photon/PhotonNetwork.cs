@@ -312,7 +312,14 @@ public static class PhotonNetwork
         });
         foreach (PhotonPlayer p in arrived) Send(b => b.OnPhotonPlayerConnected(p));
         foreach (PhotonPlayer p in left) Send(b => b.OnPhotonPlayerDisconnected(p));
-        foreach (RoomEvent e in events) OnEventCall?.Invoke(e.Code, e.Content, e.Sender);
+        foreach (RoomEvent e in events)
+        {
+            // A handler on an object that has been destroyed (a previous run's backend) is not called
+            foreach (EventCallback handler in OnEventCall?.GetInvocationList() ?? new Delegate[0])
+            {
+                if (!(handler.Target is UnityEngine.Object owner) || owner) handler(e.Code, e.Content, e.Sender);
+            }
+        }
     }
 
     /// <summary>The local player or room changed a property: the change goes to the server.</summary>
@@ -453,7 +460,7 @@ public static class PhotonNetwork
     {
         foreach (PhotonPlayer p in room?.Players ?? new List<PhotonPlayer>()) s_departed[p.ID] = p;
         s_rooms.Clear();
-        s_rooms.AddRange(JsonConvert.DeserializeObject<List<Room>>(json, ServerFolder.Settings) ?? new List<Room>());
+        s_rooms.AddRange(JsonConvert.DeserializeObject<List<Room>>(json ?? "[]", ServerFolder.Settings) ?? new List<Room>());
         room = s_rooms.FirstOrDefault(r => r.Name == s_roomName);
         int mine = room == null ? -1 : room.Players.FindIndex(p => p.ID == player.ID && p.UserId == player.UserId);
         if (mine >= 0)

@@ -11,6 +11,7 @@ internal static class ServerFolder
 {
     private static readonly Dictionary<string, int> s_held = new Dictionary<string, int>();
     private static readonly Dictionary<string, DateTime> s_read = new Dictionary<string, DateTime>();
+    private static readonly Dictionary<string, string> s_folders = new Dictionary<string, string>();
 
     public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
     {
@@ -45,8 +46,12 @@ internal static class ServerFolder
             s_held[store] = 1;
             try
             {
+                // A server folder this process hasn't used yet starts from its file, or empty
+                bool newFolder = !s_folders.TryGetValue(store, out string used) || used != folder;
+                s_folders[store] = folder;
                 DateTime stamp = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
-                if (stamp != DateTime.MinValue && (!s_read.TryGetValue(store, out DateTime last) || last != stamp)) load(File.ReadAllText(file));
+                if (stamp != DateTime.MinValue && (newFolder || !s_read.TryGetValue(store, out DateTime last) || last != stamp)) load(File.ReadAllText(file));
+                else if (stamp == DateTime.MinValue && newFolder) load(null);
                 s_read[store] = stamp;
                 if (work())
                 {

@@ -37,7 +37,7 @@ namespace PlayFab
         private static void Load(string json)
         {
             string me = Player?.Id;
-            SharedState state = JsonConvert.DeserializeObject<SharedState>(json, ServerFolder.Settings) ?? new SharedState();
+            SharedState state = JsonConvert.DeserializeObject<SharedState>(json ?? "{}", ServerFolder.Settings) ?? new SharedState();
             Replace(s_accounts, state.Accounts);
             Replace(s_messages, state.Messages);
             Replace(s_customGames, state.CustomGames);
