@@ -149,5 +149,33 @@ namespace Evolution.Tests
             Assert.Equal(4, EvoManager.Instance.EvoAPI.Players.Count);
             Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count(p => p.PlayerType == Core.API.PlayerType.AI));
         }
+
+        [Fact]
+        public void WithNoFreeOnlineGamesLeftTheMatchmakerShowsThePaywall()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            try
+            {
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6");
+                Assert.Equal(3, PlatformManager.Instance.StatMPCurrency);
+
+                // The server's free games of this account are used up (three matchmade games elsewhere); the next start reads it
+                string store = Path.Combine(server, "playfab.json");
+                File.WriteAllText(store, File.ReadAllText(store).Replace("\"MP\":3", "\"MP\":0"));
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MatchmakerButton\nwait 1");
+
+                Assert.Equal(0, PlatformManager.Instance.StatMPCurrency);
+                Assert.False(PlatformManager.Instance.InMatchmaker);
+                Assert.NotNull(Find("Paywall(Clone)"));
+            }
+            finally
+            {
+                Finish(null);
+            }
+        }
     }
 }
