@@ -39,6 +39,7 @@ namespace Evolution.Host
             GameObject normal = Panel(root, "NormalLoading");
             screen.NormalLoading = (RectTransform)normal.transform;
             screen.NormalLoadingSlider = Child<Slider>(normal, "Slider");
+            ContinueButton(normal, screen);
 
             GameObject tutorial = Panel(root, "TutorialLoading");
             screen.TutorialLoading = (RectTransform)tutorial.transform;

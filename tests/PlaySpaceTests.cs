@@ -57,7 +57,9 @@ namespace Evolution.Tests
             PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
-            Run("wait 1", "click ContinueButton");
+            // The loading screen waits for its continue button once the play space has loaded
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
             Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
         }
 

@@ -117,6 +117,9 @@ namespace UnityEngine
             quitting?.Invoke();
         }
 
+        // A new run of the player in the same process (EngineLoop.Shutdown ends the previous one)
+        internal static void ResetQuit() => QuitRequested = false;
+
         internal static void RaiseLog(string text, string stack, LogType type) => logMessageReceived?.Invoke(text, stack, type);
     }
 

@@ -167,6 +167,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
                 if (mb._live) Lifecycle.Send(mb, "OnApplicationQuit");
             foreach (GameObject go in GameObject.s_all.Where(g => g.transform.parent == null).ToArray()) Object.DestroyImmediate(go);
+            Application.ResetQuit();
         }
 
         private static void RunStarts()
