@@ -212,6 +212,8 @@ namespace Evolution.Host
                 GameObject slot = Collider(badge, "Trait" + (i + 1), DroppableLayer, new Vector3(0.95f, 0.4f, 0.9f));
                 slot.transform.localPosition = new Vector3((i - 1) * 1.05f, 0.3f, 1.05f);
                 PSTrait trait = slot.AddComponent<PSTrait>();
+                trait.MeshRenderer = Child<MeshRenderer>(slot, "TraitMesh");
+                trait.MeshFilter = trait.MeshRenderer.gameObject.AddComponent<MeshFilter>();
                 slot.AddComponent<TraitDroppable>().TraitSlot = i;
                 trait.BadgeTraitMeshes = traitMeshes;
                 trait.TraitPips = Enumerable.Range(0, 4).Select(p => Child<Transform>(slot, "Pip" + p).gameObject).ToList();
@@ -222,6 +224,9 @@ namespace Evolution.Host
                 species.TraitGlows.Add(Child<HotSpotGlow>(slot, "Glow"));
                 speciesAnimator.TraitAnimators[i] = slot.AddComponent<Animator>();
             }
+
+            SpeciesView view = badge.GetComponent<SpeciesView>();
+            view.TraitMeshRenderers = species.Traits.Select(t => t.MeshRenderer).ToArray();
 
             GameObject population = Collider(badge, "Population", DroppableLayer, new Vector3(1f, 0.4f, 1f));
             population.transform.localPosition = new Vector3(-1.05f, 0.3f, -1.05f);
