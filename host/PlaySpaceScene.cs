@@ -423,6 +423,7 @@ namespace Evolution.Host
             ui.ToolTip.Localize = ui.ToolTip.Text.gameObject.AddComponent<Localize>();
 
             ui.GameOverView = Child<GameOverView>(canvas, "GameOverView", true);
+            ui.GameOverView.gameObject.SetActive(false);
             ui.MobileUI = BuildMobileUI(canvas, playSpace);
             ui.PlaySpaceChat = BuildChat(canvas);
             ui.GameHistoryLog = Child<GameHistoryLog>(canvas, "GameHistoryLog", true);
@@ -485,6 +486,8 @@ namespace Evolution.Host
         {
             EndGamePipTally tally = Child<EndGamePipTally>(canvas, "EndGamePipTally", true);
             tally.PlayerAvatars = AvatarManager();
+            tally.PipstackShader = Placeholders.Asset<Shader>("Pipstack");
+            tally.PipstackTextureBase = Placeholders.Asset<Texture2D>("PipstackBase");
             tally.SlicedSections = Enumerable.Range(0, 14).Select(i => Placeholders.Asset<Texture2D>("PipstackSection" + i)).ToArray();
             tally.RankedSprites = Enumerable.Range(1, 3).Select(i => Placeholders.Asset<Sprite>("Rank" + i)).ToArray();
             tally.TransferPipSprites = Enumerable.Range(0, 4).Select(i => Placeholders.Asset<Sprite>("TransferPip" + i)).ToArray();
@@ -498,10 +501,19 @@ namespace Evolution.Host
             tally.NewGameButton.onClick.AddListener(tally.OnRestartGameClick);
             tally.MainMenuButton = Child<Button>(tally.Menu.gameObject, "MainMenuButton", true);
             tally.MainMenuButton.onClick.AddListener(tally.OnMainMenuClick);
+            tally.FFButton = Child<Button>(tally.Menu.gameObject, "FFButton", true);
+            tally.ShareButton = Child<Button>(tally.Menu.gameObject, "ShareButton", true);
+            tally.ShareButton.onClick.AddListener(tally.OnShareClick);
+            tally.MinimizeButton = Child<Button>(tally.Menu.gameObject, "MinimizeButton", true);
             tally.FinalScoresTab = Child<EndGameFinalScoresTab>(tally.Menu.gameObject, "FinalScoresTab", true);
             tally.FinalScoresTab.EndGamePipTally = tally;
+            tally.FinalScoresTab.gameObject.AddComponent<Button>().onClick.AddListener(tally.FinalScoresTab.OnButtonClick);
             tally.DiscoveriesTab = Child<EndGameDiscoveriesTab>(tally.Menu.gameObject, "DiscoveriesTab", true);
             tally.DiscoveriesTab.EndGamePipTally = tally;
+            tally.DiscoveriesTab.gameObject.AddComponent<Button>().onClick.AddListener(tally.DiscoveriesTab.OnButtonClick);
+            // The menu opens when the tally starts; the discoveries show on their tab
+            tally.Menu.gameObject.SetActive(false);
+            tally.DiscoveriesContentParent.gameObject.SetActive(false);
             BuildDiscoveries(tally.DiscoveriesTab);
             return tally;
         }
@@ -509,6 +521,12 @@ namespace Evolution.Host
         // The discoveries tab's index cards (one per rank) and the spots of its discovery pips (each with its tick).
         private static void BuildDiscoveries(EndGameDiscoveriesTab tab)
         {
+            GameObject content = tab.EndGamePipTally.DiscoveriesContentParent.gameObject;
+            tab.PlayerName = Child<TextMeshProUGUI>(content, "PlayerName", true);
+            tab.InfoWins = Child<TextMeshProUGUI>(content, "InfoWins", true);
+            tab.InfoElo = Child<TextMeshProUGUI>(content, "InfoElo", true);
+            tab.NextDiscoveryText = Child<TextMeshProUGUI>(content, "NextDiscoveryText", true);
+            tab.GuidePopUpText = Child<TextMeshProUGUI>(content, "GuidePopUpText", true);
             tab.IndexCardsSprites = Enumerable.Range(1, 30).Select(rank => Placeholders.Asset<Sprite>("IndexCard" + rank)).ToList();
             tab.WinToHumanDiscovery = Spots(tab.gameObject, "WinToHuman");
             tab.LoseToHumanDiscovery = Spots(tab.gameObject, "LoseToHuman");
@@ -528,23 +546,21 @@ namespace Evolution.Host
             }).ToList();
         }
 
-        // A row of the final scores: the code reaches its parts by child index (2..11) and the pip stack as child 0.
+        // A row of the final scores: the tally reaches its parts by child index (2 name, 3 avatar, 4 rank, 5 pip stack with
+        // its transfer pip, 6-9 the traits, population, meat and plant totals, 10 the equals sign, 11 the total).
         private static GameObject NameTemplatePrefab(GameObject parent)
         {
             GameObject row = Child(s_prefabs, "EndGameNameTemplate", true);
-            Child<Image>(Child(row, "Pipstack", true), "Image", true);
             Child<Image>(row, "Background", true);
-            Child<TextMeshProUGUI>(row, "PlayerName", true);
-            Child<ColorAvatar>(row, "Avatar", true);
+            Child<Image>(row, "Frame", true);
+            Child<Text>(row, "PlayerName", true);
+            Child<ColorAvatar>(Child(row, "Avatar", true), "Picture", true);
             Child<Image>(row, "Rank", true);
-            Child<RectTransform>(row, "TransferPip", true).gameObject.AddComponent<Image>();
-            Child<TextMeshProUGUI>(row, "Traits", true);
-            Child<TextMeshProUGUI>(row, "Population", true);
-            Child<TextMeshProUGUI>(row, "MeatFood", true);
-            Child<TextMeshProUGUI>(row, "PlantFood", true);
-            Child<TextMeshProUGUI>(row, "EqualsSign", true);
-            Child<TextMeshProUGUI>(row, "Total", true);
-            Child<RectTransform>(row, "FoodBagSpawnPoint", true);
+            Child<Image>(Child<Image>(row, "Pipstack", true).gameObject, "TransferPip", true);
+            foreach (string total in new[] { "Traits", "Population", "MeatFood", "PlantFood" })
+                Child<Text>(Child(row, total, true), "Value", true);
+            Child<RectTransform>(row, "EqualsSign", true);
+            Child<Text>(Child(row, "Total", true), "Value", true);
             return row;
         }
 

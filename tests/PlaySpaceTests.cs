@@ -216,5 +216,51 @@ namespace Evolution.Tests
             Assert.Contains("p2.s2: population 1", screen);
             Assert.Equal(1, Hand.Count);
         }
+    
+        // Plays the simplest move whenever the table waits for me, until the condition holds.
+        private static bool PlayUntil(Func<bool> condition, float seconds = 600f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.5f)
+            {
+                bool myTurn = PlaySpace && PlaySpace.AnimationQueue.IsEmpty() && PlaySpace.LocalPlayerAnimationQueue.IsEmpty();
+                if (myTurn && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled && Hand.Count > 0) Run("drag card1 foodspot");
+                else if (myTurn && PlaySpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) Run("click endturn");
+                else if (myTurn && Api.ActivePhase == Phase.FEEDING && Api.ActivePlayer == Me.PlayerNum && Me.AllSpecies.Count > 0) Run("click p1.s1");
+                Run("wait 0.5");
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void TheLastRoundEndsInTheTallyAndTheResultAndNewGameStartsAgain()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Discard.AddRange(state.Deck.Skip(4));
+                state.Deck = state.Deck.Take(4).ToList();
+            });
+            Assert.True(PlayUntil(() => PlaySpace.UIController.EndGamePipTally.Menu.gameObject.activeInHierarchy));
+            Run("wait 30");
+            string screen = Run("screen");
+            Assert.Contains("phase GAME_END", screen);
+            string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
+            Assert.Equal(2, names.Length);
+            Assert.Contains(names, l => l.EndsWith("\"Human\""));
+            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/Value: \"")));
+
+            screen = Run("click DiscoveriesTab", "screen");
+            Assert.Contains("Menu/Discoveries/PlayerName: \"Human\"", screen);
+            Assert.DoesNotContain("FinalScores/EndGameNameTemplate", screen);
+
+            Run("click NewGameButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+            Assert.Equal(1, Api.CurrentRound);
+        }
     }
 }
