@@ -10,6 +10,7 @@ using System.Text;
 using Core.API;
 using Evo;
 using Evo.PlaySpace;
+using EvoHistory;
 using UnityEngine;
 
 namespace Evolution.Host
@@ -86,6 +87,37 @@ namespace Evolution.Host
             if (playSpace.WorldSpaceUI.UndoButton.gameObject.activeInHierarchy) buttons.Add("undo");
             if (playSpace.WorldSpaceUI.CancelButton.gameObject.activeInHierarchy) buttons.Add("cancel");
             text.Append("  buttons: ").Append(buttons.Count > 0 ? string.Join(", ", buttons) : "-").Append('\n');
+            DescribeHistory(playSpace, text);
+        }
+
+        // The log tab of the chat: the history lines GameHistoryLog has added, the latest last.
+        private static void DescribeHistory(PlaySpaceController playSpace, StringBuilder text)
+        {
+            var lines = playSpace.UIController.PlaySpaceChat.HistoryView.DataSource;
+            for (int i = Math.Max(0, lines.Count - 6); i < lines.Count; i++)
+            {
+                text.Append("  history: ");
+                switch (lines[i])
+                {
+                    case EvoHistory.EvoHistoryTraitPlayLine traitPlay:
+                        text.Append("round ").Append(traitPlay.TraitPlayInfo.Round).Append(" trait play: ").Append(string.Join("; ",
+                            Enumerable.Range(0, traitPlay.PlayerNames.Count).Select(p => traitPlay.PlayerNames[p] + " " + string.Join(" ", traitPlay.GetPlayerTraits(p)))));
+                        break;
+                    case EvoHistory.EvoHistoryFoodCardLine foodCard:
+                        FoodCardRoundInfo info = foodCard.FoodCardRoundInfo;
+                        text.Append("round ").Append(info.Round).Append(" food cards: ")
+                            .Append(string.Join(", ", info.FoodCardTypes.Zip(info.FoodCardValues, (type, value) => type + " " + value)))
+                            .Append(", watering hole ").Append(info.FoodChangeInWH >= 0 ? "+" : "").Append(info.FoodChangeInWH).Append(" = ").Append(info.TotalFoodInWH);
+                        break;
+                    case EvoHistory.EvoHistoryFeedingLine feeding:
+                        FeedingRoundInfo round = feeding.FeedingRoundInfo;
+                        text.Append("round ").Append(round.Round).Append(" feeding: ").Append(string.Join("; ", Enumerable.Range(0, feeding.PlayerNames.Count).Select(p =>
+                            feeding.PlayerNames[p] + " food " + round.FoodCollected.ElementAtOrDefault(p) + ", starved " + round.PopulationStarved.ElementAtOrDefault(p)
+                            + ", lost to carnivores " + round.PopulationLostToCarnivores.ElementAtOrDefault(p) + ", extinct " + round.SpeciesExtinct.ElementAtOrDefault(p))));
+                        break;
+                }
+                text.Append('\n');
+            }
         }
 
         // A card as its view shows it: the face's trait and the food value.

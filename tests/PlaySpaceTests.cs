@@ -55,6 +55,12 @@ namespace Evolution.Tests
             }
             change(state);
             PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
+            Resume();
+        }
+
+        // Quits to the saved game and starts it again, as the main menu's resume does (ReloadSavedGame).
+        private static void Resume()
+        {
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
             // The loading screen waits for its continue button once the play space has loaded
@@ -261,6 +267,21 @@ namespace Evolution.Tests
             Run("wait 0.2", "click ContinueButton");
             Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
             Assert.Equal(1, Api.CurrentRound);
+        }
+    
+        [Fact]
+        public void TheHistoryHasALinePerTraitPlayFoodCardsAndFeedingAndIsBackAfterAResume()
+        {
+            StartGame();
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled));
+            string[] history = Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray();
+            Assert.Equal(3, history.Length);
+            Assert.StartsWith("  history: round 1 trait play: Human", history[0]);
+            Assert.StartsWith("  history: round 1 food cards: ", history[1]);
+            Assert.StartsWith("  history: round 1 feeding: Human food ", history[2]);
+
+            Resume();
+            Assert.Equal(history, Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray());
         }
     }
 }
