@@ -313,7 +313,7 @@ namespace Evolution.Host
             DiscardDroppable discard = foodCardSpot.AddComponent<DiscardDroppable>();
             discard.enabled = true;
 
-            GameObject deck = Collider(root, "CardDeck", SelectableLayer, new Vector3(2.4f, 1f, 3.2f));
+            GameObject deck = Collider(root, "CardDeck", SelectableLayer, new Vector3(2.4f, 0.01f, 3.2f)); // scaled in height by the cards left
             deck.transform.position = new Vector3(10f, 0f, 1f);
             playSpace.CardDeck = deck.AddComponent<CardDeck>();
             deck.AddComponent<CardDeckSelectable>();
@@ -365,6 +365,9 @@ namespace Evolution.Host
                 nameplate.NameplateSlider.PlayerPosition = nameplate.Position;
                 nameplate.AddFriendButton = Child<AddFriendButton>(plate, "AddFriendButton", true);
                 nameplate.PlayerAvatar = Child<ColorAvatar>(plate, "PlayerAvatar", true);
+                nameplate.Timer = Child(plate, "Timer");
+                nameplate.TimerText = Child<TextMeshPro>(nameplate.Timer, "TimerText");
+                nameplate.Timer.SetActive(false);
                 ui.PlayerNameplates.Add(nameplate);
             }
             ui.PlayerAvatarManager = AvatarManager();

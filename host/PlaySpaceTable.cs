@@ -67,7 +67,8 @@ namespace Evolution.Host
                 text.Append("  p").Append(p + 1).Append(' ').Append(player.PlayerName)
                     .Append(p == EvoManager.Instance.LocalPlayerIndex ? " (you)" : string.Empty)
                     .Append(": score ").Append(nameplate.ScoreValue.text.Length > 0 ? nameplate.ScoreValue.text : "(hidden)")
-                    .Append(", cards ").Append(playSpace.CardContainers[p].Count).Append('\n');
+                    .Append(", cards ").Append(playSpace.CardContainers[p].Count)
+                    .Append(nameplate.Timer.activeInHierarchy ? ", timer " + nameplate.TimerText.text : string.Empty).Append('\n');
                 BadgeContainer badges = playSpace.BadgeContainers[p];
                 for (int s = 0; s < badges.Count; s++)
                 {
@@ -87,6 +88,8 @@ namespace Evolution.Host
             if (playSpace.WorldSpaceUI.UndoButton.gameObject.activeInHierarchy) buttons.Add("undo");
             if (playSpace.WorldSpaceUI.CancelButton.gameObject.activeInHierarchy) buttons.Add("cancel");
             text.Append("  buttons: ").Append(buttons.Count > 0 ? string.Join(", ", buttons) : "-").Append('\n');
+            if (playSpace.UIController.ToolTip.gameObject.activeInHierarchy)
+                text.Append("  tooltip: ").Append(playSpace.UIController.ToolTip.Text.text).Append('\n');
             DescribeHistory(playSpace, text);
         }
 

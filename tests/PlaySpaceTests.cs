@@ -283,5 +283,22 @@ namespace Evolution.Tests
             Resume();
             Assert.Equal(history, Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray());
         }
+    
+        [Fact]
+        public void WithATimeLimitTheNameplateCountsDownAndAtZeroTheGamePlaysTheFoodCardForMe()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.FoodCardTime = 30;
+            });
+            Card first = Me.CardsInHand[0];
+            Run("wait 12");
+            Assert.Matches("p1 Human \\(you\\): score 0, cards 2, timer \\d+", Run("screen"));
+            Assert.True(WaitUntil(() => !Me.CardsInHand.Contains(first), 60f));
+            Assert.Equal(new[] { "Burrowing" }, Me.CardsInHand.Select(c => c.CardType));
+        }
     }
 }
