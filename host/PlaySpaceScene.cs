@@ -434,11 +434,55 @@ namespace Evolution.Host
             ui.PlaySpaceChatButton.ChatMenu = ui.PlaySpaceChat;
             ui.PlaySpaceSettingsButton = Child<SettingsButton>(canvas, "SettingsButton", true);
             ui.PlaySpaceSettingsButton.IsPlaySpace = true;
-            ui.PlaySpaceSettingsButton.SettingsMenu = Child<PlaySpaceSettings>(canvas, "PlaySpaceSettings", true);
+            ui.PlaySpaceSettingsButton.SettingsMenu = BuildSettings(canvas);
+            ui.PlaySpaceSettingsButton.gameObject.AddComponent<Button>().onClick.AddListener(ui.PlaySpaceSettingsButton.OnSettingsClick);
             ui.BackgroundMatchmaker = Child<BackgroundMatchmaker>(canvas, "BackgroundMatchmaker", true);
             ui.InviteDialog = Child<GameInvitationDialog>(canvas, "InviteDialog", true);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
+        }
+
+        // The settings panel: volumes and speed, Main Menu and Quit with their confirmation; its animator's clips open
+        // and close it.
+        private static PlaySpaceSettings BuildSettings(GameObject canvas)
+        {
+            GameObject panel = Child(canvas, "PlaySpaceSettings", true);
+            panel.AddComponent<Animator>().runtimeAnimatorController = Controller(
+                Clip("SettingsMenuUp", 0.5f, (0f, "OnMenuOpenStarted"), (0.5f, "OnMenuOpenFinished")),
+                Clip("SettingsMenuDown", 0.5f, (0f, "OnMenuCloseStarted"), (0.5f, "OnMenuCloseFinished")));
+            PlaySpaceSettings settings = panel.AddComponent<PlaySpaceSettings>();
+            settings.MainTransform = Child<RectTransform>(panel, "Main", true);
+            GameObject main = settings.MainTransform.gameObject;
+            settings.MusicSlider = Child<Slider>(main, "MusicSlider", true);
+            settings.MusicSlider.onValueChanged.AddListener(settings.OnMusicChange);
+            settings.SFXSlider = Child<Slider>(main, "SFXSlider", true);
+            settings.SFXSlider.onValueChanged.AddListener(settings.OnSFXChange);
+            settings.MainMenuButton = Child<Button>(main, "MainMenuButton", true);
+            settings.MainMenuButton.onClick.AddListener(settings.OnMainMenuClick);
+            settings.QuitButton = Child<Button>(main, "QuitButton", true);
+            settings.QuitButton.onClick.AddListener(settings.OnQuitClick);
+            settings.AdvancedButton = Child<Button>(main, "AdvancedButton", true);
+            settings.AdvancedButton.onClick.AddListener(settings.OnAdvancedClick);
+            settings.AdvancedTransform = Child<RectTransform>(panel, "Advanced", true);
+            GameObject advanced = settings.AdvancedTransform.gameObject;
+            settings.SpeedDropdown = Child<Dropdown>(advanced, "SpeedDropdown", true);
+            settings.SpeedDropdown.captionText = Child<Text>(settings.SpeedDropdown.gameObject, "Label", true);
+            settings.SpeedDropdown.options = new[] { "Speed_Normal", "Speed_Fast" }.Select(term => new Dropdown.OptionData { text = term }).ToList();
+            settings.SpeedDropdown.onValueChanged.AddListener(settings.OnSpeedChange);
+            settings.ZoomDropdown = Child<Dropdown>(advanced, "ZoomDropdown", true);
+            settings.QualityDropdown = Child<Dropdown>(advanced, "QualityDropdown", true);
+            settings.SingleClickToggle = Child<Toggle>(advanced, "SingleClickToggle", true);
+            settings.ReturnButton = Child<Button>(advanced, "ReturnButton", true);
+            settings.ReturnButton.onClick.AddListener(settings.OnReturnClick);
+            settings.AdvancedTransform.gameObject.SetActive(false);
+            settings.LeaveConfirm = Child<RectTransform>(panel, "LeaveConfirm", true);
+            settings.LeaveMessage = Child<Localize>(settings.LeaveConfirm.gameObject, "Message", true);
+            Child<Button>(settings.LeaveConfirm.gameObject, "ConfirmButton", true).onClick.AddListener(settings.OnLeaveConfirm);
+            Child<Button>(settings.LeaveConfirm.gameObject, "CancelButton", true).onClick.AddListener(settings.OnLeaveCancel);
+            settings.LeaveConfirm.gameObject.SetActive(false);
+            settings.ScreenBlocker = Child<RectTransform>(canvas, "ScreenBlocker", true);
+            settings.ScreenBlocker.gameObject.SetActive(false);
+            return settings;
         }
 
         private static MobileUI BuildMobileUI(GameObject canvas, PlaySpaceController playSpace)

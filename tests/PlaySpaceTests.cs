@@ -300,5 +300,25 @@ namespace Evolution.Tests
             Assert.True(WaitUntil(() => !Me.CardsInHand.Contains(first), 60f));
             Assert.Equal(new[] { "Burrowing" }, Me.CardsInHand.Select(c => c.CardType));
         }
+    
+        [Fact]
+        public void TheSettingsPanelSetsVolumesAndSpeedAndLeavesForTheMainMenuOnlyAfterItsConfirmation()
+        {
+            StartGame();
+            Run("click SettingsButton", "type PlaySpaceSettings/Main/MusicSlider 0.25", "type PlaySpaceSettings/Main/SFXSlider 0.5",
+                "click PlaySpaceSettings/Main/AdvancedButton", "type SpeedDropdown 1", "click ReturnButton");
+            Assert.Equal(0.25f, PlatformManager.Instance.MusicVolume);
+            Assert.Equal(0.5f, PlatformManager.Instance.SFXVolume);
+            Assert.Equal(1.5f, PlatformManager.Instance.AnimationSpeed);
+
+            Run("click PlaySpaceSettings/Main/QuitButton");
+            Assert.Contains("LeaveConfirm/ConfirmButton: [button]", Run("screen"));
+            Run("click LeaveConfirm/CancelButton");
+            Assert.False(Application.QuitRequested);
+            Assert.DoesNotContain("LeaveConfirm", Run("screen"));
+
+            Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
     }
 }
