@@ -320,5 +320,16 @@ namespace Evolution.Tests
             Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
             Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
+    
+        [Fact]
+        public void HoveringTheDeckAndASpeciesBodySizePopulationAndTraitSlotShowsTheirToolTips()
+        {
+            StartGame();
+            Assert.Contains("  tooltip: Word_Round: 1, Word_Cards: " + PlaySpace.CardDeck.NumberOfCards + "\n", Run("hover deck", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_BodySize\n", Run("hover p1.s1.size", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_Population\n", Run("hover p1.s1.pop", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_SpeciesTrait\n", Run("hover p1.s1.trait1", "wait 1", "screen"));
+            Assert.DoesNotContain("  tooltip: ", Run("hover endturn", "wait 1", "screen"));
+        }
     }
 }
