@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Core.API;
 using Evo;
 using HostProgram = Evolution.Host.Host;
 using UnityEngine;
@@ -38,6 +39,19 @@ namespace Evolution.Tests
 
         private static string Screen => HostProgram.Screen();
 
+        private static void OpenMapAgain(int hardProgress)
+        {
+            Platform.CampaignHardProgress = hardProgress;
+            Platform.CampaignProgressCached = hardProgress - 1;
+            Platform.TutorialProgress = 4;
+            Platform.Onboarded = true;
+            Platform.LoadCampaignMap();
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(3f);
+            Assert.Equal("CampaignMap", Scene);
+        }
+
         // The map opened with the menu's Campaign button from saved progress, through the loading screen, its path drawn.
         private static void OpenMap(int progress, bool onboarded = true, int cached = -1)
         {
@@ -56,6 +70,77 @@ namespace Evolution.Tests
         }
 
         private static string Hole(int index) => "CampaignMap/WateringHoles/" + index.ToString("00");
+
+        private static PlaySpaceController PlaySpace => EvoManager.Instance.PlaySpaceController;
+
+        private static EvoApi Api => EvoManager.Instance.EvoAPI;
+
+        private static EvoSequence.SequenceController Level => PlaySpace.SequenceManager;
+
+        private static string Guide => GameObject.Find("SequenceHost(Clone)/Parchment/Text").GetComponent<TMPro.TMP_Text>().text;
+
+        private static bool WaitUntil(Func<bool> condition, float seconds = 60f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += HostProgram.FrameTime) EngineLoop.Step(HostProgram.FrameTime);
+            return condition();
+        }
+
+        // Until the table waits for the local player in that phase and the guide has finished its text.
+        private static void WaitForMyTurn(Phase phase)
+        {
+            Assert.True(WaitUntil(() => EvoManager.Instance.IsGameInitialized && PlaySpace && Api.ActivePhase == phase && PlaySpace.AnimationQueue.IsEmpty()
+                && !Level.IsTyping && (phase == Phase.FEEDING ? Api.ActivePlayer == Api.GetLocalPlayer().PlayerNum : !PlaySpace.GetLocalPlayerCardContainer().IsDisabled)),
+                "waiting for " + phase + ": " + Screen);
+        }
+
+        // Picks the watering hole on the map and plays it: through the loading screen into the play space.
+        private static void Play(int hole)
+        {
+            Run("click " + Hole(hole), "click InfoPanel/PlayButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+        }
+
+        // Until the guide has finished its text (the player may not have the table yet).
+        private static void WaitForGuide()
+        {
+            Assert.True(WaitUntil(() => PlaySpace && Level != null && GameObject.Find("SequenceHost(Clone)/Parchment/Text") != null && !Level.IsTyping
+                && !Level.IsWaitingForGuideAnimationToStartTyping() && Guide == Level.CompleteText && PlaySpace.AnimationQueue.IsEmpty()), "waiting for the guide: " + Screen);
+        }
+
+        // The guide's first step: the tap gate, then next; the food card.
+        private static void PlayTheFoodCard(string foodCard)
+        {
+            WaitForGuide();
+            Run("click SequenceHost(Clone)/Buttons/NextButton", "wait 1", "click SequenceHost(Clone)/Buttons/NextButton", "wait 1");
+            Run("drag " + foodCard + " foodspot");
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+        }
+
+        // ... and the level's trait on the species.
+        private static void PlayTheTrait(string foodCard)
+        {
+            PlayTheFoodCard(foodCard);
+            Run("drag " + CardName(Level.CurrentStep.Conditions.OfType<EvoSequence.TraitsCondition>().Single().Traits[0]) + " p1.s1.trait1", "wait 3");
+        }
+
+        private static string CardName(string type)
+        {
+            var hand = PlaySpace.GetLocalPlayerCardContainer();
+            return "card" + (Enumerable.Range(0, hand.Count).First(c => hand.GetItem(c).card.CardType == type) + 1);
+        }
+
+        // Ends the turn and feeds until the game is over and the guide shows the win or lose step.
+        private static void FinishTheGame()
+        {
+            Run("click endturn");
+            while (WaitUntil(() => Api.ActivePhase == Phase.GAME_END || (Api.ActivePhase == Phase.FEEDING && PlaySpace.AnimationQueue.IsEmpty()
+                && Api.ActivePlayer == Api.GetLocalPlayer().PlayerNum)) && Api.ActivePhase != Phase.GAME_END)
+                Run("click p1.s1", "wait 2");
+            Assert.True(WaitUntil(() => GameObject.Find("EndGamePipTally/Menu/NewGameButton") != null), Screen);
+            WaitForGuide();
+        }
 
         [Fact]
         public void TheMapShowsTheWateringHolesFromTheSavedProgress()
@@ -292,6 +377,146 @@ namespace Evolution.Tests
             Step(0.5f);
             Assert.Equal("Loading", Scene);
             Assert.Equal(1, Platform.SelectedSequenceIndex);
+        }
+
+        [Fact]
+        public void ALevelPlaysItsIntroAndGuideAndAWrongMoveFailsUntilTheRetryUndoesIt()
+        {
+            OpenMap(2, false);
+            Platform.SelectedCampaignProgress = 2;
+            Play(2);
+            Assert.True(WaitUntil(() => Screen.Contains("SequenceIntro(Clone)/Bubble/Text: \"Welcome to the island!")));
+            Run("click SequenceIntro(Clone)/NextButton");
+            Assert.True(WaitUntil(() => Screen.Contains("SequenceIntro(Clone)/Bubble/Text: \"This one is about Long Neck.\"")));
+            Run("click SequenceIntro(Clone)/NextButton");
+            WaitForGuide();
+            Assert.Contains("Long Neck gives its species", Guide);
+            Run("click SequenceHost(Clone)/Buttons/NextButton", "wait 1");
+            Assert.Equal(0, Level.StepIndex);
+            Run("click SequenceHost(Clone)/Buttons/NextButton");
+            WaitForGuide();
+            Assert.Contains("Choose a food card", Guide);
+
+            // The food card's phase change opens the trait step; a card played as a new species fails it
+            Run("drag card2 foodspot");
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+            Assert.Contains("Now play Long Neck on your species.", Guide);
+            Run("drag card1 p1.right", "wait 3");
+            Assert.True(Level.HasFailed);
+            Assert.Contains("That was not Long Neck on your species.", Screen);
+            Assert.Equal(2, Api.GetLocalPlayer().AllSpecies.Count);
+            Run("click SequenceHost(Clone)/Buttons/RetryButton", "wait 3");
+            Assert.False(Level.HasFailed);
+            Assert.Single(Api.GetLocalPlayer().AllSpecies);
+            Assert.Equal(3, Api.GetLocalPlayer().CardsInHand.Count);
+
+            Run("drag " + CardName("LongNeck") + " p1.s1.trait1", "wait 3");
+            Assert.Contains("traits LongNeck", Screen);
+            Assert.Contains("end your turn", Guide);
+            FinishTheGame();
+            Assert.Contains("You won!", Guide);
+        }
+
+        [Fact]
+        public void FinishingALevelSavesTheProgressAndTheMapOpensAfterIt()
+        {
+            Start("--scene", "CampaignMap");
+            Step(1f);
+            Run("click SkipButton");
+            Step(1.5f);
+            Run("click ExperiencedButton");
+            Step(3f);
+            Run("click InfoPanel/PlayButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+            PlayTheTrait("card2");
+            FinishTheGame();
+            Assert.Contains("You won!", Guide);
+            Run("click EndGamePipTally/Menu/MainMenuButton");
+            Assert.Equal(4, Platform.TutorialProgress);
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(4f);
+            Assert.Equal("CampaignMap", Scene);
+            Assert.Contains(Hole(0) + ": WateringHole Complete", Screen);
+            Assert.Contains("Onboarding(Clone)/NamePanel", Screen);
+        }
+
+        [Fact]
+        public void InHardModeTheLevelsProgressIsTheHardCampaignsAndTheNextOptionLoadsTheNextLevel()
+        {
+            Start();
+            Step(0.2f);
+            Platform.SequenceHardMode = true;
+            OpenMapAgain(hardProgress: 9);
+            Play(9);
+            Assert.Equal(AIDifficulty.Intermediate.ToString(), JsonUtility.FromJson<GameState>(Api.ToJSON(0)).Players[1].Difficulty);
+            PlayTheTrait("card2");
+            FinishTheGame();
+            Run("click EndGamePipTally/Menu/NewGameButton");
+            Assert.Equal(10, Platform.CampaignHardProgress);
+            Assert.Equal(4, Platform.TutorialProgress);
+            Step(0.5f);
+            Assert.Equal("Loading", Scene);
+            Assert.Equal(10, Platform.SelectedSequenceIndex);
+        }
+
+        [Fact]
+        public void TheFirstLevelsSecondPartFollowsTheFirst()
+        {
+            Start("--scene", "CampaignMap");
+            Step(1f);
+            Run("click SkipButton");
+            Step(1.5f);
+            Run("click NoviceButton");
+            Step(3f);
+            Run("click InfoPanel/PlayButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => GameObject.Find("SequenceIntro(Clone)/SkipButton") != null));
+            Run("click SequenceIntro(Clone)/SkipButton");
+            WaitForGuide();
+            Run("click SequenceHost(Clone)/Buttons/NextButton", "wait 1", "click SequenceHost(Clone)/Buttons/NextButton", "wait 1");
+            WaitForGuide();
+            Assert.Contains("Put your Warning Call card on the food spot", Guide);
+            Run("drag card3 foodspot");
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+            Run("drag " + CardName("Foraging") + " p1.s1.trait1", "wait 3");
+            FinishTheGame();
+            Run("click EndGamePipTally/Menu/NewGameButton");
+            Step(0.5f);
+            Assert.Equal(2, Platform.SelectedSequencePart);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+            Assert.Equal(1, Level.SequenceIndex);
+            Assert.Equal(2, Level.SequencePart);
+        }
+
+        [Fact]
+        public void AHalfPlayedLevelIsResumedFromTheMenusCampaignButton()
+        {
+            OpenMap(6);
+            Play(6);
+            PlayTheFoodCard("card2");
+            Assert.True(Platform.HasSavedSequence);
+            int step = Level.StepIndex;
+            Platform.LoadMainMenu();
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(1f);
+            Run("click LocalScroll/MainPage/CampaignButton", "click YesNoAlert/YesButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+            Assert.Equal(6, Level.SequenceIndex);
+            Assert.Equal(step, Level.StepIndex);
+            WaitForGuide();
+            Assert.Contains("Now play Scavenger on your species.", Guide);
+            Run("drag card1 p1.s1.trait1", "wait 3");
+            Assert.Contains("traits Scavenger", Screen);
+            Assert.Equal(step + 1, Level.StepIndex);
         }
     }
 }
