@@ -518,5 +518,26 @@ namespace Evolution.Tests
             Assert.Contains("traits Scavenger", Screen);
             Assert.Equal(step + 1, Level.StepIndex);
         }
+
+        [Fact]
+        public void AHalfPlayedLevelIsResumedOnTheMap()
+        {
+            OpenMap(6);
+            Play(6);
+            PlayTheFoodCard("card2");
+            int step = Level.StepIndex;
+            Platform.LoadCampaignMap();
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(3f);
+            Run("click InfoPanel/PlayButton", "click ResumeAlert/ResumeButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+            Assert.Equal(step, Level.StepIndex);
+            WaitForGuide();
+            Assert.Contains("Now play Scavenger on your species.", Guide);
+        }
     }
 }
