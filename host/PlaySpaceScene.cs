@@ -64,6 +64,7 @@ namespace Evolution.Host
             BuildPlayersMat(root, playSpace);
             BuildTable(root, playSpace);
             BuildWorldSpaceUI(root, playSpace);
+            SequenceUI.BuildWorldSpaceParts(playSpace.WorldSpaceUI);
             BuildCanvas(root, playSpace);
             BuildEffects(root, playSpace);
             BuildInput(root, playSpace, camera);
@@ -184,6 +185,7 @@ namespace Evolution.Host
             badge.AddComponent<Animator>();
             badge.AddComponent<SpeciesSelectable>();
             badge.AddComponent<SpeciesDroppable>();
+            badge.AddComponent<TraitLocationDebugger>();
             speciesAnimator.PSSpecies = species;
             speciesAnimator.TraitAnimators = new Animator[3];
             speciesAnimator.ExtinctionParticles = new ParticleSystem[1];
@@ -212,8 +214,6 @@ namespace Evolution.Host
                 GameObject slot = Collider(badge, "Trait" + (i + 1), DroppableLayer, new Vector3(0.95f, 0.4f, 0.9f));
                 slot.transform.localPosition = new Vector3((i - 1) * 1.05f, 0.3f, 1.05f);
                 PSTrait trait = slot.AddComponent<PSTrait>();
-                trait.MeshRenderer = Child<MeshRenderer>(slot, "TraitMesh");
-                trait.MeshFilter = trait.MeshRenderer.gameObject.AddComponent<MeshFilter>();
                 slot.AddComponent<TraitDroppable>().TraitSlot = i;
                 trait.BadgeTraitMeshes = traitMeshes;
                 trait.TraitPips = Enumerable.Range(0, 4).Select(p => Child<Transform>(slot, "Pip" + p).gameObject).ToList();
@@ -224,9 +224,6 @@ namespace Evolution.Host
                 species.TraitGlows.Add(Child<HotSpotGlow>(slot, "Glow"));
                 speciesAnimator.TraitAnimators[i] = slot.AddComponent<Animator>();
             }
-
-            SpeciesView view = badge.GetComponent<SpeciesView>();
-            view.TraitMeshRenderers = species.Traits.Select(t => t.MeshRenderer).ToArray();
 
             GameObject population = Collider(badge, "Population", DroppableLayer, new Vector3(1f, 0.4f, 1f));
             population.transform.localPosition = new Vector3(-1.05f, 0.3f, -1.05f);
@@ -243,6 +240,8 @@ namespace Evolution.Host
             species.BodySizeGlow = Child<HotSpotGlow>(bodySize, "Glow");
 
             Placeholders.FillTree(badge);
+            // The end of the game lights up the traits on their slots' meshes
+            badge.GetComponent<SpeciesView>().TraitMeshRenderers = species.Traits.Select(t => t.GetComponentInChildren<MeshRenderer>(true)).ToArray();
             return badge;
         }
 
@@ -526,6 +525,18 @@ namespace Evolution.Host
             chat.GameChatView = Child<EvoChatView>(chat.ChatWindows[1].Content.gameObject, "GameChatView", true);
             chat.HistoryView = Child<EvoHistoryView>(chat.ChatWindows[2].Content.gameObject, "HistoryView", true);
             chat.HistoryView.ScrollRect = Child<ScrollRect>(chat.HistoryView.gameObject, "ScrollRect", true);
+            // The other players' chat bubbles (Left, Top, Right), shown by an online game
+            foreach (string place in new[] { "Left", "Top", "Right" })
+            {
+                PlaySpaceChatBubble bubble = Child<PlaySpaceChatBubble>(chat.gameObject, "ChatBubble" + place, true);
+                bubble.gameObject.SetActive(false);
+                bubble.gameObject.AddComponent<Animator>();
+                bubble.AvatarManager = chat.AvatarManager;
+                bubble.Avatar = Child<ColorAvatar>(bubble.gameObject, "Avatar", true);
+                bubble.Background = Child<RectTransform>(bubble.gameObject, "Background", true);
+                bubble.Message = Child<TextMeshProUGUI>(bubble.Background.gameObject, "Message", true);
+                chat.ChatBubbles.Add(bubble);
+            }
             return chat;
         }
 
@@ -598,16 +609,17 @@ namespace Evolution.Host
         private static GameObject NameTemplatePrefab(GameObject parent)
         {
             GameObject row = Child(s_prefabs, "EndGameNameTemplate", true);
+            Child<Image>(row, "Shadow", true);
             Child<Image>(row, "Background", true);
-            Child<Image>(row, "Frame", true);
             Child<Text>(row, "PlayerName", true);
-            Child<ColorAvatar>(Child(row, "Avatar", true), "Picture", true);
+            Child<ColorAvatar>(Child(row, "Avatar", true), "ColorAvatar", true);
             Child<Image>(row, "Rank", true);
-            Child<Image>(Child<Image>(row, "Pipstack", true).gameObject, "TransferPip", true);
+            Child<RectTransform>(Child<Image>(row, "Pipstack", true).gameObject, "TransferPip", true).gameObject.AddComponent<Image>();
             foreach (string total in new[] { "Traits", "Population", "MeatFood", "PlantFood" })
-                Child<Text>(Child(row, total, true), "Value", true);
+                Child<Text>(Child(row, total, true), "Text", true);
             Child<RectTransform>(row, "EqualsSign", true);
-            Child<Text>(Child(row, "Total", true), "Value", true);
+            Child<Text>(Child(row, "Total", true), "Text", true);
+            Child<RectTransform>(row, "FoodBagSpawnPoint", true);
             return row;
         }
 

@@ -30,6 +30,8 @@ namespace Evolution.Host
         {
             string data = Option(args, "--data");
             if (data != null) Environment.SetEnvironmentVariable("EVOLUTION_DATA_DIR", Path.GetFullPath(data));
+            string server = Option(args, "--server");
+            if (server != null) Environment.SetEnvironmentVariable("EVOLUTION_SERVER_DIR", Path.GetFullPath(server));
             string seed = Option(args, "--seed");
             if (seed != null) UnityEngine.Random.InitState(int.Parse(seed, CultureInfo.InvariantCulture));
             if (output != null) SceneManager.sceneLoaded += (scene, mode) => output.WriteLine("[scene " + scene.name + "]");
@@ -44,7 +46,7 @@ namespace Evolution.Host
         public static int Run(TextReader input, TextWriter output)
         {
             string line;
-            while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+            while (!Application.QuitRequested && (line = NextLine(input)) != null)
             {
                 if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
                 output.WriteLine("> " + line.Trim());
@@ -67,8 +69,10 @@ namespace Evolution.Host
                 case "type": Type(Find(rest.Split(new[] { ' ' }, 2)[0]), rest.Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? string.Empty); break;
                 case "wait": Frames(Mathf.CeilToInt(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime)); return;
                 case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); return;
+                case "key": Key(rest); return;
                 case "screen": output.Write(Screen()); return;
                 case "quit": Application.Quit(); return;
+                case "backend": PlayFab.PlayFabStandIn.Offline = rest == "offline"; output.WriteLine("backend " + (PlayFab.PlayFabStandIn.Offline ? "offline" : "online")); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
             }
             Frames(1);
@@ -76,7 +80,37 @@ namespace Evolution.Host
 
         public static void Frames(int count)
         {
-            for (int i = 0; i < count && !Application.QuitRequested; i++) EngineLoop.Step(FrameTime);
+            for (int i = 0; i < count && !Application.QuitRequested; i++)
+            {
+                EngineLoop.Step(FrameTime);
+                Pace();
+            }
+        }
+
+        // With a shared server (--server, EVOLUTION_SERVER_DIR) the program is one of the server's live clients: frames
+        // keep to the clock (a wait of 5 s takes 5 s) and go on while the next command is awaited.
+        private static readonly global::System.Diagnostics.Stopwatch s_clock = global::System.Diagnostics.Stopwatch.StartNew();
+        private static double s_gameTime;
+        private static global::System.Threading.Tasks.Task<string> s_pending;
+
+        private static bool Live => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("EVOLUTION_SERVER_DIR"));
+
+        private static void Pace()
+        {
+            if (!Live) return;
+            s_gameTime = Math.Max(s_gameTime + FrameTime, s_clock.Elapsed.TotalSeconds - 1);
+            double ahead = s_gameTime - s_clock.Elapsed.TotalSeconds;
+            if (ahead > 0) global::System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+        }
+
+        private static string NextLine(TextReader input)
+        {
+            if (!Live) return input.ReadLine();
+            s_pending = s_pending ?? global::System.Threading.Tasks.Task.Run(() => input.ReadLine());
+            while (!s_pending.IsCompleted && !Application.QuitRequested) Frames(1);
+            string line = s_pending.IsCompleted ? s_pending.Result : null;
+            s_pending = null;
+            return line;
         }
 
         // The active objects' texts, terms, buttons and sliders, in hierarchy order.
@@ -96,6 +130,7 @@ namespace Evolution.Host
         private static void Print(Transform t, string path, StringBuilder text)
         {
             if (!t.gameObject.activeInHierarchy) return;
+            if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0f) return;
             var shown = new List<string>();
             foreach (Component c in t.GetComponents<Component>())
             {
@@ -103,13 +138,42 @@ namespace Evolution.Host
                 {
                     case Text label: shown.Add("\"" + label.text + "\""); break;
                     case TMP_Text label: shown.Add("\"" + label.text + "\""); break;
+                    case TMP_InputField field when !string.IsNullOrEmpty(field.text): shown.Add("field \"" + field.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
-                    case Button button: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
+                    case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                    case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
             }
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == t.gameObject) shown.Add("[selected]");
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled) shown.Add(Place(t));
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+        }
+
+        // A world object's place: position, and rotation and scale where they differ from none.
+        private static string Place(Transform t)
+        {
+            string place = "at " + Vec(t.position);
+            if (t.rotation != Quaternion.identity) place += " rot " + Vec(t.eulerAngles, true);
+            if (t.lossyScale != Vector3.one) place += " scale " + Vec(t.lossyScale);
+            return place;
+        }
+
+        private static string Vec(Vector3 v, bool angles = false) => "(" + string.Join(", ", new[] { v.x, v.y, v.z }
+            .Select(f => !angles ? f : Mathf.Repeat(f, 360f) > 180.005f ? Mathf.Repeat(f, 360f) - 360f : Mathf.Repeat(f, 360f))
+            .Select(f => (Mathf.Abs(f) < 0.005f ? 0f : f).ToString("0.##", CultureInfo.InvariantCulture))) + ")";
+
+        // Presses a key for one frame, holding Shift (or another key) where the name says so: "w", "alpha1", "shift+tab".
+        private static void Key(string name)
+        {
+            KeyCode[] keys = name.Split('+').Select(k => k.Trim().ToLowerInvariant() == "shift" ? KeyCode.LeftShift
+                : Enum.TryParse(k.Trim(), true, out KeyCode code) && Enum.IsDefined(typeof(KeyCode), code) ? code
+                : throw new ArgumentException("unknown key " + k)).ToArray();
+            foreach (KeyCode key in keys) Input.KeysHeld.Add(key);
+            Input.KeysDown.Add(keys[keys.Length - 1]);
+            Frames(1);
+            foreach (KeyCode key in keys) Input.KeysHeld.Remove(key);
         }
 
         private static GameObject Find(string path)
@@ -130,9 +194,18 @@ namespace Evolution.Host
                 return;
             }
             PointerEventData data = Pointer(go);
+            if (EventSystem.current != null && go.GetComponent<Selectable>() != null) EventSystem.current.SetSelectedGameObject(go);
             foreach (IPointerClickHandler handler in go.GetComponents<Component>().OfType<IPointerClickHandler>().ToArray())
                 handler.OnPointerClick(data);
             go.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+            // A world object takes the click as the mouse gives it, at the camera's projection of the object
+            if (go.GetComponent<Collider>() != null && Camera.main != null)
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = screen;
+                IT_Gesture.Mouse1Down(screen);
+                IT_Gesture.Mouse1Up(screen);
+            }
         }
 
         private static void Drag(GameObject from, GameObject to)
@@ -143,6 +216,7 @@ namespace Evolution.Host
                 return;
             }
             PointerEventData data = Pointer(from);
+            foreach (IPointerEnterHandler h in from.GetComponents<Component>().OfType<IPointerEnterHandler>().ToArray()) h.OnPointerEnter(data);
             foreach (IBeginDragHandler h in from.GetComponents<Component>().OfType<IBeginDragHandler>().ToArray()) h.OnBeginDrag(data);
             foreach (IDragHandler h in from.GetComponents<Component>().OfType<IDragHandler>().ToArray()) h.OnDrag(data);
             data.pointerEnter = to;

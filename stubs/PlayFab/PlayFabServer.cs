@@ -23,7 +23,6 @@ namespace PlayFab
     internal class PlayFabAccount
     {
         public string Id, Email, Username, Password, DisplayName, ContactEmail, PhotonToken, PushToken;
-        public int RecoveryEmailsSent;
         public DateTime LastSeen;
         public uint DataVersion, ReadOnlyDataVersion;
         public readonly Dictionary<LoginIdentityProvider, string> Links = new Dictionary<LoginIdentityProvider, string>();
@@ -41,7 +40,12 @@ namespace PlayFab
     {
         private static readonly List<PlayFabAccount> s_accounts = new List<PlayFabAccount>();
         private static readonly Regex s_email = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        // The title's profanity filter for display names (a short word list)
+        private static readonly Regex s_profane = new Regex(@"fuck|shit|cunt|bitch|asshole|bastard", RegexOptions.IgnoreCase);
         private static Dictionary<string, string> s_titleData;
+        private static readonly string[] s_profanity = { "fuck", "shit", "cunt", "bitch", "asshole", "bastard" };
+
+        public static readonly List<string> RecoveryMails = new List<string>();
 
         public static PlayFabAccount Player { get; private set; }
 
@@ -72,6 +76,7 @@ namespace PlayFab
             var account = new PlayFabAccount { Id = (0x10000000L + s_accounts.Count + 1).ToString("X16"), LastSeen = DateTime.UtcNow };
             account.Statistics["elo"] = 1500;
             if (int.TryParse(TitleData.TryGetValue("MaxRankingTotal", out string rank) ? rank : null, out int ranking)) account.Statistics["ranking"] = ranking;
+            account.VirtualCurrency[FREE_GAMES] = FREE_GAMES_DEPOSIT;
             s_accounts.Add(account);
             return account;
         }
@@ -89,7 +94,9 @@ namespace PlayFab
         private static void CheckDisplayName(string name, PlayFabAccount self)
         {
             if (string.IsNullOrEmpty(name) || name.Length < 3 || name.Length > 25) throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "DisplayName must be between 3 and 25 characters.");
+            if (s_profanity.Any(w => name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0)) throw new PlayFabFault(PlayFabErrorCode.ProfaneDisplayName, "Profane display name");
             if (s_accounts.Any(a => a != self && Same(a.DisplayName, name))) throw new PlayFabFault(PlayFabErrorCode.NameNotAvailable, "Name not available");
+            if (s_profane.IsMatch(name)) throw new PlayFabFault(PlayFabErrorCode.ProfaneDisplayName, "Display name is profane");
         }
 
         public static RegisterPlayFabUserResult Register(RegisterPlayFabUserRequest request)
@@ -147,7 +154,7 @@ namespace PlayFab
             if (p.GetUserVirtualCurrency)
             {
                 payload.UserVirtualCurrency = new Dictionary<string, int>(a.VirtualCurrency);
-                payload.UserVirtualCurrencyRechargeTimes = new Dictionary<string, VirtualCurrencyRechargeTime>();
+                payload.UserVirtualCurrencyRechargeTimes = RechargeTimes(a);
             }
             return payload;
         }
@@ -189,7 +196,7 @@ namespace PlayFab
         public static SendAccountRecoveryEmailResult SendRecoveryEmail(string email)
         {
             PlayFabAccount account = ByEmail(email) ?? throw new PlayFabFault(PlayFabErrorCode.AccountNotFound, "User not found");
-            account.RecoveryEmailsSent++;
+            RecoveryMails.Add(account.Email);
             return new SendAccountRecoveryEmailResult();
         }
 
