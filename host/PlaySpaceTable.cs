@@ -88,7 +88,7 @@ namespace Evolution.Host
             if (playSpace.WorldSpaceUI.UndoButton.gameObject.activeInHierarchy) buttons.Add("undo");
             if (playSpace.WorldSpaceUI.CancelButton.gameObject.activeInHierarchy) buttons.Add("cancel");
             text.Append("  buttons: ").Append(buttons.Count > 0 ? string.Join(", ", buttons) : "-").Append('\n');
-            if (playSpace.UIController.ToolTip.gameObject.activeInHierarchy)
+            if (playSpace.UIController.ToolTip.gameObject.activeInHierarchy && playSpace.UIController.ToolTip.Text.text.Length > 0)
                 text.Append("  tooltip: ").Append(playSpace.UIController.ToolTip.Text.text).Append('\n');
             DescribeHistory(playSpace, text);
         }

@@ -331,5 +331,22 @@ namespace Evolution.Tests
             Assert.Contains("  tooltip: Tooltip_SpeciesTrait\n", Run("hover p1.s1.trait1", "wait 1", "screen"));
             Assert.DoesNotContain("  tooltip: ", Run("hover endturn", "wait 1", "screen"));
         }
+    
+        [Fact]
+        public void WhenEveryoneStarvesAndGoesExtinctTheRoundEndsAndEachPlayerStartsANewSpecies()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Intelligence", -2), Take(state, "Burrowing") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "Carnivore", 2) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled, 120f));
+            string screen = Run("screen");
+            Assert.Contains("history: round 1 feeding: Human food 0, starved 1", screen);
+            Assert.Contains("p1.s1: population 1, body size 1, food 0, traits -", screen);
+            Assert.Contains("p2.s1: population 1, body size 1, food 0, traits -", screen);
+        }
     }
 }

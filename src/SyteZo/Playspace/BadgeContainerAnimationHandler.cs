@@ -91,6 +91,8 @@ namespace Evo.PlaySpace
 			}
 
 			Sequence sequence = TweenPipsToFoodBag(foodPipsToTween, PipCollectionType.RoundEndFood, true, speedMultiplier);
+			if (sequence == null)
+				return;
 			sequence.InsertCallback(0, OnContainerBeginAnimating);
 			sequence.AppendCallback(OnContainerFinishedAnimating);
 		}
