@@ -348,5 +348,44 @@ namespace Evolution.Tests
             Assert.Contains("p1.s1: population 1, body size 1, food 0, traits -", screen);
             Assert.Contains("p2.s1: population 1, body size 1, food 0, traits -", screen);
         }
+    
+        // An empty watering hole (my -2 and the AI's 2) and my hungry herbivore with Intelligence.
+        private static void StartHerbivoreIntelligence()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.Players[0].Hand = new[] { Take(state, "Intelligence", -2), Take(state, "Burrowing"), Take(state, "Climbing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 1, "Intelligence") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "Carnivore", 2) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.True(WaitUntil(() => PlaySpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy, 10f));
+            string screen = Run("screen");
+            Assert.Contains("status: Status_Can_Skip_Intelligence_Omnivore", screen);
+            Assert.Contains("buttons: endturn", screen);
+        }
+
+        [Fact]
+        public void AHerbivoresIntelligenceDiscardsACardForFoodWhenTheWateringHoleIsEmpty()
+        {
+            StartHerbivoreIntelligence();
+            Run("drag card1 foodspot", "wait 3");
+            Assert.Contains("p1.s1: population 2, body size 1, food 2, traits Intelligence", Run("screen"));
+            Assert.Equal(1, Hand.Count);
+        }
+
+        [Fact]
+        public void EndTurnSkipsTheFeeding()
+        {
+            StartHerbivoreIntelligence();
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.CurrentRound == 2));
+            Assert.Contains("history: round 1 feeding: Human food 0, starved 2", Run("wait 1", "screen"));
+        }
     }
 }
