@@ -688,6 +688,7 @@ namespace Evolution.Host
             chat.ChatMessage.onEndEdit.AddPersistentListener(chat, nameof(FieldGuideChat.OnEndEdit));
             Click(chat.ChatSend, chat, nameof(FieldGuideChat.OnSendGameMessage));
             Click(chat.ChatMute, chat, nameof(FieldGuideChat.OnFriendMute));
+            chat.ChatView.ScrollRect = chat.ChatView.gameObject.AddComponent<ScrollRect>();
             var conversation = (Component)typeof(EvoChat.EvoChatSelectLineView).GetField("Template", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(chat.SelectView.DefaultItem);
             Click(conversation, conversation, "OnClick");
