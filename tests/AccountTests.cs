@@ -56,28 +56,6 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void RegisterLogsInWithTheNewNameAndLogInAgainAfterLogout()
-        {
-            string name = Unique("Reg"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            Assert.True(pm.IsLoggedIn, pm.ErrorMessage);
-            Assert.Equal(name, pm.PlayerAlias);
-            Assert.Equal(email, pm.Email);
-            Assert.True(pm.CanLogout);
-            string id = pm.MyPlayFabID;
-            pm.Logout();
-            Assert.False(pm.IsLoggedIn);
-            pm = Start(NewDataDirectory());
-            pm.Logout();
-            pm.Login(email, "secret1");
-            Step(0.2f);
-            Assert.True(pm.IsLoggedIn);
-            Assert.Equal(id, pm.MyPlayFabID);
-            Assert.Equal(name, pm.PlayerAlias);
-            Assert.Equal(email, pm.Email);
-        }
-
-        [Fact]
         public void ProfileIsKeptInTheSaveAndOnTheServer()
         {
             string name = Unique("Pro"), email = name + "@example.com", data = NewDataDirectory();
@@ -123,17 +101,6 @@ namespace Evolution.Tests
             pm.Login(email, "secret1");
             Step(0.2f);
             Assert.Equal(id, pm.MyPlayFabID);
-        }
-
-        [Fact]
-        public void PasswordResetMailsTheAccountsAddress()
-        {
-            string name = Unique("Rst"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            pm.SendAccountRecoveryEmail(email);
-            Step(0.2f);
-            Assert.False(pm.HasError);
-            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
         }
 
         [Fact]
@@ -387,6 +354,94 @@ namespace Evolution.Tests
             Step(0.2f);
             Assert.Equal(PlayFabErrorCode.ProfaneDisplayName, pm.ErrorCode);
             Assert.Equal(alias, pm.PlayerAlias);
+        }
+
+        // Through the Field Guide's pages, as a player clicks and types them (host commands)
+
+        private static void Run(params string[] lines)
+        {
+            foreach (string line in lines) HostProgram.Execute(line, TextWriter.Null);
+        }
+
+        private static string[] Lines(string under) =>
+            HostProgram.Screen().Split('\n').Where(l => l.StartsWith("Canvas/MenuScene/FieldGuide/" + under) || l.StartsWith(under)).ToArray();
+
+        // Started into the main menu; offline at the start, the device's silent login fails and the player is logged out.
+        private static PlatformManager Menu(string data, bool loggedOut = false)
+        {
+            EngineLoop.Shutdown();
+            PlayFabStandIn.Offline = loggedOut;
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            Step(0.3f);
+            PlayFabStandIn.Offline = false;
+            Run("click ContinueButton");
+            Step(6f);
+            return PlatformManager.Instance;
+        }
+
+        private static void CompleteOnAccountPage(string email)
+        {
+            Run("click AccountTab", "wait 2", "click CompleteButton", "type CompleteEmail " + email, "type CompletePasswordField secret1",
+                "click CompleteConfirmButton", "wait 1");
+        }
+
+        [Fact]
+        public void RegistrationPageChecksItsFieldsAndTheServerRefusesATakenName()
+        {
+            string taken = Unique("Tak");
+            Register(NewDataDirectory(), taken, taken + "@example.com").Logout();
+            string name = Unique("Pg"), email = name + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory(), true);
+            Assert.False(pm.IsLoggedIn);
+            Run("click AccountTab", "wait 2", "type RegisterName " + name, "type RegisterEmail " + email, "click RegisterButton", "wait 1");
+            Assert.Contains("RegistrationPage/RightPage/RegisterRightTab/RegisterError: \"Error_0002\"", Lines("RegistrationPage")[^1]);
+            Run("type RegisterPassword secret1", "type RegisterName " + taken, "click RegisterButton", "wait 1");
+            Assert.Contains(Lines("RegistrationPage"), l => l.EndsWith("RegisterError: \"Error_1058\""));
+            Assert.False(pm.IsLoggedIn);
+            Run("type RegisterName " + name, "click RegisterButton", "wait 2", "click AccountTab", "wait 6");
+            Assert.True(pm.IsLoggedIn);
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/DisplayNameField: field \"" + name + "\"", Lines("AccountPage"));
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/EmailField: field \"" + email + "\"", Lines("AccountPage"));
+
+            Run("click LogoutButton", "wait 2", "click AccountTab", "wait 2", "click OpenLoginButton", "type LoginEmail " + email,
+                "type LoginPassword wrong12", "click LoginButton", "wait 1");
+            Assert.Contains(Lines("RegistrationPage"), l => l.EndsWith("LoginError: \"Error_1142\""));
+            Run("type LoginPassword secret1", "click LoginButton", "wait 2");
+            Assert.True(pm.IsLoggedIn);
+            Assert.Contains(HostProgram.Screen().Split('\n'), l => l.EndsWith("\"" + name + "\""));
+        }
+
+        [Fact]
+        public void TheAccountPageCompletesTheDeviceAccount()
+        {
+            string email = Unique("cp") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click AccountTab", "wait 2", "click CompleteButton", "click CompleteConfirmButton");
+            Assert.Contains(Lines("AccountPage"), l => l.EndsWith("CompleteDialog/CompleteErrorText: \"Error_0001\""));
+            CompleteOnAccountPage(email);
+            Assert.Equal(email, pm.Email);
+            Assert.Contains(Lines("AccountPage"), l => l.EndsWith("RightPage/LogoutButton: [button]"));
+            Assert.DoesNotContain(Lines("AccountPage"), l => l.Contains("CompleteButton"));
+        }
+
+        [Fact]
+        public void PasswordResetFromTheAlertAndFromTheAccountPage()
+        {
+            string email = Unique("pw") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(email);
+            int mails = PlayFabStandIn.RecoveryMails.Count;
+            Run("click ResetPasswordButton", "wait 1");
+            Assert.Contains("Canvas/Alerts/MessageAlert/Text: term Password_Sent", HostProgram.Screen());
+            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
+            Run("click OkButton", "click LogoutButton", "wait 2", "click AccountTab", "wait 2", "click OpenLoginButton", "click ForgotPasswordButton");
+            Assert.Contains("Canvas/Alerts/PasswordAlert/Text: term Password_Reset", HostProgram.Screen());
+            Run("type PasswordAlert/Email " + Unique("nobody") + "@example.com", "click PasswordAlert/YesButton", "wait 1");
+            Assert.Equal(PlayFabErrorCode.AccountNotFound, pm.ErrorCode);
+            Assert.Contains("Canvas/Alerts/PasswordAlert/YesButton: [button] [selected]", HostProgram.Screen());
+            Run("type PasswordAlert/Email " + email, "click PasswordAlert/YesButton", "wait 1");
+            Assert.Contains("Canvas/Alerts/MessageAlert/Text: term Password_Sent", HostProgram.Screen());
+            Assert.Equal(mails + 2, PlayFabStandIn.RecoveryMails.Count);
         }
     }
 }
