@@ -811,6 +811,14 @@ namespace Evolution.Host
                         for (int n = 0; n < 3; n++)
                             players.SetAIAvatarSprite(AIDifficulty.Beginner, personality, Resources.Load<Sprite>("UI/Avatars/AI_" + personality + n), n);
                     break;
+                case CreatureCreatorManager creatures:
+                    for (int i = 0; i < new CreatureCreatorDatabase().CreatureCount; i++)
+                    {
+                        creatures.CreatureCreaterImages.Add(Resources.Load<Sprite>("UI/CreatureCreator/Sketch" + i));
+                        creatures.CreatureCreaterHeader.Add(Resources.Load<Sprite>("UI/CreatureCreator/Header" + i));
+                        creatures.CreatureCreaterCommissioner.Add(string.Empty);
+                    }
+                    break;
                 case SpeciesAvatarManager species:
                     foreach (List<Sprite> sprites in new[] { species.CarnivoreSprites, species.CarnivoreVariantOneSprites, species.CarnivoreVariantTwoSprites,
                         species.CarnivoreVariantThreeSprites, species.OmnivoreSprites, species.OmnivoreVariantOneSprites, species.OmnivoreVariantTwoSprites,

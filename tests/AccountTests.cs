@@ -364,7 +364,8 @@ namespace Evolution.Tests
         }
 
         private static string[] Lines(string under) =>
-            HostProgram.Screen().Split('\n').Where(l => l.StartsWith("Canvas/MenuScene/FieldGuide/" + under) || l.StartsWith(under)).ToArray();
+            HostProgram.Screen().Split('\n').Where(l => l.StartsWith("Canvas/MenuScene/FieldGuide/" + under) || l.StartsWith(under))
+                .Select(l => l.Replace(" [selected]", string.Empty)).ToArray();
 
         // Started into the main menu; offline at the start, the device's silent login fails and the player is logged out.
         private static PlatformManager Menu(string data, bool loggedOut = false)
@@ -442,6 +443,93 @@ namespace Evolution.Tests
             Run("type PasswordAlert/Email " + email, "click PasswordAlert/YesButton", "wait 1");
             Assert.Contains("Canvas/Alerts/MessageAlert/Text: term Password_Sent", HostProgram.Screen());
             Assert.Equal(mails + 2, PlayFabStandIn.RecoveryMails.Count);
+        }
+
+        [Fact]
+        public void TheLinkedAccountsPageUnlinksAndLinksThisDeviceAndFacebookAnswersCancelled()
+        {
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(Unique("la") + "@example.com");
+            Run("click LinkAccountButton", "wait 2");
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("UnlinkThisButton: [button]"));
+            Run("click LinkFacebook", "wait 1");
+            Assert.True(pm.HasError);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkFacebook: [button]"));
+            Run("click UnlinkThisButton", "wait 1");
+            Assert.False(pm.IsLinked);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+            Run("click LinkThis", "wait 1");
+            Assert.True(pm.IsLinked);
+            Assert.DoesNotContain(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+        }
+
+        [Fact]
+        public void TheFriendsPageSearchesAddsListsRefersAndRemoves()
+        {
+            string friendName = Unique("Fp"), friendEmail = friendName + "@example.com";
+            Register(NewDataDirectory(), friendName, friendEmail).Logout();
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click FriendsTab", "wait 2", "type Searchbox " + Unique("nobody"), "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("NoResultPanel/NoResultButton: [button]"));
+            Run("click NoResultButton", "type Searchbox " + friendEmail, "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("ResultPanel/ResultName: \"" + friendName + "\""));
+            Run("click ResultAddFriend", "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("LeftPage/Friend0/Name: \"" + friendName + "\""));
+            Run("click ReferButton");
+            Assert.StartsWith("Check out more at ", NativeShare.Shared.Last().Text);
+            Run("click FriendsPage/LeftPage/Friend0", "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("InfoDialog/InfoName: \"" + friendName + "\""));
+            Run("click RemoveButton", "wait 1");
+            Assert.Empty(pm.Friends);
+            Assert.DoesNotContain(Lines("FriendsPage"), l => l.Contains("Friend0"));
+        }
+
+        [Fact]
+        public void TheChatPageListsConversationsAndSends()
+        {
+            string otherName = Unique("Cp"), otherEmail = otherName + "@example.com";
+            Register(NewDataDirectory(), otherName, otherEmail).Logout();
+            string myEmail = Unique("me") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(myEmail);
+            pm.PlayerAlias = Unique("Me");
+            pm.FindFriend(otherEmail);
+            Step(0.1f);
+            pm.AddFriend(pm.FoundPlayer.PlayFabID);
+            Step(0.1f);
+            // Logged in anew, the heartbeat's friend list brings the friend's conversation.
+            pm.Logout();
+            pm.Login(myEmail, "secret1");
+            Run("wait 1", "click ChatTab", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("Template(Clone)/Name: \"" + otherName + "\""));
+            Run("click Template(Clone)", "wait 1", "type ChatMessage Hello there", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("OutgoingTemplate(Clone)/Message: \"Hello there\""));
+
+            pm.Logout();
+            pm.Login(otherEmail, "secret1");
+            Run("wait 1", "click ChatTab", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("Template(Clone)/Message: \"Hello there\""));
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("UnreadCount: \"1\""));
+        }
+
+        [Fact]
+        public void DiscoveriesAreShownOnTheirPageAndShared()
+        {
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click DiscoveryTab", "wait 2");
+            Assert.DoesNotContain(Lines("DiscoveriesPage"), l => l.Contains("Discovery0"));
+            // The creature creator after a game: an unlocked creature stored on the server, then back to the menu.
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[2].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            pm.LoadMainMenu();
+            Step(0.3f);
+            Run("click ContinueButton", "wait 6", "click DiscoveryTab", "wait 2");
+            Assert.Contains(Lines("DiscoveriesPage"), l => l.EndsWith("LeftPage/Discovery0: [button]"));
+            Assert.DoesNotContain(Lines("DiscoveriesPage"), l => l.Contains("Discovery1"));
+            Run("click Discovery0", "click DialogShare", "wait 0.2");
+            string file = NativeShare.Shared.Last().Files.Single();
+            Assert.True(File.Exists(file));
+            Assert.StartsWith(Path.Combine(Application.temporaryCachePath, "share-"), file);
         }
     }
 }

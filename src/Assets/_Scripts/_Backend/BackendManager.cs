@@ -1005,6 +1005,11 @@ public class BackendManager : PunBehaviour, IChatClientListener {
     public void Logout() {
         IsLoggedIn = false;
         _linkToSteam = _linkToIOS = _linkToAndroid = _linkToFacebook = false;
+        _friends.Clear();
+        _mailbox = new PlayFabMailboxes();
+        _inboxes.Clear();
+        _muteList.Clear();
+        _currentInbox = null;
         DisconnectBackend();
     }
 
