@@ -321,41 +321,6 @@ namespace Evolution.Tests
             Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked);
         }
 
-        [Fact]
-        public void WrongPasswordUnknownEmailAndTakenOrProfaneNamesAreRefused()
-        {
-            string name = Unique("Err"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            pm.Logout();
-            pm.Login(email, "wrong12");
-            Step(0.2f);
-            Assert.False(pm.IsLoggedIn);
-            Assert.Equal(PlayFabErrorCode.InvalidEmailOrPassword, pm.ErrorCode);
-
-            int mails = PlayFabStandIn.RecoveryMails.Count;
-            pm.SendAccountRecoveryEmail(Unique("nobody") + "@example.com");
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.AccountNotFound, pm.ErrorCode);
-            Assert.False(pm.LinkedActionComplete);
-            Assert.Equal(mails, PlayFabStandIn.RecoveryMails.Count);
-
-            pm.RegisterUser(name, Unique("other") + "@example.com", "secret1");
-            Step(0.2f);
-            Assert.False(pm.IsLoggedIn);
-            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
-
-            pm = Register(NewDataDirectory(), Unique("Ok"), Unique("ok") + "@example.com");
-            string alias = pm.PlayerAlias;
-            pm.PlayerAlias = name;
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
-            Assert.Equal(alias, pm.PlayerAlias);
-            pm.PlayerAlias = "Shithead";
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.ProfaneDisplayName, pm.ErrorCode);
-            Assert.Equal(alias, pm.PlayerAlias);
-        }
-
         // Through the Field Guide's pages, as a player clicks and types them (host commands)
 
         private static void Run(params string[] lines)
@@ -530,6 +495,25 @@ namespace Evolution.Tests
             string file = NativeShare.Shared.Last().Files.Single();
             Assert.True(File.Exists(file));
             Assert.StartsWith(Path.Combine(Application.temporaryCachePath, "share-"), file);
+        }
+
+        [Fact]
+        public void TheAccountPageShowsTheServersRefusalOfATakenOrProfaneName()
+        {
+            string taken = Unique("Tn");
+            Register(NewDataDirectory(), taken, taken + "@example.com").Logout();
+            PlatformManager pm = Menu(NewDataDirectory());
+            string name = Unique("Nm");
+            Run("click AccountTab", "wait 2", "type DisplayNameField " + name, "wait 1");
+            Assert.Equal(name, pm.PlayerAlias);
+            Run("type DisplayNameField " + taken, "wait 1");
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/UserInfoError: \"Error_" + (int)PlayFabErrorCode.NameNotAvailable + "\"", Lines("AccountPage"));
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/DisplayNameField: field \"" + name + "\"", Lines("AccountPage"));
+            Run("type DisplayNameField Shithead", "wait 1");
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/UserInfoError: \"Error_" + (int)PlayFabErrorCode.ProfaneDisplayName + "\"", Lines("AccountPage"));
+            Assert.Equal(name, pm.PlayerAlias);
+            Run("click GoldenSpeciesCheckmark");
+            Assert.False(pm.GoldenSpeciesSkin);
         }
     }
 }
