@@ -367,6 +367,10 @@ namespace Evolution.Host
                 nameplate.ObjectAnimator = plate.AddComponent<Animator>();
                 nameplate.NameplateSlider = Collider(plate, "NameplateSlider", "Default", new Vector3(3f, 0.3f, 1f)).AddComponent<NameplateSlider>();
                 nameplate.NameplateSlider.PlayerPosition = nameplate.Position;
+                // The slider's clips (an online player's introduction slides it in and out) send their end events
+                nameplate.NameplateSlider.NameplateSliderAnimator = nameplate.NameplateSlider.gameObject.AddComponent<Animator>();
+                nameplate.NameplateSlider.NameplateSliderAnimator.runtimeAnimatorController = Controller(new[] { "Left", "Top", "Right" }
+                    .SelectMany(side => new[] { Clip("NP_" + side + "Slide_In", 0.5f, (0.5f, "OnCompleteSlideIn")), Clip("NP_" + side + "Slide_Out", 0.5f, (0.5f, "OnCompleteSlideOut")) }).ToArray());
                 nameplate.AddFriendButton = Child<AddFriendButton>(plate, "AddFriendButton", true);
                 nameplate.PlayerAvatar = Child<ColorAvatar>(plate, "PlayerAvatar", true);
                 nameplate.Timer = Child(plate, "Timer");
@@ -441,6 +445,12 @@ namespace Evolution.Host
             ui.PlaySpaceSettingsButton.SettingsMenu = Child<PlaySpaceSettings>(canvas, "PlaySpaceSettings", true);
             ui.BackgroundMatchmaker = Child<BackgroundMatchmaker>(canvas, "BackgroundMatchmaker", true);
             ui.InviteDialog = Child<GameInvitationDialog>(canvas, "InviteDialog", true);
+            ui.InviteDialog.HostNameText = Child<TextMeshProUGUI>(ui.InviteDialog.gameObject, "HostNameText", true);
+            ui.InviteDialog.AcceptButton = Child<Button>(ui.InviteDialog.gameObject, "AcceptButton", true);
+            ui.InviteDialog.AcceptButton.onClick.AddListener(ui.InviteDialog.OnAcceptClick);
+            ui.InviteDialog.DeclineButton = Child<Button>(ui.InviteDialog.gameObject, "DeclineButton", true);
+            ui.InviteDialog.DeclineButton.onClick.AddListener(ui.InviteDialog.OnDeclineClick);
+            ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
         }
@@ -484,6 +494,8 @@ namespace Evolution.Host
             chat.PrivateSelectView = Child<EvoChatSelectView>(chat.ChatWindows[0].Content.gameObject, "PrivateSelectView", true);
             chat.PrivateChatView = Child<EvoChatView>(chat.ChatWindows[0].Content.gameObject, "PrivateChatView", true);
             chat.GameChatView = Child<EvoChatView>(chat.ChatWindows[1].Content.gameObject, "GameChatView", true);
+            chat.GameMessage = Child<TMP_InputField>(chat.ChatWindows[1].ParentTransform.gameObject, "GameMessage", true);
+            chat.GameMessage.onEndEdit.AddListener(chat.OnEndGameEdit);
             chat.HistoryView = Child<EvoHistoryView>(chat.ChatWindows[2].Content.gameObject, "HistoryView", true);
             chat.HistoryView.ScrollRect = Child<ScrollRect>(chat.HistoryView.gameObject, "ScrollRect", true);
             // The other players' chat bubbles (Left, Top, Right), shown by an online game
