@@ -450,7 +450,7 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void TheChatPageListsConversationsAndSends()
+        public void TheChatPageListsConversationsSendsAndMutes()
         {
             string otherName = Unique("Cp"), otherEmail = otherName + "@example.com";
             Register(NewDataDirectory(), otherName, otherEmail).Logout();
@@ -470,11 +470,16 @@ namespace Evolution.Tests
             Run("click Template(Clone)", "wait 1", "type ChatMessage Hello there", "wait 1");
             Assert.Contains(Lines("ChatPage"), l => l.EndsWith("OutgoingTemplate(Clone)/Message: \"Hello there\""));
 
+            // The other player, in a program of their own, sees it at the login's heartbeat.
+            pm = Menu(NewDataDirectory());
             pm.Logout();
             pm.Login(otherEmail, "secret1");
             Run("wait 1", "click ChatTab", "wait 1");
             Assert.Contains(Lines("ChatPage"), l => l.EndsWith("Template(Clone)/Message: \"Hello there\""));
             Assert.Contains(Lines("ChatPage"), l => l.EndsWith("UnreadCount: \"1\""));
+            Run("click Template(Clone)", "wait 1", "click ChatMute", "wait 1");
+            Assert.DoesNotContain(Lines("ChatPage"), l => l.Contains("Template(Clone)"));
+            Assert.Single(pm.MuteList);
         }
 
         [Fact]
