@@ -51,6 +51,7 @@ namespace Evolution.Host
             GameObject normal = Panel(root, "NormalLoading");
             screen.NormalLoading = (RectTransform)normal.transform;
             screen.NormalLoadingSlider = Child<Slider>(normal, "Slider");
+            ContinueButton(normal, screen);
 
             GameObject tutorial = Panel(root, "TutorialLoading");
             screen.TutorialLoading = (RectTransform)tutorial.transform;
@@ -79,11 +80,9 @@ namespace Evolution.Host
             root.SetActive(true);
         }
 
-        // PlaySpaceController stays unassigned: the game runs headless, EvoApi advancing its phases itself.
         private static void BuildPlaySpace()
         {
-            Camera();
-            new GameObject("GameController").AddComponent<GameController>();
+            PlaySpaceScene.Build();
         }
 
         private static void Camera()

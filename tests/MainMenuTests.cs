@@ -186,7 +186,7 @@ namespace Evolution.Tests
             Continue();
             OpenQuickplay();
             Run("click PlayNowButton");
-            Continue(3.5f);
+            Continue(10f);
             Assert.True(PM.HasSavedGame);
             return data;
         }
@@ -201,7 +201,7 @@ namespace Evolution.Tests
             Assert.Equal("Restart_Single", Term("YesNoAlert/Text"));
             Run("click YesNoAlert/YesButton");
             Assert.True(PM.ReloadSavedGame);
-            Continue(3.5f);
+            Continue(10f);
             Assert.Equal("PlaySpace", Scene);
             Assert.Equal(Phase.FOOD_CARD, EvoManager.Instance.EvoAPI.ActivePhase);
         }
@@ -229,6 +229,20 @@ namespace Evolution.Tests
             Run("click YesNoAlert/YesButton", "wait 0.3");
             Assert.True(PM.ReloadSavedSequence);
             Assert.Equal("Loading", Scene);
+        }
+
+        [Fact]
+        public void DiscardingTheSavedCampaignLevelClearsItAndOpensTheMap()
+        {
+            Start(NewDataDirectory());
+            PM.SavedSequence = "{}";
+            PM.SavedSequenceIndex = 2;
+            Continue();
+            Run("click LocalButton", "click CampaignButton", "click YesNoAlert/NoButton");
+            Assert.False(PM.HasSavedSequence);
+            Assert.Equal(-1, PM.SavedSequenceIndex);
+            Continue(0.5f);
+            Assert.Equal("CampaignMap", Scene);
         }
 
         [Fact]

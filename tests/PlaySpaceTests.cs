@@ -1,0 +1,304 @@
+using System;
+using System.IO;
+using System.Linq;
+using Core.API;
+using Evo;
+using Evo.PlaySpace;
+using HostProgram = Evolution.Host.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Evolution.Tests
+{
+    // A person's game against an AI in the play space, played through the host's table commands.
+    public class PlaySpaceTests
+    {
+        private static PlaySpaceController PlaySpace => EvoManager.Instance.PlaySpaceController;
+        private static EvoApi Api => EvoManager.Instance.EvoAPI;
+        private static IPlayer Me => Api.GetLocalPlayer();
+        private static CardContainer Hand => PlaySpace.GetLocalPlayerCardContainer();
+
+        private static void StartGame()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "evo-ps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            PlatformManager.Instance.AddAI(AIDifficulty.Beginner, AIPersonality.Glutton);
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", data, "--seed", "5", "--scene", "PlaySpace" });
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+        }
+
+        // Runs frames until the table waits for the local player in that phase (its hand or its species are live).
+        private static bool WaitForMyTurn(Phase phase, float seconds = 60f)
+        {
+            for (float t = 0; t < seconds; t += HostProgram.FrameTime)
+            {
+                if (EvoManager.Instance.IsGameInitialized && PlaySpace && Api.ActivePhase == phase && PlaySpace.AnimationQueue.IsEmpty()
+                    && (phase == Phase.FEEDING ? Api.ActivePlayer == Me.PlayerNum : !Hand.IsDisabled))
+                    return true;
+                EngineLoop.Step(HostProgram.FrameTime);
+            }
+            return false;
+        }
+
+        // Resumes the saved game (saved at the food-card phase) after the test has changed it: hands and species
+        // of the test's own, their cards taken from the deck.
+        private static void ResumeWith(Action<GameState> change)
+        {
+            GameState state = JsonUtility.FromJson<GameState>(PlatformManager.Instance.SavedGame);
+            foreach (PlayerState player in state.Players)
+            {
+                state.Deck.AddRange(player.Hand);
+                player.Hand.Clear();
+            }
+            change(state);
+            PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
+            Resume();
+        }
+
+        // Quits to the saved game and starts it again, as the main menu's resume does (ReloadSavedGame).
+        private static void Resume()
+        {
+            PlatformManager.Instance.ReloadSavedGame = true;
+            PlatformManager.Instance.ReloadPlaySpace();
+            // The loading screen waits for its continue button once the play space has loaded
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+        }
+
+        private static void ResumeWith(string[] hand) => ResumeWith(state =>
+        {
+            state.Players[0].Hand = hand.Select(name => Take(state, name)).ToList();
+            state.Players[1].Hand = new[] { "WarningCall", "WarningCall", "WarningCall" }.Select(name => Take(state, name)).ToList();
+        });
+
+        private static SpeciesState Species(GameState state, int population, int bodySize, params string[] traits) =>
+            new SpeciesState { Population = population, BodySize = bodySize, Traits = traits.Select(name => Take(state, name)).ToList() };
+
+        private static CardState Take(GameState state, string name, int foodValue = int.MinValue)
+        {
+            // From the deck, or from the cards a two-player game puts aside
+            CardState card = state.Deck.Concat(state.Discard).First(c => c.Name == name && (foodValue == int.MinValue || c.FoodValue == foodValue));
+            state.Deck.Remove(card);
+            state.Discard.Remove(card);
+            return card;
+        }
+
+        private static string CardName(string type)
+        {
+            int i = Enumerable.Range(0, Hand.Count).FirstOrDefault(c => Hand.GetItem(c).card.CardType == type, -1);
+            Assert.True(i >= 0, type + " not in " + Run("screen"));
+            return "card" + (i + 1);
+        }
+
+        // Drags the first hand card of that trait onto the target and lets its animation play.
+        private static void Play(string trait, string target)
+        {
+            Run("drag " + CardName(trait) + " " + target, "wait 3");
+        }
+
+        private static bool WaitUntil(Func<bool> condition, float seconds = 60f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += HostProgram.FrameTime) EngineLoop.Step(HostProgram.FrameTime);
+            return condition();
+        }
+
+        private static string Run(params string[] commands)
+        {
+            var output = new StringWriter();
+            foreach (string command in commands) HostProgram.Execute(command, output);
+            return output.ToString();
+        }
+
+        private static void Wait(float seconds) => Run("wait " + seconds.ToString(global::System.Globalization.CultureInfo.InvariantCulture));
+
+        [Fact]
+        public void AFoodCardDraggedToTheSpotGoesFaceDownToTheWateringHoleAndIsRevealedAtFeeding()
+        {
+            StartGame();
+            Card card = Hand.GetItem(0).card;
+            Assert.Contains("food card of p2: [face down]", Run("screen"));
+
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Assert.DoesNotContain(card, Me.CardsInHand);
+            Assert.Contains("food card of p1: [" + card.CardType + " " + card.FoodValue + "]", Run("screen"));
+
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.ActivePhase == Phase.FEEDING && PlaySpace.WateringHole.FoodText.text.Length > 0));
+            string screen = Run("screen");
+            Assert.DoesNotContain("food card of p", screen);
+            Assert.Contains("watering hole: food " + PlaySpace.WateringHole.FoodValue, screen);
+        }
+    
+        [Fact]
+        public void TraitCardsGoOntoSlotsPopulationBodySizeAndNewSpeciesAndTheSameTraitTwiceIsRefused()
+        {
+            StartGame();
+            ResumeWith(new[] { "LongNeck", "LongNeck", "Foraging", "Horns", "Symbiosis", "HardShell", "Burrowing", "FatTissue", "Climbing" });
+            Run("drag " + CardName("Climbing") + " foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+
+            Play("LongNeck", "p1.s1.trait1");
+            Play("LongNeck", "p1.s1.trait2");
+            Assert.Contains("traits LongNeck\n", Run("screen"));
+            Assert.Contains("[LongNeck", Run("screen").Split('\n').Single(l => l.StartsWith("  hand:")));
+
+            Play("Foraging", "p1.s1.trait2");
+            Play("Horns", "p1.s1.trait3");
+            Play("Symbiosis", "p1.s1.trait1");
+            Play("HardShell", "p1.s1.pop");
+            Play("Burrowing", "p1.s1.size");
+            Play("FatTissue", "p1.right");
+            string screen = Run("screen");
+            Assert.Contains("p1.s1: population 2, body size 2, food 0, traits Symbiosis Foraging Horns", screen);
+            Assert.Contains("p1.s2: population 1, body size 1", screen);
+
+            Run("click undo", "wait 3");
+            screen = Run("screen");
+            Assert.DoesNotContain("p1.s2", screen);
+            Assert.Contains("[FatTissue", screen);
+
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.ActivePhase != Phase.TRAIT_PLAY));
+            ISpecies species = Me.AllSpecies.Single();
+            Assert.Equal(new[] { "Symbiosis", "Foraging", "Horns" }, species.Traits.Select(t => t.CardType));
+            Assert.Equal(2, species.BodySize);
+        }
+    
+        // My carnivore (body size 2) and herbivore against an AI's plain species (body size 1) and a Hard Shell one; the AI
+        // holds only its food card, so its species stay as they are.
+        private static void StartFeeding(params string[] carnivoreTraits)
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 2, carnivoreTraits), Species(state, 2, 1) }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Players[1].Species = new[] { Species(state, 3, 1), Species(state, 2, 1, "HardShell") }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+        }
+
+        [Fact]
+        public void AHerbivoreFeedsByClickAndACarnivoreAttacksThePreyItCanTakeButNotTheOneItCannot()
+        {
+            StartFeeding("Carnivore");
+            Run("click p1.s2");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.Contains("p1.s2: population 2, body size 1, food 1", Run("screen"));
+
+            Run("drag p1.s1 p2.s2", "wait 2");
+            Assert.Equal(Me.PlayerNum, Api.ActivePlayer);
+            Assert.Contains("p2.s2: population 2", Run("screen"));
+            Run("drag p1.s1 p2.s1", "wait 5");
+            string screen = Run("screen");
+            Assert.Contains("p1.s1: population 2, body size 2, food 1", screen);
+            Assert.Contains("p2.s1: population 2, body size 1", screen);
+        }
+
+        [Fact]
+        public void IntelligenceDiscardsACardToTakeAHardShellPreyAndItsCancelLeavesTheAttack()
+        {
+            StartFeeding("Carnivore", "Intelligence");
+            Run("drag p1.s1 p2.s2", "wait 2");
+            Assert.Contains("buttons: cancel", Run("screen"));
+            Run("click cancel", "wait 2");
+            string screen = Run("screen");
+            Assert.Contains("buttons: -", screen);
+            Assert.Contains("p2.s2: population 2", screen);
+            Assert.Equal(2, Hand.Count);
+
+            Run("drag p1.s1 p2.s2", "wait 2", "drag card1 foodspot", "wait 5");
+            screen = Run("screen");
+            Assert.Contains("p2.s2: population 1", screen);
+            Assert.Equal(1, Hand.Count);
+        }
+    
+        // Plays the simplest move whenever the table waits for me, until the condition holds.
+        private static bool PlayUntil(Func<bool> condition, float seconds = 600f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.5f)
+            {
+                bool myTurn = PlaySpace && PlaySpace.AnimationQueue.IsEmpty() && PlaySpace.LocalPlayerAnimationQueue.IsEmpty();
+                if (myTurn && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled && Hand.Count > 0) Run("drag card1 foodspot");
+                else if (myTurn && PlaySpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) Run("click endturn");
+                else if (myTurn && Api.ActivePhase == Phase.FEEDING && Api.ActivePlayer == Me.PlayerNum && Me.AllSpecies.Count > 0) Run("click p1.s1");
+                Run("wait 0.5");
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void TheLastRoundEndsInTheTallyAndTheResultAndNewGameStartsAgain()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Discard.AddRange(state.Deck.Skip(4));
+                state.Deck = state.Deck.Take(4).ToList();
+            });
+            Assert.True(PlayUntil(() => PlaySpace.UIController.EndGamePipTally.Menu.gameObject.activeInHierarchy));
+            Run("wait 30");
+            string screen = Run("screen");
+            Assert.Contains("phase GAME_END", screen);
+            string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
+            Assert.Equal(2, names.Length);
+            Assert.Contains(names, l => l.EndsWith("\"Human\""));
+            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/Value: \"")));
+
+            screen = Run("click DiscoveriesTab", "screen");
+            Assert.Contains("Menu/Discoveries/PlayerName: \"Human\"", screen);
+            Assert.DoesNotContain("FinalScores/EndGameNameTemplate", screen);
+
+            Run("click NewGameButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+            Assert.Equal(1, Api.CurrentRound);
+        }
+    
+        [Fact]
+        public void TheHistoryHasALinePerTraitPlayFoodCardsAndFeedingAndIsBackAfterAResume()
+        {
+            StartGame();
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled));
+            string[] history = Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray();
+            Assert.Equal(3, history.Length);
+            Assert.StartsWith("  history: round 1 trait play: Human", history[0]);
+            Assert.StartsWith("  history: round 1 food cards: ", history[1]);
+            Assert.StartsWith("  history: round 1 feeding: Human food ", history[2]);
+
+            Resume();
+            Assert.Equal(history, Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray());
+        }
+    
+        [Fact]
+        public void WithATimeLimitTheNameplateCountsDownAndAtZeroTheGamePlaysTheFoodCardForMe()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.FoodCardTime = 30;
+            });
+            Card first = Me.CardsInHand[0];
+            Run("wait 12");
+            Assert.Matches("p1 Human \\(you\\): score 0, cards 2, timer \\d+", Run("screen"));
+            Assert.True(WaitUntil(() => !Me.CardsInHand.Contains(first), 60f));
+            Assert.Equal(new[] { "Burrowing" }, Me.CardsInHand.Select(c => c.CardType));
+        }
+    }
+}
