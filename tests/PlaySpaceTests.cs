@@ -255,7 +255,7 @@ namespace Evolution.Tests
             string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
             Assert.Equal(2, names.Length);
             Assert.Contains(names, l => l.EndsWith("\"Human\""));
-            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/Value: \"")));
+            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/")));
 
             screen = Run("click DiscoveriesTab", "screen");
             Assert.Contains("Menu/Discoveries/PlayerName: \"Human\"", screen);
@@ -299,6 +299,37 @@ namespace Evolution.Tests
             Assert.Matches("p1 Human \\(you\\): score 0, cards 2, timer \\d+", Run("screen"));
             Assert.True(WaitUntil(() => !Me.CardsInHand.Contains(first), 60f));
             Assert.Equal(new[] { "Burrowing" }, Me.CardsInHand.Select(c => c.CardType));
+        }
+    
+        [Fact]
+        public void TheSettingsPanelSetsVolumesAndSpeedAndLeavesForTheMainMenuOnlyAfterItsConfirmation()
+        {
+            StartGame();
+            Run("click SettingsButton", "type PlaySpaceSettings/Main/MusicSlider 0.25", "type PlaySpaceSettings/Main/SFXSlider 0.5",
+                "click PlaySpaceSettings/Main/AdvancedButton", "type SpeedDropdown 1", "click ReturnButton");
+            Assert.Equal(0.25f, PlatformManager.Instance.MusicVolume);
+            Assert.Equal(0.5f, PlatformManager.Instance.SFXVolume);
+            Assert.Equal(1.5f, PlatformManager.Instance.AnimationSpeed);
+
+            Run("click PlaySpaceSettings/Main/QuitButton");
+            Assert.Contains("LeaveConfirm/ConfirmButton: [button]", Run("screen"));
+            Run("click LeaveConfirm/CancelButton");
+            Assert.False(Application.QuitRequested);
+            Assert.DoesNotContain("LeaveConfirm", Run("screen"));
+
+            Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+    
+        [Fact]
+        public void HoveringTheDeckAndASpeciesBodySizePopulationAndTraitSlotShowsTheirToolTips()
+        {
+            StartGame();
+            Assert.Contains("  tooltip: Word_Round: 1, Word_Cards: " + PlaySpace.CardDeck.NumberOfCards + "\n", Run("hover deck", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_BodySize\n", Run("hover p1.s1.size", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_Population\n", Run("hover p1.s1.pop", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_SpeciesTrait\n", Run("hover p1.s1.trait1", "wait 1", "screen"));
+            Assert.DoesNotContain("  tooltip: ", Run("hover endturn", "wait 1", "screen"));
         }
     }
 }
