@@ -691,6 +691,7 @@ namespace Evolution.Host
             chat.ChatMessage.onEndEdit.AddPersistentListener(chat, nameof(FieldGuideChat.OnEndEdit));
             Click(chat.ChatSend, chat, nameof(FieldGuideChat.OnSendGameMessage));
             Click(chat.ChatMute, chat, nameof(FieldGuideChat.OnFriendMute));
+            chat.ChatView.ScrollRect = chat.ChatView.gameObject.AddComponent<ScrollRect>();
             var conversation = (Component)typeof(EvoChat.EvoChatSelectLineView).GetField("Template", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(chat.SelectView.DefaultItem);
             Click(conversation, conversation, "OnClick");
@@ -812,6 +813,14 @@ namespace Evolution.Host
                     foreach (AIPersonality personality in s_personalities)
                         for (int n = 0; n < 3; n++)
                             players.SetAIAvatarSprite(AIDifficulty.Beginner, personality, Resources.Load<Sprite>("UI/Avatars/AI_" + personality + n), n);
+                    break;
+                case CreatureCreatorManager creatures:
+                    for (int i = 0; i < new CreatureCreatorDatabase().CreatureCount; i++)
+                    {
+                        creatures.CreatureCreaterImages.Add(Resources.Load<Sprite>("UI/CreatureCreator/Sketch" + i));
+                        creatures.CreatureCreaterHeader.Add(Resources.Load<Sprite>("UI/CreatureCreator/Header" + i));
+                        creatures.CreatureCreaterCommissioner.Add(string.Empty);
+                    }
                     break;
                 case SpeciesAvatarManager species:
                     foreach (List<Sprite> sprites in new[] { species.CarnivoreSprites, species.CarnivoreVariantOneSprites, species.CarnivoreVariantTwoSprites,

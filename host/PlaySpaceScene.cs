@@ -312,7 +312,7 @@ namespace Evolution.Host
             DiscardDroppable discard = foodCardSpot.AddComponent<DiscardDroppable>();
             discard.enabled = true;
 
-            GameObject deck = Collider(root, "CardDeck", SelectableLayer, new Vector3(2.4f, 1f, 3.2f));
+            GameObject deck = Collider(root, "CardDeck", SelectableLayer, new Vector3(2.4f, 0.01f, 3.2f)); // scaled in height by the cards left
             deck.transform.position = new Vector3(10f, 0f, 1f);
             playSpace.CardDeck = deck.AddComponent<CardDeck>();
             deck.AddComponent<CardDeckSelectable>();
@@ -368,6 +368,9 @@ namespace Evolution.Host
                     .SelectMany(side => new[] { Clip("NP_" + side + "Slide_In", 0.5f, (0.5f, "OnCompleteSlideIn")), Clip("NP_" + side + "Slide_Out", 0.5f, (0.5f, "OnCompleteSlideOut")) }).ToArray());
                 nameplate.AddFriendButton = Child<AddFriendButton>(plate, "AddFriendButton", true);
                 nameplate.PlayerAvatar = Child<ColorAvatar>(plate, "PlayerAvatar", true);
+                nameplate.Timer = Child(plate, "Timer");
+                nameplate.TimerText = Child<TextMeshPro>(nameplate.Timer, "TimerText");
+                nameplate.Timer.SetActive(false);
                 ui.PlayerNameplates.Add(nameplate);
             }
             ui.PlayerAvatarManager = AvatarManager();
@@ -426,6 +429,7 @@ namespace Evolution.Host
             ui.ToolTip.Localize = ui.ToolTip.Text.gameObject.AddComponent<Localize>();
 
             ui.GameOverView = Child<GameOverView>(canvas, "GameOverView", true);
+            ui.GameOverView.gameObject.SetActive(false);
             ui.MobileUI = BuildMobileUI(canvas, playSpace);
             ui.PlaySpaceChat = BuildChat(canvas);
             ui.GameHistoryLog = Child<GameHistoryLog>(canvas, "GameHistoryLog", true);
@@ -433,7 +437,8 @@ namespace Evolution.Host
             ui.PlaySpaceChatButton.ChatMenu = ui.PlaySpaceChat;
             ui.PlaySpaceSettingsButton = Child<SettingsButton>(canvas, "SettingsButton", true);
             ui.PlaySpaceSettingsButton.IsPlaySpace = true;
-            ui.PlaySpaceSettingsButton.SettingsMenu = Child<PlaySpaceSettings>(canvas, "PlaySpaceSettings", true);
+            ui.PlaySpaceSettingsButton.SettingsMenu = BuildSettings(canvas);
+            ui.PlaySpaceSettingsButton.gameObject.AddComponent<Button>().onClick.AddListener(ui.PlaySpaceSettingsButton.OnSettingsClick);
             ui.BackgroundMatchmaker = Child<BackgroundMatchmaker>(canvas, "BackgroundMatchmaker", true);
             ui.InviteDialog = Child<GameInvitationDialog>(canvas, "InviteDialog", true);
             ui.InviteDialog.HostNameText = Child<TextMeshProUGUI>(ui.InviteDialog.gameObject, "HostNameText", true);
@@ -444,6 +449,49 @@ namespace Evolution.Host
             ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
+        }
+
+        // The settings panel: volumes and speed, Main Menu and Quit with their confirmation; its animator's clips open
+        // and close it.
+        private static PlaySpaceSettings BuildSettings(GameObject canvas)
+        {
+            GameObject panel = Child(canvas, "PlaySpaceSettings", true);
+            panel.AddComponent<Animator>().runtimeAnimatorController = Controller(
+                Clip("SettingsMenuUp", 0.5f, (0f, "OnMenuOpenStarted"), (0.5f, "OnMenuOpenFinished")),
+                Clip("SettingsMenuDown", 0.5f, (0f, "OnMenuCloseStarted"), (0.5f, "OnMenuCloseFinished")));
+            PlaySpaceSettings settings = panel.AddComponent<PlaySpaceSettings>();
+            settings.MainTransform = Child<RectTransform>(panel, "Main", true);
+            GameObject main = settings.MainTransform.gameObject;
+            settings.MusicSlider = Child<Slider>(main, "MusicSlider", true);
+            settings.MusicSlider.onValueChanged.AddListener(settings.OnMusicChange);
+            settings.SFXSlider = Child<Slider>(main, "SFXSlider", true);
+            settings.SFXSlider.onValueChanged.AddListener(settings.OnSFXChange);
+            settings.MainMenuButton = Child<Button>(main, "MainMenuButton", true);
+            settings.MainMenuButton.onClick.AddListener(settings.OnMainMenuClick);
+            settings.QuitButton = Child<Button>(main, "QuitButton", true);
+            settings.QuitButton.onClick.AddListener(settings.OnQuitClick);
+            settings.AdvancedButton = Child<Button>(main, "AdvancedButton", true);
+            settings.AdvancedButton.onClick.AddListener(settings.OnAdvancedClick);
+            settings.AdvancedTransform = Child<RectTransform>(panel, "Advanced", true);
+            GameObject advanced = settings.AdvancedTransform.gameObject;
+            settings.SpeedDropdown = Child<Dropdown>(advanced, "SpeedDropdown", true);
+            settings.SpeedDropdown.captionText = Child<Text>(settings.SpeedDropdown.gameObject, "Label", true);
+            settings.SpeedDropdown.options = new[] { "Speed_Normal", "Speed_Fast" }.Select(term => new Dropdown.OptionData { text = term }).ToList();
+            settings.SpeedDropdown.onValueChanged.AddListener(settings.OnSpeedChange);
+            settings.ZoomDropdown = Child<Dropdown>(advanced, "ZoomDropdown", true);
+            settings.QualityDropdown = Child<Dropdown>(advanced, "QualityDropdown", true);
+            settings.SingleClickToggle = Child<Toggle>(advanced, "SingleClickToggle", true);
+            settings.ReturnButton = Child<Button>(advanced, "ReturnButton", true);
+            settings.ReturnButton.onClick.AddListener(settings.OnReturnClick);
+            settings.AdvancedTransform.gameObject.SetActive(false);
+            settings.LeaveConfirm = Child<RectTransform>(panel, "LeaveConfirm", true);
+            settings.LeaveMessage = Child<Localize>(settings.LeaveConfirm.gameObject, "Message", true);
+            Child<Button>(settings.LeaveConfirm.gameObject, "ConfirmButton", true).onClick.AddListener(settings.OnLeaveConfirm);
+            Child<Button>(settings.LeaveConfirm.gameObject, "CancelButton", true).onClick.AddListener(settings.OnLeaveCancel);
+            settings.LeaveConfirm.gameObject.SetActive(false);
+            settings.ScreenBlocker = Child<RectTransform>(canvas, "ScreenBlocker", true);
+            settings.ScreenBlocker.gameObject.SetActive(false);
+            return settings;
         }
 
         private static MobileUI BuildMobileUI(GameObject canvas, PlaySpaceController playSpace)
@@ -508,6 +556,8 @@ namespace Evolution.Host
         {
             EndGamePipTally tally = Child<EndGamePipTally>(canvas, "EndGamePipTally", true);
             tally.PlayerAvatars = AvatarManager();
+            tally.PipstackShader = Placeholders.Asset<Shader>("Pipstack");
+            tally.PipstackTextureBase = Placeholders.Asset<Texture2D>("PipstackBase");
             tally.SlicedSections = Enumerable.Range(0, 14).Select(i => Placeholders.Asset<Texture2D>("PipstackSection" + i)).ToArray();
             tally.RankedSprites = Enumerable.Range(1, 3).Select(i => Placeholders.Asset<Sprite>("Rank" + i)).ToArray();
             tally.TransferPipSprites = Enumerable.Range(0, 4).Select(i => Placeholders.Asset<Sprite>("TransferPip" + i)).ToArray();
@@ -521,10 +571,19 @@ namespace Evolution.Host
             tally.NewGameButton.onClick.AddListener(tally.OnRestartGameClick);
             tally.MainMenuButton = Child<Button>(tally.Menu.gameObject, "MainMenuButton", true);
             tally.MainMenuButton.onClick.AddListener(tally.OnMainMenuClick);
+            tally.FFButton = Child<Button>(tally.Menu.gameObject, "FFButton", true);
+            tally.ShareButton = Child<Button>(tally.Menu.gameObject, "ShareButton", true);
+            tally.ShareButton.onClick.AddListener(tally.OnShareClick);
+            tally.MinimizeButton = Child<Button>(tally.Menu.gameObject, "MinimizeButton", true);
             tally.FinalScoresTab = Child<EndGameFinalScoresTab>(tally.Menu.gameObject, "FinalScoresTab", true);
             tally.FinalScoresTab.EndGamePipTally = tally;
+            tally.FinalScoresTab.gameObject.AddComponent<Button>().onClick.AddListener(tally.FinalScoresTab.OnButtonClick);
             tally.DiscoveriesTab = Child<EndGameDiscoveriesTab>(tally.Menu.gameObject, "DiscoveriesTab", true);
             tally.DiscoveriesTab.EndGamePipTally = tally;
+            tally.DiscoveriesTab.gameObject.AddComponent<Button>().onClick.AddListener(tally.DiscoveriesTab.OnButtonClick);
+            // The menu opens when the tally starts; the discoveries show on their tab
+            tally.Menu.gameObject.SetActive(false);
+            tally.DiscoveriesContentParent.gameObject.SetActive(false);
             BuildDiscoveries(tally.DiscoveriesTab);
             return tally;
         }
@@ -532,6 +591,12 @@ namespace Evolution.Host
         // The discoveries tab's index cards (one per rank) and the spots of its discovery pips (each with its tick).
         private static void BuildDiscoveries(EndGameDiscoveriesTab tab)
         {
+            GameObject content = tab.EndGamePipTally.DiscoveriesContentParent.gameObject;
+            tab.PlayerName = Child<TextMeshProUGUI>(content, "PlayerName", true);
+            tab.InfoWins = Child<TextMeshProUGUI>(content, "InfoWins", true);
+            tab.InfoElo = Child<TextMeshProUGUI>(content, "InfoElo", true);
+            tab.NextDiscoveryText = Child<TextMeshProUGUI>(content, "NextDiscoveryText", true);
+            tab.GuidePopUpText = Child<TextMeshProUGUI>(content, "GuidePopUpText", true);
             tab.IndexCardsSprites = Enumerable.Range(1, 30).Select(rank => Placeholders.Asset<Sprite>("IndexCard" + rank)).ToList();
             tab.WinToHumanDiscovery = Spots(tab.gameObject, "WinToHuman");
             tab.LoseToHumanDiscovery = Spots(tab.gameObject, "LoseToHuman");
@@ -551,7 +616,8 @@ namespace Evolution.Host
             }).ToList();
         }
 
-        // A row of the final scores: the code reaches its parts by child index (2..11) and the pip stack as child 0.
+        // A row of the final scores: the tally reaches its parts by child index (2 name, 3 avatar, 4 rank, 5 pip stack with
+        // its transfer pip, 6-9 the traits, population, meat and plant totals, 10 the equals sign, 11 the total).
         private static GameObject NameTemplatePrefab(GameObject parent)
         {
             GameObject row = Child(s_prefabs, "EndGameNameTemplate", true);

@@ -56,28 +56,6 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void RegisterLogsInWithTheNewNameAndLogInAgainAfterLogout()
-        {
-            string name = Unique("Reg"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            Assert.True(pm.IsLoggedIn, pm.ErrorMessage);
-            Assert.Equal(name, pm.PlayerAlias);
-            Assert.Equal(email, pm.Email);
-            Assert.True(pm.CanLogout);
-            string id = pm.MyPlayFabID;
-            pm.Logout();
-            Assert.False(pm.IsLoggedIn);
-            pm = Start(NewDataDirectory());
-            pm.Logout();
-            pm.Login(email, "secret1");
-            Step(0.2f);
-            Assert.True(pm.IsLoggedIn);
-            Assert.Equal(id, pm.MyPlayFabID);
-            Assert.Equal(name, pm.PlayerAlias);
-            Assert.Equal(email, pm.Email);
-        }
-
-        [Fact]
         public void ProfileIsKeptInTheSaveAndOnTheServer()
         {
             string name = Unique("Pro"), email = name + "@example.com", data = NewDataDirectory();
@@ -123,17 +101,6 @@ namespace Evolution.Tests
             pm.Login(email, "secret1");
             Step(0.2f);
             Assert.Equal(id, pm.MyPlayFabID);
-        }
-
-        [Fact]
-        public void PasswordResetMailsTheAccountsAddress()
-        {
-            string name = Unique("Rst"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            pm.SendAccountRecoveryEmail(email);
-            Step(0.2f);
-            Assert.False(pm.HasError);
-            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
         }
 
         [Fact]
@@ -354,39 +321,204 @@ namespace Evolution.Tests
             Assert.True(pm.GetCreatureCreatorDatabase().CreatureCreatorData[7].IsUnlocked);
         }
 
-        [Fact]
-        public void WrongPasswordUnknownEmailAndTakenOrProfaneNamesAreRefused()
+        // Through the Field Guide's pages, as a player clicks and types them (host commands)
+
+        private static void Run(params string[] lines)
         {
-            string name = Unique("Err"), email = name + "@example.com";
-            PlatformManager pm = Register(NewDataDirectory(), name, email);
-            pm.Logout();
-            pm.Login(email, "wrong12");
-            Step(0.2f);
-            Assert.False(pm.IsLoggedIn);
-            Assert.Equal(PlayFabErrorCode.InvalidEmailOrPassword, pm.ErrorCode);
+            foreach (string line in lines) HostProgram.Execute(line, TextWriter.Null);
+        }
 
+        private static string[] Lines(string under) =>
+            HostProgram.Screen().Split('\n').Where(l => l.StartsWith("Canvas/MenuScene/FieldGuide/" + under) || l.StartsWith(under))
+                .Select(l => l.Replace(" [selected]", string.Empty)).ToArray();
+
+        // Started into the main menu; offline at the start, the device's silent login fails and the player is logged out.
+        private static PlatformManager Menu(string data, bool loggedOut = false)
+        {
+            EngineLoop.Shutdown();
+            PlayFabStandIn.Offline = loggedOut;
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            Step(0.3f);
+            PlayFabStandIn.Offline = false;
+            Run("click ContinueButton");
+            Step(6f);
+            return PlatformManager.Instance;
+        }
+
+        private static void CompleteOnAccountPage(string email)
+        {
+            Run("click AccountTab", "wait 2", "click CompleteButton", "type CompleteEmail " + email, "type CompletePasswordField secret1",
+                "click CompleteConfirmButton", "wait 1");
+        }
+
+        [Fact]
+        public void RegistrationPageChecksItsFieldsAndTheServerRefusesATakenName()
+        {
+            string taken = Unique("Tak");
+            Register(NewDataDirectory(), taken, taken + "@example.com").Logout();
+            string name = Unique("Pg"), email = name + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory(), true);
+            Assert.False(pm.IsLoggedIn);
+            Run("click AccountTab", "wait 2", "type RegisterName " + name, "type RegisterEmail " + email, "click RegisterButton", "wait 1");
+            Assert.Contains("RegistrationPage/RightPage/RegisterRightTab/RegisterError: \"Error_0002\"", Lines("RegistrationPage")[^1]);
+            Run("type RegisterPassword secret1", "type RegisterName " + taken, "click RegisterButton", "wait 1");
+            Assert.Contains(Lines("RegistrationPage"), l => l.EndsWith("RegisterError: \"Error_1058\""));
+            Assert.False(pm.IsLoggedIn);
+            Run("type RegisterName " + name, "click RegisterButton", "wait 2", "click AccountTab", "wait 6");
+            Assert.True(pm.IsLoggedIn);
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/DisplayNameField: field \"" + name + "\"", Lines("AccountPage"));
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/EmailField: field \"" + email + "\"", Lines("AccountPage"));
+
+            Run("click LogoutButton", "wait 2", "click AccountTab", "wait 2", "click OpenLoginButton", "type LoginEmail " + email,
+                "type LoginPassword wrong12", "click LoginButton", "wait 1");
+            Assert.Contains(Lines("RegistrationPage"), l => l.EndsWith("LoginError: \"Error_1142\""));
+            Run("type LoginPassword secret1", "click LoginButton", "wait 2");
+            Assert.True(pm.IsLoggedIn);
+            Assert.Contains(HostProgram.Screen().Split('\n'), l => l.EndsWith("\"" + name + "\""));
+        }
+
+        [Fact]
+        public void TheAccountPageCompletesTheDeviceAccount()
+        {
+            string email = Unique("cp") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click AccountTab", "wait 2", "click CompleteButton", "click CompleteConfirmButton");
+            Assert.Contains(Lines("AccountPage"), l => l.EndsWith("CompleteDialog/CompleteErrorText: \"Error_0001\""));
+            CompleteOnAccountPage(email);
+            Assert.Equal(email, pm.Email);
+            Assert.Contains(Lines("AccountPage"), l => l.EndsWith("RightPage/LogoutButton: [button]"));
+            Assert.DoesNotContain(Lines("AccountPage"), l => l.Contains("CompleteButton"));
+        }
+
+        [Fact]
+        public void PasswordResetFromTheAlertAndFromTheAccountPage()
+        {
+            string email = Unique("pw") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(email);
             int mails = PlayFabStandIn.RecoveryMails.Count;
-            pm.SendAccountRecoveryEmail(Unique("nobody") + "@example.com");
-            Step(0.2f);
+            Run("click ResetPasswordButton", "wait 1");
+            Assert.Contains("Canvas/Alerts/MessageAlert/Text: term Password_Sent", HostProgram.Screen());
+            Assert.Equal(email, PlayFabStandIn.RecoveryMails.Last());
+            Run("click OkButton", "click LogoutButton", "wait 2", "click AccountTab", "wait 2", "click OpenLoginButton", "click ForgotPasswordButton");
+            Assert.Contains("Canvas/Alerts/PasswordAlert/Text: term Password_Reset", HostProgram.Screen());
+            Run("type PasswordAlert/Email " + Unique("nobody") + "@example.com", "click PasswordAlert/YesButton", "wait 1");
             Assert.Equal(PlayFabErrorCode.AccountNotFound, pm.ErrorCode);
-            Assert.False(pm.LinkedActionComplete);
-            Assert.Equal(mails, PlayFabStandIn.RecoveryMails.Count);
+            Assert.Contains("Canvas/Alerts/PasswordAlert/YesButton: [button] [selected]", HostProgram.Screen());
+            Run("type PasswordAlert/Email " + email, "click PasswordAlert/YesButton", "wait 1");
+            Assert.Contains("Canvas/Alerts/MessageAlert/Text: term Password_Sent", HostProgram.Screen());
+            Assert.Equal(mails + 2, PlayFabStandIn.RecoveryMails.Count);
+        }
 
-            pm.RegisterUser(name, Unique("other") + "@example.com", "secret1");
-            Step(0.2f);
-            Assert.False(pm.IsLoggedIn);
-            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
+        [Fact]
+        public void TheLinkedAccountsPageUnlinksAndLinksThisDeviceAndFacebookAnswersCancelled()
+        {
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(Unique("la") + "@example.com");
+            Run("click LinkAccountButton", "wait 2");
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("UnlinkThisButton: [button]"));
+            Run("click LinkFacebook", "wait 1");
+            Assert.True(pm.HasError);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkFacebook: [button]"));
+            Run("click UnlinkThisButton", "wait 1");
+            Assert.False(pm.IsLinked);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+            Run("click LinkThis", "wait 1");
+            Assert.True(pm.IsLinked);
+            Assert.DoesNotContain(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+        }
 
-            pm = Register(NewDataDirectory(), Unique("Ok"), Unique("ok") + "@example.com");
-            string alias = pm.PlayerAlias;
-            pm.PlayerAlias = name;
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.NameNotAvailable, pm.ErrorCode);
-            Assert.Equal(alias, pm.PlayerAlias);
-            pm.PlayerAlias = "Shithead";
-            Step(0.2f);
-            Assert.Equal(PlayFabErrorCode.ProfaneDisplayName, pm.ErrorCode);
-            Assert.Equal(alias, pm.PlayerAlias);
+        [Fact]
+        public void TheFriendsPageSearchesAddsListsRefersAndRemoves()
+        {
+            string friendName = Unique("Fp"), friendEmail = friendName + "@example.com";
+            Register(NewDataDirectory(), friendName, friendEmail).Logout();
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click FriendsTab", "wait 2", "type Searchbox " + Unique("nobody"), "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("NoResultPanel/NoResultButton: [button]"));
+            Run("click NoResultButton", "type Searchbox " + friendEmail, "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("ResultPanel/ResultName: \"" + friendName + "\""));
+            Run("click ResultAddFriend", "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("LeftPage/Friend0/Name: \"" + friendName + "\""));
+            Run("click ReferButton");
+            Assert.StartsWith("Check out more at ", NativeShare.Shared.Last().Text);
+            Run("click FriendsPage/LeftPage/Friend0", "wait 1");
+            Assert.Contains(Lines("FriendsPage"), l => l.EndsWith("InfoDialog/InfoName: \"" + friendName + "\""));
+            Run("click RemoveButton", "wait 1");
+            Assert.Empty(pm.Friends);
+            Assert.DoesNotContain(Lines("FriendsPage"), l => l.Contains("Friend0"));
+        }
+
+        [Fact]
+        public void TheChatPageListsConversationsSendsAndMutes()
+        {
+            string otherName = Unique("Cp"), otherEmail = otherName + "@example.com";
+            Register(NewDataDirectory(), otherName, otherEmail).Logout();
+            string myEmail = Unique("me") + "@example.com";
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(myEmail);
+            pm.PlayerAlias = Unique("Me");
+            pm.FindFriend(otherEmail);
+            Step(0.1f);
+            pm.AddFriend(pm.FoundPlayer.PlayFabID);
+            Step(0.1f);
+            // Logged in anew, the heartbeat's friend list brings the friend's conversation.
+            pm.Logout();
+            pm.Login(myEmail, "secret1");
+            Run("wait 1", "click ChatTab", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("Template(Clone)/Name: \"" + otherName + "\""));
+            Run("click Template(Clone)", "wait 1", "type ChatMessage Hello there", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("OutgoingTemplate(Clone)/Message: \"Hello there\""));
+
+            // The other player, in a program of their own, sees it at the login's heartbeat.
+            pm = Menu(NewDataDirectory());
+            pm.Logout();
+            pm.Login(otherEmail, "secret1");
+            Run("wait 1", "click ChatTab", "wait 1");
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("Template(Clone)/Message: \"Hello there\""));
+            Assert.Contains(Lines("ChatPage"), l => l.EndsWith("UnreadCount: \"1\""));
+            Run("click Template(Clone)", "wait 1", "click ChatMute", "wait 1");
+            Assert.DoesNotContain(Lines("ChatPage"), l => l.Contains("Template(Clone)"));
+            Assert.Single(pm.MuteList);
+        }
+
+        [Fact]
+        public void DiscoveriesAreShownOnTheirPageAndShared()
+        {
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click DiscoveryTab", "wait 2");
+            Assert.DoesNotContain(Lines("DiscoveriesPage"), l => l.Contains("Discovery0"));
+            // The creature creator after a game: an unlocked creature stored on the server, then back to the menu.
+            pm.GetCreatureCreatorDatabase().CreatureCreatorData[2].IsUnlocked = true;
+            pm.UpdateCreatureCreatorUnlockData();
+            pm.LoadMainMenu();
+            Step(0.3f);
+            Run("click ContinueButton", "wait 6", "click DiscoveryTab", "wait 2");
+            Assert.Contains(Lines("DiscoveriesPage"), l => l.EndsWith("LeftPage/Discovery0: [button]"));
+            Assert.DoesNotContain(Lines("DiscoveriesPage"), l => l.Contains("Discovery1"));
+            Run("click Discovery0", "click DialogShare", "wait 0.2");
+            string file = NativeShare.Shared.Last().Files.Single();
+            Assert.True(File.Exists(file));
+            Assert.StartsWith(Path.Combine(Application.temporaryCachePath, "share-"), file);
+        }
+
+        [Fact]
+        public void TheAccountPageShowsTheServersRefusalOfATakenOrProfaneName()
+        {
+            string taken = Unique("Tn");
+            Register(NewDataDirectory(), taken, taken + "@example.com").Logout();
+            PlatformManager pm = Menu(NewDataDirectory());
+            string name = Unique("Nm");
+            Run("click AccountTab", "wait 2", "type DisplayNameField " + name, "wait 1");
+            Assert.Equal(name, pm.PlayerAlias);
+            Run("type DisplayNameField " + taken, "wait 1");
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/UserInfoError: \"Error_" + (int)PlayFabErrorCode.NameNotAvailable + "\"", Lines("AccountPage"));
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/DisplayNameField: field \"" + name + "\"", Lines("AccountPage"));
+            Run("type DisplayNameField Shithead", "wait 1");
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/UserInfoError: \"Error_" + (int)PlayFabErrorCode.ProfaneDisplayName + "\"", Lines("AccountPage"));
+            Assert.Equal(name, pm.PlayerAlias);
+            Run("click GoldenSpeciesCheckmark");
+            Assert.False(pm.GoldenSpeciesSkin);
         }
     }
 }

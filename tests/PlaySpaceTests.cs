@@ -55,9 +55,17 @@ namespace Evolution.Tests
             }
             change(state);
             PlatformManager.Instance.SavedGame = JsonUtility.ToJson(state);
+            Resume();
+        }
+
+        // Quits to the saved game and starts it again, as the main menu's resume does (ReloadSavedGame).
+        private static void Resume()
+        {
             PlatformManager.Instance.ReloadSavedGame = true;
             PlatformManager.Instance.ReloadPlaySpace();
-            Run("wait 1", "click ContinueButton");
+            // The loading screen waits for its continue button once the play space has loaded
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
             Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
         }
 
@@ -213,6 +221,171 @@ namespace Evolution.Tests
             screen = Run("screen");
             Assert.Contains("p2.s2: population 1", screen);
             Assert.Equal(1, Hand.Count);
+        }
+    
+        // Plays the simplest move whenever the table waits for me, until the condition holds.
+        private static bool PlayUntil(Func<bool> condition, float seconds = 600f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.5f)
+            {
+                bool myTurn = PlaySpace && PlaySpace.AnimationQueue.IsEmpty() && PlaySpace.LocalPlayerAnimationQueue.IsEmpty();
+                if (myTurn && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled && Hand.Count > 0) Run("drag card1 foodspot");
+                else if (myTurn && PlaySpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) Run("click endturn");
+                else if (myTurn && Api.ActivePhase == Phase.FEEDING && Api.ActivePlayer == Me.PlayerNum && Me.AllSpecies.Count > 0) Run("click p1.s1");
+                Run("wait 0.5");
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void TheLastRoundEndsInTheTallyAndTheResultAndNewGameStartsAgain()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Discard.AddRange(state.Deck.Skip(4));
+                state.Deck = state.Deck.Take(4).ToList();
+            });
+            Assert.True(PlayUntil(() => PlaySpace.UIController.EndGamePipTally.Menu.gameObject.activeInHierarchy));
+            Run("wait 30");
+            string screen = Run("screen");
+            Assert.Contains("phase GAME_END", screen);
+            string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
+            Assert.Equal(2, names.Length);
+            Assert.Contains(names, l => l.EndsWith("\"Human\""));
+            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/")));
+
+            screen = Run("click DiscoveriesTab", "screen");
+            Assert.Contains("Menu/Discoveries/PlayerName: \"Human\"", screen);
+            Assert.DoesNotContain("FinalScores/EndGameNameTemplate", screen);
+
+            Run("click NewGameButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(WaitUntil(() => PlatformManager.Instance.LoadProgress >= 0.9f && GameObject.Find("ContinueButton") != null, 10f));
+            Run("wait 0.2", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+            Assert.Equal(1, Api.CurrentRound);
+        }
+    
+        [Fact]
+        public void TheHistoryHasALinePerTraitPlayFoodCardsAndFeedingAndIsBackAfterAResume()
+        {
+            StartGame();
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled));
+            string[] history = Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray();
+            Assert.Equal(3, history.Length);
+            Assert.StartsWith("  history: round 1 trait play: Human", history[0]);
+            Assert.StartsWith("  history: round 1 food cards: ", history[1]);
+            Assert.StartsWith("  history: round 1 feeding: Human food ", history[2]);
+
+            Resume();
+            Assert.Equal(history, Run("screen").Split('\n').Where(l => l.StartsWith("  history: ")).ToArray());
+        }
+    
+        [Fact]
+        public void WithATimeLimitTheNameplateCountsDownAndAtZeroTheGamePlaysTheFoodCardForMe()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.FoodCardTime = 30;
+            });
+            Card first = Me.CardsInHand[0];
+            Run("wait 12");
+            Assert.Matches("p1 Human \\(you\\): score 0, cards 2, timer \\d+", Run("screen"));
+            Assert.True(WaitUntil(() => !Me.CardsInHand.Contains(first), 60f));
+            Assert.Equal(new[] { "Burrowing" }, Me.CardsInHand.Select(c => c.CardType));
+        }
+    
+        [Fact]
+        public void TheSettingsPanelSetsVolumesAndSpeedAndLeavesForTheMainMenuOnlyAfterItsConfirmation()
+        {
+            StartGame();
+            Run("click SettingsButton", "type PlaySpaceSettings/Main/MusicSlider 0.25", "type PlaySpaceSettings/Main/SFXSlider 0.5",
+                "click PlaySpaceSettings/Main/AdvancedButton", "type SpeedDropdown 1", "click ReturnButton");
+            Assert.Equal(0.25f, PlatformManager.Instance.MusicVolume);
+            Assert.Equal(0.5f, PlatformManager.Instance.SFXVolume);
+            Assert.Equal(1.5f, PlatformManager.Instance.AnimationSpeed);
+
+            Run("click PlaySpaceSettings/Main/QuitButton");
+            Assert.Contains("LeaveConfirm/ConfirmButton: [button]", Run("screen"));
+            Run("click LeaveConfirm/CancelButton");
+            Assert.False(Application.QuitRequested);
+            Assert.DoesNotContain("LeaveConfirm", Run("screen"));
+
+            Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
+            Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+    
+        [Fact]
+        public void HoveringTheDeckAndASpeciesBodySizePopulationAndTraitSlotShowsTheirToolTips()
+        {
+            StartGame();
+            Assert.Contains("  tooltip: Word_Round: 1, Word_Cards: " + PlaySpace.CardDeck.NumberOfCards + "\n", Run("hover deck", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_BodySize\n", Run("hover p1.s1.size", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_Population\n", Run("hover p1.s1.pop", "wait 1", "screen"));
+            Assert.Contains("  tooltip: Tooltip_SpeciesTrait\n", Run("hover p1.s1.trait1", "wait 1", "screen"));
+            Assert.DoesNotContain("  tooltip: ", Run("hover endturn", "wait 1", "screen"));
+        }
+    
+        [Fact]
+        public void WhenEveryoneStarvesAndGoesExtinctTheRoundEndsAndEachPlayerStartsANewSpecies()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Intelligence", -2), Take(state, "Burrowing") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "Carnivore", 2) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled, 120f));
+            string screen = Run("screen");
+            Assert.Contains("history: round 1 feeding: Human food 0, starved 1", screen);
+            Assert.Contains("p1.s1: population 1, body size 1, food 0, traits -", screen);
+            Assert.Contains("p2.s1: population 1, body size 1, food 0, traits -", screen);
+        }
+    
+        // An empty watering hole (my -2 and the AI's 2) and my hungry herbivore with Intelligence.
+        private static void StartHerbivoreIntelligence()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.Players[0].Hand = new[] { Take(state, "Intelligence", -2), Take(state, "Burrowing"), Take(state, "Climbing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 1, "Intelligence") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "Carnivore", 2) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.True(WaitUntil(() => PlaySpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy, 10f));
+            string screen = Run("screen");
+            Assert.Contains("status: Status_Can_Skip_Intelligence_Omnivore", screen);
+            Assert.Contains("buttons: endturn", screen);
+        }
+
+        [Fact]
+        public void AHerbivoresIntelligenceDiscardsACardForFoodWhenTheWateringHoleIsEmpty()
+        {
+            StartHerbivoreIntelligence();
+            Run("drag card1 foodspot", "wait 3");
+            Assert.Contains("p1.s1: population 2, body size 1, food 2, traits Intelligence", Run("screen"));
+            Assert.Equal(1, Hand.Count);
+        }
+
+        [Fact]
+        public void EndTurnSkipsTheFeeding()
+        {
+            StartHerbivoreIntelligence();
+            Run("click endturn");
+            Assert.True(WaitUntil(() => Api.CurrentRound == 2));
+            Assert.Contains("history: round 1 feeding: Human food 0, starved 2", Run("wait 1", "screen"));
         }
     }
 }
