@@ -440,6 +440,17 @@ namespace Evolution.Host
             ui.PlaySpaceSettingsButton.SettingsMenu = BuildSettings(canvas);
             ui.PlaySpaceSettingsButton.gameObject.AddComponent<Button>().onClick.AddListener(ui.PlaySpaceSettingsButton.OnSettingsClick);
             ui.BackgroundMatchmaker = Child<BackgroundMatchmaker>(canvas, "BackgroundMatchmaker", true);
+            // The three other players the background matchmaker shows as they join
+            ui.BackgroundMatchmaker.AvatarManager = AvatarManager();
+            ui.BackgroundMatchmaker.BackgroundMatchmakerPlayers = Enumerable.Range(2, 3).Select(n =>
+            {
+                RectTransform player = Child<RectTransform>(ui.BackgroundMatchmaker.gameObject, "Player" + n, true);
+                return new BackgroundMatchmakerPlayer
+                {
+                    PlayerAvatar = Child<ColorAvatar>(player.gameObject, "PlayerAvatar", true), PlayerName = Child<TextMeshProUGUI>(player.gameObject, "PlayerName", true),
+                    ScaleableTransform = player, PlayerAnimator = player.gameObject.AddComponent<Animator>()
+                };
+            }).ToArray();
             ui.InviteDialog = Child<GameInvitationDialog>(canvas, "InviteDialog", true);
             ui.InviteDialog.HostNameText = Child<TextMeshProUGUI>(ui.InviteDialog.gameObject, "HostNameText", true);
             ui.InviteDialog.AcceptButton = Child<Button>(ui.InviteDialog.gameObject, "AcceptButton", true);

@@ -151,6 +151,31 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void BackgroundMatchmakerReloadsTheSinglePlayerGameIntoTheOnlineGameOnAMatch()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+                Run(ToMatchmaker + "wait 1\nclick AIGameButton\nwait 1\nclick ContinueButton\nwait 5");
+                Assert.Equal(4, EvoManager.Instance.EvoAPI.Players.Count);
+                Assert.True(PlatformManager.Instance.BGMatchmakerEnabled && PlatformManager.Instance.InMatchmaker);
+
+                other = OtherPlayer(server, ToMatchmaker + "wait 40\n");
+                Until(() => EvoManager.Instance.IsGameInitialized && EvoManager.Instance.EvoAPI.Players.Count == 2, 50);
+                Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
+                Assert.True(EvoManager.Instance.EvoAPI.IsMultiplayer());
+                Assert.False(PlatformManager.Instance.BGMatchmakerEnabled);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
         public void WithNoFreeOnlineGamesLeftTheMatchmakerShowsThePaywall()
         {
             string server = NewDirectory("server"), data = NewDirectory("online");

@@ -512,6 +512,8 @@ public class PlatformManager : MonoBehaviour
 
     public void LoadPlaySpace()
     {
+        // A game started while the matchmaker searches (play vs AI instead): the search goes on in the play space
+        BGMatchmakerEnabled = BGMatchmakerSelected = InMatchmaker && !HasMatchStarted;
         LoadThroughLoadingScene(PLAY_SPACE_SCENE);
     }
 
