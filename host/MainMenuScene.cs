@@ -405,7 +405,7 @@ namespace Evolution.Host
                 multiplayer.SelectedPersonalities.Add(Droppable(slots, "Slot" + (i + 2)));
             }
             multiplayer.FriendTemplate = Node(multiplayer.transform, "FriendTemplate");
-            FieldGuideFriendDraggable friend = multiplayer.FriendTemplate.AddComponent<FieldGuideFriendDraggable>();
+            FieldGuideFriendDraggable friend = Child<FieldGuideFriendDraggable>(multiplayer.FriendTemplate.transform, "Friend");
             friend.gameObject.AddComponent<Animator>();
             friend.PlayerAvatar = Avatar(friend.transform, "PlayerAvatar");
             friend.FriendAvatar = Avatar(friend.transform, "FriendAvatar");
@@ -741,7 +741,7 @@ namespace Evolution.Host
             Click(multiplayer.OptionsDialog, "BiomeRightButton", multiplayer, nameof(FieldGuideMultiplayer.OnOptionBiomeRightClick));
             Click(multiplayer.OptionsSimulPlayToggle, multiplayer, nameof(FieldGuideMultiplayer.OnOptionsSimulPlayClick));
             multiplayer.OptionsTime.onValueChanged.AddPersistentListener(multiplayer, nameof(FieldGuideMultiplayer.OnOptionsTurnTimeChanged));
-            FieldGuideFriendDraggable friend = multiplayer.FriendTemplate.GetComponent<FieldGuideFriendDraggable>();
+            FieldGuideFriendDraggable friend = multiplayer.FriendTemplate.GetComponentInChildren<FieldGuideFriendDraggable>(true);
             Click(friend, friend, nameof(FieldGuideFriendDraggable.OnClick));
             EventTrigger trigger = friend.gameObject.AddComponent<EventTrigger>();
             trigger.triggers.Add(Trigger(EventTriggerType.PointerEnter, friend, nameof(FieldGuideFriendDraggable.OnHoverOver)));

@@ -25,10 +25,10 @@ namespace Evolution.Tests
         }
 
         // The other player: the built host program, its commands on standard input, its screen on standard output
-        private static Process OtherPlayer(string server, string commands)
+        private static Process OtherPlayer(string server, string commands, string data = null)
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
-            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + NewDirectory("online") + "\" --server \"" + server + "\" --seed 2")
+            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + (data ?? NewDirectory("online")) + "\" --server \"" + server + "\" --seed 2")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
             };
@@ -200,6 +200,47 @@ namespace Evolution.Tests
             finally
             {
                 Finish(null);
+            }
+        }
+
+        // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat brings the invitation
+        private static Process InvitedFriend(string server, string answer)
+        {
+            string data = NewDirectory("online");
+            Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\nquit\n", data);
+            first.StandardOutput.ReadToEnd();
+            first.WaitForExit();
+            HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+            Run("wait 1\nclick ContinueButton\nwait 6\nclick FriendsTab\nwait 1\nwait 1\ntype Searchbox Bruno\nwait 1\nclick ResultAddFriend\nwait 1");
+            Run("click MainMenuTab\nwait 1\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
+            UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
+            Run("click Paywall(Clone)/BuyButton\nframes 2"); Run("wait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
+            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton"); Run("click PlayNowButton\nwait 1");
+            return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\nclick " + answer + "\nwait 20\nscreen\n", data);
+        }
+
+        [Fact]
+        public void PrivateGameInvitesAFriendWhoAcceptsAndStartsWithAnAISeat()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "AcceptButton");
+                Until(() => PlatformManager.Instance.PlayersInRoom == 2, 20);
+                Run("click PrivateLobby/PlayNowButton");
+                Until(() => EvoManager.Instance.IsGameInitialized, 20);
+                Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
+                Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count);
+                Assert.Single(EvoManager.Instance.EvoAPI.Players, p => p.PlayerType == Core.API.PlayerType.AI);
+                string screen = other.StandardOutput.ReadToEnd();
+                Assert.Contains("InviteDialog", screen);
+                Assert.Contains("[scene PlaySpace]", screen);
+            }
+            finally
+            {
+                Finish(other);
             }
         }
     }

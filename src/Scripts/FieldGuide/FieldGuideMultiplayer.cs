@@ -264,7 +264,7 @@ namespace Evo.FieldGuide
 			{
 				for(int f = _currentFriends.Count; f < PlatformManager.Instance.Friends.Count; f++)
 				{
-					FieldGuideFriendDraggable current = Instantiate(FriendTemplate).GetComponentInChildren<FieldGuideFriendDraggable>();
+					FieldGuideFriendDraggable current = Instantiate(FriendTemplate).GetComponentInChildren<FieldGuideFriendDraggable>(true);
 					GameObject currentParent = current.transform.parent.gameObject;
 					
 					_currentFriends.Add(current);
