@@ -204,19 +204,19 @@ namespace Evolution.Tests
         }
 
         // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat brings the invitation
-        private static Process InvitedFriend(string server, string answer)
+        private static Process InvitedFriend(string server, string answerCommands)
         {
             string data = NewDirectory("online");
             Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\nquit\n", data);
             first.StandardOutput.ReadToEnd();
             first.WaitForExit();
             HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
-            Run("wait 1\nclick ContinueButton\nwait 6\nclick FriendsTab\nwait 1\nwait 1\ntype Searchbox Bruno\nwait 1\nclick ResultAddFriend\nwait 1");
+            Run("wait 1\nclick ContinueButton\nwait 6\nclick FriendsTab\nwait 2\ntype Searchbox Bruno\nwait 1\nclick ResultAddFriend\nwait 1");
             Run("click MainMenuTab\nwait 1\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
-            Run("click Paywall(Clone)/BuyButton\nframes 2"); Run("wait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
-            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton"); Run("click PlayNowButton\nwait 1");
-            return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\nclick " + answer + "\nwait 20\nscreen\n", data);
+            Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
+            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
+            return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
 
         [Fact]
@@ -227,16 +227,44 @@ namespace Evolution.Tests
             try
             {
                 EngineLoop.Shutdown();
-                other = InvitedFriend(server, "AcceptButton");
+                other = InvitedFriend(server, "click AcceptButton\nwait 16\nscreen\n");
                 Until(() => PlatformManager.Instance.PlayersInRoom == 2, 20);
+                Assert.Equal(Biome.Pastoral, (Biome)PlatformManager.Instance.OptionsBiome);
                 Run("click PrivateLobby/PlayNowButton");
                 Until(() => EvoManager.Instance.IsGameInitialized, 20);
                 Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
                 Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count);
                 Assert.Single(EvoManager.Instance.EvoAPI.Players, p => p.PlayerType == Core.API.PlayerType.AI);
+                Until(() => other.HasExited, 20);
                 string screen = other.StandardOutput.ReadToEnd();
                 Assert.Contains("InviteDialog", screen);
                 Assert.Contains("[scene PlaySpace]", screen);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void ADeclinedInvitationShowsInTheHostsLobbyAfterItsNextHeartbeat()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "click DeclineButton\nwait 1\n");
+                FieldGuidePrivateLobby lobby = UnityEngine.Object.FindObjectOfType<FieldGuidePrivateLobby>();
+                Until(() => other.HasExited, 40);
+                Assert.Contains("InviteDialog/DeclineButton", other.StandardOutput.ReadToEnd());
+                Assert.True(lobby.SelectedPersonalities[0].Human);
+
+                // The host's next heartbeat (HeartbeatTime, 300 s on) brings the declined friend: the AI moves up into its slot
+                EngineLoop.Step(300);
+                Run("frames 2");
+                Assert.False(lobby.SelectedPersonalities[0].Human);
+                Assert.False(lobby.SelectedPersonalities[1].IsActive);
             }
             finally
             {
