@@ -215,7 +215,7 @@ namespace Evolution.Tests
             Run("click MainMenuTab\nwait 1\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
             Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
-            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
+            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
             return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
 
@@ -231,7 +231,7 @@ namespace Evolution.Tests
                 Until(() => PlatformManager.Instance.PlayersInRoom == 2, 20);
                 Assert.Equal(Biome.Pastoral, (Biome)PlatformManager.Instance.OptionsBiome);
                 Run("click PrivateLobby/PlayNowButton");
-                Until(() => EvoManager.Instance.IsGameInitialized, 20);
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 20);
                 Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
                 Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count);
                 Assert.Single(EvoManager.Instance.EvoAPI.Players, p => p.PlayerType == Core.API.PlayerType.AI);
