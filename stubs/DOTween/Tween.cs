@@ -164,7 +164,8 @@ namespace DG.Tweening
                     i.fired = true;
                     if (callbacks) DOTween.Fire(i.callback);
                 }
-                else if (i.tween != null && !i.tween.complete) i.tween.Goto(t - i.at, callbacks);
+                // At the sequence's end every nested tween ends too (t - i.at may fall a rounding short of its end)
+                else if (i.tween != null && !i.tween.complete) i.tween.Goto(t >= d ? i.tween.FullDuration : t - i.at, callbacks);
             }
         }
 

@@ -222,7 +222,7 @@ namespace Core.API
 
             SpeciesFeedingInfo feedingInfo = null;
 
-            prey.UpdatePopulation(prey.Population - 1, SpeciesStatChangeType.CarnivoreAttack);
+            prey.UpdatePopulation(prey.Population - 1, SpeciesStatChangeType.CarnivoreAttack, false);
             bool attackerLostPopulation = attacker.RecentlyLostPopulationToHorns();
 
             if (attacker.Population != 0)
