@@ -375,11 +375,13 @@ namespace Evolution.Host
             }
             ui.PlayerAvatarManager = AvatarManager();
 
-            GameObject dino = Collider(hud, "DinoMeeple", "Default", new Vector3(1f, 1f, 1f));
+            // The meeple moves, turns and scales through its own parent, not the whole HUD
+            GameObject dinoParent = Child(hud, "DinoMeepleParent");
+            GameObject dino = Collider(dinoParent, "DinoMeeple", "Default", new Vector3(1f, 1f, 1f));
             DinoMeeple dinoMeeple = dino.AddComponent<DinoMeeple>();
             dinoMeeple.ObjectAnimator = dino.AddComponent<Animator>();
             dinoMeeple.IdleAnimationsProbability = new[] { 0.5f, 0.5f };
-            dinoMeeple.ParentTransform = hud.transform;
+            dinoMeeple.ParentTransform = dinoParent.transform;
             ui.DinoMeepleGameObject = dino;
 
             GameObject phase = Child(hud, "PhaseIndicator");

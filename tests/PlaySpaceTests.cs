@@ -18,13 +18,13 @@ namespace Evolution.Tests
         private static IPlayer Me => Api.GetLocalPlayer();
         private static CardContainer Hand => PlaySpace.GetLocalPlayerCardContainer();
 
-        private static void StartGame()
+        private static void StartGame(AIPersonality personality = AIPersonality.Glutton)
         {
             string data = Path.Combine(Path.GetTempPath(), "evo-ps-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             EngineLoop.Shutdown();
             HostProgram.Start(new[] { "--data", data, "--seed", "5" });
-            PlatformManager.Instance.AddAI(AIDifficulty.Beginner, AIPersonality.Glutton);
+            PlatformManager.Instance.AddAI(AIDifficulty.Beginner, personality);
             EngineLoop.Shutdown();
             HostProgram.Start(new[] { "--data", data, "--seed", "5", "--scene", "PlaySpace" });
             Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
@@ -269,6 +269,31 @@ namespace Evolution.Tests
             Assert.Equal(1, Api.CurrentRound);
         }
     
+        [Fact]
+        public void AnAICarnivoresAttackOnMySpeciesPlaysOutAndTheLastRoundStillEndsTheGame()
+        {
+            StartGame(AIPersonality.Carnivore);
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 1;
+                state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 4, 1) }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+                state.Players[1].Species = new[] { Species(state, 6, 3, "Carnivore") }.ToList();
+                state.Discard.AddRange(state.Deck.Skip(4));
+                state.Deck = state.Deck.Take(4).ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.Contains("p1.s1: population 3, body size 1, food 0", Run("screen"));
+            Assert.Contains("p2.s1: population 6, body size 3, food 1", Run("screen"));
+
+            Assert.True(PlayUntil(() => PlaySpace.UIController.EndGamePipTally.Menu.gameObject.activeInHierarchy));
+            Assert.Contains("phase GAME_END", Run("screen"));
+        }
+
         [Fact]
         public void TheHistoryHasALinePerTraitPlayFoodCardsAndFeedingAndIsBackAfterAResume()
         {
