@@ -462,8 +462,8 @@ namespace Evolution.Tests
             Assert.Equal(10, Platform.SelectedSequenceIndex);
         }
 
-        [Fact]
-        public void TheFirstLevelsSecondPartFollowsTheFirst()
+        // The first visit's novice start of the first level, up to its food-card step.
+        private static void StartTheFirstLevel()
         {
             Start("--scene", "CampaignMap");
             Step(1f);
@@ -480,6 +480,28 @@ namespace Evolution.Tests
             Run("click SequenceHost(Clone)/Buttons/NextButton", "wait 1", "click SequenceHost(Clone)/Buttons/NextButton", "wait 1");
             WaitForGuide();
             Assert.Contains("Put your Warning Call card on the food spot", Guide);
+        }
+
+        [Fact]
+        public void AWrongFoodCardFailsTheStepAndAfterTheRetryThatCardIsPlayedAsTheTrait()
+        {
+            StartTheFirstLevel();
+            Run("drag " + CardName("Foraging") + " foodspot", "wait 3");
+            Assert.True(Level.HasFailed);
+            Assert.Equal(4, Api.GetLocalPlayer().CardsInHand.Count);
+            Run("click SequenceHost(Clone)/Buttons/RetryButton", "wait 3");
+            Assert.False(Level.HasFailed);
+
+            Run("drag " + CardName("WarningCall") + " foodspot");
+            WaitForMyTurn(Phase.TRAIT_PLAY);
+            Run("drag " + CardName("Foraging") + " p1.s1.trait1", "wait 3");
+            Assert.Contains("p1.s1: population 1, body size 1, food 0, traits Foraging", Screen);
+        }
+
+        [Fact]
+        public void TheFirstLevelsSecondPartFollowsTheFirst()
+        {
+            StartTheFirstLevel();
             Run("drag card3 foodspot");
             WaitForMyTurn(Phase.TRAIT_PLAY);
             Run("drag " + CardName("Foraging") + " p1.s1.trait1", "wait 3");

@@ -219,6 +219,7 @@ namespace Evo.PlaySpace
                 {
                     this.transform.position = this.StoredWorldPos;
                     this.transform.rotation = this.StoredRotation;
+                    this.CanBeHovered = true;
                 }
                 else
                 {
