@@ -450,6 +450,14 @@ namespace Evolution.Host
             ui.InviteDialog.DeclineButton.onClick.AddListener(ui.InviteDialog.OnDeclineClick);
             ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
+            // The creatures' sketches and headers that an unlock after the game shows
+            var creatures = ui.CreatureCreatorUI.CreatureCreatorManager = ScriptableObject.CreateInstance<CreatureCreatorManager>();
+            for (int i = 0; i < new CreatureCreatorDatabase().CreatureCount; i++)
+            {
+                creatures.CreatureCreaterImages.Add(Placeholders.Asset<Sprite>("CreatureCreator/Sketch" + i));
+                creatures.CreatureCreaterHeader.Add(Placeholders.Asset<Sprite>("CreatureCreator/Header" + i));
+                creatures.CreatureCreaterCommissioner.Add(string.Empty);
+            }
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
         }
 

@@ -244,6 +244,8 @@ namespace Evolution.Tests
             ResumeWith(state =>
             {
                 state.Players[0].Hand = new[] { Take(state, "Climbing"), Take(state, "Burrowing"), Take(state, "Foraging") }.ToList();
+                // A creature of the creature creator (Burrowing, Foraging, Long Neck) that wins the game
+                state.Players[0].Species = new[] { Species(state, 3, 2, "Burrowing", "Foraging", "LongNeck") }.ToList();
                 state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
                 state.Discard.AddRange(state.Deck.Skip(4));
                 state.Deck = state.Deck.Take(4).ToList();
@@ -252,6 +254,11 @@ namespace Evolution.Tests
             Run("wait 30");
             string screen = Run("screen");
             Assert.Contains("phase GAME_END", screen);
+            Assert.Equal(1, PlatformManager.Instance.StatGamesTotal);
+            // The unlock opens on the discoveries tab
+            Assert.Single(PlatformManager.Instance.GetCreatureCreatorDatabase().CreatureCreatorData, c => c.IsUnlocked);
+            Assert.Contains("CreatureCreatorUI/ShareButton", screen);
+            screen = Run("click FinalScoresTab", "screen");
             string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
             Assert.Equal(2, names.Length);
             Assert.Contains(names, l => l.EndsWith("\"Human\""));

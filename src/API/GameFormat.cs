@@ -27,6 +27,7 @@ namespace Core.API
         SequenceReload = Sequence_Reload,
         Challenge,
         SP_Challenge = Challenge,
-        Idle
+        // The creature creator's name for the single-player game (its other users call it Classic)
+        Idle = SP_New
     }
 }
