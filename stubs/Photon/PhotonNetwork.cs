@@ -258,7 +258,9 @@ public static class PhotonNetwork
     public static bool LeaveRoom(bool becomeInactive = true)
     {
         if (room == null) return false;
+        string left = room.Name;
         Write(() => Leave(becomeInactive));
+        if (!becomeInactive) PlayFab.PlayFabServer.LeftRoom(player.UserId, left);
         Send(b => b.OnLeftRoom());
         Send(b => b.OnConnectedToMaster());
         return true;

@@ -43,7 +43,7 @@ namespace PlayFab
             ["startCustomGame"] = StartCustomGame,
             ["declineCustomGame"] = DeclineCustomGame,
             ["getBiome"] = GetBiome,
-            ["playerLeft"] = (me, p) => new { },
+            ["playerLeft"] = PlayerLeft,
             ["startGame"] = StartGame,
             ["rejoinGame"] = (me, p) => throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "The server keeps no game state to rejoin room " + (string)p["room"])
         };
@@ -256,10 +256,37 @@ namespace PlayFab
             {
                 state = s_startStates[roomName] = NewStartState(PhotonNetwork.FindRoom(roomName) ?? throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "No room " + roomName));
                 UseFreeGames(roomName);
+                foreach (PhotonPlayer pl in PhotonNetwork.FindRoom(roomName).Players) SetMatchmade(ById(pl.UserId), roomName);
                 foreach (PlayFabAccount a in s_accounts) a.Invitations.RemoveAll(i => Equals(i["GameID"], roomName));
             }
             return new { updating = false, startState = state };
         }
+
+        // A started game is the "matchmade" room of each of its players (read at login: the client offers to rejoin it) until
+        // the player leaves it for good or abandons it (playerLeft without a seat); a seat dropped by the host keeps it.
+        private const string MATCHMADE = "matchmade";
+
+        private static void SetMatchmade(PlayFabAccount a, string roomName)
+        {
+            if (a == null) return;
+            if (roomName == null) a.ReadOnlyData.Remove(MATCHMADE);
+            else a.ReadOnlyData[MATCHMADE] = roomName;
+            a.ReadOnlyDataVersion++;
+        }
+
+        private static object PlayerLeft(PlayFabAccount me, JObject p)
+        {
+            if (p["playerNumber"] == null) LeftGame(me, (string)p["room"]);
+            return new { };
+        }
+
+        private static void LeftGame(PlayFabAccount a, string roomName)
+        {
+            if (a != null && a.ReadOnlyData.TryGetValue(MATCHMADE, out string room) && room == roomName) SetMatchmade(a, null);
+        }
+
+        /// <summary>Photon's leave webhook: a player who left a room for good (not inactive) has left its game.</summary>
+        internal static void LeftRoom(string userId, string roomName) => Shared(() => { LeftGame(ById(userId), roomName); return true; });
 
         private static object NewStartState(Room room)
         {
