@@ -93,6 +93,8 @@ namespace Evolution.Host
         private static void BuildPages(FieldGuideManager manager, Transform book)
         {
             manager.TitlePage = Page<FieldGuideTitlePage>(manager, book, "TitlePage", "Title Page");
+            // A serialized field of a [Serializable] class is never null in Unity: before the book opens, no page (empty name)
+            manager.CurrentFieldGuidePage = new FieldGuidePageData { MenuName = string.Empty };
 
             FieldGuideMainMenu main = Page<FieldGuideMainMenu>(manager, book, "MainMenuPage", "Main Menu");
             manager.MainMenu = main;

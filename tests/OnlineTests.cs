@@ -53,10 +53,10 @@ namespace Evolution.Tests
         private static GameObject Find(string path) => GameObject.Find(path);
 
         // Both players start the program on one server and open the matchmaker; the other one's commands run on after it.
-        private static Process Match(string server, string otherCommands)
+        private static Process Match(string server, string otherCommands, string data = null)
         {
             EngineLoop.Shutdown();
-            HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+            HostProgram.Start(new[] { "--data", data ?? NewDirectory("online"), "--seed", "1", "--server", server });
             Process other = OtherPlayer(server, ToMatchmaker + otherCommands);
             Run(ToMatchmaker);
             return other;
@@ -200,6 +200,38 @@ namespace Evolution.Tests
             finally
             {
                 Finish(null);
+            }
+        }
+
+        [Fact]
+        public void APlayerWhoQuitMidGameIsOfferedToResumeItAtTheNextStartAndNoAbandonsIt()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            Process other = null;
+            try
+            {
+                other = Match(server, "wait 70\n", data);
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 50);
+                string store = Path.Combine(server, "playfab.json");
+                Assert.Equal(2, global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\"").Count);
+
+                // This player's process quits mid-game and starts again: the main menu offers to resume the online game
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6");
+                Assert.True(PlatformManager.Instance.HasActiveGame);
+                GameObject alert = Find("YesNoAlert");
+                Assert.True(alert.activeSelf);
+
+                // No abandons it: the server no longer keeps it as this player's game
+                Run("click NoButton\nwait 1");
+                Assert.False(PlatformManager.Instance.HasActiveGame);
+                Assert.False(alert.activeSelf);
+                Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
+            }
+            finally
+            {
+                Finish(other);
             }
         }
     }
