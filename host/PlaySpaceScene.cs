@@ -375,11 +375,13 @@ namespace Evolution.Host
             }
             ui.PlayerAvatarManager = AvatarManager();
 
-            GameObject dino = Collider(hud, "DinoMeeple", "Default", new Vector3(1f, 1f, 1f));
+            // The meeple moves, turns and scales through its own parent, not the whole HUD
+            GameObject dinoParent = Child(hud, "DinoMeepleParent");
+            GameObject dino = Collider(dinoParent, "DinoMeeple", "Default", new Vector3(1f, 1f, 1f));
             DinoMeeple dinoMeeple = dino.AddComponent<DinoMeeple>();
             dinoMeeple.ObjectAnimator = dino.AddComponent<Animator>();
             dinoMeeple.IdleAnimationsProbability = new[] { 0.5f, 0.5f };
-            dinoMeeple.ParentTransform = hud.transform;
+            dinoMeeple.ParentTransform = dinoParent.transform;
             ui.DinoMeepleGameObject = dino;
 
             GameObject phase = Child(hud, "PhaseIndicator");
@@ -459,6 +461,14 @@ namespace Evolution.Host
             ui.InviteDialog.DeclineButton.onClick.AddListener(ui.InviteDialog.OnDeclineClick);
             ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
+            // The creatures' sketches and headers that an unlock after the game shows
+            var creatures = ui.CreatureCreatorUI.CreatureCreatorManager = ScriptableObject.CreateInstance<CreatureCreatorManager>();
+            for (int i = 0; i < new CreatureCreatorDatabase().CreatureCount; i++)
+            {
+                creatures.CreatureCreaterImages.Add(Placeholders.Asset<Sprite>("CreatureCreator/Sketch" + i));
+                creatures.CreatureCreaterHeader.Add(Placeholders.Asset<Sprite>("CreatureCreator/Header" + i));
+                creatures.CreatureCreaterCommissioner.Add(string.Empty);
+            }
             ui.EndGamePipTally = BuildEndGameTally(canvas, playSpace);
         }
 
