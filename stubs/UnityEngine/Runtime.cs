@@ -10,12 +10,15 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        // Kept as a double, as Unity keeps its clocks: a float summed frame by frame drifts once a long run's clock is large
+        public static float time => (float)timeAsDouble;
+        public static double timeAsDouble { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
+        public static float unscaledTime => (float)unscaledTimeAsDouble;
+        public static double unscaledTimeAsDouble { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float smoothDeltaTime => deltaTime;
-        public static float realtimeSinceStartup { get; internal set; }
+        public static float realtimeSinceStartup => (float)unscaledTimeAsDouble;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
@@ -122,10 +125,9 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.unscaledDeltaTime = deltaTime;
-            Time.unscaledTime += deltaTime;
-            Time.realtimeSinceStartup += deltaTime;
+            Time.unscaledTimeAsDouble += deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.timeAsDouble += Time.deltaTime;
 
             foreach (AsyncOperation op in s_operations.ToArray())
             {
