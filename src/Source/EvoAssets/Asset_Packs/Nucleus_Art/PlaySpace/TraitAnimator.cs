@@ -204,7 +204,7 @@ namespace Evo.PlaySpace
             }
             Transform traitChild = speciesToPulse.Traits[pulseInfo.TraitSlot].TraitBoxChild; 
 
-            if(pulseInfo.TraitPulseType == TraitPulseType.Feeding)
+            if(pulseInfo.TraitPulseType == TraitPulseType.Fertile)
             {
                 Species.SpeciesAnimator.AnimateChangePopulation(speedMultiplier);
             }
