@@ -411,6 +411,30 @@ namespace Evolution.Tests
             Assert.Equal(1, Hand.Count);
         }
 
+        // Fertile grows my species to 3 (the watering hole has food), 3 food for two players feeds it 2, and it
+        // starves down to 2: each change shows once on the table and the round ends.
+        [Fact]
+        public void AFertileSpeciesGrowsOnTheTableAndItsStarvationShowsOnceAtTheRoundEnd()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.WateringHole.FoodValue = 1;
+                state.Players[0].Hand = new[] { Take(state, "Climbing", 1), Take(state, "Burrowing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 1, "Fertile") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall", 1) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Assert.Contains("p1.s1: population 3, body size 1, food 0, traits Fertile", Run("screen"));
+
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled, 120f));
+            Assert.Contains("p1.s1: population 2, body size 1, food 0, traits Fertile", Run("screen"));
+        }
+
         [Fact]
         public void EndTurnSkipsTheFeeding()
         {

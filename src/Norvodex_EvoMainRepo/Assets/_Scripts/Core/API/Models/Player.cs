@@ -327,7 +327,7 @@ namespace Core.API
                     if (AllSpecies[i].GetFoodOnPopulation() < AllSpecies[i].Population) // going to lose some population
                     {
                         int changeAmount = (AllSpecies[i].GetFoodOnPopulation() - AllSpecies[i].Population);
-                        AllSpecies[i].UpdatePopulation(AllSpecies[i].GetFoodOnPopulation(), SpeciesStatChangeType.Starvation);
+                        AllSpecies[i].UpdatePopulation(AllSpecies[i].GetFoodOnPopulation(), SpeciesStatChangeType.Starvation, false);
                         _speciesPopLossInfo.Add(new SpeciesStatChangeInfo(this, AllSpecies[i], changeAmount, SpeciesStatChangeType.Starvation));
                     }
                     species.RemoveFoodFromPopulation(species.GetFoodOnPopulation());
