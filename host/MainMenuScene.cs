@@ -526,7 +526,7 @@ namespace Evolution.Host
         }
 
         // What a clip's position curve does to a panel: on screen (seen) or off it
-        private class OnScreen : MonoBehaviour
+        internal class OnScreen : MonoBehaviour
         {
             public CanvasGroup Group;
 

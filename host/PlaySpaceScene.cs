@@ -407,6 +407,7 @@ namespace Evolution.Host
             ui.ToolTipCard.CardView.cardMesh = mesh;
             ui.ToolTipCard.CardGlow = toolTipCard.AddComponent<CardGlow>();
             ui.ToolTipCard.BoxCollider = toolTipCard.AddComponent<BoxCollider>();
+            toolTipCard.SetActive(false);
         }
 
         #endregion
@@ -461,6 +462,7 @@ namespace Evolution.Host
             ui.InviteDialog.DeclineButton.onClick.AddListener(ui.InviteDialog.OnDeclineClick);
             ui.InviteDialog.gameObject.SetActive(false);
             ui.CreatureCreatorUI = Child<CreatureCreatorUI>(canvas, "CreatureCreatorUI", true);
+            ui.CreatureCreatorUI.gameObject.SetActive(false);
             // The creatures' sketches and headers that an unlock after the game shows
             var creatures = ui.CreatureCreatorUI.CreatureCreatorManager = ScriptableObject.CreateInstance<CreatureCreatorManager>();
             for (int i = 0; i < new CreatureCreatorDatabase().CreatureCount; i++)
@@ -478,8 +480,11 @@ namespace Evolution.Host
         {
             GameObject panel = Child(canvas, "PlaySpaceSettings", true);
             panel.AddComponent<Animator>().runtimeAnimatorController = Controller(
-                Clip("SettingsMenuUp", 0.5f, (0f, "OnMenuOpenStarted"), (0.5f, "OnMenuOpenFinished")),
-                Clip("SettingsMenuDown", 0.5f, (0f, "OnMenuCloseStarted"), (0.5f, "OnMenuCloseFinished")));
+                Clip("SettingsMenuUp", 0.5f, (0f, "OnMenuOpenStarted"), (0f, "Show"), (0.5f, "OnMenuOpenFinished")),
+                Clip("SettingsMenuDown", 0.5f, (0f, "OnMenuCloseStarted"), (0.5f, "Hide"), (0.5f, "OnMenuCloseFinished")));
+            // The panel slides on screen with SettingsMenuUp and off it with SettingsMenuDown
+            panel.AddComponent<MainMenuScene.OnScreen>().Group = panel.AddComponent<CanvasGroup>();
+            panel.GetComponent<CanvasGroup>().alpha = 0f;
             PlaySpaceSettings settings = panel.AddComponent<PlaySpaceSettings>();
             settings.MainTransform = Child<RectTransform>(panel, "Main", true);
             GameObject main = settings.MainTransform.gameObject;

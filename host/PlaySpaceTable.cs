@@ -90,7 +90,24 @@ namespace Evolution.Host
             text.Append("  buttons: ").Append(buttons.Count > 0 ? string.Join(", ", buttons) : "-").Append('\n');
             if (playSpace.UIController.ToolTip.gameObject.activeInHierarchy && playSpace.UIController.ToolTip.Text.text.Length > 0)
                 text.Append("  tooltip: ").Append(playSpace.UIController.ToolTip.Text.text).Append('\n');
+            // A played trait's card, shown large while the pointer rests on its slot
+            CardView toolTipCard = playSpace.WorldSpaceUI.ToolTipCard.CardView;
+            if (toolTipCard.gameObject.activeInHierarchy && toolTipCard.cardMesh.materials.Length > 1)
+                text.Append("  tooltip card: [").Append(toolTipCard.cardMesh.materials[1].name).Append("]\n");
             DescribeHistory(playSpace, text);
+        }
+
+        // In the play space the object lines leave out what the table's lines describe (the players' badges and hands,
+        // the food cards, the watering hole, the nameplates) and what the game hides by its own means (a disabled
+        // canvas); world objects' places and empty texts are left out there too.
+        public static bool Hides(Transform t)
+        {
+            if (!IsShown) return false;
+            PlaySpaceController playSpace = PlaySpace;
+            if (t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return true;
+            return t == playSpace.PlayersMat || t == playSpace.WateringHole.transform
+                || playSpace.FoodCards.Values.Any(card => card && card.transform == t)
+                || playSpace.WorldSpaceUI.PlayerNameplates.Any(nameplate => nameplate && nameplate.transform == t);
         }
 
         // The log tab of the chat: the history lines GameHistoryLog has added, the latest last.
@@ -134,7 +151,7 @@ namespace Evolution.Host
 
         #region Names
 
-        // card<N>, foodspot, wateringhole, deck, endturn, undo, cancel, p<P>.left / p<P>.right (new species),
+        // card<N>, foodspot, wateringhole, deck, foodcard (yours on the watering hole), endturn, undo, cancel, p<P>.left / p<P>.right (new species),
         // p<P>.s<S> (a species), p<P>.s<S>.trait<T> / .pop / .size.
         public static GameObject Resolve(string name)
         {
@@ -146,6 +163,7 @@ namespace Evolution.Host
                 case "foodspot": return playSpace.UIController.DiscardDroppable.gameObject;
                 case "wateringhole": return playSpace.WateringHole.gameObject;
                 case "deck": return playSpace.CardDeck.gameObject;
+                case "foodcard": return playSpace.FoodCards.TryGetValue(EvoManager.Instance.LocalPlayerIndex, out CardUI food) && food ? food.gameObject : null;
                 case "endturn": return playSpace.WorldSpaceUI.EndTurnButton.gameObject;
                 case "undo": return playSpace.WorldSpaceUI.UndoButton.gameObject;
                 case "cancel": return playSpace.WorldSpaceUI.CancelButton.gameObject;

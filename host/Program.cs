@@ -131,6 +131,7 @@ namespace Evolution.Host
         {
             if (!t.gameObject.activeInHierarchy) return;
             if (t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha <= 0f) return;
+            if (PlaySpaceTable.Hides(t)) return;
             var shown = new List<string>();
             foreach (Component c in t.GetComponents<Component>())
             {
@@ -146,7 +147,8 @@ namespace Evolution.Host
                 }
             }
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == t.gameObject) shown.Add("[selected]");
-            if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled) shown.Add(Place(t));
+            if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled && !PlaySpaceTable.IsShown) shown.Add(Place(t));
+            if (PlaySpaceTable.IsShown) shown.RemoveAll(s => s == "\"\"");
             if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
         }

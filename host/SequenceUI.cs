@@ -75,6 +75,7 @@ namespace Evolution.Host
             ui.SequenceTooltipText = Node(ui.SequenceTooltipBox.gameObject, "Text").AddComponent<TextMeshProUGUI>().gameObject.AddComponent<Localize>();
             ui.SequenceCompletion = Node(root, "SequenceCompletion");
             Node(ui.SequenceCompletion, "Text").AddComponent<TextMeshProUGUI>().text = "Level complete!";
+            ui.SequenceCompletion.SetActive(false);
         }
 
         private static GameObject Root(string name)

@@ -120,7 +120,12 @@ namespace Evolution.Tests
         {
             StartGame();
             Card card = Hand.GetItem(0).card;
-            Assert.Contains("food card of p2: [face down]", Run("screen"));
+            string start = Run("screen");
+            Assert.Contains("food card of p2: [face down]", start);
+            // The object lines leave out the table's objects, world places and the closed settings panel
+            Assert.DoesNotContain("PlayersMat/", start);
+            Assert.DoesNotContain(" at (", start);
+            Assert.DoesNotContain("PlaySpaceSettings/", start);
 
             Run("drag card1 foodspot");
             Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
@@ -203,6 +208,16 @@ namespace Evolution.Tests
             string screen = Run("screen");
             Assert.Contains("p1.s1: population 2, body size 2, food 1", screen);
             Assert.Contains("p2.s1: population 2, body size 1", screen);
+        }
+
+        [Fact]
+        public void AHerbivoresArrowDraggedToTheWateringHoleFeedsIt()
+        {
+            StartFeeding("Carnivore");
+            Run("drag p1.s2 p2.s1", "wait 3");
+            Assert.Contains("p1.s2: population 2, body size 1, food 0", Run("screen"));
+            Run("drag p1.s2 wateringhole", "wait 3");
+            Assert.Contains("p1.s2: population 2, body size 1, food 1", Run("screen"));
         }
 
         [Fact]
@@ -364,6 +379,22 @@ namespace Evolution.Tests
             Assert.DoesNotContain("  tooltip: ", Run("hover endturn", "wait 1", "screen"));
         }
     
+        [Fact]
+        public void HoveringAPlayedTraitShowsItsCardAndMyFoodCardOnTheWateringHoleMyContribution()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.Players[0].Hand = new[] { Take(state, "Climbing", 3), Take(state, "Burrowing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 1, "LongNeck") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall") }.ToList();
+            });
+            Assert.Contains("  tooltip card: [LongNeck]\n", Run("hover p1.s1.trait1", "wait 1", "screen"));
+            Run("hover deck", "wait 1", "drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Assert.Contains("  tooltip: ToolTip_YourContribution : 3\n", Run("hover foodcard", "wait 1", "screen"));
+        }
+
         [Fact]
         public void WhenEveryoneStarvesAndGoesExtinctTheRoundEndsAndEachPlayerStartsANewSpecies()
         {

@@ -80,7 +80,7 @@ namespace Evo.PlaySpace
         {
             card.CardView.SetLayer(true);
 
-            if (FoodCardDiscardPosition == PlayerPosInPlaySpace.Left)
+            if (FoodCardDiscardPosition == PlayerPosInPlaySpace.Bottom)
             {
                 card.CardView.SetPropertyValueOnMaterial("_Highlighting", 0);
                 card.SetColliderEnabled(true);
