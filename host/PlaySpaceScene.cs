@@ -302,6 +302,7 @@ namespace Evolution.Host
             wateringHole.FloatingPipPrefab.AddComponent<SphereCollider>().radius = 0.2f;
             wateringHole.FoodPipPrefab = Template<FoodPip>("FoodPip");
             wateringHole.FoodText = Child<TextMeshPro>(hole, "FoodText");
+            wateringHole.FoodText.text = "0";
             wateringHole.FoodThisRound = Child<TextMeshPro>(hole, "FoodThisRound");
             playSpace.DynamicTerrain = wateringHole.DynamicTerrain = Child<DynamicTerrain>(root, "DynamicTerrain");
             playSpace.DynamicTerrain.DynamicPlantsList = new List<Transform>();

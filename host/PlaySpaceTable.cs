@@ -98,14 +98,15 @@ namespace Evolution.Host
         }
 
         // In the play space the object lines leave out what the table's lines describe (the players' badges and hands,
-        // the food cards, the watering hole, the nameplates) and what the game hides by its own means (a disabled
-        // canvas); world objects' places and empty texts are left out there too.
+        // the food cards, the watering hole, the nameplates, the status bar and the tool tip) and what the game hides by
+        // its own means (a disabled canvas); world objects' places and empty texts are left out there too.
         public static bool Hides(Transform t)
         {
             if (!IsShown) return false;
             PlaySpaceController playSpace = PlaySpace;
             if (t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return true;
             return t == playSpace.PlayersMat || t == playSpace.WateringHole.transform
+                || t == playSpace.UIController.StatusBarText.transform || t == playSpace.UIController.ToolTip.transform
                 || playSpace.FoodCards.Values.Any(card => card && card.transform == t)
                 || playSpace.WorldSpaceUI.PlayerNameplates.Any(nameplate => nameplate && nameplate.transform == t);
         }
