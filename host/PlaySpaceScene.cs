@@ -240,6 +240,10 @@ namespace Evolution.Host
             species.BodySizeGlow = Child<HotSpotGlow>(bodySize, "Glow");
 
             Placeholders.FillTree(badge);
+            // The glows are off until the game lights them
+            species.SpeciesGlow.GlowFX.SetActive(false);
+            species.SpeciesGlow.GlowTightFX.SetActive(false);
+            species.SpeciesGlow.RadarFX.SetActive(false);
             // The end of the game lights up the traits on their slots' meshes
             badge.GetComponent<SpeciesView>().TraitMeshRenderers = species.Traits.Select(t => t.GetComponentInChildren<MeshRenderer>(true)).ToArray();
             return badge;

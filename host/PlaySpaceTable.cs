@@ -36,8 +36,14 @@ namespace Evolution.Host
             text.Append("table:\n");
             if (playSpace.UIController.StatusBarText.gameObject.activeInHierarchy)
                 text.Append("  status: ").Append(playSpace.UIController.StatusBarText.text).Append('\n');
-            IPlayer current = api.Players.FirstOrDefault(p => p.PlayerNum == api.ActivePlayer);
-            if (current != null) text.Append("  turn: p").Append(current.PlayerNum + 1).Append(' ').Append(current.PlayerName).Append('\n');
+            // Your move while the views offer you one: your hand takes cards, one of your species glows to be fed, a HUD button is up,
+            // or, in the feeding, your turn once the animations are done (the glows come back when the pointer leaves a badge)
+            int local = EvoManager.Instance.LocalPlayerIndex;
+            bool yourMove = !playSpace.GetLocalPlayerCardContainer().IsDisabled || Glows(playSpace.BadgeContainers[local])
+                || playSpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy || playSpace.WorldSpaceUI.CancelButton.gameObject.activeInHierarchy
+                || api.ActivePhase == Phase.FEEDING && api.CanTakeTurn(api.GetLocalPlayer()) && playSpace.AnimationQueue.IsEmpty() && playSpace.LocalPlayerAnimationQueue.IsEmpty();
+            IPlayer current = api.Players.FirstOrDefault(p => p.PlayerNum == (yourMove ? local : api.ActivePlayer));
+            if (current != null) text.Append("  turn: p").Append(current.PlayerNum + 1).Append(' ').Append(current.PlayerName).Append(yourMove ? " - your move" : string.Empty).Append('\n');
             text.Append("  watering hole: food ").Append(playSpace.WateringHole.FoodText.text);
             if (playSpace.WateringHole.FoodThisRound.gameObject.activeInHierarchy && playSpace.WateringHole.FoodThisRound.text.Length > 0)
                 text.Append(", this round ").Append(playSpace.WateringHole.FoodThisRound.text);
@@ -79,7 +85,8 @@ namespace Evolution.Host
                         .Append(": population ").Append(species.GetTotalPopulation())
                         .Append(", body size ").Append(species.GetTotalBodySize())
                         .Append(", food ").Append(species.GetTotalFoodOnPopulation())
-                        .Append(", traits ").Append(traits.Count > 0 ? string.Join(" ", traits) : "-").Append('\n');
+                        .Append(", traits ").Append(traits.Count > 0 ? string.Join(" ", traits) : "-")
+                        .Append(species.SpeciesGlow.GlowFX.activeInHierarchy ? ", glows" : string.Empty).Append('\n');
                 }
             }
 
@@ -96,6 +103,9 @@ namespace Evolution.Host
                 text.Append("  tooltip card: [").Append(toolTipCard.cardMesh.materials[1].name).Append("]\n");
             DescribeHistory(playSpace, text);
         }
+
+        private static bool Glows(BadgeContainer badges) =>
+            Enumerable.Range(0, badges.Count).Any(s => badges.GetItem(s).SpeciesGlow.GlowFX.activeInHierarchy);
 
         // In the play space the object lines leave out what the table's lines describe (the players' badges and hands,
         // the food cards, the watering hole, the nameplates, the status bar and the tool tip) and what the game hides by
@@ -134,7 +144,7 @@ namespace Evolution.Host
                         FeedingRoundInfo round = feeding.FeedingRoundInfo;
                         text.Append("round ").Append(round.Round).Append(" feeding: ").Append(string.Join("; ", Enumerable.Range(0, feeding.PlayerNames.Count).Select(p =>
                             feeding.PlayerNames[p] + " food " + round.FoodCollected.ElementAtOrDefault(p) + ", starved " + round.PopulationStarved.ElementAtOrDefault(p)
-                            + ", lost to carnivores " + round.PopulationLostToCarnivores.ElementAtOrDefault(p) + ", extinct " + round.SpeciesExtinct.ElementAtOrDefault(p))));
+                            + ", lost to carnivores " + round.PopulationLostToCarnivores.ElementAtOrDefault(p) + ", extinct " + (round.ExtinctSpecies.ElementAtOrDefault(p)?.Snapshots.Count ?? 0))));
                         break;
                 }
                 text.Append('\n');

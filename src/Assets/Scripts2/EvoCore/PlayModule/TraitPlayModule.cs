@@ -397,7 +397,7 @@ public class TraitPlayModule
     #region OnUndo_AddPopulation
     public void OnAddPopulationUndoUpdateGameState(TraitAction traitAction)
     {
-        traitAction.species.UpdatePopulation(traitAction.species.Population - 1, SpeciesStatChangeType.Undo);
+        traitAction.species.UpdatePopulation(traitAction.species.Population - 1, SpeciesStatChangeType.Undo, false);
         _evoAPI.RemoveFromDiscardPile(traitAction.player, traitAction.traitCard);
     }
 
@@ -413,7 +413,7 @@ public class TraitPlayModule
     #region OnUndo_AddBodySize
     public void OnAddBodySizeUndoUpdateGameState(TraitAction traitAction)
     {
-        traitAction.species.UpdateBodySize(traitAction.species.BodySize - 1, SpeciesStatChangeType.Undo);
+        traitAction.species.UpdateBodySize(traitAction.species.BodySize - 1, SpeciesStatChangeType.Undo, false);
         _evoAPI.RemoveFromDiscardPile(traitAction.player, traitAction.traitCard);
     }
 
