@@ -166,6 +166,10 @@ namespace Evolution.Tests
             screen = Run("screen");
             Assert.DoesNotContain("p1.s2", screen);
             Assert.Contains("[FatTissue", screen);
+            // Undoing the body size takes off the one it added
+            Run("click undo", "wait 3");
+            Assert.Contains("p1.s1: population 2, body size 1,", Run("screen"));
+            Play("Burrowing", "p1.s1.size");
 
             Run("click endturn");
             Assert.True(WaitUntil(() => Api.ActivePhase != Phase.TRAIT_PLAY));
@@ -197,6 +201,7 @@ namespace Evolution.Tests
         public void AHerbivoreFeedsByClickAndACarnivoreAttacksThePreyItCanTakeButNotTheOneItCannot()
         {
             StartFeeding("Carnivore");
+            Assert.Contains("turn: p1 Human - your move", Run("screen"));
             Run("click p1.s2");
             Assert.True(WaitForMyTurn(Phase.FEEDING));
             Assert.Contains("p1.s2: population 2, body size 1, food 1", Run("screen"));
