@@ -412,7 +412,7 @@ namespace Evolution.Tests
             Run("drag card1 foodspot");
             Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled, 120f));
             string screen = Run("screen");
-            Assert.Contains("history: round 1 feeding: Human food 0, starved 1", screen);
+            Assert.Contains("history: round 1 feeding: Human food 0, starved 1, lost to carnivores 0, extinct 1", screen);
             Assert.Contains("p1.s1: population 1, body size 1, food 0, traits -", screen);
             Assert.Contains("p2.s1: population 1, body size 1, food 0, traits -", screen);
         }
