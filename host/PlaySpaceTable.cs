@@ -101,6 +101,11 @@ namespace Evolution.Host
             CardView toolTipCard = playSpace.WorldSpaceUI.ToolTipCard.CardView;
             if (toolTipCard.gameObject.activeInHierarchy && toolTipCard.cardMesh.materials.Length > 1)
                 text.Append("  tooltip card: [").Append(toolTipCard.cardMesh.materials[1].name).Append("]\n");
+            // The end-game tally's rank badges, once its count is done
+            var ranks = playSpace.UIController.EndGamePipTally.EndGameNameTemplates
+                .Where(n => n.RankingSprite != null && n.RankingSprite.enabled && n.RankingSprite.sprite != null && n.RankingSprite.gameObject.activeInHierarchy)
+                .OrderBy(n => n.RankingSprite.sprite.name).Select(n => n.RankingSprite.sprite.name + " " + n.PlayerNameText.text + " " + n.TotalPointsUIText.text).ToList();
+            if (ranks.Count > 0) text.Append("  ranking: ").Append(string.Join(", ", ranks)).Append('\n');
             DescribeHistory(playSpace, text);
         }
 

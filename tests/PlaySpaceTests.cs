@@ -282,6 +282,7 @@ namespace Evolution.Tests
             string[] names = screen.Split('\n').Where(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/PlayerName")).ToArray();
             Assert.Equal(2, names.Length);
             Assert.Contains(names, l => l.EndsWith("\"Human\""));
+            Assert.Contains("  ranking: Rank1 ", screen);
             Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("FinalScores/EndGameNameTemplate(Clone)/Total/")));
 
             screen = Run("click DiscoveriesTab", "screen");
