@@ -25,10 +25,10 @@ namespace Evolution.Tests
         }
 
         // The other player: the built host program, its commands on standard input, its screen on standard output
-        private static Process OtherPlayer(string server, string commands, string data = null)
+        private static Process OtherPlayer(string server, string commands, string data = null, string options = "")
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
-            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + (data ?? NewDirectory("online")) + "\" --server \"" + server + "\" --seed 2")
+            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + (data ?? NewDirectory("online")) + "\" --server \"" + server + "\" --seed 2" + options)
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
             };
@@ -203,11 +203,13 @@ namespace Evolution.Tests
             }
         }
 
-        // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat brings the invitation
-        private static Process InvitedFriend(string server, string answerCommands)
+        // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat
+        // brings the invitation to the menu, or, started in the play scene (its quick-play AI picked in the first run), to its single-player game
+        private static Process InvitedFriend(string server, string answerCommands, bool inPlaySpace = false)
         {
             string data = NewDirectory("online");
-            Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\nquit\n", data);
+            string quickplay = inPlaySpace ? "click MainMenuTab\nclick LocalButton\nclick QuickplayButton\nwait 1\nclick Beginner_Balanced\nwait 1\n" : "";
+            Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\n" + quickplay + "quit\n", data);
             first.StandardOutput.ReadToEnd();
             first.WaitForExit();
             HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
@@ -216,7 +218,8 @@ namespace Evolution.Tests
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
             Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
-            return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
+            return inPlaySpace ? OtherPlayer(server, "wait 6\nscreen\n" + answerCommands, data, " --scene PlaySpace")
+                : OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
 
         [Fact]
@@ -265,6 +268,30 @@ namespace Evolution.Tests
                 Run("frames 2");
                 Assert.False(lobby.SelectedPersonalities[0].Human);
                 Assert.False(lobby.SelectedPersonalities[1].IsActive);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void AnInvitationDuringASinglePlayerGameShowsInThePlaySpaceAndAcceptLeavesForThePrivateLobby()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "click AcceptButton\nwait 8\nscreen\n", true);
+                Until(() => PlatformManager.Instance.PlayersInRoom == 2, 30);
+                Assert.Equal(2, PlatformManager.Instance.PlayersInRoom);
+                Until(() => other.HasExited, 20);
+                string screen = other.StandardOutput.ReadToEnd();
+                int accept = screen.IndexOf("> click AcceptButton");
+                Assert.Contains("PlaySpace/PlaySpaceCanvas/InviteDialog/AcceptButton", screen.Substring(0, accept));
+                Assert.Contains("[scene MainMenu]", screen.Substring(accept));
+                Assert.Contains("OnlineScroll/PrivateLobby/", screen.Substring(accept));
             }
             finally
             {
