@@ -139,6 +139,36 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void APlayerWhoJoinsTheLobbyLaterGetsItsEarlierChatInTheLobbyAndInTheGame()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // The other player waits alone in the matchmaker's room and chats; this one joins after the message is on the server
+                EngineLoop.Shutdown();
+                other = OtherPlayer(server, ToMatchmaker + "wait 20\ntype Matchmaker/ChatMessage before-you-came\nwait 60\n");
+                string chat = Path.Combine(server, "chat.json");
+                for (int i = 0; i < 120 && !(File.Exists(chat) && File.ReadAllText(chat).Contains("before-you-came")); i++) global::System.Threading.Thread.Sleep(250);
+                HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+                Run(ToMatchmaker);
+                FieldGuideMatchmaker lobby = UnityEngine.Object.FindObjectOfType<FieldGuideMatchmaker>();
+                Until(() => lobby.ChatView.DataSource.Any(line => line.Incoming), 10);
+                Assert.Contains(lobby.ChatView.DataSource, line => line.Incoming && line.Message == "before-you-came");
+
+                // The game's chat view reloads the room's channel
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 30);
+                Run("wait 1");
+                var game = UnityEngine.Object.FindObjectOfType<PlaySpaceChat>().GameChatView;
+                Assert.Single(game.DataSource, line => line.Incoming && line.Message == "before-you-came");
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
         public void PlayVsAIFromTheMatchmakerStartsAGameAgainstThreeAIs()
         {
             EngineLoop.Shutdown();
