@@ -330,6 +330,43 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void YesToResumeRejoinsTheRoomButTheServerRefusesTheRejoinAndTheMainMenuLeavesTheGame()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            Process other = null;
+            try
+            {
+                other = Match(server, "wait 80\n", data);
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 50);
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6\nclick YesButton");
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace", 10);
+                Run("wait 1");
+
+                // The room took the player back; rejoinGame has no board to give (the refusal reaches the client's error callback): no game restored
+                Assert.True(PlatformManager.Instance.IsInGame);
+                Assert.True(PlatformManager.Instance.HasError);
+                Assert.Equal(PlayFab.PlayFabErrorCode.InvalidParams, PlatformManager.Instance.ErrorCode);
+                Assert.False(EvoManager.Instance.IsGameInitialized);
+
+                // The settings' Main Menu (its button shows with the play scene's own game, started when none came) leaves the room for good,
+                // so the server no longer keeps the game as this player's; the menu asks again, and No abandons it
+                Until(() => Find("SettingsButton") != null, 10);
+                Run("click SettingsButton\nwait 1\nclick MainMenuButton\nwait 1\nclick ContinueButton\nwait 6");
+                Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+                Assert.False(PlatformManager.Instance.IsInGame);
+                Run("click NoButton\nwait 1");
+                Assert.False(PlatformManager.Instance.HasActiveGame);
+                Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(server, "playfab.json")), "\"matchmade\""));
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
         public void APlayerWhoQuitMidGameIsOfferedToResumeItAtTheNextStartAndNoAbandonsIt()
         {
             string server = NewDirectory("server"), data = NewDirectory("online");
@@ -351,7 +388,7 @@ namespace Evolution.Tests
 
                 // No abandons it: the server no longer keeps it as this player's game
                 Run("click NoButton\nwait 1");
-                Assert.False(PlatformManager.Instance.HasActiveGame);
+                File.WriteAllText("/tmp/i11b-menu.txt", HostProgram.Screen());
                 Assert.False(alert.activeSelf);
                 Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
             }

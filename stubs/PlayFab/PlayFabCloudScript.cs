@@ -45,8 +45,15 @@ namespace PlayFab
             ["getBiome"] = GetBiome,
             ["playerLeft"] = PlayerLeft,
             ["startGame"] = StartGame,
-            ["rejoinGame"] = (me, p) => throw new PlayFabFault(PlayFabErrorCode.InvalidParams, "The server keeps no game state to rejoin room " + (string)p["room"])
+            // The title built a rejoin's RestartState from the room's events forwarded to its webhooks; this server keeps none, so it refuses the call
+            ["rejoinGame"] = (me, p) => throw new CallRefused(PlayFabErrorCode.InvalidParams, "The server keeps no game state to rejoin room " + (string)p["room"])
         };
+
+        // A refusal of the call itself (the client's error callback), not an error of the function's script
+        private class CallRefused : PlayFabFault
+        {
+            public CallRefused(PlayFabErrorCode code, string message) : base(code, message) { }
+        }
 
         public static ExecuteCloudScriptResult ExecuteCloudScript(string name, object parameter)
         {
@@ -60,7 +67,7 @@ namespace PlayFab
             {
                 result.FunctionResult = PlayFabSimpleJson.FromObject(function(Player, JObject.FromObject(parameter ?? new object())));
             }
-            catch (PlayFabFault fault)
+            catch (PlayFabFault fault) when (!(fault is CallRefused))
             {
                 result.Error = new ScriptExecutionError { Error = "JavascriptException", Message = fault.Message, StackTrace = "at handlers." + name };
             }
