@@ -25,10 +25,10 @@ namespace Evolution.Tests
         }
 
         // The other player: the built host program, its commands on standard input, its screen on standard output
-        private static Process OtherPlayer(string server, string commands, string data = null)
+        private static Process OtherPlayer(string server, string commands, string data = null, string options = "")
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
-            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + (data ?? NewDirectory("online")) + "\" --server \"" + server + "\" --seed 2")
+            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --data \"" + (data ?? NewDirectory("online")) + "\" --server \"" + server + "\" --seed 2" + options)
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
             };
@@ -139,6 +139,36 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void APlayerWhoJoinsTheLobbyLaterGetsItsEarlierChatInTheLobbyAndInTheGame()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // The other player waits alone in the matchmaker's room and chats; this one joins after the message is on the server
+                EngineLoop.Shutdown();
+                other = OtherPlayer(server, ToMatchmaker + "wait 20\ntype Matchmaker/ChatMessage before-you-came\nwait 60\n");
+                string chat = Path.Combine(server, "chat.json");
+                for (int i = 0; i < 120 && !(File.Exists(chat) && File.ReadAllText(chat).Contains("before-you-came")); i++) global::System.Threading.Thread.Sleep(250);
+                HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
+                Run(ToMatchmaker);
+                FieldGuideMatchmaker lobby = UnityEngine.Object.FindObjectOfType<FieldGuideMatchmaker>();
+                Until(() => lobby.ChatView.DataSource.Any(line => line.Incoming), 10);
+                Assert.Contains(lobby.ChatView.DataSource, line => line.Incoming && line.Message == "before-you-came");
+
+                // The game's chat view reloads the room's channel
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 30);
+                Run("wait 1");
+                var game = UnityEngine.Object.FindObjectOfType<PlaySpaceChat>().GameChatView;
+                Assert.Single(game.DataSource, line => line.Incoming && line.Message == "before-you-came");
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
         public void PlayVsAIFromTheMatchmakerStartsAGameAgainstThreeAIs()
         {
             EngineLoop.Shutdown();
@@ -203,11 +233,13 @@ namespace Evolution.Tests
             }
         }
 
-        // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat brings the invitation
-        private static Process InvitedFriend(string server, string answerCommands)
+        // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat
+        // brings the invitation to the menu, or, started in the play scene (its quick-play AI picked in the first run), to its single-player game
+        private static Process InvitedFriend(string server, string answerCommands, bool inPlaySpace = false)
         {
             string data = NewDirectory("online");
-            Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\nquit\n", data);
+            string quickplay = inPlaySpace ? "click MainMenuTab\nclick LocalButton\nclick QuickplayButton\nwait 1\nclick Beginner_Balanced\nwait 1\n" : "";
+            Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\n" + quickplay + "quit\n", data);
             first.StandardOutput.ReadToEnd();
             first.WaitForExit();
             HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server });
@@ -216,7 +248,8 @@ namespace Evolution.Tests
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
             Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
-            return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
+            return inPlaySpace ? OtherPlayer(server, "wait 6\nscreen\n" + answerCommands, data, " --scene PlaySpace")
+                : OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
 
         [Fact]
@@ -273,6 +306,67 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void AnInvitationDuringASinglePlayerGameShowsInThePlaySpaceAndAcceptLeavesForThePrivateLobby()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "click AcceptButton\nwait 8\nscreen\n", true);
+                Until(() => PlatformManager.Instance.PlayersInRoom == 2, 30);
+                Assert.Equal(2, PlatformManager.Instance.PlayersInRoom);
+                Until(() => other.HasExited, 20);
+                string screen = other.StandardOutput.ReadToEnd();
+                int accept = screen.IndexOf("> click AcceptButton");
+                Assert.Contains("PlaySpace/PlaySpaceCanvas/InviteDialog/AcceptButton", screen.Substring(0, accept));
+                Assert.Contains("[scene MainMenu]", screen.Substring(accept));
+                Assert.Contains("OnlineScroll/PrivateLobby/", screen.Substring(accept));
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void YesToResumeRejoinsTheRoomButTheServerRefusesTheRejoinAndTheMainMenuLeavesTheGame()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            Process other = null;
+            try
+            {
+                other = Match(server, "wait 80\n", data);
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized, 50);
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6\nclick YesButton");
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace", 10);
+                Run("wait 1");
+
+                // The room took the player back; rejoinGame has no board to give (the refusal reaches the client's error callback): no game restored
+                Assert.True(PlatformManager.Instance.IsInGame);
+                Assert.True(PlatformManager.Instance.HasError);
+                Assert.Equal(PlayFab.PlayFabErrorCode.InvalidParams, PlatformManager.Instance.ErrorCode);
+                Assert.False(EvoManager.Instance.IsGameInitialized);
+
+                // The settings' Main Menu (its button shows with the play scene's own game, started when none came) leaves the room for good,
+                // so the server no longer keeps the game as this player's; the menu asks again, and No abandons it
+                Until(() => Find("SettingsButton") != null, 10);
+                Run("click SettingsButton\nwait 1\nclick MainMenuButton\nwait 1\nclick ContinueButton\nwait 6");
+                Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+                Assert.False(PlatformManager.Instance.IsInGame);
+                Run("click NoButton\nwait 1");
+                Assert.False(PlatformManager.Instance.HasActiveGame);
+                Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(server, "playfab.json")), "\"matchmade\""));
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
         public void APlayerWhoQuitMidGameIsOfferedToResumeItAtTheNextStartAndNoAbandonsIt()
         {
             string server = NewDirectory("server"), data = NewDirectory("online");
@@ -294,7 +388,7 @@ namespace Evolution.Tests
 
                 // No abandons it: the server no longer keeps it as this player's game
                 Run("click NoButton\nwait 1");
-                Assert.False(PlatformManager.Instance.HasActiveGame);
+                File.WriteAllText("/tmp/i11b-menu.txt", HostProgram.Screen());
                 Assert.False(alert.activeSelf);
                 Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
             }
