@@ -138,6 +138,98 @@ namespace Evolution.Tests
             }
         }
 
+        private static string Lines(string screen, string pattern) =>
+            string.Join("\n", screen.Split('\n').Where(l => global::System.Text.RegularExpressions.Regex.IsMatch(l, pattern)));
+
+        [Fact]
+        public void RelayedTraitPlaysUndoEndTurnAndFeedingShowTheSameRoundInBoth()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // The other plays its food card, ends its trait play and feeds as its turns come, and shows its screen in round 2
+                string turns = string.Concat(Enumerable.Repeat("wait 2\nclick endturn\nclick p1.s1\nclick p2.s1\n", 18));
+                other = Match(server, "wait 48\ndrag card1 foodspot\n" + turns + "screen\n");
+                Core.API.EvoApi api = null;
+                Until(() => (api = EvoManager.Instance.EvoAPI) != null && EvoManager.Instance.IsGameInitialized && api.ActivePhase == Core.API.Phase.FOOD_CARD
+                    && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 50);
+                Run("wait 2\ndrag card1 foodspot");
+                Until(() => Evolution.Host.PlaySpaceTable.Resolve("endturn").activeInHierarchy, 25);
+
+                // A trait taken back, a new species, a body size and a trait on the new species, then the end of the turn
+                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
+                Run("drag card1 " + me + ".s1.trait1\nwait 2\nclick undo\nwait 2");
+                Run("drag card1 " + me + ".right\nwait 2\ndrag card1 " + me + ".s1.size\nwait 2\ndrag card1 " + me + ".s2.trait1\nwait 2\nclick endturn");
+                string played = HostProgram.Screen();
+                Assert.Contains(me + ".s1: population 1, body size 2, food 0, traits -", played);
+                Assert.Matches(me + @"\.s2: population 1, body size 1, food 0, traits \w+", played);
+                for (int i = 0; i < 60 && api.CurrentRound == 1; i++)
+                {
+                    Run("wait 1");
+                    if (api.ActivePhase == Core.API.Phase.FEEDING && api.ActivePlayer == EvoManager.Instance.LocalPlayerIndex) Run("click " + me + ".s1\nclick " + me + ".s2");
+                }
+                Until(() => api.ActivePhase == Core.API.Phase.FOOD_CARD, 15);
+                string mine = HostProgram.Screen();
+
+                // The other's screen, in the same round: the same species, hands and history lines of round 1
+                Until(() => other.HasExited, 60);
+                string screen = other.StandardOutput.ReadToEnd();
+                screen = screen.Substring(screen.LastIndexOf("scene: PlaySpace", StringComparison.Ordinal));
+                Assert.Contains("game: round 2, phase FOOD_CARD", screen);
+                string table = @"^    p\d\.s\d: |^  history: round 1 ";
+                Assert.Equal(Lines(mine, table), Lines(screen, table));
+                Assert.Matches("round 1 trait play: .*\\w", Lines(screen, table));
+                Assert.Equal(Lines(mine, @"^  p\d ").Split('\n').Select(l => l.Substring(l.IndexOf(", cards", StringComparison.Ordinal))),
+                    Lines(screen, @"^  p\d ").Split('\n').Select(l => l.Substring(l.IndexOf(", cards", StringComparison.Ordinal))));
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void AGamePlayedToItsEndIsNoLongerThePlayersGameToResumeAtTheNextStart()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            Process other = null;
+            try
+            {
+                // The other player quits once the game has begun: an AI plays its seat, and this player plays on to the game's end
+                other = Match(server, "wait 50\nquit\n", data);
+                Until(() => other.HasExited, 60);
+                Until(() => EvoManager.Instance.IsGameInitialized && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD, 20);
+                Core.API.EvoApi api = EvoManager.Instance.EvoAPI;
+                string store = Path.Combine(server, "playfab.json");
+                Assert.Equal(2, global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\"").Count);
+                PlaySpaceController playSpace = EvoManager.Instance.PlaySpaceController;
+                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
+                for (int i = 0; i < 6000 && api.ActivePhase != Core.API.Phase.GAME_END; i++)
+                {
+                    for (int f = 0; f < 15; f++) EngineLoop.Step(HostProgram.FrameTime);
+                    if (!playSpace.AnimationQueue.IsEmpty()) continue;
+                    if (api.ActivePhase == Core.API.Phase.FOOD_CARD && !playSpace.GetLocalPlayerCardContainer().IsDisabled) Run("drag card1 foodspot");
+                    else if (playSpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) Run("click endturn");
+                    else if (api.ActivePhase == Core.API.Phase.FEEDING && api.ActivePlayer == EvoManager.Instance.LocalPlayerIndex) Run("click " + me + ".s1");
+                }
+                Assert.Equal(Core.API.Phase.GAME_END, api.ActivePhase);
+                // This player's game is over on the server too; the other's, who quit mid-game, is still its to resume
+                Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
+
+                // The player quits at the final scores and starts again: no online game is offered to resume
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6");
+                Assert.False(PlatformManager.Instance.HasActiveGame);
+                Assert.False(Find("YesNoAlert")?.activeSelf ?? false);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
         [Fact]
         public void PlayVsAIFromTheMatchmakerStartsAGameAgainstThreeAIs()
         {

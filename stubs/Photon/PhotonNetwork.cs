@@ -270,12 +270,15 @@ public static class PhotonNetwork
     public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
     {
         if (room == null) return false;
-        return Write(() =>
+        string roomName = room.Name;
+        bool raised = Write(() =>
         {
             if (room == null) return false;
             room.Events.Add(new RoomEvent { Code = eventCode, Content = eventContent as Hashtable, Sender = player.ID });
             return true;
         });
+        if (raised && options != null && options.ForwardToWebhook) PlayFab.PlayFabServer.EventRaised(player.UserId, roomName, eventCode, eventContent as Hashtable);
+        return raised;
     }
 
     internal static Room FindRoom(string name) => Read(() => Rooms().FirstOrDefault(r => r.Name == name));

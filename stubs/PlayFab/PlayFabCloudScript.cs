@@ -263,7 +263,7 @@ namespace PlayFab
         }
 
         // A started game is the "matchmade" room of each of its players (read at login: the client offers to rejoin it) until
-        // the player leaves it for good or abandons it (playerLeft without a seat); a seat dropped by the host keeps it.
+        // the player reaches its end, leaves it for good or abandons it (playerLeft without a seat); a seat dropped by the host keeps it.
         private const string MATCHMADE = "matchmade";
 
         private static void SetMatchmade(PlayFabAccount a, string roomName)
@@ -287,6 +287,16 @@ namespace PlayFab
 
         /// <summary>Photon's leave webhook: a player who left a room for good (not inactive) has left its game.</summary>
         internal static void LeftRoom(string userId, string roomName) => Shared(() => { LeftGame(ById(userId), roomName); return true; });
+
+        // Photon's event webhook (events raised with ForwardToWebhook): a client ready at the game's last phase (the game's
+        // EVENT_CLIENT_PHASE_READY, 4, with its phase "ph" GAME_END, 7) has finished the game, no longer its game to resume.
+        private const byte EVENT_CLIENT_PHASE_READY = 4;
+        private const int PHASE_GAME_END = 7;
+
+        internal static void EventRaised(string userId, string roomName, byte code, ExitGames.Client.Photon.Hashtable content)
+        {
+            if (code == EVENT_CLIENT_PHASE_READY && content?["ph"] is int phase && phase == PHASE_GAME_END) LeftRoom(userId, roomName);
+        }
 
         private static object NewStartState(Room room)
         {
