@@ -230,6 +230,7 @@ namespace Evolution.Host
             else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp) { tmp.text = value; tmp.onEndEdit.Invoke(value); }
             else if (go.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
             else if (go.GetComponent<Dropdown>() is Dropdown dropdown) dropdown.value = int.Parse(value, CultureInfo.InvariantCulture);
+            else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmpDropdown) tmpDropdown.value = int.Parse(value, CultureInfo.InvariantCulture);
             else throw new ArgumentException("no input field on " + go.name);
         }
 

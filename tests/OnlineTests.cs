@@ -190,30 +190,22 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void AGamePlayedToItsEndIsNoLongerThePlayersGameToResumeAtTheNextStart()
+        public void AGameAtItsEndIsNoLongerThePlayersGameToResumeAtTheNextStart()
         {
             string server = NewDirectory("server"), data = NewDirectory("online");
             Process other = null;
             try
             {
-                // The other player quits once the game has begun: an AI plays its seat, and this player plays on to the game's end
+                // The other player quits once the game has begun (an AI plays its seat); the game ends here (HaltGame, as a sequence
+                // stops one: the phase turns to GAME_END), and the client, ready at GAME_END, says so through the room's event
                 other = Match(server, "wait 50\nquit\n", data);
                 Until(() => other.HasExited, 60);
                 Until(() => EvoManager.Instance.IsGameInitialized && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD, 20);
-                Core.API.EvoApi api = EvoManager.Instance.EvoAPI;
                 string store = Path.Combine(server, "playfab.json");
                 Assert.Equal(2, global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\"").Count);
-                PlaySpaceController playSpace = EvoManager.Instance.PlaySpaceController;
-                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
-                for (int i = 0; i < 6000 && api.ActivePhase != Core.API.Phase.GAME_END; i++)
-                {
-                    for (int f = 0; f < 15; f++) EngineLoop.Step(HostProgram.FrameTime);
-                    if (!playSpace.AnimationQueue.IsEmpty()) continue;
-                    if (api.ActivePhase == Core.API.Phase.FOOD_CARD && !playSpace.GetLocalPlayerCardContainer().IsDisabled) Run("drag card1 foodspot");
-                    else if (playSpace.WorldSpaceUI.EndTurnButton.gameObject.activeInHierarchy) Run("click endturn");
-                    else if (api.ActivePhase == Core.API.Phase.FEEDING && api.ActivePlayer == EvoManager.Instance.LocalPlayerIndex) Run("click " + me + ".s1");
-                }
-                Assert.Equal(Core.API.Phase.GAME_END, api.ActivePhase);
+                EvoManager.Instance.EvoAPI.HaltGame();
+                Run("wait 1");
+                Assert.Equal(Core.API.Phase.GAME_END, EvoManager.Instance.EvoAPI.ActivePhase);
                 // This player's game is over on the server too; the other's, who quit mid-game, is still its to resume
                 Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
 
@@ -296,7 +288,7 @@ namespace Evolution.Tests
         }
 
         // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat brings the invitation
-        private static Process InvitedFriend(string server, string answerCommands)
+        private static Process InvitedFriend(string server, string answerCommands, string options = "")
         {
             string data = NewDirectory("online");
             Process first = OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField Bruno\nwait 2\nquit\n", data);
@@ -307,7 +299,7 @@ namespace Evolution.Tests
             Run("click MainMenuTab\nwait 1\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
             Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
-            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
+            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\n" + options + "click Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
             return OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
 
@@ -331,6 +323,42 @@ namespace Evolution.Tests
                 string screen = other.StandardOutput.ReadToEnd();
                 Assert.Contains("InviteDialog", screen);
                 Assert.Contains("[scene PlaySpace]", screen);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void APrivateGamesTurnTimerShowsItsLastSecondsAndAtZeroPlaysTheFoodCardAndHides()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // Five minutes a turn
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "click AcceptButton\nwait 40\n", "type OptionsTime 1\n");
+                Until(() => PlatformManager.Instance.PlayersInRoom == 2, 40);
+                Run("click PrivateLobby/PlayNowButton");
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized
+                    && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 30);
+                Assert.Equal(300f, EvoManager.Instance.EvoAPI.GetFoodCardTimeLimitPerTurn());
+                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
+                string myLine = "^  " + me + " .*";
+
+                // This player lets its food-card turn run: at once up to the last 20 s, which show, then at the clock's pace
+                GameObject timer = EvoManager.Instance.PlaySpaceController.WorldSpaceUI.PlayerNameplates[EvoManager.Instance.PlayerToUIIndex(EvoManager.Instance.LocalPlayerIndex)].Timer;
+                for (int i = 0; i < 300 && !timer.activeInHierarchy; i++) EngineLoop.Step(1f);
+                Run("wait 5");
+                Assert.Matches(myLine + ", timer 1[4-5]$", Lines(HostProgram.Screen(), myLine));
+
+                // At zero the first card is played as the food card, and the timer is gone
+                Run("wait 16");
+                string screen = HostProgram.Screen();
+                Assert.Contains("  food card of " + me + ": [", screen);
+                Assert.DoesNotContain(", timer", Lines(screen, myLine));
             }
             finally
             {

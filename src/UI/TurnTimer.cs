@@ -142,7 +142,6 @@ public class TurnTimer : MonoBehaviour {
 
     private void OnPlayerFinishedTurn (int playerNum) {
         TimerData timerData = _timerDataArray[playerNum];
-        timerData.ResetTimer();
         if (timerData.ShowPlayerTimer) {
             HideTimer(playerNum);
 
@@ -155,6 +154,7 @@ public class TurnTimer : MonoBehaviour {
                 }
             }
         }
+        timerData.ResetTimer();
     }
 
     public void OnLocalPlayerTookTurn () {
