@@ -138,6 +138,90 @@ namespace Evolution.Tests
             }
         }
 
+        private static string Lines(string screen, string pattern) =>
+            string.Join("\n", screen.Split('\n').Where(l => global::System.Text.RegularExpressions.Regex.IsMatch(l, pattern)));
+
+        [Fact]
+        public void RelayedTraitPlaysUndoEndTurnAndFeedingShowTheSameRoundInBoth()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // The other plays its food card, ends its trait play and feeds as its turns come, and shows its screen in round 2
+                string turns = string.Concat(Enumerable.Repeat("wait 2\nclick endturn\nclick p1.s1\nclick p2.s1\n", 18));
+                other = Match(server, "wait 48\ndrag card1 foodspot\n" + turns + "screen\n");
+                Core.API.EvoApi api = null;
+                Until(() => (api = EvoManager.Instance.EvoAPI) != null && EvoManager.Instance.IsGameInitialized && api.ActivePhase == Core.API.Phase.FOOD_CARD
+                    && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 50);
+                Run("wait 2\ndrag card1 foodspot");
+                Until(() => Evolution.Host.PlaySpaceTable.Resolve("endturn").activeInHierarchy, 25);
+
+                // A trait taken back, a new species, a body size and a trait on the new species, then the end of the turn
+                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
+                Run("drag card1 " + me + ".s1.trait1\nwait 2\nclick undo\nwait 2");
+                Run("drag card1 " + me + ".right\nwait 2\ndrag card1 " + me + ".s1.size\nwait 2\ndrag card1 " + me + ".s2.trait1\nwait 2\nclick endturn");
+                string played = HostProgram.Screen();
+                Assert.Contains(me + ".s1: population 1, body size 2, food 0, traits -", played);
+                Assert.Matches(me + @"\.s2: population 1, body size 1, food 0, traits \w+", played);
+                for (int i = 0; i < 60 && api.CurrentRound == 1; i++)
+                {
+                    Run("wait 1");
+                    if (api.ActivePhase == Core.API.Phase.FEEDING && api.ActivePlayer == EvoManager.Instance.LocalPlayerIndex) Run("click " + me + ".s1\nclick " + me + ".s2");
+                }
+                Until(() => api.ActivePhase == Core.API.Phase.FOOD_CARD, 15);
+                string mine = HostProgram.Screen();
+
+                // The other's screen, in the same round: the same species, hands and history lines of round 1
+                Until(() => other.HasExited, 60);
+                string screen = other.StandardOutput.ReadToEnd();
+                screen = screen.Substring(screen.LastIndexOf("scene: PlaySpace", StringComparison.Ordinal));
+                Assert.Contains("game: round 2, phase FOOD_CARD", screen);
+                string table = @"^    p\d\.s\d: |^  history: round 1 ";
+                Assert.Equal(Lines(mine, table), Lines(screen, table));
+                Assert.Matches("round 1 trait play: .*\\w", Lines(screen, table));
+                Assert.Equal(Lines(mine, @"^  p\d ").Split('\n').Select(l => l.Substring(l.IndexOf(", cards", StringComparison.Ordinal))),
+                    Lines(screen, @"^  p\d ").Split('\n').Select(l => l.Substring(l.IndexOf(", cards", StringComparison.Ordinal))));
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void AGameAtItsEndIsNoLongerThePlayersGameToResumeAtTheNextStart()
+        {
+            string server = NewDirectory("server"), data = NewDirectory("online");
+            Process other = null;
+            try
+            {
+                // The other player quits once the game has begun (an AI plays its seat); the game ends here (HaltGame, as a sequence
+                // stops one: the phase turns to GAME_END), and the client, ready at GAME_END, says so through the room's event
+                other = Match(server, "wait 50\nquit\n", data);
+                Until(() => other.HasExited, 60);
+                Until(() => EvoManager.Instance.IsGameInitialized && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD, 20);
+                string store = Path.Combine(server, "playfab.json");
+                Assert.Equal(2, global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\"").Count);
+                EvoManager.Instance.EvoAPI.HaltGame();
+                Run("wait 1");
+                Assert.Equal(Core.API.Phase.GAME_END, EvoManager.Instance.EvoAPI.ActivePhase);
+                // This player's game is over on the server too; the other's, who quit mid-game, is still its to resume
+                Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
+
+                // The player quits at the final scores and starts again: no online game is offered to resume
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", data, "--seed", "1", "--server", server });
+                Run("wait 1\nclick ContinueButton\nwait 6");
+                Assert.False(PlatformManager.Instance.HasActiveGame);
+                Assert.False(Find("YesNoAlert")?.activeSelf ?? false);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
         [Fact]
         public void APlayerWhoJoinsTheLobbyLaterGetsItsEarlierChatInTheLobbyAndInTheGame()
         {
@@ -235,7 +319,7 @@ namespace Evolution.Tests
 
         // The invited friend (an account named Bruno made by a first run) starts again after the host's Play Now: its login heartbeat
         // brings the invitation to the menu, or, started in the play scene (its quick-play AI picked in the first run), to its single-player game
-        private static Process InvitedFriend(string server, string answerCommands, bool inPlaySpace = false)
+        private static Process InvitedFriend(string server, string answerCommands, bool inPlaySpace = false, string options = "")
         {
             string data = NewDirectory("online");
             string quickplay = inPlaySpace ? "click MainMenuTab\nclick LocalButton\nclick QuickplayButton\nwait 1\nclick Beginner_Balanced\nwait 1\n" : "";
@@ -247,7 +331,7 @@ namespace Evolution.Tests
             Run("click MainMenuTab\nwait 1\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
             UnityEngine.Purchasing.TestStore.CompletePurchase("com.dalteza.evolutiongame.unlock");
             Run("click Paywall(Clone)/BuyButton\nframes 2\nwait 1\nclick ContinueButton\nwait 6\nclick OnlineButton\nwait 1\nclick MultiplayerButton\nwait 1");
-            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\nclick Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
+            Run("drag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot2\ndrag FriendTemplate(Clone)/Friend Multiplayer/Players/Slot3\nclick AIButton\ndrag Beginner_Balanced Multiplayer/Players/Slot3\nclick OptionsButton\nclick BiomeRightButton\n" + options + "click Multiplayer/OptionsDialog/CloseButton\nclick PlayNowButton\nwait 1");
             return inPlaySpace ? OtherPlayer(server, "wait 6\nscreen\n" + answerCommands, data, " --scene PlaySpace")
                 : OtherPlayer(server, "wait 1\nclick ContinueButton\nwait 6\nscreen\n" + answerCommands, data);
         }
@@ -272,6 +356,42 @@ namespace Evolution.Tests
                 string screen = other.StandardOutput.ReadToEnd();
                 Assert.Contains("InviteDialog", screen);
                 Assert.Contains("[scene PlaySpace]", screen);
+            }
+            finally
+            {
+                Finish(other);
+            }
+        }
+
+        [Fact]
+        public void APrivateGamesTurnTimerShowsItsLastSecondsAndAtZeroPlaysTheFoodCardAndHides()
+        {
+            string server = NewDirectory("server");
+            Process other = null;
+            try
+            {
+                // Five minutes a turn
+                EngineLoop.Shutdown();
+                other = InvitedFriend(server, "click AcceptButton\nwait 40\n", options: "type OptionsTime 1\n");
+                Until(() => PlatformManager.Instance.PlayersInRoom == 2, 40);
+                Run("click PrivateLobby/PlayNowButton");
+                Until(() => SceneManager.GetActiveScene().name == "PlaySpace" && EvoManager.Instance.IsGameInitialized
+                    && EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 30);
+                Assert.Equal(300f, EvoManager.Instance.EvoAPI.GetFoodCardTimeLimitPerTurn());
+                string me = "p" + (EvoManager.Instance.LocalPlayerIndex + 1);
+                string myLine = "^  " + me + " .*";
+
+                // This player lets its food-card turn run: at once up to the last 20 s, which show, then at the clock's pace
+                GameObject timer = EvoManager.Instance.PlaySpaceController.WorldSpaceUI.PlayerNameplates[EvoManager.Instance.PlayerToUIIndex(EvoManager.Instance.LocalPlayerIndex)].Timer;
+                for (int i = 0; i < 300 && !timer.activeInHierarchy; i++) EngineLoop.Step(1f);
+                Run("wait 5");
+                Assert.Matches(myLine + ", timer 1[4-5]$", Lines(HostProgram.Screen(), myLine));
+
+                // At zero the first card is played as the food card, and the timer is gone
+                Run("wait 16");
+                string screen = HostProgram.Screen();
+                Assert.Contains("  food card of " + me + ": [", screen);
+                Assert.DoesNotContain(", timer", Lines(screen, myLine));
             }
             finally
             {
