@@ -344,7 +344,7 @@ namespace Evolution.Tests
             try
             {
                 EngineLoop.Shutdown();
-                other = InvitedFriend(server, "click AcceptButton\nwait 16\nscreen\n");
+                other = InvitedFriend(server, "click AcceptButton\nwait 24\nscreen\n");
                 Until(() => PlatformManager.Instance.PlayersInRoom == 2, 20);
                 Assert.Equal(Biome.Pastoral, (Biome)PlatformManager.Instance.OptionsBiome);
                 Run("click PrivateLobby/PlayNowButton");
@@ -352,10 +352,16 @@ namespace Evolution.Tests
                 Assert.Equal("PlaySpace", SceneManager.GetActiveScene().name);
                 Assert.Equal(3, EvoManager.Instance.EvoAPI.Players.Count);
                 Assert.Single(EvoManager.Instance.EvoAPI.Players, p => p.PlayerType == Core.API.PlayerType.AI);
-                Until(() => other.HasExited, 20);
+
+                // The friend's process plays on: some seconds after the start it still answers and shows the host's first move
+                Until(() => EvoManager.Instance.EvoAPI.ActivePhase == Core.API.Phase.FOOD_CARD && Evolution.Host.PlaySpaceTable.Resolve("card1") != null, 20);
+                Run("wait 2\ndrag card1 foodspot");
+                Until(() => other.HasExited, 30);
+                Assert.True(other.HasExited);
                 string screen = other.StandardOutput.ReadToEnd();
                 Assert.Contains("InviteDialog", screen);
                 Assert.Contains("[scene PlaySpace]", screen);
+                Assert.Contains("  food card of p" + (EvoManager.Instance.LocalPlayerIndex + 1) + ": [face down]", screen);
             }
             finally
             {
