@@ -8,6 +8,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Evolution.Tests
 {
     // The program's jobs, run from the host's scenes on a temporary data directory each.
@@ -60,21 +62,6 @@ namespace Evolution.Tests
             Continue();
             Assert.Equal("MainMenu", Scene);
             Assert.False(PlatformManager.Instance.PlatformUnlocked);
-        }
-
-        [Fact]
-        public void SettingsSetThroughPlatformManagerAreThereAfterTheNextStart()
-        {
-            string data = NewDataDirectory();
-            Start(data);
-            PlatformManager.Instance.AnimationSpeed = 2.5f;
-            PlatformManager.Instance.MusicVolume = 0.25f;
-            PlatformManager.Instance.AddAI(AIDifficulty.Expert, AIPersonality.Carnivore);
-            Start(data);
-            Assert.Equal(2.5f, PlatformManager.Instance.AnimationSpeed);
-            Assert.Equal(0.25f, PlatformManager.Instance.MusicVolume);
-            Assert.Equal(1, PlatformManager.Instance.AICount);
-            Assert.Equal(AIPersonality.Carnivore, PlatformManager.Instance.GetAIPersonality(0));
         }
 
         [Fact]

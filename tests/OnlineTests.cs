@@ -514,7 +514,6 @@ namespace Evolution.Tests
 
                 // No abandons it: the server no longer keeps it as this player's game
                 Run("click NoButton\nwait 1");
-                File.WriteAllText("/tmp/i11b-menu.txt", HostProgram.Screen());
                 Assert.False(alert.activeSelf);
                 Assert.Single(global::System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(store), "\"matchmade\""));
             }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-    // Rules jobs J10-J23 driven through EvoApi the way the PlaySpace drives them.
+    // The rules driven through EvoApi the way the PlaySpace drives them.
     public class RulesTests
     {
         private static EvoScriptController _controller;

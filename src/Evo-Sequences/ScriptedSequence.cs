@@ -2,6 +2,7 @@ using Core.API;
 using Evo;
 using UnityEngine;
 using System.Collections.Generic;
+using Evo.UI;
 
 namespace EvoSequence
 {

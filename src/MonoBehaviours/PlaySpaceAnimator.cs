@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using TMPro;
+using Evo.UI;
 
 using AnimationTrigger = Animations.AnimationTrigger;
 using AnimationQueue = Animations.AnimationQueue;

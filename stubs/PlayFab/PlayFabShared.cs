@@ -47,7 +47,8 @@ namespace PlayFab
             Player = me == null ? null : ById(me);
         }
 
-        // Free online games: the virtual currency "MP", a deposit on a new account, one more each day while none is left
+        // Free online games: the virtual currency "MP", a deposit on a new account; its recharge time is reported as a day,
+        // and no recharge is made
         private const string FREE_GAMES = "MP";
         private const int FREE_GAMES_DEPOSIT = 3;
         private const int FREE_GAME_RECHARGE_SECONDS = 24 * 60 * 60;

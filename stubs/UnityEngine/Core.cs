@@ -229,7 +229,7 @@ namespace UnityEngine
     }
 
     // Android bridge: no Java here. GetStatic/Call answer from a small local table; Settings.Secure.getString
-    // returns this machine's stable id (SystemInfo.deviceUniqueIdentifier).
+    // returns SystemInfo.deviceUniqueIdentifier, an id made once per data directory.
     public class AndroidJavaObject : IDisposable
     {
         protected readonly string _className;

@@ -300,9 +300,6 @@ public class PlaySpaceController : MonoBehaviour
 
     private void OnDisable()
     {
-        if (Evo.EvoManager.Instance.EvoAPI == null)
-            return;
-
         Evo.EvoManager.Instance.EvoAPI.onAutoFeedStart -= OnAutoFeedStart;
         Evo.EvoManager.Instance.EvoAPI.onPhaseChange -= OnPhaseChanged;
         Evo.EvoManager.Instance.EvoAPI.onAddBodySize -= OnAddBodySize;

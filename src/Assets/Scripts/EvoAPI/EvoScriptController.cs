@@ -83,8 +83,7 @@ namespace Core.EvoScript
 
         public void DisableEvents()
         {
-            if (EvoManager.Instance.EvoAPI != null)
-                EvoManager.Instance.EvoAPI.onNewPhaseAvailable -= OnNewPhaseAvailable;
+            EvoManager.Instance.EvoAPI.onNewPhaseAvailable -= OnNewPhaseAvailable;
         }
 
         public void OnNewPhaseAvailable(Phase newPhase)

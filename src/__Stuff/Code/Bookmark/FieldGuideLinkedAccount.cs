@@ -1,3 +1,4 @@
+using Evo.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

@@ -43,7 +43,7 @@ namespace Evo
             if (_stats != null)
                 _stats.DisableEvents();
 
-            EvoManager.Instance.AIProdInterface?.DisableEvents();
+            EvoManager.Instance.AIProdInterface.DisableEvents();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Core;
 using Core.API;
 using Evo;
+using UI;
 using UnityEngine;
 
 namespace AI

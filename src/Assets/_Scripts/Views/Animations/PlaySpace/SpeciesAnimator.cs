@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
+using Evo.UI;
 using UnityEngine;
 using Core.API;
 

@@ -591,7 +591,7 @@ namespace Core.API
                     }
                 }
 
-                onSetFoodOnPlayerSpecies?.Invoke(player);
+                onSetFoodOnPlayerSpecies(player);
             }
             #endregion
         }

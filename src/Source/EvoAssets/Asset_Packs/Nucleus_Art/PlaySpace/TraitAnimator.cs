@@ -1,3 +1,4 @@
+using DarkTonic;
 using MasterAudio = DarkTonic.MasterAudio;
 using DG.Tweening;
 using Evo;
