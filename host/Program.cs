@@ -140,6 +140,7 @@ namespace Evolution.Host
                     case Text label: shown.Add("\"" + label.text + "\""); break;
                     case TMP_Text label: shown.Add("\"" + label.text + "\""); break;
                     case TMP_InputField field when !string.IsNullOrEmpty(field.text): shown.Add("field \"" + field.text + "\""); break;
+                    case InputField field when !string.IsNullOrEmpty(field.text): shown.Add("field \"" + field.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
                     case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;

@@ -523,5 +523,49 @@ namespace Evolution.Tests
                 Finish(other);
             }
         }
+
+        [Fact]
+        public void AdminToolListsAStartedGameWithItsPlayersAndDeckAndSearchesAccounts()
+        {
+            string server = NewDirectory("server");
+            Process alice = null, bruno = null;
+            var logged = new global::System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, stack, type) => logged.Add(text);
+            try
+            {
+                const string named = "wait 1\nclick ContinueButton\nwait 6\nclick AccountTab\nwait 1\ntype DisplayNameField {0}\nclick MainMenuTab\n"
+                    + "click OnlineButton\nwait 1\nclick MatchmakerButton\nclick GotItButton\nwait 40\n";
+                alice = OtherPlayer(server, string.Format(named, "Alice"));
+                bruno = OtherPlayer(server, string.Format(named, "Bruno"));
+                EngineLoop.Shutdown();
+                HostProgram.Start(new[] { "--data", NewDirectory("online"), "--seed", "1", "--server", server, "--scene", "Admin" });
+                Run("click GamesButton");
+                Until(() => Find("EvoAdmin/GamePage/Games/Game0") != null, 60);
+
+                // The started game's players and the deck it deals from, as the server started it
+                Run("click Games/Game0\nwait 1");
+                string screen = HostProgram.Screen();
+                Newtonsoft.Json.Linq.JProperty game = ((Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(server, "playfab.json")))["StartStates"])
+                    .Properties().Single();
+                Assert.Contains("EvoAdmin/GamePage/Games/Game0: \"" + game.Name + "\"", screen);
+                string[] names = { Find("SelectedGame/Player1/Name").GetComponent<UnityEngine.UI.Text>().text, Find("SelectedGame/Player2/Name").GetComponent<UnityEngine.UI.Text>().text };
+                Assert.Equal(new[] { "Alice", "Bruno" }, names.OrderBy(n => n));
+                Assert.Contains("SelectedGame/CardDeck: \"standard: " + string.Join(", ", game.Value["ShuffleOrder"].Values<int>()) + "\"", screen);
+
+                // A search by name finds the account; an unknown name gives PlayFab's error
+                Application.logMessageReceived += log;
+                Run("click MainPageButton\nclick PlayersButton\ntype SearchTerm Alice\nclick SearchButton");
+                Assert.Contains(logged, l => l.Contains("\"DisplayName\":\"Alice\""));
+                logged.Clear();
+                Run("type SearchTerm Nobody\nclick SearchButton");
+                Assert.Equal(new[] { "AccountNotFound", "User not found" }, logged);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                if (bruno != null && !bruno.HasExited) bruno.Kill();
+                Finish(alice);
+            }
+        }
     }
 }

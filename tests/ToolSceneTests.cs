@@ -190,8 +190,8 @@ namespace Evolution.Tests
             Assert.Empty(Lines("EvoAdmin/MainPage"));
             Assert.NotEmpty(Lines("EvoAdmin/PlayerPage/SearchButton"));
             Run("click MainPageButton", "click GamesButton");
-            Assert.Equal(new[] { "EvoAdmin/GamePage/MainPageButton: [button]", "EvoAdmin/GamePage/MainPageButton/Label: \"Main Page\"" },
-                Lines("EvoAdmin/"));
+            Assert.Empty(Lines("EvoAdmin/MainPage"));
+            Assert.NotEmpty(Lines("EvoAdmin/GamePage/MainPageButton"));
             Run("click MainPageButton");
             Assert.NotEmpty(Lines("EvoAdmin/MainPage/PlayersButton"));
         }

@@ -14,7 +14,8 @@ namespace PlayFab.ClientModels
     public class ContactEmailInfoModel { public string EmailAddress; }
     public class LinkedPlatformAccountModel { public LoginIdentityProvider? Platform; public string Username; }
     public class UserPrivateAccountInfo { public string Email; }
-    public class UserAccountInfo { public string PlayFabId; public UserPrivateAccountInfo PrivateInfo; }
+    public class UserTitleInfo { public string DisplayName; }
+    public class UserAccountInfo { public string PlayFabId; public UserTitleInfo TitleInfo; public UserPrivateAccountInfo PrivateInfo; }
 
     public class PlayerProfileModel
     {
@@ -79,7 +80,7 @@ namespace PlayFab.ClientModels
     public class SendAccountRecoveryEmailResult : PlayFabResultCommon { }
     public class UpdateUserTitleDisplayNameRequest : PlayFabRequestCommon { public string DisplayName; }
     public class UpdateUserTitleDisplayNameResult : PlayFabResultCommon { public string DisplayName; }
-    public class GetAccountInfoRequest : PlayFabRequestCommon { public string Email; public string TitleDisplayName; }
+    public class GetAccountInfoRequest : PlayFabRequestCommon { public string PlayFabId; public string Email; public string TitleDisplayName; }
     public class GetAccountInfoResult : PlayFabResultCommon { public UserAccountInfo AccountInfo; }
     public class AndroidDevicePushNotificationRegistrationRequest : PlayFabRequestCommon { public string DeviceToken; }
     public class AndroidDevicePushNotificationRegistrationResult : PlayFabResultCommon { }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
 using PlayFab.Json;
@@ -268,6 +269,11 @@ namespace PlayFab
             }
             return new { updating = false, startState = state };
         }
+
+        // The title's admin tool reads the started games from title data: each room's start state under its name.
+        private const string ADMIN_GAMES = "EvoAdminGames";
+
+        private static KeyValuePair<string, string> StartedGames() => new KeyValuePair<string, string>(ADMIN_GAMES, JsonConvert.SerializeObject(s_startStates));
 
         // A started game is the "matchmade" room of each of its players (read at login: the client offers to rejoin it) until
         // the player reaches its end, leaves it for good or abandons it (playerLeft without a seat); a seat dropped by the host keeps it.

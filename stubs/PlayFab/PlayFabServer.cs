@@ -160,7 +160,7 @@ namespace PlayFab
         }
 
         private static UserAccountInfo AccountInfo(PlayFabAccount a) =>
-            new UserAccountInfo { PlayFabId = a.Id, PrivateInfo = new UserPrivateAccountInfo { Email = a.Email } };
+            new UserAccountInfo { PlayFabId = a.Id, TitleInfo = new UserTitleInfo { DisplayName = a.DisplayName }, PrivateInfo = new UserPrivateAccountInfo { Email = a.Email } };
 
         private static PlayerProfileModel Profile(PlayFabAccount a, PlayerProfileViewConstraints show) => new PlayerProfileModel
         {
@@ -209,7 +209,8 @@ namespace PlayFab
 
         public static GetAccountInfoResult GetAccountInfo(GetAccountInfoRequest request)
         {
-            PlayFabAccount account = request.Email != null ? ByEmail(request.Email)
+            PlayFabAccount account = request.PlayFabId != null ? ById(request.PlayFabId)
+                : request.Email != null ? ByEmail(request.Email)
                 : request.TitleDisplayName != null ? s_accounts.FirstOrDefault(a => Same(a.DisplayName, request.TitleDisplayName)) : Player;
             if (account == null) throw new PlayFabFault(PlayFabErrorCode.AccountNotFound, "User not found");
             return new GetAccountInfoResult { AccountInfo = AccountInfo(account) };
@@ -236,7 +237,7 @@ namespace PlayFab
 
         // Title data, user data and statistics
         public static Dictionary<string, string> GetTitleData(List<string> keys) =>
-            TitleData.Where(d => keys == null || keys.Count == 0 || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value);
+            TitleData.Append(StartedGames()).Where(d => keys == null || keys.Count == 0 || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value);
 
         private static Dictionary<string, UserDataRecord> Records(Dictionary<string, string> data, List<string> keys) =>
             data.Where(d => keys == null || keys.Count == 0 || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value });

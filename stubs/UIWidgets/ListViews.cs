@@ -59,8 +59,38 @@ namespace UIWidgets
         public virtual void MovedToCache() { }
     }
 
+    public class ListViewEvent : UnityEngine.Events.UnityEvent<int, string> { }
+
+    // A list of strings: each added string gets a copy of DefaultItem beside it (named after it and its index: Game0, Game1 ...);
+    // a click on one selects it (OnSelectString).
     public class ListView : MonoBehaviour
     {
+        private readonly List<string> _strings = new List<string>();
+
+        public ListViewStringComponent DefaultItem;
+        public ListViewEvent OnSelectString = new ListViewEvent();
+
+        public int Add(string item)
+        {
+            _strings.Add(item);
+            ListViewStringComponent view = Instantiate(DefaultItem, DefaultItem.transform.parent);
+            view.gameObject.SetActive(true);
+            view.Index = _strings.Count - 1;
+            view.name = DefaultItem.name + view.Index;
+            view.Owner = this;
+            view.Text.text = item;
+            return view.Index;
+        }
+
+        public void Select(int index) => OnSelectString.Invoke(index, _strings[index]);
+    }
+
+    public class ListViewStringComponent : ListViewItem, UnityEngine.EventSystems.IPointerClickHandler
+    {
+        public Text Text;
+        internal ListView Owner;
+
+        public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) => Owner.Select(Index);
     }
 
     public class ListViewCustom<TComponent, TItem> : MonoBehaviour where TComponent : ListViewItem

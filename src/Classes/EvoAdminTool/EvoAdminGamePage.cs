@@ -99,6 +99,38 @@ public class EvoAdminGamePage : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
+		if (_updating || Time.time - _lastUpdate < UPDATE_INTERVAL)
+			return;
+
+		_updating = true;
+		_lastUpdate = Time.time;
+		UpdatingText.text = "Updating...";
+		GetTitleDataRequest request = new GetTitleDataRequest ();
+		request.Keys = new List<string> () { GAMES };
+		PlayFabClientAPI.GetTitleData (request, OnGamesReceived, OnUpdateError);
+	}
+
+	private void OnGamesReceived(GetTitleDataResult result)
+	{
+		_updating = false;
+		UpdatingText.text = "";
+		foreach (string game in JsonConvert.DeserializeObject<Dictionary<string, object>> (result.Data[GAMES]).Keys)
+		{
+			if (!_oldGames.Contains (game))
+			{
+				_oldGames.Add (game);
+				Games.Add (game);
+			}
+		}
+		if (_selectedGame != null)
+			OnGameSelected (_oldGames.IndexOf (_selectedGame), _selectedGame);
+	}
+
+	private void OnUpdateError(PlayFabError error)
+	{
+		_updating = false;
+		UpdatingText.text = "";
+		OnPlayFabError (error);
 	}
 
 	public void OnMainPageClick()
@@ -109,6 +141,52 @@ public class EvoAdminGamePage : MonoBehaviour
 
 	public void OnGameSelected(int selectedIndex, string selectedString)
 	{
+		_selectedGame = selectedString;
+		GetTitleDataRequest request = new GetTitleDataRequest ();
+		request.Keys = new List<string> () { GAMES };
+		PlayFabClientAPI.GetTitleData (request, OnSelectedGameReceived, OnPlayFabError);
+	}
+
+	private void OnSelectedGameReceived(GetTitleDataResult result)
+	{
+		Dictionary<string, object> games = JsonConvert.DeserializeObject<Dictionary<string, object>> (result.Data[GAMES]);
+		Core.API.RestartState state = JsonUtility.FromJson<Core.API.RestartState> (games[_selectedGame].ToString ());
+		SelectedGame.SetActive (true);
+
+		List<GameObject>[] species = { Player1Species, Player2Species, Player3Species, Player4Species };
+		List<Text>[] speciesData = { Player1SpeciesData, Player2SpeciesData, Player3SpeciesData, Player4SpeciesData };
+		List<Text>[] trait1Data = { Player1Trait1Data, Player2Trait1Data, Player3Trait1Data, Player4Trait1Data };
+		List<Text>[] trait2Data = { Player1Trait2Data, Player2Trait2Data, Player3Trait2Data, Player4Trait2Data };
+		List<Text>[] trait3Data = { Player1Trait3Data, Player2Trait3Data, Player3Trait3Data, Player4Trait3Data };
+		int dealtCards = 0;
+		for (int i = 0; i < PlayerNames.Count; i++)
+		{
+			Core.API.PlayerState player = i < state.Players.Count ? state.Players[i] : new Core.API.PlayerState ();
+			PlayerNames[i].text = player.Type == "AI" ? player.Difficulty + " " + player.Personality : player.Name;
+			PlayerScores[i].text = i < state.Players.Count ? player.Food.ToString () : "";
+			PlayerCards[i].text = string.Join (", ", player.Hand.ConvertAll (card => card.Name));
+			FoodCards[i].text = i < state.WateringHole.Cards.Count ? state.WateringHole.Cards[i].Name + " " + state.WateringHole.Cards[i].FoodValue : "";
+			dealtCards += player.Hand.Count;
+
+			for (int j = 0; j < species[i].Count; j++)
+			{
+				species[i][j].SetActive (j < player.Species.Count);
+				if (j < player.Species.Count)
+				{
+					Core.API.SpeciesState s = player.Species[j];
+					speciesData[i][j].text = "Population " + s.Population + ", body size " + s.BodySize + ", food " + s.Food;
+					trait1Data[i][j].text = s.Traits.Count > 0 ? s.Traits[0].Name : "";
+					trait2Data[i][j].text = s.Traits.Count > 1 ? s.Traits[1].Name : "";
+					trait3Data[i][j].text = s.Traits.Count > 2 ? s.Traits[2].Name : "";
+				}
+			}
+		}
+
+		CardDeck.text = state.DeckName + ": " + string.Join (", ", state.ShuffleOrder);
+		DealtCards.text = dealtCards.ToString ();
+		CurrentPhase.text = (Core.API.Phase)state.Phase + ", round " + state.Round;
+		StartingPlayer.text = PlayerNames[state.StartingPlayer].text;
+		WateringHole.text = state.WateringHole.FoodValue.ToString ();
 	}
 
 	public void OnPlayFabError(PlayFabError error)

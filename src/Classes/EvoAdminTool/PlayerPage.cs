@@ -46,6 +46,25 @@ public class EvoAdminPlayerPage : MonoBehaviour
 
 	public void OnPlayerSearchClick()
 	{
+		GetAccountInfoRequest request = new GetAccountInfoRequest ();
+		switch (SearchByDropdown.value)
+		{
+			case SEARCH_BY_DISPLAY_NAME:
+				request.TitleDisplayName = SearchTerm.text;
+				break;
+			case SEARCH_BY_EMAIL:
+				request.Email = SearchTerm.text;
+				break;
+			case SEARCH_BY_PLAYFAB_ID:
+				request.PlayFabId = SearchTerm.text;
+				break;
+		}
+		PlayFabClientAPI.GetAccountInfo (request, OnPlayerSearchResult, OnPlayFabError);
+	}
+
+	private void OnPlayerSearchResult(GetAccountInfoResult result)
+	{
+		Debug.Log (JsonConvert.SerializeObject (result.AccountInfo));
 	}
 
 	public void OnPlayFabError(PlayFabError error)
