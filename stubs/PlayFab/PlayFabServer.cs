@@ -235,7 +235,7 @@ namespace PlayFab
             return new TResult();
         }
 
-        // Title data, user data and statistics
+        // Title data (the shipped file's and the started games), user data and statistics
         public static Dictionary<string, string> GetTitleData(List<string> keys) =>
             TitleData.Append(StartedGames()).Where(d => keys == null || keys.Count == 0 || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value);
 
