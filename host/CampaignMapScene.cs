@@ -213,6 +213,8 @@ namespace Evolution.Host
             cameraObject.AddComponent<Camera>();
             GameObject root = Inactive("ChoiceSequence", null, true);
             root.AddComponent<Canvas>();
+            // The campaign's scene: its choices are the campaign's Initial sequences, also when the scene is started by itself
+            PlatformManager.Instance.SelectedSequenceType = SequenceType.Tutorial;
             root.AddComponent<ChoiceSequenceController>();
             root.SetActive(true);
         }

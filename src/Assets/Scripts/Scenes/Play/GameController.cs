@@ -110,6 +110,8 @@ namespace Evo
             startState.StartingPlayer = Random.Range(0, _simulationInfo.Players);
 
             _evoScriptController.SetupGame(startState);
+            _stats = new EvoStatistics(startState);
+            _stats.RegisterEvents();
             RegisterOtherModules(gameFormat, startState.Players, null, gameFormat == (int)GameFormat.SP_SIM);
         }
 

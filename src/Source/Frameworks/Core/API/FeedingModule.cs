@@ -464,7 +464,7 @@ namespace Core.API
                 _evoAPI.onAutoFeedStart();
             }
 
-            if (_evoAPI.IsSinglePlayer() || _evoAPI.IsScenario() || _evoAPI.IsMultiplayer())
+            if (_evoAPI.IsSinglePlayer() || _evoAPI.IsScenario() || _evoAPI.IsMultiplayer() || _evoAPI.GetCurrentGameFormat() == GameFormat.Challenge)
             {
                 AutoFeedAllSpecies();
                 _evoAPI.OnRoundEnd();
