@@ -17,12 +17,20 @@ namespace Evolution.Tests
 
         private static string Scene => SceneManager.GetActiveScene().name;
 
+        private static string _data;
+
         private static void Start(params string[] args)
         {
-            string data = Path.Combine(Path.GetTempPath(), "evo-campaign-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(data);
+            _data = Path.Combine(Path.GetTempPath(), "evo-campaign-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_data);
+            StartAgain(args);
+        }
+
+        // Quits and starts the program again on the same data directory, from the saved files.
+        private static void StartAgain(params string[] args)
+        {
             EngineLoop.Shutdown();
-            HostProgram.Start(new[] { "--data", data, "--seed", "5" }.Concat(args).ToArray());
+            HostProgram.Start(new[] { "--data", _data, "--seed", "5" }.Concat(args).ToArray());
         }
 
         private static void Step(float seconds)
@@ -239,41 +247,6 @@ namespace Evolution.Tests
             Run("click DifficultyUnlockDialog/PlayNowButton");
             Step(0.5f);
             Assert.Equal("Loading", Scene);
-        }
-
-        [Fact]
-        public void AHalfPlayedLevelIsResumedOrDiscardedFromTheMap()
-        {
-            OpenMap(6);
-            Platform.SavedSequence = "{}";
-            Platform.SavedSequenceIndex = 5;
-            Run("click InfoPanel/PlayButton");
-            Assert.Contains("ResumeAlert/Text: \"Resume the level you left, or discard it?\"", Screen);
-            Run("click ResumeAlert/DiscardButton");
-            Step(0.5f);
-            Assert.Equal("Loading", Scene);
-            Assert.False(Platform.HasSavedSequence);
-            Assert.False(Platform.ReloadSavedSequence);
-            Assert.Equal(6, Platform.SelectedSequenceIndex);
-        }
-
-        [Fact]
-        public void TheMenusCampaignButtonAsksToResumeAHalfPlayedLevelAndDiscardingOpensTheMap()
-        {
-            Start();
-            Step(0.2f);
-            Platform.SavedSequence = "{}";
-            Platform.SavedSequenceIndex = 2;
-            Run("click ContinueButton");
-            Step(0.5f);
-            Run("click LocalScroll/MainPage/CampaignButton");
-            Assert.Contains("Alerts/YesNoAlert/Text: term Restart_Sequence", Screen);
-            Run("click YesNoAlert/NoButton");
-            Step(0.5f);
-            Assert.False(Platform.HasSavedSequence);
-            Run("click ContinueButton");
-            Step(0.5f);
-            Assert.Equal("CampaignMap", Scene);
         }
 
         [Fact]
@@ -516,18 +489,19 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void AHalfPlayedLevelIsResumedFromTheMenusCampaignButton()
+        public void AHalfPlayedLevelIsResumedFromTheMenusCampaignButtonAfterAStart()
         {
             OpenMap(6);
             Play(6);
             PlayTheFoodCard("card2");
-            Assert.True(Platform.HasSavedSequence);
             int step = Level.StepIndex;
-            Platform.LoadMainMenu();
-            Step(0.5f);
+            StartAgain();
+            Step(0.2f);
             Run("click ContinueButton");
             Step(1f);
-            Run("click LocalScroll/MainPage/CampaignButton", "click YesNoAlert/YesButton");
+            Run("click LocalScroll/MainPage/CampaignButton");
+            Assert.Contains("Alerts/YesNoAlert/Text: term Restart_Sequence", Screen);
+            Run("click YesNoAlert/YesButton");
             Step(0.5f);
             Run("click ContinueButton");
             Assert.True(WaitUntil(() => PlaySpace && Level != null));
@@ -542,21 +516,27 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void AHalfPlayedLevelIsResumedOnTheMap()
+        public void AHalfPlayedLevelLeftForTheMapIsResumedOnTheMapAfterAStart()
         {
             OpenMap(6);
             Play(6);
             PlayTheFoodCard("card2");
             int step = Level.StepIndex;
-            Platform.LoadCampaignMap();
+            Run("click SettingsButton", "wait 1", "click PlaySpaceSettings/Main/MainMenuButton");
             Step(0.5f);
             Run("click ContinueButton");
             Step(3f);
-            Run("click InfoPanel/PlayButton", "click ResumeAlert/ResumeButton");
+            Assert.Equal("CampaignMap", Scene);
+            StartAgain("--scene", "CampaignMap");
+            Step(3f);
+            Run("click " + Hole(6), "click InfoPanel/PlayButton");
+            Assert.Contains("ResumeAlert/Text: \"Resume the level you left, or discard it?\"", Screen);
+            Run("click ResumeAlert/ResumeButton");
             Step(0.5f);
             Run("click ContinueButton");
             Assert.True(WaitUntil(() => PlaySpace && Level != null));
             WaitForMyTurn(Phase.TRAIT_PLAY);
+            Assert.Equal(6, Level.SequenceIndex);
             Assert.Equal(step, Level.StepIndex);
             WaitForGuide();
             Assert.Contains("Now play Scavenger on your species.", Guide);

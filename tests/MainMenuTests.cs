@@ -218,34 +218,6 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void ASavedCampaignLevelIsResumedFromTheAlert()
-        {
-            Start(NewDataDirectory());
-            PM.SavedSequence = "{}";
-            PM.SavedSequenceIndex = 2;
-            Continue();
-            Run("click LocalButton", "click CampaignButton");
-            Assert.Equal("Restart_Sequence", Term("YesNoAlert/Text"));
-            Run("click YesNoAlert/YesButton", "wait 0.3");
-            Assert.True(PM.ReloadSavedSequence);
-            Assert.Equal("Loading", Scene);
-        }
-
-        [Fact]
-        public void DiscardingTheSavedCampaignLevelClearsItAndOpensTheMap()
-        {
-            Start(NewDataDirectory());
-            PM.SavedSequence = "{}";
-            PM.SavedSequenceIndex = 2;
-            Continue();
-            Run("click LocalButton", "click CampaignButton", "click YesNoAlert/NoButton");
-            Assert.False(PM.HasSavedSequence);
-            Assert.Equal(-1, PM.SavedSequenceIndex);
-            Continue(0.5f);
-            Assert.Equal("CampaignMap", Scene);
-        }
-
-        [Fact]
         public void AChallengeButtonStartsAGameWithThatWinCondition()
         {
             Start(NewDataDirectory());

@@ -218,7 +218,19 @@ public class PlatformManager : MonoBehaviour
     public string SavedSequence { get => _saveState.SavedSequence; set => _saveState.SavedSequence = value; }
     public int SavedSequenceIndex { get => _saveState.SavedSequenceIndex; set => _saveState.SavedSequenceIndex = value; }
     public bool HasSavedSequence => _saveState.HasSavedSequence;
-    public bool ReloadSavedSequence { get => _saveState.ReloadSavedSequence; set => _saveState.ReloadSavedSequence = value; }
+    // save.bin keeps no sequence type: resuming a saved sequence selects the type its game state names
+    public bool ReloadSavedSequence
+    {
+        get => _saveState.ReloadSavedSequence;
+        set
+        {
+            _saveState.ReloadSavedSequence = value;
+            if (value)
+            {
+                SelectedSequenceType = (EvoSequence.SequenceType)JsonUtility.FromJson<GameState>(SavedSequence).SequenceType;
+            }
+        }
+    }
 
     public EvoSequence.SequenceType SelectedSequenceType { get => (EvoSequence.SequenceType)_saveState.SelectedSequenceType; set => _saveState.SelectedSequenceType = (int)value; }
     public int SelectedSequenceIndex { get => _saveState.SelectedSequenceIndex; set => _saveState.SelectedSequenceIndex = value; }
