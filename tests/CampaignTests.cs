@@ -231,6 +231,24 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void BehindThePaywallLevel12sNextOptionLeadsToTheMapNotToLevel13()
+        {
+            OpenMap(12);
+            Play(12);
+            PlayTheTrait("card2");
+            FinishTheGame();
+            Assert.Contains("You won!", Guide);
+            Run("click EndGamePipTally/Menu/NewGameButton");
+            Assert.Equal(13, Platform.TutorialProgress);
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(3f);
+            Assert.Equal("CampaignMap", Scene);
+            Run("click " + Hole(13), "click InfoPanel/PlayButton");
+            Assert.Contains("Paywall(Clone)/BuyButton", Screen);
+        }
+
+        [Fact]
         public void TheDifficultySwitchOpensThePaywallUntilBoughtThenAsksForAWinFirst()
         {
             OpenMap(6);
@@ -472,7 +490,7 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void TheFirstLevelsSecondPartFollowsTheFirst()
+        public void TheFirstLevelsSecondPartFollowsTheFirstAndItsNextOptionOpensTheMap()
         {
             StartTheFirstLevel();
             Run("drag card3 foodspot");
@@ -486,6 +504,20 @@ namespace Evolution.Tests
             Assert.True(WaitUntil(() => PlaySpace && Level != null));
             Assert.Equal(1, Level.SequenceIndex);
             Assert.Equal(2, Level.SequencePart);
+
+            // The second part keeps its part number, so its next option leads to the map, where level 2 is next
+            WaitForGuide();
+            PlayTheTrait(CardName("WarningCall"));
+            WaitForGuide();
+            Run("drag " + CardName("Burrowing") + " p1.s1.size", "wait 3");
+            FinishTheGame();
+            Assert.Contains("You won!", Guide);
+            Run("click EndGamePipTally/Menu/NewGameButton");
+            Step(0.5f);
+            Run("click ContinueButton");
+            Step(3f);
+            Assert.Equal("CampaignMap", Scene);
+            Assert.Equal(2, Platform.TutorialProgress);
         }
 
         [Fact]
