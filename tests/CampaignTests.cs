@@ -356,18 +356,16 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void AChoiceSequenceShowsItsTextAndItsOptionsLoadTheirLevel()
+        public void TheChoiceSequenceStartedByItselfShowsTheInitialSequenceAndItsOptionLoadsTheLevel()
         {
-            Start();
-            Platform.SelectedSequenceType = EvoSequence.SequenceType.Tutorial;
-            Platform.SelectedSequenceIndex = 1;
-            SceneManager.LoadScene("ChoiceSequence");
+            Start("--scene", "ChoiceSequence");
             Step(2f);
             Assert.Contains("SequenceOption(Clone)/Text: \"Have you played Evolution before?\"", Screen);
             Run("click SequenceOption(Clone)/Option0");
             Step(0.5f);
-            Assert.Equal("Loading", Scene);
-            Assert.Equal(1, Platform.SelectedSequenceIndex);
+            Run("click ContinueButton");
+            Assert.True(WaitUntil(() => PlaySpace && Level != null));
+            Assert.Equal(1, Level.SequenceIndex);
         }
 
         [Fact]

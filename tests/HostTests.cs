@@ -156,18 +156,21 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void AnAISimulationBatchPlaysItsGamesAndWritesItsDataFile()
+        public void AnAISimulationBatchPlaysItsGamesAndWritesItsDataFileWithTheStatistics()
         {
             string data = NewDataDirectory();
             Directory.CreateDirectory(Path.Combine(data, "Cache", "Game Scenarios"));
             File.WriteAllText(Path.Combine(data, "Cache", "Game Scenarios", "AITypesForSimulation.json"),
-                "{\"MaxNumberOfSimulations\":2,\"Players\":2,\"AIDifficulties\":[2,3],\"AIPersonalities\":[1,1]}");
+                "{\"MaxNumberOfSimulations\":2,\"Players\":2,\"AIDifficulties\":[2,3],\"AIPersonalities\":[1,1],"
+                + "\"ShowTraitStatistics\":true,\"NewSpeciesCreated\":true,\"ShowFeedingStatistics\":true,\"FoodFromPlants\":true}");
             Start(data, "--scene", "PlaySpace");
             string results = Path.Combine(data, "Cache", "AI Simulation data");
             for (int i = 0; i < 3000 && !Directory.Exists(results); i++) EngineLoop.Step(HostProgram.FrameTime);
             Assert.Equal(2, PlatformManager.Instance.SimulationsRun);
             string file = Directory.GetFiles(results).Single();
             Assert.Contains("Total Simulations Run : 2", File.ReadAllText(file));
+            Assert.Contains("AI_Expert_Balanced New Species- ", File.ReadAllText(file));
+            Assert.Contains("AI_Expert_Balanced Food (Plant)- ", File.ReadAllText(file));
             Assert.True(Application.QuitRequested);
         }
     }

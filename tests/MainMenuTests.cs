@@ -232,6 +232,20 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void AChallengeWithItsOwnDeckDealsFromIt()
+        {
+            Start(NewDataDirectory());
+            PM.AddAI(AIDifficulty.Beginner, AIPersonality.Balanced);
+            Continue();
+            Run("click LocalButton", "click Challenges/NoCarni");
+            Continue(3.5f);
+            GameState state = JsonUtility.FromJson<GameState>(EvoManager.Instance.EvoAPI.ToJSON(0));
+            var cards = state.Deck.Concat(state.Discard).Concat(state.Players.SelectMany(p => p.Hand)).ToList();
+            Assert.Equal(112, cards.Count);
+            Assert.DoesNotContain(cards, c => c.Name == "Carnivore");
+        }
+
+        [Fact]
         public void TutorialsFromHelpAndExploreLoadThatTutorialLevel()
         {
             Start(NewDataDirectory());

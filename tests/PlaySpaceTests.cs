@@ -298,6 +298,27 @@ namespace Evolution.Tests
         }
     
         [Fact]
+        public void AChallengeFromTheMenuAutoFeedsAndPlaysOnToItsEnd()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "evo-ps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            EngineLoop.Shutdown();
+            HostProgram.Start(new[] { "--data", data, "--seed", "5" });
+            PlatformManager.Instance.AddAI(AIDifficulty.Beginner, AIPersonality.Glutton);
+            Run("wait 0.3", "click ContinueButton", "wait 6", "click LocalButton", "click Challenges/WinMeat", "wait 0.3", "click ContinueButton");
+            Assert.True(WaitForMyTurn(Phase.FOOD_CARD));
+            Assert.Equal(GameFormat.Challenge, Api.GetCurrentGameFormat());
+            bool autoFed = false;
+            Api.onAutoFeedStart += () => autoFed = true;
+            Assert.True(PlayUntil(() => PlaySpace.UIController.EndGamePipTally.Menu.gameObject.activeInHierarchy, 1200f));
+            Assert.True(autoFed);
+            Run("wait 30");
+            string screen = Run("screen");
+            Assert.Contains("phase GAME_END", screen);
+            Assert.Contains("  ranking: Rank1 ", screen);
+        }
+
+        [Fact]
         public void AnAICarnivoresAttackOnMySpeciesPlaysOutAndTheLastRoundStillEndsTheGame()
         {
             StartGame(AIPersonality.Carnivore);
