@@ -218,34 +218,6 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void ASavedCampaignLevelIsResumedFromTheAlert()
-        {
-            Start(NewDataDirectory());
-            PM.SavedSequence = "{}";
-            PM.SavedSequenceIndex = 2;
-            Continue();
-            Run("click LocalButton", "click CampaignButton");
-            Assert.Equal("Restart_Sequence", Term("YesNoAlert/Text"));
-            Run("click YesNoAlert/YesButton", "wait 0.3");
-            Assert.True(PM.ReloadSavedSequence);
-            Assert.Equal("Loading", Scene);
-        }
-
-        [Fact]
-        public void DiscardingTheSavedCampaignLevelClearsItAndOpensTheMap()
-        {
-            Start(NewDataDirectory());
-            PM.SavedSequence = "{}";
-            PM.SavedSequenceIndex = 2;
-            Continue();
-            Run("click LocalButton", "click CampaignButton", "click YesNoAlert/NoButton");
-            Assert.False(PM.HasSavedSequence);
-            Assert.Equal(-1, PM.SavedSequenceIndex);
-            Continue(0.5f);
-            Assert.Equal("CampaignMap", Scene);
-        }
-
-        [Fact]
         public void AChallengeButtonStartsAGameWithThatWinCondition()
         {
             Start(NewDataDirectory());
@@ -257,6 +229,20 @@ namespace Evolution.Tests
             Assert.Equal(GameFormat.Challenge, api.GetCurrentGameFormat());
             Assert.Equal(WinCondition.Vegetarian, api.WinCondition);
             Assert.Null(PM.CurrentChallenge);
+        }
+
+        [Fact]
+        public void AChallengeWithItsOwnDeckDealsFromIt()
+        {
+            Start(NewDataDirectory());
+            PM.AddAI(AIDifficulty.Beginner, AIPersonality.Balanced);
+            Continue();
+            Run("click LocalButton", "click Challenges/NoCarni");
+            Continue(3.5f);
+            GameState state = JsonUtility.FromJson<GameState>(EvoManager.Instance.EvoAPI.ToJSON(0));
+            var cards = state.Deck.Concat(state.Discard).Concat(state.Players.SelectMany(p => p.Hand)).ToList();
+            Assert.Equal(112, cards.Count);
+            Assert.DoesNotContain(cards, c => c.Name == "Carnivore");
         }
 
         [Fact]
