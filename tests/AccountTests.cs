@@ -429,6 +429,18 @@ namespace Evolution.Tests
         }
 
         [Fact]
+        public void TheLinkedAccountsPageShowsTheAccountRegisteredAfterTheDevicesOwnerLoggedOut()
+        {
+            string name = Unique("Lr");
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(Unique("lo") + "@example.com");
+            Run("click LogoutButton", "wait 2", "click AccountTab", "wait 2", "type RegisterName " + name, "type RegisterEmail " + name + "@example.com",
+                "type RegisterPassword secret1", "click RegisterButton", "wait 2", "click AccountTab", "wait 2", "click LinkAccountButton", "wait 2");
+            Assert.False(pm.IsLinked);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+        }
+
+        [Fact]
         public void TheFriendsPageSearchesAddsListsRefersAndRemoves()
         {
             string friendName = Unique("Fp"), friendEmail = friendName + "@example.com";

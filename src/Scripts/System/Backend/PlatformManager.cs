@@ -314,7 +314,7 @@ public class PlatformManager : MonoBehaviour
 
     #region Backend - Account
 
-    /// <summary>Whether an account action (logout, credentials, recovery mail, link, unlink) has just ended: the pages
+    /// <summary>Whether an account action (login, logout, credentials, recovery mail, link, unlink) has just ended: the pages
     /// polling it see it in the frame it ends and the next one, so that a later dialog does not take it for its own.</summary>
     public bool LinkedActionComplete
     {
@@ -583,6 +583,8 @@ public class PlatformManager : MonoBehaviour
     {
         _backend.OnLogin += OnBackendLogin;
         _backend.OnLoginSilent += OnBackendLogin;
+        _backend.OnLogin += OnLinkedAction;
+        _backend.OnLoginSilent += OnLinkedAction;
         _backend.OnCredentialsGiven += OnLinkedAction;
         _backend.OnEmailRecoverySent += OnLinkedAction;
         _backend.OnLinkedAccount += OnLinkedAction;
