@@ -265,12 +265,18 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void APushTokenReachesTheBackendsPushRegistration()
+        public void AStartRegistersTheDevicesPushTokenAndALoginOnTheDeviceRegistersItForThatAccount()
         {
-            PlatformManager pm = Start(NewDataDirectory());
-            string token = Unique("token");
-            Firebase.Messaging.FirebaseMessaging.RaiseTokenReceived(token);
-            Step(0.1f);
+            string name = Unique("Pt"), email = name + "@example.com", data = NewDataDirectory();
+            Register(NewDataDirectory(), name, email).Logout();
+            PlatformManager pm = Start(data);
+            string token = PlayFabStandIn.PushToken(pm.MyPlayFabID);
+            Assert.False(string.IsNullOrEmpty(token));
+            Assert.NotEqual(token, PlayFabStandIn.PushToken(Start(NewDataDirectory()).MyPlayFabID));
+            pm = Start(data);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
             Assert.Equal(token, PlayFabStandIn.PushToken(pm.MyPlayFabID));
         }
 

@@ -1,6 +1,7 @@
-// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): issues no token and no message unless a test raises one.
+// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): hands each TokenReceived subscriber this device's registration token; no messages arrive.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Firebase.Messaging
 {
@@ -23,11 +24,52 @@ namespace Firebase.Messaging
 
     public static class FirebaseMessaging
     {
-        public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
-        public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+        private const string TOKEN_KEY = "firebase.messaging.token";
 
-        // For tests only: deliver a registration token or a message to the subscribers.
-        public static void RaiseTokenReceived(string token) => TokenReceived?.Invoke(null, new TokenReceivedEventArgs(token));
-        public static void RaiseMessageReceived(FirebaseMessage message) => MessageReceived?.Invoke(null, new MessageReceivedEventArgs(message));
+        private static readonly List<EventHandler<TokenReceivedEventArgs>> s_waiting = new List<EventHandler<TokenReceivedEventArgs>>();
+        private static FirebaseHandler s_handler;
+
+        // Firebase's callback object: delivers on the main thread, in the frame after the subscription, as the SDK does.
+        private sealed class FirebaseHandler : MonoBehaviour
+        {
+            private void Update()
+            {
+                foreach (EventHandler<TokenReceivedEventArgs> handler in s_waiting.ToArray())
+                {
+                    s_waiting.Remove(handler);
+                    handler(null, new TokenReceivedEventArgs(Token));
+                }
+            }
+        }
+
+        /// <summary>This app's registration token on this device: made at its first registration and kept in its data (as the
+        /// device id is), "instance id:registration".</summary>
+        private static string Token
+        {
+            get
+            {
+                if (!PlayerPrefs.HasKey(TOKEN_KEY))
+                    PlayerPrefs.SetString(TOKEN_KEY, SystemInfo.deviceUniqueIdentifier.Substring(16) + ":" + Guid.NewGuid().ToString("N"));
+                return PlayerPrefs.GetString(TOKEN_KEY);
+            }
+        }
+
+        public static event EventHandler<TokenReceivedEventArgs> TokenReceived
+        {
+            add
+            {
+                s_waiting.Add(value);
+                if (!s_handler)
+                {
+                    GameObject go = new GameObject("FirebaseHandler");
+                    UnityEngine.Object.DontDestroyOnLoad(go);
+                    s_handler = go.AddComponent<FirebaseHandler>();
+                }
+            }
+            remove => s_waiting.Remove(value);
+        }
+
+        // No message is sent to this device.
+        public static event EventHandler<MessageReceivedEventArgs> MessageReceived { add { } remove { } }
     }
 }
