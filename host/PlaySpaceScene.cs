@@ -443,6 +443,9 @@ namespace Evolution.Host
             ui.GameHistoryLog = Child<GameHistoryLog>(canvas, "GameHistoryLog", true);
             ui.PlaySpaceChatButton = Child<ChatButton>(canvas, "ChatButton", true);
             ui.PlaySpaceChatButton.ChatMenu = ui.PlaySpaceChat;
+            ui.PlaySpaceChatButton.gameObject.AddComponent<Button>().onClick.AddListener(ui.PlaySpaceChatButton.OnChatClick);
+            ui.PlaySpaceChatButton.UnreadBadge = Child(ui.PlaySpaceChatButton.gameObject, "UnreadBadge", true);
+            ui.PlaySpaceChatButton.UnreadCount = Child<TextMeshProUGUI>(ui.PlaySpaceChatButton.UnreadBadge, "UnreadCount", true);
             ui.PlaySpaceSettingsButton = Child<SettingsButton>(canvas, "SettingsButton", true);
             ui.PlaySpaceSettingsButton.IsPlaySpace = true;
             ui.PlaySpaceSettingsButton.SettingsMenu = BuildSettings(canvas);
@@ -550,20 +553,37 @@ namespace Evolution.Host
             return mobile;
         }
 
+        // The chat: its menu (the Messages, Chat and Log windows) slides on screen with ChatWindowIn and off it with
+        // ChatWindowOut, whose clips tell the chat when they start and end; the chat bubbles stay on the table.
         private static PlaySpaceChat BuildChat(GameObject canvas)
         {
-            PlaySpaceChat chat = Child<PlaySpaceChat>(canvas, "PlaySpaceChat", true);
+            GameObject panel = Child(canvas, "PlaySpaceChat", true);
+            panel.AddComponent<Animator>().runtimeAnimatorController = Controller(
+                Clip("ChatWindowIn", 0.5f, (0f, "OnMenuOpenStarted"), (0f, "Show"), (0.5f, "OnMenuOpenFinished")),
+                Clip("ChatWindowOut", 0.5f, (0f, "OnMenuCloseStarted"), (0.5f, "Hide"), (0.5f, "OnMenuCloseFinished")));
+            PlaySpaceChat chat = panel.AddComponent<PlaySpaceChat>();
             chat.AvatarManager = AvatarManager();
+            chat.MenuTransform = Child<RectTransform>(panel, "Menu", true);
+            panel.AddComponent<MainMenuScene.OnScreen>().Group = chat.MenuTransform.gameObject.AddComponent<CanvasGroup>();
+            chat.MenuTransform.GetComponent<CanvasGroup>().alpha = 0f;
             // One window per chat state (Messages, Chat, Log), each with its tab button and content
-            chat.ChatWindows = Enum.GetNames(typeof(PlaySpaceChat.ChatStates)).Select(state =>
+            chat.ChatWindows = Enum.GetNames(typeof(PlaySpaceChat.ChatStates)).Select((state, i) =>
             {
-                RectTransform window = Child<RectTransform>(chat.gameObject, state + "Window", true);
+                RectTransform window = Child<RectTransform>(chat.MenuTransform.gameObject, state + "Window", true);
                 var tab = Child<Button>(window.gameObject, state + "Tab", true);
+                tab.onClick.AddListener(() => chat.SetActiveWindow(i));
                 return new ChatWindow { ParentTransform = window, Content = Child<RectTransform>(window.gameObject, "Content", true), TabButton = tab };
             }).ToArray();
-            chat.PrivateSelectView = Child<EvoChatSelectView>(chat.ChatWindows[0].Content.gameObject, "PrivateSelectView", true);
-            chat.PrivateChatView = Child<EvoChatView>(chat.ChatWindows[0].Content.gameObject, "PrivateChatView", true);
+            // Messages: the conversations to pick from, and the picked one's panel (hidden until one is picked)
+            chat.PrivateSelectPanel = Child(chat.ChatWindows[0].Content.gameObject, "PrivateSelectPanel", true);
+            chat.PrivateSelectView = Child<EvoChatSelectView>(chat.PrivateSelectPanel, "PrivateSelectView", true);
+            chat.PrivateChatPanel = Child(chat.ChatWindows[0].Content.gameObject, "PrivateChatPanel", true);
+            chat.PrivateChatPanel.SetActive(false);
+            chat.PrivateChatView = Child<EvoChatView>(chat.PrivateChatPanel, "PrivateChatView", true);
+            foreach (string button in new[] { "PrivateBack", "PrivateMute", "PrivateSend" })
+                typeof(PlaySpaceChat).GetField(button).SetValue(chat, Child<Button>(chat.PrivateChatPanel, button, true));
             chat.GameChatView = Child<EvoChatView>(chat.ChatWindows[1].Content.gameObject, "GameChatView", true);
+            chat.GameChatView.DefaultItem = ChatLine(chat.GameChatView.gameObject, chat.AvatarManager);
             chat.GameMessage = Child<TMP_InputField>(chat.ChatWindows[1].ParentTransform.gameObject, "GameMessage", true);
             chat.GameMessage.onEndEdit.AddListener(chat.OnEndGameEdit);
             chat.HistoryView = Child<EvoHistoryView>(chat.ChatWindows[2].Content.gameObject, "HistoryView", true);
@@ -581,6 +601,21 @@ namespace Evolution.Host
                 chat.ChatBubbles.Add(bubble);
             }
             return chat;
+        }
+
+        // A chat view's line: the other players' messages in the incoming template, the player's own in the outgoing one
+        private static EvoChatLineView ChatLine(GameObject view, PlayerAvatarManager avatars)
+        {
+            EvoChatLineView line = Child<EvoChatLineView>(view, "Line", true);
+            EvoChatLineIncoming incoming = Child<EvoChatLineIncoming>(line.gameObject, "Incoming", true);
+            incoming.AvatarManager = avatars;
+            incoming.Layout = incoming.gameObject.AddComponent<EasyLayout.EasyLayout>();
+            EvoChatLineOutgoing outgoing = Child<EvoChatLineOutgoing>(line.gameObject, "Outgoing", true);
+            outgoing.AvatarManager = avatars;
+            outgoing.Layout = outgoing.gameObject.AddComponent<EasyLayout.EasyLayout>();
+            typeof(EvoChatLineView).GetField("IncomingTemplate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(line, incoming);
+            typeof(EvoChatLineView).GetField("OutgoingTemplate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(line, outgoing);
+            return line;
         }
 
         private static EndGamePipTally BuildEndGameTally(GameObject canvas, PlaySpaceController playSpace)

@@ -124,6 +124,13 @@ namespace Evolution.Tests
                 Run("wait 1");
                 Assert.Equal(Core.API.Phase.TRAIT_PLAY, api.ActivePhase);
                 Assert.Contains("hello-game", Find("ChatBubbleTop/Background/Message").GetComponent<TMPro.TextMeshProUGUI>().text);
+                // The chat button opens the chat window, whose game chat view lists the line, and closes it again
+                string chatLine = "PlaySpaceChat/Menu/ChatWindow/Content/GameChatView/Line(Clone)/Incoming(Clone)/Message: \"hello-game\"";
+                Assert.DoesNotContain(chatLine, HostProgram.Screen());
+                Run("click ChatButton\nwait 1");
+                Assert.Contains(chatLine, HostProgram.Screen());
+                Run("click ChatButton\nwait 1");
+                Assert.DoesNotContain(chatLine, HostProgram.Screen());
                 string screen = other.StandardOutput.ReadToEnd();
                 other.WaitForExit();
                 Assert.Contains("phase TRAIT_PLAY", screen);
