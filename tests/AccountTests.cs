@@ -265,12 +265,18 @@ namespace Evolution.Tests
         }
 
         [Fact]
-        public void APushTokenReachesTheBackendsPushRegistration()
+        public void AStartRegistersTheDevicesPushTokenAndALoginOnTheDeviceRegistersItForThatAccount()
         {
-            PlatformManager pm = Start(NewDataDirectory());
-            string token = Unique("token");
-            Firebase.Messaging.FirebaseMessaging.RaiseTokenReceived(token);
-            Step(0.1f);
+            string name = Unique("Pt"), email = name + "@example.com", data = NewDataDirectory();
+            Register(NewDataDirectory(), name, email).Logout();
+            PlatformManager pm = Start(data);
+            string token = PlayFabStandIn.PushToken(pm.MyPlayFabID);
+            Assert.False(string.IsNullOrEmpty(token));
+            Assert.NotEqual(token, PlayFabStandIn.PushToken(Start(NewDataDirectory()).MyPlayFabID));
+            pm = Start(data);
+            pm.Logout();
+            pm.Login(email, "secret1");
+            Step(0.2f);
             Assert.Equal(token, PlayFabStandIn.PushToken(pm.MyPlayFabID));
         }
 
@@ -426,6 +432,18 @@ namespace Evolution.Tests
             Run("click LinkThis", "wait 1");
             Assert.True(pm.IsLinked);
             Assert.DoesNotContain(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
+        }
+
+        [Fact]
+        public void TheLinkedAccountsPageShowsTheAccountRegisteredAfterTheDevicesOwnerLoggedOut()
+        {
+            string name = Unique("Lr");
+            PlatformManager pm = Menu(NewDataDirectory());
+            CompleteOnAccountPage(Unique("lo") + "@example.com");
+            Run("click LogoutButton", "wait 2", "click AccountTab", "wait 2", "type RegisterName " + name, "type RegisterEmail " + name + "@example.com",
+                "type RegisterPassword secret1", "click RegisterButton", "wait 2", "click AccountTab", "wait 2", "click LinkAccountButton", "wait 2");
+            Assert.False(pm.IsLinked);
+            Assert.Contains(Lines("LinkedAccountPage"), l => l.EndsWith("RightPage/LinkThis: [button]"));
         }
 
         [Fact]
