@@ -283,11 +283,26 @@ namespace Evolution.Host
             if (over != null) over.SendMessage("OnMouseEnter", null, SendMessageOptions.DontRequireReceiver);
         }
 
-        // Where the object appears on the screen: the top of its collider as the camera projects it.
+        // Where the object appears on the screen: the top of its collider as the camera projects it, at its centre or,
+        // where another object (the next card of a fan) lies over the centre, at the nearest part of it left in sight.
         private static Vector2 ScreenPoint(GameObject target)
         {
             Collider collider = target.GetComponent<Collider>();
-            Vector3 point = collider != null ? collider.bounds.center + Vector3.up * collider.bounds.extents.y : target.transform.position;
+            if (collider == null) return Project(target.transform.position);
+            Bounds bounds = collider.bounds;
+            for (int step = 0; step <= 8; step++)
+            {
+                float across = (step % 2 == 0 ? -1 : 1) * ((step + 1) / 2) / 4.5f;
+                Vector2 at = Project(bounds.center + Vector3.up * bounds.extents.y + Vector3.right * bounds.extents.x * across);
+                if (!Physics.Raycast(Camera.main.ScreenPointToRay(at), out RaycastHit hit) || Under(hit.collider.transform, target.transform)) return at;
+            }
+            return Project(bounds.center + Vector3.up * bounds.extents.y);
+        }
+
+        private static bool Under(Transform t, Transform target) => t != null && (t == target || Under(t.parent, target));
+
+        private static Vector2 Project(Vector3 point)
+        {
             Vector3 screen = Camera.main.WorldToScreenPoint(point);
             return new Vector2(screen.x, screen.y);
         }

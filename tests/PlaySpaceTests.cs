@@ -480,5 +480,19 @@ namespace Evolution.Tests
             Assert.True(WaitUntil(() => Api.CurrentRound == 2));
             Assert.Contains("history: round 1 feeding: Human food 0, starved 2", Run("wait 1", "screen"));
         }
+
+        [Fact]
+        public void InAHandOfSevenADragOrClickTakesTheCardItNames()
+        {
+            StartGame();
+            ResumeWith(new[] { "LongNeck", "Foraging", "Horns", "Symbiosis", "FatTissue", "Burrowing", "Climbing" });
+            Card fifth = Hand.GetItem(4).card, sixth = Hand.GetItem(5).card;
+            Run("drag card5 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Assert.Contains("food card of p1: [" + fifth.CardType + " " + fifth.FoodValue + "]", Run("screen"));
+            Assert.Equal(sixth, Hand.GetItem(4).card);
+            Run("click card5", "click p1.s1.trait1", "wait 3");
+            Assert.Contains(sixth.CardType, Me.AllSpecies.Single().Traits.Select(t => t.CardType));
+        }
     }
 }

@@ -73,7 +73,12 @@ namespace Evo.PlaySpace
             Sequence dealSequence = DOTween.Sequence();
             dealSequence.Append(cardUI.transform.DOMove(handPosition, CARD_DEALING_DURATION / speed).SetEase(Ease.OutQuad));
             dealSequence.Join(cardUI.transform.DORotateQuaternion(handRotation, CARD_DEALING_DURATION / speed));
-            dealSequence.OnComplete(OnCardDealingComplete);
+            dealSequence.OnComplete(() =>
+            {
+                // The hand may have grown while this card flew: every card takes its place in the hand as it is now
+                cardContainer.ResetTransformForAllCards(cardContainer.Count, dealing.NewAddOrReplaceCard);
+                OnCardDealingComplete();
+            });
         }
 
         private void OnCardDealingComplete()
