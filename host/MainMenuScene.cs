@@ -406,11 +406,22 @@ namespace Evolution.Host
             {
                 multiplayer.SelectedPersonalities.Add(Droppable(slots, "Slot" + (i + 2)));
             }
+            // The friends' grid has six cells, each over one of the first six AIs: a hovered friend's info shows in that AI's expand box
+            foreach (FieldGuideAIDraggable cell in multiplayer.EasyPersonalities)
+            {
+                multiplayer.FriendDividers.Add(Child<Image>(cell.ExpandBox, "FriendDivider"));
+                multiplayer.FriendAvatars.Add(Avatar(cell.ExpandBox, "FriendAvatar"));
+                multiplayer.FriendNames.Add(Child<TextMeshProUGUI>(cell.ExpandBox, "FriendName"));
+                multiplayer.FriendStatusPaints.Add(Child<Image>(cell.ExpandBox, "FriendStatusPaint"));
+                multiplayer.FriendStatuses.Add(Child<TextMeshProUGUI>(cell.ExpandBox, "FriendStatus"));
+                multiplayer.FriendRanks.Add(Child<TextMeshProUGUI>(cell.ExpandBox, "FriendRank"));
+                multiplayer.FriendWins.Add(Child<TextMeshProUGUI>(cell.ExpandBox, "FriendWins"));
+                multiplayer.FriendElos.Add(Child<TextMeshProUGUI>(cell.ExpandBox, "FriendElo"));
+            }
             multiplayer.FriendTemplate = Node(multiplayer.transform, "FriendTemplate");
             FieldGuideFriendDraggable friend = Child<FieldGuideFriendDraggable>(multiplayer.FriendTemplate.transform, "Friend");
             friend.gameObject.AddComponent<Animator>();
             friend.PlayerAvatar = Avatar(friend.transform, "PlayerAvatar");
-            friend.FriendAvatar = Avatar(friend.transform, "FriendAvatar");
             Fill(friend, friend.transform);
             multiplayer.DragAvatar = Avatar(multiplayer.transform, "DragAvatar");
             multiplayer.DragBox = (RectTransform)multiplayer.DragAvatar.transform;
@@ -609,6 +620,14 @@ namespace Evolution.Host
             button.onClick.AddPersistentListener(target, method);
         }
 
+        // A toggle's box, which takes the clicks; its checkmark lies in it and shows while ticked
+        private static Button Box(Image checkmark, string name)
+        {
+            Button box = Button(checkmark.transform.parent, name);
+            checkmark.transform.SetParent(box.transform, false);
+            return box;
+        }
+
         // An input field whose end of editing hands its text to the target's method
         private static TMP_InputField Edit(Transform parent, string name, UnityEngine.Object target, string method)
         {
@@ -635,8 +654,8 @@ namespace Evolution.Host
             Click(account.LinkAccountButton, account, nameof(FieldGuideAccount.OnLinkAccountClick));
             Click(account.ResetPasswordButton, account, nameof(FieldGuideAccount.OnResetPasswordClick));
             Click(account.LogoutButton, account, nameof(FieldGuideAccount.OnLogoutClick));
-            Click(account.AutoUpdateAvatarCheckmark, account, nameof(FieldGuideAccount.OnAutoUpdateAvatarClick));
-            Click(account.GoldenSpeciesCheckmark, account, nameof(FieldGuideAccount.OnGoldenSpeciesClick));
+            Click(Box(account.AutoUpdateAvatarCheckmark, "AutoUpdateAvatarToggle"), account, nameof(FieldGuideAccount.OnAutoUpdateAvatarClick));
+            Click(Box(account.GoldenSpeciesCheckmark, "GoldenSpeciesToggle"), account, nameof(FieldGuideAccount.OnGoldenSpeciesClick));
             Transform left = account.PageData.LeftPage;
             manager.PlayerAvatarImages.Add(Avatar(left, "PlayerAvatar"));
             Click(manager.PlayerAvatarImages[manager.PlayerAvatarImages.Count - 1], account, nameof(FieldGuideAccount.OnPlayerAvatarClick));

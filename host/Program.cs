@@ -121,7 +121,8 @@ namespace Evolution.Host
             if (api != null && Evo.EvoManager.Instance.IsGameInitialized)
                 text.Append("game: round " + api.CurrentRound + ", phase " + api.ActivePhase + ", players "
                     + string.Join(", ", api.Players.Select(p => p.PlayerName)) + "\n");
-            foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+            s_repeated = new HashSet<string>(Roots().SelectMany(Tree).GroupBy(t => t.name).Where(g => g.Count() > 1).Select(g => g.Key));
+            foreach (Transform root in Roots())
                 Print(root, root.name, text);
             PlaySpaceTable.Describe(text);
             return text.ToString();
@@ -142,6 +143,7 @@ namespace Evolution.Host
                     case TMP_InputField field when !string.IsNullOrEmpty(field.text): shown.Add("field \"" + field.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
                     case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
+                    case Image mark when t.name.EndsWith("Checkmark"): shown.Add("[ticked]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }
@@ -149,7 +151,7 @@ namespace Evolution.Host
             if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == t.gameObject) shown.Add("[selected]");
             if (!(t is RectTransform) && t.GetComponent<Renderer>() is Renderer shape && shape.enabled && !PlaySpaceTable.IsShown) shown.Add(Place(t));
             if (PlaySpaceTable.IsShown) shown.RemoveAll(s => s == "\"\"");
-            if (shown.Count > 0) text.Append(path).Append(": ").Append(string.Join(" ", shown)).Append('\n');
+            if (shown.Count > 0) text.Append(Numbered(t, path)).Append(": ").Append(string.Join(" ", shown)).Append('\n');
             for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
         }
 
@@ -180,10 +182,49 @@ namespace Evolution.Host
 
         private static GameObject Find(string path)
         {
-            GameObject go = PlaySpaceTable.Resolve(path) ?? GameObject.Find(path);
+            GameObject go = PlaySpaceTable.Resolve(path) ?? (path.Contains('#') ? Matches(path).Select(t => t.gameObject).FirstOrDefault() : GameObject.Find(path));
             if (go == null) throw new ArgumentException("no active object " + path);
             return go;
         }
+
+        private static IEnumerable<Transform> Roots() => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+
+        // The object and its active children's trees, in hierarchy order (the order of screen's lines).
+        private static IEnumerable<Transform> Tree(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) yield break;
+            yield return t;
+            for (int i = 0; i < t.childCount; i++)
+                foreach (Transform child in Tree(t.GetChild(i))) yield return child;
+        }
+
+        // The active objects a path finds, in hierarchy order: its first name anywhere (at the top where the path starts
+        // with '/'), each next name among the children of those found; "name#N" keeps the Nth of those found so far.
+        private static List<Transform> Matches(string path)
+        {
+            List<Transform> found = null;
+            foreach (string part in path.TrimStart('/').Split('/'))
+            {
+                int at = part.LastIndexOf('#');
+                int n = at > 0 && int.TryParse(part.Substring(at + 1), out int nth) ? nth : 0;
+                string name = n > 0 ? part.Substring(0, at) : part;
+                found = found == null
+                    ? (path.StartsWith("/") ? Roots().Where(t => t.gameObject.activeInHierarchy) : Roots().SelectMany(Tree)).Where(t => t.name == name).ToList()
+                    : found.SelectMany(t => Enumerable.Range(0, t.childCount).Select(t.GetChild)).Where(t => t.name == name && t.gameObject.activeInHierarchy).ToList();
+                if (n > 0) found = found.Skip(n - 1).Take(1).ToList();
+            }
+            return found;
+        }
+
+        // A screen line's path, with "#N" where the path finds more than one object: this one is the Nth.
+        private static string Numbered(Transform t, string path)
+        {
+            if (!s_repeated.Contains(t.name)) return path;
+            List<Transform> same = Matches(path);
+            return same.Count > 1 ? path + "#" + (same.IndexOf(t) + 1) : path;
+        }
+
+        private static HashSet<string> s_repeated = new HashSet<string>();
 
         private static PointerEventData Pointer(GameObject target) =>
             new PointerEventData(EventSystem.current) { pointerPress = target, pointerEnter = target, pointerDrag = target };

@@ -517,8 +517,55 @@ namespace Evolution.Tests
             Run("type DisplayNameField Shithead", "wait 1");
             Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/UserInfoError: \"Error_" + (int)PlayFabErrorCode.ProfaneDisplayName + "\"", Lines("AccountPage"));
             Assert.Equal(name, pm.PlayerAlias);
-            Run("click GoldenSpeciesCheckmark");
+            Run("click GoldenSpeciesToggle");
             Assert.False(pm.GoldenSpeciesSkin);
+        }
+
+        [Fact]
+        public void ThePickersNthChoicesReachTheServerAndShowAfterARestart()
+        {
+            string data = NewDataDirectory();
+            Menu(data);
+            Run("click AccountTab", "wait 2", "click AccountPage/LeftPage/PlayerAvatar", "wait 1", "click TemplateButton(Clone)#4", "wait 1",
+                "click PlayerColorButton", "wait 1", "click TemplateButton(Clone)#3", "wait 1",
+                "click AccountPage/LeftPage/SpeciesAvatar", "wait 1", "click TemplateButton(Clone)#4", "wait 1");
+            PlatformManager pm = Menu(data);
+            Assert.Equal(3, pm.ProfilePicture);
+            Assert.Equal(2, pm.ProfileColor);
+            Assert.Equal(3, pm.SelectedAvatarColor);
+        }
+
+        [Fact]
+        public void TheAccountPagesCheckboxesUntickAndTickAgain()
+        {
+            PlatformManager pm = Menu(NewDataDirectory());
+            Run("click AccountTab", "wait 2", "click AutoUpdateAvatarToggle");
+            Assert.False(pm.AutoUpdateAvatar);
+            Assert.DoesNotContain(Lines("AccountPage"), l => l.Contains("AutoUpdateAvatarCheckmark"));
+            Run("click AutoUpdateAvatarToggle");
+            Assert.True(pm.AutoUpdateAvatar);
+            Assert.Contains("Canvas/MenuScene/FieldGuide/AccountPage/RightPage/AutoUpdateAvatarToggle/AutoUpdateAvatarCheckmark: [ticked]", Lines("AccountPage"));
+        }
+
+        // The multiplayer page's friends' grid, as FieldGuideMultiplayer fills it: the friend's button under the page, its
+        // name on it, no stray copy at the top of the scene.
+        private static void InFriendsGrid(string name)
+        {
+            Assert.DoesNotContain(HostProgram.Screen().Split('\n'), l => l.StartsWith("FriendTemplate(Clone)"));
+            Assert.Equal(name, GameObject.Find("Multiplayer/FriendTemplate(Clone)/Friend/PlayerName").GetComponent<TMPro.TMP_Text>().text);
+        }
+
+        [Fact]
+        public void AnAddedFriendJoinsTheMultiplayerFriendsGridAtOnceAndAtTheNextStart()
+        {
+            string friendName = Unique("Fg");
+            Register(NewDataDirectory(), friendName, friendName + "@example.com").Logout();
+            string data = NewDataDirectory();
+            Menu(data);
+            Run("click FriendsTab", "wait 2", "type Searchbox " + friendName, "wait 1", "click ResultAddFriend", "wait 1");
+            InFriendsGrid(friendName);
+            Menu(data);
+            InFriendsGrid(friendName);
         }
     }
 }
