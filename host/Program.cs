@@ -118,7 +118,8 @@ namespace Evolution.Host
         {
             var text = new StringBuilder("scene: " + SceneManager.GetActiveScene().name + "\n");
             Core.API.EvoApi api = Evo.EvoManager.Instance.EvoAPI;
-            if (api != null && Evo.EvoManager.Instance.IsGameInitialized)
+            // The game's line while a game's scene (its GameController) is loaded: the game's state outlives it
+            if (api != null && Evo.EvoManager.Instance.IsGameInitialized && UnityEngine.Object.FindObjectOfType<Evo.GameController>() != null)
                 text.Append("game: round " + api.CurrentRound + ", phase " + api.ActivePhase + ", players "
                     + string.Join(", ", api.Players.Select(p => p.PlayerName)) + "\n");
             s_repeated = new HashSet<string>(Roots().SelectMany(Tree).GroupBy(t => t.name).Where(g => g.Count() > 1).Select(g => g.Key));

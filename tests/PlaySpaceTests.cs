@@ -372,6 +372,10 @@ namespace Evolution.Tests
 
             Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
             Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            // The menu's screen has no game line: the game's state outlives its scene
+            string menu = Run("click ContinueButton", "wait 1", "screen");
+            Assert.StartsWith("scene: MainMenu\n", menu);
+            Assert.DoesNotContain("game: ", menu);
         }
     
         [Fact]
