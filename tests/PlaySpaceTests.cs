@@ -393,6 +393,10 @@ namespace Evolution.Tests
 
             Run("click PlaySpaceSettings/Main/MainMenuButton", "wait 1");
             Assert.Equal("Loading", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            // The menu's screen has no game line: the game's state outlives its scene
+            string menu = Run("click ContinueButton", "wait 1", "screen");
+            Assert.StartsWith("scene: MainMenu\n", menu);
+            Assert.DoesNotContain("game: ", menu);
         }
     
         [Fact]
@@ -500,6 +504,20 @@ namespace Evolution.Tests
             Run("click endturn");
             Assert.True(WaitUntil(() => Api.CurrentRound == 2));
             Assert.Contains("history: round 1 feeding: Human food 0, starved 2", Run("wait 1", "screen"));
+        }
+
+        [Fact]
+        public void InAHandOfSevenADragOrClickTakesTheCardItNames()
+        {
+            StartGame();
+            ResumeWith(new[] { "LongNeck", "Foraging", "Horns", "Symbiosis", "FatTissue", "Burrowing", "Climbing" });
+            Card fifth = Hand.GetItem(4).card, sixth = Hand.GetItem(5).card;
+            Run("drag card5 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Assert.Contains("food card of p1: [" + fifth.CardType + " " + fifth.FoodValue + "]", Run("screen"));
+            Assert.Equal(sixth, Hand.GetItem(4).card);
+            Run("click card5", "click p1.s1.trait1", "wait 3");
+            Assert.Contains(sixth.CardType, Me.AllSpecies.Single().Traits.Select(t => t.CardType));
         }
     }
 }
