@@ -672,7 +672,9 @@ namespace Evolution.Host
             foreach (string method in new[] { nameof(FieldGuideLinkedAccount.OnUnlinkThis), nameof(FieldGuideLinkedAccount.OnUnlinkFacebook),
                 nameof(FieldGuideLinkedAccount.OnUnlinkOtherOne), nameof(FieldGuideLinkedAccount.OnUnlinkOtherTwo) })
             {
-                Click(linked.PageData.LeftPage, method.Substring(2) + "Button", linked, method);
+                // On its link's background (ThisBackground ...), which the page shows only while that link is there
+                var background = (Image)typeof(FieldGuideLinkedAccount).GetField(method.Substring("OnUnlink".Length) + "Background").GetValue(linked);
+                Click(background.transform, method.Substring(2) + "Button", linked, method);
             }
 
             foreach (MonoBehaviour panel in new MonoBehaviour[] { manager.PlayerAvatar, manager.PlayerColor, manager.SpeciesAvatar })

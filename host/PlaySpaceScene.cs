@@ -71,6 +71,8 @@ namespace Evolution.Host
 
             Placeholders.FillTree(root);
             Placeholders.FillTree(s_prefabs);
+            // A final score row's rank is an empty slot until the tally gives it its badge
+            s_prefabs.transform.Find("EndGameNameTemplate/Rank").GetComponent<Image>().sprite = null;
             gameRoot.SetActive(true);
             root.SetActive(true);
         }
@@ -222,7 +224,8 @@ namespace Evolution.Host
                 trait.TraitSlotSelectable.TraitSlot = i;
                 species.Traits[i] = trait;
                 species.TraitGlows.Add(Child<HotSpotGlow>(slot, "Glow"));
-                speciesAnimator.TraitAnimators[i] = slot.AddComponent<Animator>();
+                // The pulse plays on an object of its own, which TraitAnimator switches off when it ends
+                speciesAnimator.TraitAnimators[i] = Child<Animator>(slot, "Pulse");
             }
 
             GameObject population = Collider(badge, "Population", DroppableLayer, new Vector3(1f, 0.4f, 1f));

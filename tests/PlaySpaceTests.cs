@@ -506,6 +506,34 @@ namespace Evolution.Tests
             Assert.Contains("history: round 1 feeding: Human food 0, starved 2", Run("wait 1", "screen"));
         }
 
+        // Foraging pulses on its slot when the species feeds; in the next round that slot still takes a trait card.
+        [Fact]
+        public void ASlotWhoseTraitPulsedInTheFeedingTakesATraitCardAfterwards()
+        {
+            StartGame();
+            ResumeWith(state =>
+            {
+                state.StartingPlayer = state.ActivePlayer = 0;
+                state.Players[0].Hand = new[] { Take(state, "Climbing", 1), Take(state, "Burrowing") }.ToList();
+                state.Players[0].Species = new[] { Species(state, 2, 1, "Foraging") }.ToList();
+                state.Players[1].Hand = new[] { Take(state, "WarningCall", 1) }.ToList();
+            });
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            Run("click endturn");
+            Assert.True(WaitForMyTurn(Phase.FEEDING));
+            Run("click p1.s1", "wait 5");
+            Assert.Contains("p1.s1: population 2, body size 1, food 2, traits Foraging", Run("screen"));
+
+            Assert.True(PlayUntil(() => Api.CurrentRound == 2 && Api.ActivePhase == Phase.FOOD_CARD && !Hand.IsDisabled, 120f));
+            Run("drag card1 foodspot");
+            Assert.True(WaitForMyTurn(Phase.TRAIT_PLAY));
+            int card = Enumerable.Range(0, Hand.Count).First(c => Hand.GetItem(c).card.CardType != "Foraging");
+            string trait = Hand.GetItem(card).card.CardType;
+            Run("drag card" + (card + 1) + " p1.s1.trait1", "wait 3");
+            Assert.Equal(new[] { trait }, Me.AllSpecies.Single().Traits.Where(t => t != null).Select(t => t.CardType));
+        }
+
         [Fact]
         public void InAHandOfSevenADragOrClickTakesTheCardItNames()
         {

@@ -232,7 +232,7 @@ namespace DG.Tweening
         }
 
         // Advances every playing tween by deltaTime seconds (the component calls it once per engine frame);
-        // a tween whose target object was destroyed is killed, as DOTween's safe mode does.
+        // a tween whose target object was destroyed, or whose step throws, is killed, as DOTween's safe mode does.
         public static void ManualUpdate(float deltaTime)
         {
             foreach (Tween t in s_tweens.ToArray())
@@ -240,7 +240,7 @@ namespace DG.Tweening
                 if (!t.active || t.parent != null || !t.playing || t.complete) continue;
                 if (t.target is UnityEngine.Object o && o == null) { t.DoKill(false); continue; }
                 try { t.Goto(t.position + deltaTime * t.timeScale, true); }
-                catch (Exception e) { Debug.LogException(e); t.DoKill(false); }
+                catch (Exception e) { SafeModeWarning(e); t.DoKill(false); }
             }
             s_tweens.RemoveAll(t => !t.active || t.parent != null);
         }
@@ -249,8 +249,11 @@ namespace DG.Tweening
         {
             if (callback == null) return;
             try { callback(); }
-            catch (Exception e) { Debug.LogException(e); }
+            catch (Exception e) { SafeModeWarning(e); }
         }
+
+        // Safe mode takes care of an error in a tween or its callback and reports it as a warning.
+        private static void SafeModeWarning(Exception e) => Debug.LogWarning("DOTween safe mode took care of an error in a tween: " + e);
 
         // Ease curves: each family's "In" curve; Out and InOut are its mirror and its two halves.
         internal static float Evaluate(Ease ease, float x)
