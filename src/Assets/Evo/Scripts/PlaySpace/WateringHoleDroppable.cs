@@ -16,6 +16,10 @@ namespace Evo.PlaySpace
             if (EvoManager.Instance.EvoAPI.ActivePhase == Phase.FEEDING)
             {
                 ArrowDraggable  arrowDragObject = dragObject as ArrowDraggable;
+                if (arrowDragObject == null)
+                {
+                    return;
+                }
                 EvoArrow        arrowObject     = arrowDragObject.ArrowObject;
 
                 SpeciesSelectable speciesSelectable = selectObject as SpeciesSelectable;
