@@ -20,6 +20,7 @@ public class NewSpeciesGlow : MonoBehaviour
 
     public void UpdateGlow(GlowState glowState)
     {
+        _currentGlowState = glowState;
         switch (glowState)
         {
             case GlowState.None:
