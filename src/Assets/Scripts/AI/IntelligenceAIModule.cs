@@ -319,7 +319,7 @@ namespace AI
             {
                 // Herbivore with last card in deck gets a huge score
                 // If card was to be used as carnivore trait
-                if (species.HasTrait(Carnivore) && this.AIModule.AIPlayer.CardsInHand.Count == 1)
+                if (species.HasTrait(Carnivore) && this.AIModule.AIPlayer.CardsInHand.Count <= 3)
                 {
                     // Last card gets higher score than 1 > cards in hand <= 3
                     if (this.AIModule.AIPlayer.CardsInHand.Count == 1)
