@@ -187,6 +187,14 @@ namespace Evo.PlaySpace
                 _currentSeq.Kill();
                 _sightedCreatureRegistered = _sightedCreatureShown;
                 _unlockedCreaturesRegistered = _unlockedCreaturesShown;
+                if (HasUnregisteredSightings())
+                {
+                    _sightedCreatureRegistered++;
+                }
+                else
+                {
+                    _unlockedCreaturesRegistered++;
+                }
                 ShowNextUnlockedCreature(PlatformManager.Instance.AnimationSpeed);
             }
             else
