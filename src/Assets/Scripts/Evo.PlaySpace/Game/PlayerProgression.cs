@@ -52,7 +52,7 @@ namespace Evo.PlaySpace
                     }
                 }
                 // Check if we lost a ranking and the value calculated caused negative
-                else if (value == -1 && Ranking > PlatformManager.Instance.MaxRankingLose)
+                else if (value == -1 && Ranking < PlatformManager.Instance.MaxRankingLose)
                 {
                     _points = 3;
                     Ranking++;
