@@ -443,15 +443,15 @@ namespace Evolution.Tests
             Assert.Contains("p2.s1: population 1, body size 1, food 0, traits -", screen);
         }
     
-        // An empty watering hole (my -2 and the AI's 2) and my hungry herbivore with Intelligence.
-        private static void StartHerbivoreIntelligence()
+        // An empty watering hole (my -2 and the AI's 2) and my hungry herbivores with Intelligence.
+        private static void StartHerbivoreIntelligence(int species = 1)
         {
             StartGame();
             ResumeWith(state =>
             {
                 state.StartingPlayer = state.ActivePlayer = 0;
                 state.Players[0].Hand = new[] { Take(state, "Intelligence", -2), Take(state, "Burrowing"), Take(state, "Climbing") }.ToList();
-                state.Players[0].Species = new[] { Species(state, 2, 1, "Intelligence") }.ToList();
+                state.Players[0].Species = Enumerable.Range(0, species).Select(i => Species(state, 2, 1, "Intelligence")).ToList();
                 state.Players[1].Hand = new[] { Take(state, "Carnivore", 2) }.ToList();
             });
             Run("drag card1 foodspot");
@@ -470,6 +470,22 @@ namespace Evolution.Tests
             StartHerbivoreIntelligence();
             Run("drag card1 foodspot", "wait 3");
             Assert.Contains("p1.s1: population 2, body size 1, food 2, traits Intelligence", Run("screen"));
+            Assert.Equal(1, Hand.Count);
+        }
+
+        // With two herbivores to choose from, the pointer passing over one only marks it: the click picks the one fed.
+        [Fact]
+        public void AHerbivoresIntelligenceFeedsTheSpeciesClickedNotOneThePointerPassedOver()
+        {
+            StartHerbivoreIntelligence(2);
+            Run("drag card1 foodspot", "wait 3");
+            Assert.Contains("status: Status_Select_Herbivore", Run("screen"));
+            Run("hover p1.s1", "wait 1");
+            Assert.Equal(2, Hand.Count);
+            Run("click p1.s2", "wait 3");
+            string screen = Run("screen");
+            Assert.Contains("p1.s1: population 2, body size 1, food 0, traits Intelligence", screen);
+            Assert.Contains("p1.s2: population 2, body size 1, food 2, traits Intelligence", screen);
             Assert.Equal(1, Hand.Count);
         }
 

@@ -27,7 +27,14 @@ namespace Evo.PlaySpace
 
             if (CanSelectForIntelligence())
             {
-                SelectSpeciesForOmnvioreIntelligence();
+                if (Input.mousePresent)
+                {
+                    Species.UpdateGlowOnBadge(GlowState.Selected, true);
+                }
+                else
+                {
+                    SelectSpeciesForOmnvioreIntelligence();
+                }
                 return;
             }
 
