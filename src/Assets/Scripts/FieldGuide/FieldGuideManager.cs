@@ -383,7 +383,8 @@ namespace Evo.FieldGuide
             }
             else if (OnlineScroll.Matchmaker.Visible || OnlineScroll.PrivateLobby.Visible)
             {
-                // Don't do anything
+                // Stay on the current page
+                _leaveOnlineScroll = false;
             }
             else if (_resumeSingle)
             {
