@@ -307,7 +307,7 @@ namespace Evo.FieldGuide
                     }
                 }
 
-                for (int i = PlatformManager.Instance.PlayersInRoom; i < FoundPlayers.Count; i++)
+                for (int i = PlatformManager.Instance.PlayersInRoom; i <= FoundPlayers.Count; i++)
                 {
                     // Deactivate
                     // Play remove sound
