@@ -214,8 +214,8 @@ public class CommonSettings : MonoBehaviour
         {
             _resolutionIsConfirming = true;
             _resolutionTime = Time.time;
-            _oldResolutionWidth = Screen.currentResolution.width;
-            _oldResolutionHeight = Screen.currentResolution.height;
+            _oldResolutionWidth = Screen.width;
+            _oldResolutionHeight = Screen.height;
             _oldResolutionFull = Screen.fullScreen;
 
             int width = Screen.resolutions[selectedValue].width;
@@ -231,8 +231,8 @@ public class CommonSettings : MonoBehaviour
         {
             _resolutionIsConfirming = true;
             _resolutionTime = Time.time;
-            _oldResolutionWidth = Screen.currentResolution.width;
-            _oldResolutionHeight = Screen.currentResolution.height;
+            _oldResolutionWidth = Screen.width;
+            _oldResolutionHeight = Screen.height;
             _oldResolutionFull = Screen.fullScreen;
 
             bool isFullScreen = !Screen.fullScreen;
