@@ -9,6 +9,7 @@ public class SmallNameplateOrientationTool : MonoBehaviour
 	
 	public void CloneNameplate (int nameplateIndex, GameObject clonedNameplate) 
 	{
+		GameObject sourceNameplate = clonedNameplate;
 		for(int i = 0; i < OtherNameplates.Length; i++)
 		{
 			if(i != nameplateIndex)
@@ -19,6 +20,7 @@ public class SmallNameplateOrientationTool : MonoBehaviour
 					DestroyImmediate(checkNameplate.gameObject);
 				}
 
+				clonedNameplate = Instantiate(sourceNameplate);
 				clonedNameplate.transform.SetParent(OtherNameplates[i]);
 				clonedNameplate.name = "Nameplate";
 				
