@@ -71,7 +71,10 @@ namespace EvoNews
 			}
 
 			//pass change along
-			CurrentComponent.SetData(item);
+			if (CurrentComponent != null)
+			{
+				CurrentComponent.SetData(item);
+			}
 		}
 
 		/// <summary>
