@@ -61,6 +61,11 @@ namespace EvoNews
         /// <summary> Update the data source based on filter. </summary>
         private void UpdateDataSource()
         {
+            if (FullDataSource == null)
+            {
+                return;
+            }
+
             DataSource.BeginUpdate();
             DataSource.Clear();
             if (_filter != null)

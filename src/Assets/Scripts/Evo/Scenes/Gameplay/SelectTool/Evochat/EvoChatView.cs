@@ -88,6 +88,11 @@ namespace EvoChat
 
         void UpdateDataSource()
         {
+            if (FullDataSource == null)
+            {
+                return;
+            }
+
             DataSource.BeginUpdate();
             DataSource.Clear();
 
@@ -169,6 +174,11 @@ namespace EvoChat
 
         void UpdateDataSource()
         {
+            if (FullDataSource == null)
+            {
+                return;
+            }
+
             DataSource.BeginUpdate();
             DataSource.Clear();
 
