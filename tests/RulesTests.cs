@@ -135,6 +135,9 @@ namespace Evolution.Tests
             Assert.Equal(1, sp.Population);
             Assert.Equal(1, sp.BodySize);
             Assert.Equal(2, me.CardsInHand.Count);
+            api.UndoTraitPlay(me);                              // the replaced trait comes back from the discard pile
+            Assert.Same(hand[0], sp.Traits[0]);
+            Assert.Equal(3, me.CardsInHand.Count);
             api.AddSpecies(me, SpeciesPosition.Left, me.CardsInHand[0]);
             Assert.Equal(2, me.AllSpecies.Count);
             Assert.Same(sp, me.AllSpecies[1]);

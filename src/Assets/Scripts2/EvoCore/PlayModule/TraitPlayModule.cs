@@ -374,6 +374,7 @@ public class TraitPlayModule
     public void OnReplaceTraitUndoUpdateGameState(TraitAction traitAction)
     {
         traitAction.species.ReplaceTrait(traitAction.replacedCard, traitAction.traitSlot, true);
+        _evoAPI.RemoveFromDiscardPile(traitAction.player, traitAction.replacedCard);
         if (traitAction.foodOnReplacedTrait > 0)
         {
             traitAction.species.SetFoodOnTrait(traitAction.foodOnReplacedTrait, traitAction.replacedCard.CardType);
