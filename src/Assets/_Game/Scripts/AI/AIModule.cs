@@ -507,6 +507,7 @@ namespace AI
                     _playerScoresheet.ExistingCarnivore = true;
                 }
 
+                scoresheet.CarnivoreRiskScore = ScoreCarnivoreRisk(species);
                 scoresheet.DefenseScoreFromTraits = ScoreSpeciesCurrentDefense(species, false);
                 scoresheet.DefenseScore = ScoreSpeciesCurrentDefense(species, true);
                 for (int j = 0; j < species.Traits.Count; ++j)
@@ -543,7 +544,6 @@ namespace AI
                 scoresheet.BodySizeScore = ScoreBodySize(species);
                 scoresheet.NoActionScore = ScoreNoAction(species);
                 scoresheet.PopulationScore = ScorePopulation(species);
-                scoresheet.CarnivoreRiskScore = ScoreCarnivoreRisk(species);
 
                 if (!_playerScoresheet.IsFirstRound)
                 {
@@ -1071,7 +1071,7 @@ namespace AI
                     if (species.IsCarnivore())
                     {
                         int slot = species.GetTraitSlot("Carnivore");
-                        defenseScore += _internalCardModuleList[slot].GetBodySizeScoreForDefense(species);
+                        defenseScore += _internalCardModules["Carnivore"].GetBodySizeScoreForDefense(species);
                     }
                     else if (ShouldAddBSAsDefense(species))
                     {
