@@ -701,7 +701,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
     }
 
     private void OnFacebookLogin(ILoginResult result) {
-        if (result == null || string.IsNullOrEmpty(result.Error)) {
+        if (AccessToken.CurrentAccessToken != null && (result == null || string.IsNullOrEmpty(result.Error))) {
             ClearPreviousError();
 
             LoginWithFacebookRequest request = new LoginWithFacebookRequest() {
@@ -1175,7 +1175,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
     }
 
     private void OnFacebookLink(ILoginResult result) {
-        if (result == null || string.IsNullOrEmpty(result.Error)) {
+        if (AccessToken.CurrentAccessToken != null && (result == null || string.IsNullOrEmpty(result.Error))) {
             LinkFacebookRequest();
         } else {
             HasError = true;
@@ -1410,7 +1410,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
     }
 
     public void OnRegisterSPGame(GameResultState resultState) {
-        if (!ShouldSaveRankingResults(resultState)) {
+        if (!PlatformManager.Instance.OfflineGamesCache.Contains(resultState) && !ShouldSaveRankingResults(resultState)) {
             return;
         }
 
@@ -1418,7 +1418,9 @@ public class BackendManager : PunBehaviour, IChatClientListener {
 
         if (!IsLoggedIn || !Online) {
             _offlineUpdating = false;
-            PlatformManager.Instance.OfflineGamesCache.Add(_pendingSPGame);
+            if (!PlatformManager.Instance.OfflineGamesCache.Contains(_pendingSPGame)) {
+                PlatformManager.Instance.OfflineGamesCache.Add(_pendingSPGame);
+            }
             PlatformManager.Instance.OfflineRanking = true;
             return;
         }
@@ -1477,7 +1479,9 @@ public class BackendManager : PunBehaviour, IChatClientListener {
             case PlayFabErrorCode.ServiceUnavailable:
             case PlayFabErrorCode.ServiceUnavailableDueToServerUpdate:
                 _offlineUpdating = false;
-                PlatformManager.Instance.OfflineGamesCache.Add(_pendingSPGame);
+                if (!PlatformManager.Instance.OfflineGamesCache.Contains(_pendingSPGame)) {
+                    PlatformManager.Instance.OfflineGamesCache.Add(_pendingSPGame);
+                }
                 PlatformManager.Instance.OfflineRanking = true;
                 break;
         }
@@ -2266,6 +2270,7 @@ public class BackendManager : PunBehaviour, IChatClientListener {
             _muteList.Add(playFabId);
         } else if (!mute && _muteList.Contains(playFabId)) {
             _muteList.Remove(playFabId);
+            PlatformManager.Instance.OfflineMuteCache.Remove(playFabId);
         }
 
         for (var j = 0; j < _mailbox.Receivers.Count; j++) {
@@ -2320,8 +2325,10 @@ public class BackendManager : PunBehaviour, IChatClientListener {
             case PlayFabErrorCode.ServiceUnavailable:
             case PlayFabErrorCode.ServiceUnavailableDueToServerUpdate:
                 _offlineUpdating = false;
-                PlatformManager.Instance.OfflineMuteCache.Add(_pendingPlayFabID);
-                PlatformManager.Instance.OfflineMute = true;
+                if (_muteList.Contains(_pendingPlayFabID)) {
+                    PlatformManager.Instance.OfflineMuteCache.Add(_pendingPlayFabID);
+                    PlatformManager.Instance.OfflineMute = true;
+                }
                 break;
         }
         ProcessError(error);
