@@ -151,7 +151,7 @@ namespace Core.EvoScript
                 {
                     int incOrDec;
                     int.TryParse(operators[1], out incOrDec);
-                    value += incOrDec;
+                    value += propertyAndOperator.IndexOf('-') >= 0 ? -incOrDec : incOrDec;
                 }
                 return value;
             }
