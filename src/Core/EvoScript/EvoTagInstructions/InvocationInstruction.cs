@@ -17,8 +17,10 @@ namespace Core.EvoScript
         {
             base.Process(tagParam, tagName, scriptName);
 
-            if (statement != "FOODCARD" || statement != "FEEDING" || statement != "TRAITPLAY" )
+            if (statement != "FOODCARD" && statement != "FEEDING" && statement != "TRAITPLAY" )
                 EvoManager.Instance.EvoScriptController.InvokeTag(statement, tagParam);
+            else
+                NewPhaseInvoke();
         }
 
         private void NewPhaseInvoke()
