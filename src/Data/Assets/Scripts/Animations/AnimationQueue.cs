@@ -142,6 +142,8 @@ namespace Animations
 		public void Enqueue(AnimationTrigger trigger, GameObject affectedObject, Vector3 destination, Quaternion targetQuaternion, Core.API.PlayerType playerType, BeforeAnimationInitialization beforeHandler, OnAnimationComplete afterHandler)
 		{
 			AnimationObject animationObject = Animations.GetAnimationObject(trigger);
+			AnimationInstance firstInstance = null;
+			AnimationInstance lastInstance = null;
 			for (int i = 0; i < animationObject.AnimationSteps.Count; i++)
 			{
 				var phaseStepMatchesPlayer = playerType == Core.API.PlayerType.Local ? animationObject.AnimationSteps[i].UseForLocalPlayer : animationObject.AnimationSteps[i].UseForProxyPlayer;
@@ -149,7 +151,18 @@ namespace Animations
 				if (!phaseStepMatchesPlayer)
 					continue;
 
-				_animationQueue.Enqueue(CreateNewInstance(animationObject, i, affectedObject, destination, targetQuaternion, beforeHandler, afterHandler));
+				lastInstance = CreateNewInstance(animationObject, i, affectedObject, destination, targetQuaternion, beforeHandler, afterHandler);
+				if (firstInstance == null)
+				{
+					firstInstance = lastInstance;
+				}
+				_animationQueue.Enqueue(lastInstance);
+			}
+
+			if (firstInstance != null)
+			{
+				firstInstance.BeforeInitialization = beforeHandler;
+				lastInstance.OnComplete = afterHandler;
 			}
 		}
 
