@@ -520,9 +520,9 @@ namespace EvoSequence
             _sequencePart = _platformManager.SelectedSequencePart;
             _hardMode = hard;
 
-            _visibleText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
-            _fullText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
-            _completeText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
+            _visibleText = new StringBuilder(STARTING_CAPACITY);
+            _fullText = new StringBuilder(STARTING_CAPACITY);
+            _completeText = new StringBuilder(STARTING_CAPACITY);
 
             _enableAnalytics = enableAnalytics;
             if (_enableAnalytics)
@@ -556,9 +556,9 @@ namespace EvoSequence
             _sequencePart = _platformManager.SelectedSequencePart;
             _hardMode = hard;
 
-            _visibleText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
-            _fullText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
-            _completeText = new StringBuilder(STARTING_CAPACITY, STARTING_CAPACITY);
+            _visibleText = new StringBuilder(STARTING_CAPACITY);
+            _fullText = new StringBuilder(STARTING_CAPACITY);
+            _completeText = new StringBuilder(STARTING_CAPACITY);
 
             _enableAnalytics = enableAnalytics;
             if (_enableAnalytics)
