@@ -262,9 +262,11 @@ namespace Evolution.Tests
         [Theory]
         [InlineData(GameFormat.Simulation)]
         [InlineData(GameFormat.Scenario)]
+        [InlineData(GameFormat.MP)]
         public void TheDeckRunsOutIsReshuffledOnceAndTheGameEndsWithALeaderboard(GameFormat format)
         {
             GameState s = NewState(2, format);
+            s.ReshuffleOrder = new List<int>();                 // an online game of two reshuffles its whole discard pile
             s.Deck = _deck.Skip(40).Take(14).ToList();         // 8 dealt at the start: round 2 draws 6, reshuffles 2
             EvoApi api = Start(s);
             PlayFoodCards(api);

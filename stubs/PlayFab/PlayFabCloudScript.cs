@@ -338,6 +338,11 @@ namespace PlayFab
                 reshuffle = deck.GetRange(deck.Count - count, count);
                 deck.RemoveRange(deck.Count - count, count);
             }
+            else
+            {
+                // More than two players reshuffle their discard pile in this order.
+                reshuffle = Shuffled(deck.Count);
+            }
             int turnTime = DataInt(host, "turn_time");
             return new
             {

@@ -2142,6 +2142,7 @@ namespace Core.API
                                 if (_discardPile[j].Index == _saveState.ReshuffleOrder[i])
                                 {
                                     _deck.Add(_discardPile[j]);
+                                    _discardPile.RemoveAt(j);
                                     break;
                                 }
                             }
@@ -2149,7 +2150,7 @@ namespace Core.API
                     }
                     else
                     {
-                        _deck = _discardPile;
+                        (_deck, _discardPile) = (_discardPile, _deck);
                     }
                     cardsToDraw.AddRange(DrawCardsFromDeck(player, remainingCards, isExtinction));
                     if (MaximumRounds <= 0)
