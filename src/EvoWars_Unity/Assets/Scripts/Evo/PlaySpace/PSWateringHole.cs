@@ -142,6 +142,8 @@ namespace Evo.PlaySpace
                         {
                             pip.DisablePip();
                         }
+
+                        _pipPools[pip.ParentPool].InactiveQueue.Enqueue(pip);
                     }
                     else
                     {
@@ -209,7 +211,7 @@ namespace Evo.PlaySpace
             Vector3 position = new Vector3(Random.Range(_pipPools[0].RandomXMin, _pipPools[0].RandomXMax), -0.25f,
                 Random.Range(_pipPools[0].RandomZMin, _pipPools[0].RandomZMax));
             spawnNewPip.InitializePip(PipSpawnLocation, position);
-            this._pipPools[0].InactiveQueue.Enqueue(spawnNewPip);
+            spawnNewPip.ParentPool = 0;
             return spawnNewPip;
         }
 
