@@ -277,7 +277,8 @@ namespace EvoSequence {
         public void SelectFoodCard(int foodCardIndex)
         {
             this._foodCardSelected = foodCardIndex;
-            FailText = FoodCardFailures[foodCardIndex < FoodCardFailures.Count ? foodCardIndex : FoodCardFailures.Count - 1];
+            if (FoodCardFailures.Count > 0)
+                FailText = FoodCardFailures[foodCardIndex < FoodCardFailures.Count ? foodCardIndex : FoodCardFailures.Count - 1];
         }
 
         public override SequenceConditionType ConditionType { get { return SequenceConditionType.FoodCard; } }
