@@ -146,7 +146,7 @@ namespace Evo.PlaySpace
                         }
                         break;
                     case WinCondition.NoAttack: 
-                        _hasWon = _hasWon && stats.WasPlayerAttackedByCarnivore(
+                        _hasWon = _hasWon && !stats.WasPlayerAttackedByCarnivore(
                             EvoManager.Instance.EvoAPI.GetLocalPlayer().PlayerNum);
                         if (playerCanWin)
                         {
