@@ -71,7 +71,7 @@ public class LightAnimator : AnimationEventHandler
 
         if (objectToHighlight == ObjectToHighlight.Badges || objectToHighlight == ObjectToHighlight.PopulationGem)
         {
-            _badgeList.Clear();
+            _badgeList = new List<PSSpecies>();
             for (int i = 0; i < goList.Count; ++i)
             {
                 _badgeList.Add(goList[i].GetComponent<PSSpecies>());
