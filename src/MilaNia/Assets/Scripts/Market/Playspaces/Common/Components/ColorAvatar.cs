@@ -79,8 +79,8 @@ public class ColorAvatar : MonoBehaviour
             }
             else if (Locked && !_lockedShowing)
             {
-                _undiscoveredShowing = true;
-                _lockedShowing = false;
+                _undiscoveredShowing = false;
+                _lockedShowing = true;
                 Avatar.material.SetFloat("_Sepia", 1f);
                 Avatar.material.SetFloat("_OverlayAmount", 1f);
                 Avatar.material.SetInt("_UndiscoveredLocked", 1);
