@@ -331,7 +331,8 @@ public class PlaySpaceChat : MonoBehaviour
                 {
                     for (int j = 0; j < _chatIDs.Count; j++)
                     {
-                        if (PlatformManager.Instance.GameMessageSenders[i].Equals(_chatIDs[j]))
+                        if (PlatformManager.Instance.GameMessageSenders[i].Equals(_chatIDs[j]) &&
+                            !PlatformManager.Instance.MuteList.Contains(_chatIDs[j]))
                         {
                             _messagesToAppear[j].Enqueue(PlatformManager.Instance.GameMessages[i]);
                             break;
