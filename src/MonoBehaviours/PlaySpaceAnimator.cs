@@ -146,7 +146,10 @@ public class PlaySpaceAnimator : MonoBehaviour
     public void EnqueueGroupStatChangeAnimation(List<Core.EvoScript.SpeciesStatChangeInfo> groupStatChangeInfo)
     {
         bool isFertile = groupStatChangeInfo[0].ChangeType == SpeciesStatChangeType.Fertile;
-        AnimationDataQueue.TraitPlayData.EnqueueGroupCount(groupStatChangeInfo.Count);
+        if (isFertile)
+        {
+            AnimationDataQueue.TraitPlayData.EnqueueGroupCount(groupStatChangeInfo.Count);
+        }
 
         for (int i = 0; i < groupStatChangeInfo.Count; i++)
         {
