@@ -261,7 +261,7 @@ namespace Evo.PlaySpace
         {
             var s = DOTween.Sequence();
             
-            Transform pipParent = nextFoodContainer == "Population" || nextFoodContainer == "FatTissue" || nextFoodContainer == "CoOperation" || nextFoodContainer == "Trampling" ? pipLockSpot.parent : pipLockSpot;
+            Transform pipParent = nextFoodContainer == "Population" || nextFoodContainer == "FatTissue" || nextFoodContainer == "CoOperation" || nextFoodContainer == "Foraging" || nextFoodContainer == "Trampling" ? pipLockSpot.parent : pipLockSpot;
             pipTransform.SetParent(pipParent);
 
             s.Append(GetPipMovementSequence(animationInfo, pulseInfo, pipLockSpot, pipTransform, nextFoodContainer, pip, speedMultiplier));
