@@ -400,7 +400,7 @@ namespace AI
                     float foodAvailable = AIModule.GetSpeciesScoresheet(species).CarnivoreFood["Population"];
                     if (foodAvailable >= (species.Population * HungryPopulationProperty))
                     {
-                        score += Mathf.Max(foodAvailable - (species.Population * HungryPopulationProperty), 0) + PopulationPotentialTargetsProperty;
+                        score += Mathf.Max(foodAvailable - (species.Population * HungryPopulationProperty), 0) * PopulationPotentialTargetsProperty;
                     }
 
                     if (species.HasTrait("PackHunting"))
