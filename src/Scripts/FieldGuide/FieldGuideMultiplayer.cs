@@ -500,6 +500,7 @@ namespace Evo.FieldGuide
 				_lastInteractionTime = Time.time;
 				_hovering = true;
 				_currentFriendDraggable = current;
+				_currentAIDraggable = null;
 			}
 		}
 
