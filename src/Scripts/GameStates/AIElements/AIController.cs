@@ -75,13 +75,13 @@ namespace AI
 					baseAIModule = AIModule.InstantiateModule("AI/Beginner/BeginnerAI");
 					break;
 				case AIDifficulty.Intermediate:
-					baseAIModule = AIModule.InstantiateModule("AI/Beginner/IntermediateAI");
+					baseAIModule = AIModule.InstantiateModule("AI/Intermediate/IntermediateAI");
 					break;
 				case AIDifficulty.Advanced:
-					baseAIModule = AIModule.InstantiateModule("AI/Beginner/AdvancedAI");
+					baseAIModule = AIModule.InstantiateModule("AI/Advanced/AdvancedAI");
 					break;
 				default:
-					baseAIModule = AIModule.InstantiateModule("AI/Beginner/AdvancedAI");
+					baseAIModule = AIModule.InstantiateModule("AI/Expert/ExpertAI");
 					break;
 			}
 			baseAIModule.InitalizeAI(null);
@@ -174,6 +174,7 @@ namespace AI
 			float topScore = -9999;
 			float carnivoreScore = -9999;
 			int speciesIndex = -1;
+			_feedPlay.Species = null;
 			for (int i = 0; i < _unfedSpecies.Count; ++i) {
 				ISpecies species = _unfedSpecies[i];
 				AISpeciesScoresheet scoresheet = AIModule.GetSpeciesScoresheet(species);
@@ -192,7 +193,7 @@ namespace AI
 					}
 				}
 			}
-			if (_feedPlay.Species.HasTrait("Carnivore") && _feedPlay.Species.HasTrait("FatTissue") && carnivoreScore < 0 && !_feedPlay.Species.IsHungry()) {
+			if (_feedPlay.Species != null && _feedPlay.Species.HasTrait("Carnivore") && _feedPlay.Species.HasTrait("FatTissue") && carnivoreScore < 0 && !_feedPlay.Species.IsHungry()) {
 				if (Player.CanSkipFeedingTurn()) {
 					_feedPlay.Species = null;
 					_feedPlay.TargetSpecies = null;

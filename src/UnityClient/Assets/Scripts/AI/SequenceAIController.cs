@@ -712,7 +712,7 @@ namespace AI
 						}
 					}
 
-					if (_feedPlay.Species.HasTrait("Intelligence"))
+					if (_feedPlay.Species != null && _feedPlay.Species.HasTrait("Intelligence"))
 					{
 						if ((_feedPlay.Species.HasTrait("Carnivore") && selectedIntelligence > 0) ||
 						    (EvoManager.Instance.EvoAPI.WateringHole.GetFood() <= 0 && Player.CardsInHand.Count > 0))
