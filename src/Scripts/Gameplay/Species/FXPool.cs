@@ -29,6 +29,7 @@ namespace Evo.PlaySpace {
 
         GameObject FX_TutorialBadgeGlow;
         GameObject FX_TutorialBodySizeGlow;
+        GameObject FX_TutorialBodySizeOpponentGlow;
         GameObject FX_TutorialDeckGlow;
         GameObject FX_TutorialDinoGlow;
         GameObject FX_TutorialEndTurn;
@@ -289,10 +290,10 @@ namespace Evo.PlaySpace {
                     TutorialFXEnabledGameObject = FX_TutorialBodySizeGlow;
                     break;
                 case EvoSequence.TutorialFX.FX_TutorialBodySizeGlow:
-                    if (!FX_TutorialBodySizeGlow) {
-                        FX_TutorialBodySizeGlow = Instantiate(FX_TutorialBodySizeOpponentGlowPrefab);
+                    if (!FX_TutorialBodySizeOpponentGlow) {
+                        FX_TutorialBodySizeOpponentGlow = Instantiate(FX_TutorialBodySizeOpponentGlowPrefab);
                     }
-                    TutorialFXEnabledGameObject = FX_TutorialBodySizeGlow;
+                    TutorialFXEnabledGameObject = FX_TutorialBodySizeOpponentGlow;
                     break;
                 case EvoSequence.TutorialFX.FX_TutorialDeckGlow:
                     if (!FX_TutorialDeckGlow) {
