@@ -201,7 +201,7 @@ namespace Evo.PlaySpace
             // Need to make a species variable to hold CO-OP species and use that for scaling and trait stuff
             if(pulseInfo.TraitPulseType == TraitPulseType.CoOperation)
             {
-                speciesToPulse = Species.BadgeContainer.GetBadgeToLeftOf(Species);
+                speciesToPulse = pulseInfo.CoOperatingSpecies != null ? pulseInfo.CoOperatingSpecies : Species.BadgeContainer.GetBadgeToLeftOf(Species);
             }
             Transform traitChild = speciesToPulse.Traits[pulseInfo.TraitSlot].TraitBoxChild; 
 
@@ -332,7 +332,7 @@ namespace Evo.PlaySpace
             PSSpecies speciesOfTrait = Species;
             if (pulseInfo.TraitPulseType == TraitPulseType.CoOperation)
             {
-                speciesOfTrait = Species.BadgeContainer.GetBadgeToLeftOf(Species);
+                speciesOfTrait = pulseInfo.CoOperatingSpecies != null ? pulseInfo.CoOperatingSpecies : Species.BadgeContainer.GetBadgeToLeftOf(Species);
             }
             speciesOfTrait.Traits[pulseInfo.TraitSlot].SetTraitTypeTemporarily(GetTraitFromPulsingType(pulseInfo.TraitPulseType), speciesOfTrait.BadgeContainer.PlayerPosInPlaySpace);
         }
