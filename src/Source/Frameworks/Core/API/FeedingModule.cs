@@ -266,6 +266,10 @@ namespace Core.API
                 string tagName = ActionInstruction.GetFeedingTagFromFoodTypeAndSource(FoodType.meatfood, FoodSourceType.FB);
                 EvoTagParamFeeding param = new EvoTagParamFeeding(tagName, feedingInfo, FeedingTriggerType.Carnivore);
                 param.GroupFeedingInfo.StoreGroupFeedingInfo(wentHungryPlayer, playerToReduce, prey, preySpeciesIndex, true, prey.Population == 0);
+                param.GroupFeedingInfo.DiscardedIntelligenceCards.AddRange(_lastIntelligenceDiscardCards);
+                _lastIntelligenceDiscardCards.Clear();
+
+                UndoGroupFeeding.Add(param.GroupFeedingInfo);
 
                 if (_evoAPI.onSpeciesFoodEvent != null)
                 {
