@@ -463,7 +463,8 @@ namespace Evo.PlaySpace
             _currentDiscoveries[_pointsShown] = list[count];
 
             childSequence.AppendCallback(OnPromoteSFX);
-            childSequence.AppendCallback(() => { list[count].SetParent(CurrentDiscoveryListTouse[_pointsShown]); });
+            RectTransform pipParent = CurrentDiscoveryListTouse[_pointsShown];
+            childSequence.AppendCallback(() => { list[count].SetParent(pipParent); });
 
             // Add to discoveries view
             _pointsShown++;
