@@ -334,7 +334,7 @@ namespace AI
 
                 if (!EvoManager.Instance.EvoAPI.IsFoodCardPhase() && AIModule.IsIntermediate)
                 {
-                    if (rightSpecies == null || rightSpecies.BodySize == species.BodySize)
+                    if (rightSpecies == null || rightSpecies.BodySize <= species.BodySize)
                     {
                         score += InactiveTraitPenaltyProperty;
                     }
