@@ -84,7 +84,7 @@ namespace Evo.FieldGuide
             }
             else
             {
-                _currentPage = PlayerAvatars.AvatarCount / (GRID_WIDTH * GRID_HEIGHT);
+                _currentPage = (PlayerAvatars.AvatarCount - 1) / (GRID_WIDTH * GRID_HEIGHT);
             }
 
             ButtonContainer.DOAnchorPosX(-850 * _currentPage, TWEEN_TIME);

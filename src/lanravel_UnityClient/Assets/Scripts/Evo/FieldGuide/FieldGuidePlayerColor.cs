@@ -82,7 +82,7 @@ namespace Evo.FieldGuide
             }
             else
             {
-                _currentPage = PlayerAvatars.ColorCount / (GRID_WIDTH * GRID_HEIGHT);
+                _currentPage = (PlayerAvatars.ColorCount - 1) / (GRID_WIDTH * GRID_HEIGHT);
             }
 
             ButtonContainer.DOAnchorPosX(-850 * _currentPage, TWEEN_TIME);
