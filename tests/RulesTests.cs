@@ -135,6 +135,9 @@ namespace Evolution.Tests
             Assert.Equal(1, sp.Population);
             Assert.Equal(1, sp.BodySize);
             Assert.Equal(2, me.CardsInHand.Count);
+            api.UndoTraitPlay(me);                              // the replaced trait comes back from the discard pile
+            Assert.Same(hand[0], sp.Traits[0]);
+            Assert.Equal(3, me.CardsInHand.Count);
             api.AddSpecies(me, SpeciesPosition.Left, me.CardsInHand[0]);
             Assert.Equal(2, me.AllSpecies.Count);
             Assert.Same(sp, me.AllSpecies[1]);
@@ -259,9 +262,11 @@ namespace Evolution.Tests
         [Theory]
         [InlineData(GameFormat.Simulation)]
         [InlineData(GameFormat.Scenario)]
+        [InlineData(GameFormat.MP)]
         public void TheDeckRunsOutIsReshuffledOnceAndTheGameEndsWithALeaderboard(GameFormat format)
         {
             GameState s = NewState(2, format);
+            s.ReshuffleOrder = new List<int>();                 // an online game of two reshuffles its whole discard pile
             s.Deck = _deck.Skip(40).Take(14).ToList();         // 8 dealt at the start: round 2 draws 6, reshuffles 2
             EvoApi api = Start(s);
             PlayFoodCards(api);
