@@ -579,7 +579,7 @@ public class TraitPlayModule
 
     private void EndTraitPlaySimulPlay(IPlayer player)
     {
-        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
         bool[] endTurnRegisterList = _evoAPI.HasPlayerRegisteredTurnEnd();
 
 
@@ -620,7 +620,7 @@ public class TraitPlayModule
 
     private bool HasLocalPlayerTakenTurn()
     {
-        return _evoAPI.GetPlayerTurnsFinished(displayText: 1)[_evoAPI.GetLocalPlayer().PlayerNum];
+        return _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1)[_evoAPI.GetLocalPlayer().PlayerNum];
     }
 
     private void UpdateAllPlayersStatesForSimulPlay()
@@ -645,7 +645,7 @@ public class TraitPlayModule
     private void UpdatePlayerStatesForSimulPlay(IPlayer player)
     {
         bool endTurnCalled          = _evoAPI.HasPlayerRegisteredTurnEnd(player.PlayerNum);
-        bool turnTaken              = _evoAPI.GetPlayerTurnsFinished(displayText: 1,playerIndex:  player.PlayerNum);
+        bool turnTaken              = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1,playerIndex:  player.PlayerNum);
         //player has ended mini game, update game state and add everything to ps
 
         if (!turnTaken && endTurnCalled)
@@ -669,7 +669,7 @@ public class TraitPlayModule
     #region TurnOrder
     private void EndTraitPlayTurnOrder(IPlayer player)
     {
-        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
         bool[] endTurnRegisterList = _evoAPI.HasPlayerRegisteredTurnEnd();
         if (turnTaken[player.PlayerNum])
         {
@@ -697,7 +697,7 @@ public class TraitPlayModule
     private void UpdateNextPlayerStatus()
     {
         bool[] endTurnRegisterList = _evoAPI.HasPlayerRegisteredTurnEnd();
-        bool[] turnTaken           = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken           = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
 
         IPlayer nextPlayer         = _evoAPI.Players[_evoAPI.ActivePlayer];
         if (!endTurnRegisterList[nextPlayer.PlayerNum])
@@ -734,7 +734,7 @@ public class TraitPlayModule
     #region Common
     private void UpdatePlayerGameState(IPlayer player)
     {
-        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
         if (turnTaken[player.PlayerNum])
         {
             throw new Exception("End play turn called when event already sent");
@@ -767,7 +767,7 @@ public class TraitPlayModule
 
     private void UpdatePlayerTurnState(IPlayer player, bool sendEvent = false,  bool updateActivePlayerCounter = false)
     {
-        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
         turnTaken[player.PlayerNum] = true;
         if (updateActivePlayerCounter)
         {
@@ -805,7 +805,7 @@ public class TraitPlayModule
 
     private bool PlayersLeftToTakeTurn()
     {
-        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(displayText: 1);
+        bool[] turnTaken = _evoAPI.GetPlayerTurnsFinished(phaseIndex: 1);
 
         for (int i = 0; i < _evoAPI.Players.Count; i++)
         {

@@ -2044,13 +2044,13 @@ namespace Core.API
         #endregion
 
         #region Public Read Only Methods
-        public bool[] GetPlayerTurnsFinished(int displayText)
+        public bool[] GetPlayerTurnsFinished(int phaseIndex)
         {
-            return _playerTurnFinished[displayText];
+            return _playerTurnFinished[phaseIndex];
         }
-        public bool GetPlayerTurnsFinished(int displayText, int playerIndex)
+        public bool GetPlayerTurnsFinished(int phaseIndex, int playerIndex)
         {
-            return GetPlayerTurnsFinished(displayText)[playerIndex];
+            return GetPlayerTurnsFinished(phaseIndex)[playerIndex];
         }
         public bool[] HasPlayerRegisteredTurnEnd()
         {
