@@ -65,19 +65,19 @@ namespace Evolution.Host
                 new[] { games.Player3Trait1Data, games.Player3Trait2Data, games.Player3Trait3Data },
                 new[] { games.Player4Trait1Data, games.Player4Trait2Data, games.Player4Trait3Data }
             };
-            for (int p = 0; p < 4; p++)
+            for (int p = 0; p < Core.API.APIConstants.MAX_PLAYERS; p++)
             {
                 Transform player = Ui<RectTransform>("Player" + (p + 1), selected);
                 games.PlayerNames.Add(Ui<Text>("Name", player));
                 games.PlayerScores.Add(Ui<Text>("Score", player));
                 games.PlayerCards.Add(Ui<Text>("Cards", player));
                 games.FoodCards.Add(Ui<Text>("FoodCard", player));
-                for (int s = 0; s < 5; s++)
+                for (int s = 0; s < Core.API.APIConstants.MAX_SPECIES_ON_PLAYER; s++)
                 {
                     Transform badge = Ui<RectTransform>("Species" + (s + 1), player);
                     species[p].Add(badge.gameObject);
                     data[p].Add(Ui<Text>("Data", badge));
-                    for (int t = 0; t < 3; t++) traits[p][t].Add(Ui<Text>("Trait" + (t + 1), badge));
+                    for (int t = 0; t < Core.API.APIConstants.MAX_TRAITS; t++) traits[p][t].Add(Ui<Text>("Trait" + (t + 1), badge));
                 }
             }
             games.CardDeck = Ui<Text>("CardDeck", selected);

@@ -97,8 +97,8 @@ namespace Evolution.Host
             animator.CrockHole = Child<Transform>(root, "CrockHole");
 
             // Where the food cards of up to four players lie on the watering hole, and where they tuck in
-            animator.FoodCardWHLocations = Enumerable.Range(0, 4).Select(i => CardLocations(i, 0f)).ToList();
-            animator.FoodCardTuckInLocations = Enumerable.Range(0, 4).Select(i => CardLocations(i, -0.5f)).ToList();
+            animator.FoodCardWHLocations = Enumerable.Range(0, Core.API.APIConstants.MAX_PLAYERS).Select(i => CardLocations(i, 0f)).ToList();
+            animator.FoodCardTuckInLocations = Enumerable.Range(0, Core.API.APIConstants.MAX_PLAYERS).Select(i => CardLocations(i, -0.5f)).ToList();
         }
 
         private static CardLocations CardLocations(int count, float height)
@@ -189,7 +189,7 @@ namespace Evolution.Host
             badge.AddComponent<SpeciesDroppable>();
             badge.AddComponent<TraitLocationDebugger>();
             speciesAnimator.PSSpecies = species;
-            speciesAnimator.TraitAnimators = new Animator[3];
+            speciesAnimator.TraitAnimators = new Animator[Core.API.APIConstants.MAX_TRAITS];
             speciesAnimator.ExtinctionParticles = new ParticleSystem[1];
 
             species.SpeciesAnimator = speciesAnimator;
@@ -209,9 +209,9 @@ namespace Evolution.Host
             traitMeshes.TraitMeshes = Enum.GetNames(typeof(Core.API.CardType)).Skip(1).Select(Placeholders.Asset<Mesh>).ToArray();
             traitMeshes.FatTissueTraitMeshes = Enumerable.Range(0, 8).Select(i => Placeholders.Asset<Mesh>("FatTissue" + i)).ToArray();
             traitMeshes.EmptyTraitMesh = Placeholders.Asset<Mesh>("Empty");
-            species.Traits = new PSTrait[3];
+            species.Traits = new PSTrait[Core.API.APIConstants.MAX_TRAITS];
             species.TraitGlows = new List<HotSpotGlow>();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Core.API.APIConstants.MAX_TRAITS; i++)
             {
                 GameObject slot = Collider(badge, "Trait" + (i + 1), DroppableLayer, new Vector3(0.95f, 0.4f, 0.9f));
                 slot.transform.localPosition = new Vector3((i - 1) * 1.05f, 0.3f, 1.05f);

@@ -199,7 +199,7 @@ namespace Evolution.Host
             if (parts.Length == 2) return species.gameObject;
             if (parts[2] == "pop") return species.PopulationChild.gameObject;
             if (parts[2] == "size") return species.BodySizeChild.gameObject;
-            if (parts[2].StartsWith("trait") && int.TryParse(parts[2].Substring(5), out int t) && t >= 1 && t <= 3)
+            if (parts[2].StartsWith("trait") && int.TryParse(parts[2].Substring(5), out int t) && t >= 1 && t <= APIConstants.MAX_TRAITS)
                 return species.Traits[t - 1].gameObject;
             return null;
         }
