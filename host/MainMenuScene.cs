@@ -184,8 +184,7 @@ namespace Evolution.Host
             manager.HelpPage = help;
             for (int i = 0; i < 5; i++)
             {
-                Button tutorial = Button(help.PageData.RightPage, "Tutorial" + i);
-                tutorial.onClick.AddPersistentListener(help, nameof(FieldGuideHelp.OnTutorialClick), i);
+                Button(help.PageData.RightPage, "Tutorial" + i).onClick.AddPersistentListener(help, nameof(FieldGuideHelp.OnTutorialClick), i);
             }
             Button(help.PageData.LeftPage, "DiscordButton", help.OnDiscordClick);
             Button(help.PageData.LeftPage, "ForumButton", help.OnForumClick);
@@ -263,8 +262,7 @@ namespace Evolution.Host
 
         private static CanvasGroup ScrollPage(Transform parent, string name)
         {
-            GameObject go = Node(parent, name);
-            return go.AddComponent<CanvasGroup>();
+            return Node(parent, name).AddComponent<CanvasGroup>();
         }
 
         private static void BuildLocalScroll(FieldGuideManager manager, Transform scene)

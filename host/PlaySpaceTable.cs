@@ -55,8 +55,7 @@ namespace Evolution.Host
             for (int i = 0; i < hand.Count; i++)
             {
                 CardUI card = hand.GetItem(i);
-                string face = "card" + (i + 1) + " " + Face(card);
-                (card.isSelectedForDiscard ? onSpot : inHand).Add(face);
+                (card.isSelectedForDiscard ? onSpot : inHand).Add("card" + (i + 1) + " " + Face(card));
             }
             text.Append("  hand: ").Append(inHand.Count > 0 ? string.Join(", ", inHand) : "-").Append('\n');
             if (onSpot.Count > 0) text.Append("  food-card spot: ").Append(string.Join(", ", onSpot)).Append('\n');
@@ -303,8 +302,7 @@ namespace Evolution.Host
 
         private static Vector2 Project(Vector3 point)
         {
-            Vector3 screen = Camera.main.WorldToScreenPoint(point);
-            return new Vector2(screen.x, screen.y);
+            return Camera.main.WorldToScreenPoint(point);
         }
 
         #endregion

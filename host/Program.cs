@@ -145,7 +145,7 @@ namespace Evolution.Host
                     case InputField field when !string.IsNullOrEmpty(field.text): shown.Add("field \"" + field.text + "\""); break;
                     case I2.Loc.Localize term when !string.IsNullOrEmpty(term.Term): shown.Add("term " + term.Term); break;
                     case Button button when button.targetGraphic == null || button.targetGraphic.enabled: shown.Add(button.interactable ? "[button]" : "[button, disabled]"); break;
-                    case Image mark when t.name.EndsWith("Checkmark"): shown.Add("[ticked]"); break;
+                    case Image _ when t.name.EndsWith("Checkmark"): shown.Add("[ticked]"); break;
                     case Slider slider: shown.Add("slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case CampaignMapInteractableObject place: shown.Add(place.CampaignMapInteractableObjectType + " " + place.CampaignMapInteractableObjectState); break;
                 }

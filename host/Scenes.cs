@@ -20,7 +20,7 @@ namespace Evolution.Host
             SceneManager.RegisterScene(Loading, BuildLoading);
             SceneManager.RegisterScene(MainMenu, MainMenuScene.Build);
             Resources.RegisterPrefab(MainMenuScene.PaywallPath, MainMenuScene.BuildPaywall, false);
-            SceneManager.RegisterScene(PlaySpace, BuildPlaySpace);
+            SceneManager.RegisterScene(PlaySpace, PlaySpaceScene.Build);
             SceneManager.RegisterScene(ToolScenes.CardDealing, ToolScenes.BuildCardDealing);
             SceneManager.RegisterScene(ToolScenes.CardFanning, ToolScenes.BuildCardFanning);
             SceneManager.RegisterScene(ToolScenes.Badges, ToolScenes.BuildBadges);
@@ -78,11 +78,6 @@ namespace Evolution.Host
             screen.TraitTabletObservationSlider = Child<Slider>(observation, "Slider");
             screen.TraitTabletObservationButton = ContinueButton(observation, screen);
             root.SetActive(true);
-        }
-
-        private static void BuildPlaySpace()
-        {
-            PlaySpaceScene.Build();
         }
 
         private static void Camera()
