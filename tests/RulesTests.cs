@@ -185,6 +185,12 @@ namespace Evolution.Tests
             Assert.Equal(0, api.WateringHole.GetFood());
             Assert.Equal(2, api.CurrentRound);
             Assert.Equal(new[] { 4, 5 }, api.Players.Select(p => p.FoodBagScore));
+
+            // Fat Tissue's store holds its body size, also when another script's capacity tag came first
+            var tags = new EvoTagManager();
+            new Script("LongNeck", "[FEEDINGCAPACITY]\n2", tags);
+            new Script("FatTissue", "[FEEDINGCAPACITY]\n{bodysize}", tags);
+            Assert.Equal(3, tags.GetFoodCapacity("FatTissue", new EvoTagParamBase("FEEDINGCAPACITY", b[1])));
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace Core.EvoScript
                 List<EvoTag> evoTags = _tagDictionary[FEEDING_CAPACITY];
                 for (int i = 0; i < evoTags.Count; i++)
                 {
-                    if (parameters.species.HasTrait(scriptName))
+                    if (evoTags[i].scriptName == scriptName && parameters.species.HasTrait(scriptName))
                     {
                         return evoTags[i].GetFoodCapacity(parameters);
                     }
