@@ -126,10 +126,10 @@ public class DynamicTerrain : MonoBehaviour
     {
         for (var i = 0; i < plantsToShrink; i++)
         {
+            currentPlantIndex = Mathf.Max(currentPlantIndex - 1, 0);
             DynamicPlantsList[currentPlantIndex].DOScale(Vector3.zero, 1).SetEase(Ease.OutQuad);
 
 
-            currentPlantIndex = Mathf.Max(currentPlantIndex - 1, 0);
             yield return new WaitForSeconds(_timeToChangeEachPlant);
         }
         yield return 0;
